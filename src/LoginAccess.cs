@@ -4,9 +4,7 @@ using System.Data.SqlClient;
 using System.Text;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
-using SELSARO.U8.Budget.SystemFrameworks;
-using SELSARO.U8.Budget.Common;
-using SELSARO.U8.Budget.Common.Data;
+using SELSARO.U8.Budget.SystemFramework;
 
 
 namespace SELSARO.U8.Budget.Access

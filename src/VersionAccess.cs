@@ -3,7 +3,7 @@ using System.Xml;
 using System.Data;
 using System.Data.SqlClient;
 using SELSARO.U8.Budget.BO;
-using SELSARO.U8.Budget.BO.BGEnum;
+using static SELSARO.U8.Budget.BO.BGEnum;
 using SELSARO.U8.Budget.SystemFramework;
 
 namespace SELSARO.U8.Budget.Access
