@@ -1,0 +1,158 @@
+// SQL Server stand-in (not SQL Server): what the engine knows of tables and procedures, read from SQLite
+// (PRAGMA table_info, the stand-in's own __identity, __procedures and __views tables), and the system views it
+// shows (sysobjects). To add a system view: one case in Virtual.
+using System;
+using System.Collections.Generic;
+
+namespace SqlServerStandIn
+{
+    /// <summary>A column of a table, a derived table or a result.</summary>
+    internal sealed class Column
+    {
+        public string Name = "";
+        public TypeInfo Type;          // null when the translator does not know it
+        public bool Nullable = true;
+        public bool IsKey;
+        public bool IsIdentity;
+        public string Default;         // the SQLite default expression (table columns)
+        public string BaseTable;       // for a plain table column: its table and name
+        public string BaseColumn;
+
+        public Column Renamed(string name)
+        {
+            var c = (Column)MemberwiseClone();
+            c.Name = name;
+            return c;
+        }
+    }
+
+    internal sealed class TableInfo
+    {
+        public string Schema;          // the SQLite schema: the database name, or "temp"
+        public string Name;            // the table's name as stored
+        public string Display;         // the SQL Server name, e.g. dbo.BG_Version
+        public List<Column> Columns = new List<Column>();
+        public Column Identity;
+        public string VirtualSql;      // a system view: the SELECT that stands for it
+
+        public Column Find(string name)
+        {
+            return Columns.Find(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public string SqlName => Translator.Q(Schema) + "." + Translator.Q(Name);
+    }
+
+    internal sealed class Catalog
+    {
+        readonly Session s;
+        readonly Dictionary<string, TableInfo> tables = new Dictionary<string, TableInfo>(StringComparer.OrdinalIgnoreCase);
+
+        public Catalog(Session session)
+        {
+            s = session;
+        }
+
+        /// <summary>Forgets what was read (at each request, and after DDL).</summary>
+        public void Clear()
+        {
+            tables.Clear();
+            Views.Clear();
+        }
+
+        /// <summary>A table of a schema, or null when there is none.</summary>
+        public TableInfo Table(string schema, string name)
+        {
+            TableInfo t;
+            string key = schema + "." + name;
+            if (tables.TryGetValue(key, out t))
+            {
+                return t;
+            }
+            List<object[]> found = s.Rows("SELECT name FROM " + Translator.Q(schema) + ".sqlite_master WHERE type = 'table' AND name = @p0 COLLATE NOCASE", new object[] { name });
+            if (found.Count == 0)
+            {
+                return null;
+            }
+            t = new TableInfo { Schema = schema, Name = (string)found[0][0] };
+            t.Display = schema == "temp" ? t.Name : "dbo." + t.Name;
+            var identity = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (object[] r in s.Rows("SELECT col, type FROM " + Translator.Q(schema) + ".__identity WHERE tbl = @p0", new object[] { t.Name }))
+            {
+                identity[(string)r[0]] = (string)r[1];
+            }
+            foreach (object[] r in s.Rows("PRAGMA " + Translator.Q(schema) + ".table_info(" + Translator.Q(t.Name) + ")", new object[0]))
+            {
+                string name2 = (string)r[1];
+                string idType;
+                bool isIdentity = identity.TryGetValue(name2, out idType);
+                var c = new Column
+                {
+                    Name = name2,
+                    Type = TypeInfo.Parse(isIdentity ? idType : r[2] as string),
+                    Nullable = (long)r[3] == 0 && (long)r[5] == 0,
+                    Default = r[4] as string,
+                    IsKey = (long)r[5] > 0,
+                    IsIdentity = isIdentity,
+                    BaseTable = t.Name,
+                    BaseColumn = name2,
+                };
+                t.Columns.Add(c);
+                if (isIdentity)
+                {
+                    t.Identity = c;
+                }
+            }
+            tables[key] = t;
+            return t;
+        }
+
+        /// <summary>A system view of a database (sysobjects), or null.</summary>
+        public TableInfo Virtual(string schema, string db, string name)
+        {
+            string q = Translator.Q(schema);
+            string lit = "'" + db.Replace("'", "''") + "'";
+            switch (name.ToLowerInvariant())
+            {
+                case "sysobjects":
+                case "objects":
+                    var t = new TableInfo { Schema = schema, Name = "sysobjects", Display = name };
+                    t.VirtualSql = "SELECT name COLLATE NOCASE AS name, tsql('objid', " + lit + ", name, 1) AS id, 'U' AS xtype, 'U' AS type, 1 AS uid, 0 AS parent_obj, '2000-01-01 00:00:00.000' AS crdate"
+                        + " FROM " + q + ".sqlite_master WHERE type = 'table' AND name NOT LIKE '\\_\\_%' ESCAPE '\\' AND name NOT LIKE 'sqlite\\_%' ESCAPE '\\'"
+                        + " UNION ALL SELECT name, tsql('objid', " + lit + ", name, 2), 'P', 'P', 1, 0, '2000-01-01 00:00:00.000' FROM " + q + ".__procedures"
+                        + " UNION ALL SELECT name, tsql('objid', " + lit + ", name, 3), 'V', 'V', 1, 0, '2000-01-01 00:00:00.000' FROM " + q + ".__views";
+                    t.Columns.Add(new Column { Name = "name", Type = TypeInfo.Parse("sysname") });
+                    t.Columns.Add(new Column { Name = "id", Type = TypeInfo.Int });
+                    t.Columns.Add(new Column { Name = "xtype", Type = TypeInfo.Parse("char(2)") });
+                    t.Columns.Add(new Column { Name = "type", Type = TypeInfo.Parse("char(2)") });
+                    t.Columns.Add(new Column { Name = "uid", Type = TypeInfo.Parse("smallint") });
+                    t.Columns.Add(new Column { Name = "parent_obj", Type = TypeInfo.Int });
+                    t.Columns.Add(new Column { Name = "crdate", Type = TypeInfo.DateTime });
+                    return t;
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>The text of a stored procedure (its CREATE statement), or null.</summary>
+        public string Procedure(string schema, string name)
+        {
+            return Definition(schema, "__procedures", name);
+        }
+
+        /// <summary>The text of a view (its CREATE statement), or null.</summary>
+        public string View(string schema, string name)
+        {
+            return schema == "temp" ? null : Definition(schema, "__views", name);
+        }
+
+        string Definition(string schema, string table, string name)
+        {
+            List<object[]> r = s.Rows("SELECT definition FROM " + Translator.Q(schema) + "." + table + " WHERE name = @p0", new object[] { name });
+            return r.Count == 0 ? null : (string)r[0][0];
+        }
+
+        /// <summary>A view translated for this request (see Translator.FindTable).</summary>
+        public readonly Dictionary<string, TableInfo> Views = new Dictionary<string, TableInfo>(StringComparer.OrdinalIgnoreCase);
+    }
+}

@@ -1,0 +1,242 @@
+// SQL Server stand-in (not SQL Server): the SQL engine. It keeps the list of databases (one SQLite file
+// each in the data folder; master and model made when missing; CREATE DATABASE copies model), opens
+// sessions on them and runs setup scripts. The T-SQL itself runs in Session / Interpreter / SqlTranslator.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Mono.Data.Sqlite;
+
+namespace SqlServerStandIn
+{
+    public sealed class Engine : IDisposable
+    {
+        readonly string dir;
+        readonly object gate = new object();
+        readonly Dictionary<string, string> names = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        readonly List<Session> sessions = new List<Session>();
+
+        static Engine()
+        {
+            SqliteFunction.RegisterFunction(typeof(TsqlFunction));
+        }
+
+        public Engine(string dataDirectory)
+        {
+            dir = Path.GetFullPath(dataDirectory);
+            Directory.CreateDirectory(dir);
+            foreach (string file in Directory.GetFiles(dir, "*.db").Where(x => Path.GetExtension(x) == ".db"))
+            {
+                string name = Path.GetFileNameWithoutExtension(file);
+                names[name] = name;
+                MakeFile(file, null, false);
+            }
+            foreach (string db in new[] { "master", "model" })
+            {
+                if (!names.ContainsKey(db))
+                {
+                    MakeFile(PathOf(db), null);
+                    names[db] = db;
+                }
+            }
+        }
+
+        internal string PathOf(string database)
+        {
+            return Path.Combine(dir, database + ".db");
+        }
+
+        /// <summary>A database's name as created, or null when there is none (names are case-insensitive).</summary>
+        internal string Canonical(string name)
+        {
+            lock (gate)
+            {
+                string c;
+                return name != null && names.TryGetValue(name.Trim(), out c) ? c : null;
+            }
+        }
+
+        internal List<string> Databases
+        {
+            get
+            {
+                lock (gate)
+                {
+                    return names.Values.OrderBy(n => n, StringComparer.OrdinalIgnoreCase).ToList();
+                }
+            }
+        }
+
+        /// <summary>CREATE DATABASE: a copy of model (its tables and procedures come along, as in SQL Server).</summary>
+        internal void CreateDatabase(string name)
+        {
+            lock (gate)
+            {
+                if (names.ContainsKey(name))
+                {
+                    throw new SqlErrorException("Database '" + name + "' already exists. Choose a different database name.", 1801);
+                }
+                if (name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || name.Equals("main", StringComparison.OrdinalIgnoreCase) || name.Equals("temp", StringComparison.OrdinalIgnoreCase))
+                {
+                    throw Translator.Unsupported("database name '" + name + "'");
+                }
+                MakeFile(PathOf(name), PathOf(names["model"]));
+                names[name] = name;
+            }
+        }
+
+        /// <summary>Makes (or, for an existing file, completes) a database file: WAL mode and the stand-in's own tables.</summary>
+        static void MakeFile(string path, string copyOf, bool fresh = true)
+        {
+            if (fresh && File.Exists(path))
+            {
+                File.Delete(path);
+            }
+            if (copyOf != null)
+            {
+                using (var c = new SqliteConnection("Data Source=" + copyOf + ";Journal Mode=Wal"))
+                {
+                    c.Open();
+                    Run(c, "VACUUM INTO " + Translator.Lit(path));
+                }
+            }
+            using (var c = new SqliteConnection("Data Source=" + path + ";Journal Mode=Wal"))
+            {
+                c.Open();
+                Run(c, "PRAGMA journal_mode = WAL");
+                Run(c, "CREATE TABLE IF NOT EXISTS __procedures (name TEXT COLLATE NOCASE PRIMARY KEY, definition TEXT)");
+                Run(c, "CREATE TABLE IF NOT EXISTS __views (name TEXT COLLATE NOCASE PRIMARY KEY, definition TEXT)");
+                Run(c, "CREATE TABLE IF NOT EXISTS __identity (tbl TEXT COLLATE NOCASE, col TEXT COLLATE NOCASE, type TEXT, PRIMARY KEY (tbl, col))");
+            }
+        }
+
+        static void Run(SqliteConnection c, string sql)
+        {
+            using (SqliteCommand cmd = c.CreateCommand())
+            {
+                cmd.CommandText = sql;
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>A session on a database (null or "" for master).</summary>
+        public Session OpenSession(string database)
+        {
+            string db = string.IsNullOrEmpty(database) ? "master" : Canonical(database);
+            if (db == null)
+            {
+                throw new SqlErrorException("Cannot open database \"" + database + "\" requested by the login. The login failed.", 4060, 11);
+            }
+            var s = new Session(this, db);
+            lock (gate)
+            {
+                sessions.Add(s);
+            }
+            return s;
+        }
+
+        internal void Closed(Session s)
+        {
+            lock (gate)
+            {
+                sessions.Remove(s);
+            }
+        }
+
+        /// <summary>Runs a script: batches split on lines holding only GO, in one session that starts on master.
+        /// The first error stops it (SqlErrorException).</summary>
+        public void RunScript(string text)
+        {
+            using (Session s = OpenSession("master"))
+            {
+                foreach (string batch in SplitBatches(text))
+                {
+                    foreach (ResultItem item in s.ExecuteBatch(batch))
+                    {
+                        if (item is MessageItem m && m.Class >= 11)
+                        {
+                            throw new SqlErrorException(m.Message, m.Number, m.Class);
+                        }
+                    }
+                }
+            }
+        }
+
+        public static List<string> SplitBatches(string text)
+        {
+            var batches = new List<string>();
+            var sb = new StringBuilder();
+            foreach (string line in text.Replace("\r\n", "\n").Split('\n'))
+            {
+                if (Regex.IsMatch(line, @"^\s*GO\s*;?\s*$", RegexOptions.IgnoreCase))
+                {
+                    batches.Add(sb.ToString());
+                    sb.Clear();
+                }
+                else
+                {
+                    sb.Append(line).Append('\n');
+                }
+            }
+            batches.Add(sb.ToString());
+            return batches.Where(b => b.Trim().Length > 0).ToList();
+        }
+
+        /// <summary>The parts of a name such as [db].[dbo].[X], db..X or "X"; empty parts kept.</summary>
+        public static List<string> SplitName(string name)
+        {
+            var parts = new List<string>();
+            var sb = new StringBuilder();
+            for (int i = 0; i < name.Length; i++)
+            {
+                char c = name[i];
+                if (c == '[' || c == '"')
+                {
+                    char end = c == '[' ? ']' : '"';
+                    for (i++; i < name.Length; i++)
+                    {
+                        if (name[i] == end && i + 1 < name.Length && name[i + 1] == end)
+                        {
+                            sb.Append(end);
+                            i++;
+                        }
+                        else if (name[i] == end)
+                        {
+                            break;
+                        }
+                        else
+                        {
+                            sb.Append(name[i]);
+                        }
+                    }
+                }
+                else if (c == '.')
+                {
+                    parts.Add(sb.ToString().Trim());
+                    sb.Clear();
+                }
+                else
+                {
+                    sb.Append(c);
+                }
+            }
+            parts.Add(sb.ToString().Trim());
+            return parts;
+        }
+
+        public void Dispose()
+        {
+            List<Session> open;
+            lock (gate)
+            {
+                open = sessions.ToList();
+            }
+            foreach (Session s in open)
+            {
+                s.Dispose();
+            }
+        }
+    }
+}
