@@ -1,0 +1,58 @@
+using System;
+using System.Data.SqlClient;
+using System.IO;
+using System.Linq;
+using SELSARO.U8.Budget.Access;
+using SELSARO.U8.Budget.SystemFramework;
+using SqlServerStandIn;
+using Xunit;
+
+namespace Budget.Tests
+{
+    /// <summary>
+    /// The SQL Server stand-in, started in-process on a free loopback port with the schema of sql/
+    /// and the tests' data (data.sql) in a data folder of its own.
+    /// </summary>
+    public sealed class StandIn : IDisposable
+    {
+        private readonly string mDataDirectory;
+        private readonly Engine mEngine;
+        private readonly TdsServer mServer;
+
+        public StandIn()
+        {
+            string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            mDataDirectory = Path.Combine(Path.GetTempPath(), "budget-tests-" + Guid.NewGuid().ToString("N"));
+            mEngine = new Engine(mDataDirectory);
+            foreach (string script in Directory.GetFiles(Path.Combine(baseDirectory, "sql"), "*.sql").OrderBy(p => p))
+                mEngine.RunScript(File.ReadAllText(script));
+            mEngine.RunScript(File.ReadAllText(Path.Combine(baseDirectory, "data.sql")));
+            mServer = new TdsServer(mEngine, 0);
+            mServer.Start();
+            Server = "127.0.0.1," + mServer.Port;
+        }
+
+        public string Server { get; }
+
+        /// <summary>Logs in as demo to account 001, year 2024, as a caller does.</summary>
+        public LoginData Login()
+        {
+            LoginAccess access = new LoginAccess();
+            Assert.True(access.Login("BG", "001", "2024", "demo", "secret", "2024-03-01", Server, ""));
+            return access.GetLoginData();
+        }
+
+        public TransactionWrapper NewTransaction(LoginData login)
+        {
+            return new TransactionWrapper(login.AccountDatabaseConnectionString, null);
+        }
+
+        public void Dispose()
+        {
+            SqlConnection.ClearAllPools();
+            mServer.Dispose();
+            mEngine.Dispose();
+            Directory.Delete(mDataDirectory, true);
+        }
+    }
+}
