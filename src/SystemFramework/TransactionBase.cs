@@ -10,6 +10,16 @@ namespace SELSARO.U8.Budget.SystemFramework
 	/// </summary>
 	public class TransactionBase
 	{
+		/// <summary>
+		/// Command timeouts, in seconds, for the long jobs (TransactionWrapper.NewCommand).
+		/// Callers name NeedOneHour and cast 3600; BudgetExecute is given the same hour.
+		/// </summary>
+		public enum SqlCommandTimeOut
+		{
+			NeedOneHour = 3600,
+			BudgetExecute = 3600
+		}
+
 		private readonly LoginData mLogin;
 		private readonly TransactionWrapper mTransaction;
 		private string mShareString = "";

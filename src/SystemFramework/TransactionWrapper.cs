@@ -90,5 +90,12 @@ namespace SELSARO.U8.Budget.SystemFramework
 			cmd.Transaction = mTransaction;
 			return cmd;
 		}
+
+		public SqlCommand NewCommand(TransactionBase.SqlCommandTimeOut timeOut)
+		{
+			SqlCommand cmd = NewCommand();
+			cmd.CommandTimeout = (int)timeOut;
+			return cmd;
+		}
 	}
 }
