@@ -11,7 +11,7 @@ namespace Budget.Tests
 {
     /// <summary>
     /// The SQL Server stand-in, started in-process on a free loopback port with the schema of sql/
-    /// and the tests' data (data.sql) in a data folder of its own.
+    /// and the tests' data (data*.sql) in a data folder of its own.
     /// </summary>
     public sealed class StandIn : IDisposable
     {
@@ -26,7 +26,8 @@ namespace Budget.Tests
             mEngine = new Engine(mDataDirectory);
             foreach (string script in Directory.GetFiles(Path.Combine(baseDirectory, "sql"), "*.sql").OrderBy(p => p))
                 mEngine.RunScript(File.ReadAllText(script));
-            mEngine.RunScript(File.ReadAllText(Path.Combine(baseDirectory, "data.sql")));
+            foreach (string script in Directory.GetFiles(baseDirectory, "data*.sql").OrderBy(p => p))
+                mEngine.RunScript(File.ReadAllText(script));
             mServer = new TdsServer(mEngine, 0);
             mServer.Start();
             Server = "127.0.0.1," + mServer.Port;
