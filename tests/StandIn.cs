@@ -48,6 +48,22 @@ namespace Budget.Tests
             return new TransactionWrapper(login.AccountDatabaseConnectionString, null);
         }
 
+        /// <summary>Runs a job inside a transaction that is rolled back, so the data stays as data*.sql has it.</summary>
+        public static void InRolledBackTransaction(TransactionWrapper trans, Action job)
+        {
+            trans.Open();
+            trans.Begin();
+            try
+            {
+                job();
+            }
+            finally
+            {
+                trans.RollBack();
+                trans.Close();
+            }
+        }
+
         public void Dispose()
         {
             SqlConnection.ClearAllPools();

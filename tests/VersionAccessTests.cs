@@ -36,21 +36,6 @@ namespace Budget.Tests
             return doc;
         }
 
-        private void InRolledBackTransaction(Action job)
-        {
-            mTrans.Open();
-            mTrans.Begin();
-            try
-            {
-                job();
-            }
-            finally
-            {
-                mTrans.RollBack();
-                mTrans.Close();
-            }
-        }
-
         [Fact]
         public void GetVersionListReadsEveryVersionWithTheColumnsTypes()
         {
@@ -92,7 +77,7 @@ namespace Budget.Tests
             Assert.Throws<AppException>(() => mAccess.UpdateVersionList(changes, "AddModify"));
             Assert.Null(Version("V10"));
 
-            InRolledBackTransaction(() =>
+            StandIn.InRolledBackTransaction(mTrans, () =>
             {
                 mAccess.UpdateVersionList(changes, "AddModify");
                 DataRow v10 = Version("V10");
@@ -113,7 +98,7 @@ namespace Budget.Tests
         [Fact]
         public void DeleteVersionRemovesOneVersion()
         {
-            InRolledBackTransaction(() =>
+            StandIn.InRolledBackTransaction(mTrans, () =>
             {
                 mAccess.DeleteVersion("V02");
                 Assert.False(mAccess.IsVesionExist("V02"));
@@ -131,7 +116,7 @@ namespace Budget.Tests
             v03["cVersionRemark"] = DBNull.Value;
             groupVersions.Rows.Add("V20", "Group only", (short)1, (short)0, DBNull.Value);
 
-            InRolledBackTransaction(() =>
+            StandIn.InRolledBackTransaction(mTrans, () =>
             {
                 Assert.Equal("", mAccess.ReceiveDownVersionData(mTrans.NewCommand(), fromGroup));
                 DataRow stored = Version("V03");
@@ -149,7 +134,7 @@ namespace Budget.Tests
         public void ConvertGroupVersionsToCustomMakesEveryVersionCustomInsideATransactionOnly()
         {
             Assert.Throws<AppException>(() => mAccess.ConvertGroupVersionsToCustom());
-            InRolledBackTransaction(() =>
+            StandIn.InRolledBackTransaction(mTrans, () =>
             {
                 mAccess.ConvertGroupVersionsToCustom();
                 Assert.Equal(BGEnum.SourceEnum.自定, mAccess.GetVersionSource("V01"));
