@@ -8,6 +8,9 @@ namespace SELSARO.U8.Budget.Access {
         public AccessBase(LoginData objLogin, TransactionWrapper objTrans) : base(objLogin, objTrans) {
         }
 
+        public AccessBase(string connStr) : base(connStr) {
+        }
+
         public void Dispose() {
         }
 

@@ -22,12 +22,20 @@ namespace SELSARO.U8.Budget.SystemFramework
 
 		private readonly LoginData mLogin;
 		private readonly TransactionWrapper mTransaction;
+		private readonly string mConnectionString;
+		private SqlConnection mConnection;
 		private string mShareString = "";
 
 		public TransactionBase(LoginData objLogin, TransactionWrapper objTrans)
 		{
 			mLogin = objLogin;
 			mTransaction = objTrans;
+		}
+
+		/// <summary>For the classes that work on a connection string alone, with no login and no wrapper.</summary>
+		public TransactionBase(string accountSqlConnectionString)
+		{
+			mConnectionString = accountSqlConnectionString;
 		}
 
 		public TransactionWrapper Transaction
@@ -48,13 +56,18 @@ namespace SELSARO.U8.Budget.SystemFramework
 
 		public string AccountSqlConnectionString
 		{
-			get { return mLogin.AccountDatabaseConnectionString; }
+			get { return mLogin == null ? mConnectionString : mLogin.AccountDatabaseConnectionString; }
 		}
 
-		/// <summary>A new connection to the account database, not yet opened.</summary>
+		/// <summary>
+		/// The connection to the account database that this instance's commands share: made on the
+		/// first call, not opened here; callers open and close it.
+		/// </summary>
 		public SqlConnection GetSqlConnection()
 		{
-			return new SqlConnection(AccountSqlConnectionString);
+			if (mConnection == null)
+				mConnection = new SqlConnection(AccountSqlConnectionString);
+			return mConnection;
 		}
 	}
 }
