@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using SELSARO.U8.Budget.SystemFramework;
-using SELSARO.U8.Budget.SystemFramework.Resources;
 
 namespace SELSARO.U8.Budget.Access {
     /// <summary>
