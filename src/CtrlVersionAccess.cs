@@ -126,9 +126,9 @@ mLoadByVersionCodeCmd.CommandType = System.Data.CommandType.Text;
                 mUpdateCmd.CommandType = System.Data.CommandType.Text;
 
                 string cmdText = "UPdate BG_CtrlVersion set ";
- 
-                // The set list is empty, so Remove strips the trailing space of "set " and the
-                // statement text ends up as "UPdate BG_CtrlVersion se where ...".
+                cmdText += "cVersionCode=@cVersionCode,";
+                // The code is the only column, so it is set to itself: the row is written again
+                // and its stamp moves on.
                 cmdText = cmdText.Remove(cmdText.Length - 1, 1) + " where cVersionCode=@cVersionCode";
 
                 mUpdateCmd.CommandText = cmdText;
