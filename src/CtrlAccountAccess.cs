@@ -296,9 +296,8 @@ public bool IsHasChild(string accountid)
 		{
 			SqlCommand cmd = Transaction.NewCommand();
 			cmd.CommandText="select count(*) iCount from BG_CtrlAccount where cAccountID like "+ cAccountID_Parm + "+'%' and "+ cAccountID_Field+" <> "+ cAccountID_Parm;
-			// Bound as a uniqueidentifier here, unlike the nvarchar(36) used by the other account
-			// ID parameters.
-			cmd.Parameters.Add(cAccountID_Parm,SqlDbType.UniqueIdentifier,16);
+			// Bound as nvarchar(36) like the other account ID parameters.
+			cmd.Parameters.Add(cAccountID_Parm,SqlDbType.NVarChar,36);
 			cmd.Parameters[cAccountID_Parm].Value=accountid;
 			// Any count above zero means at least one child exists.
 			if(Convert.ToInt16(cmd.ExecuteScalar())>0)

@@ -460,10 +460,10 @@ namespace SELSARO.U8.Budget.Access
 				// 构建加载记录的SQL命令
 				//
 				SqlCommand cmd = Transaction.NewCommand();
-				// Counts rows whose cID starts with the given id but is not equal to it. A
-				// parameter is typed UniqueIdentifier, so the id must parse as a Guid.
+				// Counts rows whose cID starts with the given id but is not equal to it. The id
+				// goes as text, since a uniqueidentifier takes no string value and no '+'.
 				cmd.CommandText = "select count(*) iCount from BG_CtrlInfoPass where cID like @cID + '%' and cID <> @cID";
-				cmd.Parameters.Add(cID_Parm, SqlDbType.UniqueIdentifier,16);
+				cmd.Parameters.Add(cID_Parm, SqlDbType.NVarChar,36);
 				cmd.Parameters[cID_Parm].Value = id;
 
 				//
