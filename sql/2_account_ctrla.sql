@@ -51,9 +51,3 @@ CREATE TABLE BG_CtrlRulesMaster (
     cItemCode nvarchar(20) NOT NULL
 )
 GO
--- shared: BG_CtrlRulesDetail
-CREATE TABLE BG_CtrlRulesDetail (
-    cID uniqueidentifier NOT NULL,
-    cTargetCode nchar(8) NOT NULL
-)
-GO

@@ -143,7 +143,7 @@ namespace Budget.Tests
             Assert.Null(access.GetCtrlRulesDetail("RULE-A", "2"));
             Assert.True(access.Contains("RULE-B", "2"));
             Assert.False(access.Contains("RULE-C", "1"));
-            Assert.Equal(3, access.GetCtrlRulesDetails().Count);
+            Assert.Equal(3, access.GetCtrlRulesDetails().Count(d => d.ID.StartsWith("RULE-")));
 
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
@@ -160,7 +160,7 @@ namespace Budget.Tests
                 Assert.Equal(12, access.GetCtrlRulesDetails("RULE-C").Single().Period);
 
                 access.Delete("RULE-B", "1");
-                Assert.Equal(new[] { "RULE-A#1", "RULE-B#2", "RULE-C#1" }, access.GetCtrlRulesDetails().Select(d => d.ID + "#" + d.SequenceNum));
+                Assert.Equal(new[] { "RULE-A#1", "RULE-B#2", "RULE-C#1" }, access.GetCtrlRulesDetails().Where(d => d.ID.StartsWith("RULE-")).Select(d => d.ID + "#" + d.SequenceNum));
             });
         }
 

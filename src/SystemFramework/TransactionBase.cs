@@ -26,10 +26,11 @@ namespace SELSARO.U8.Budget.SystemFramework
 		private SqlConnection mConnection;
 		private string mShareString = "";
 
+		/// <summary>With no wrapper (callers pass null to work outside the current job), one of its own on the login's account database.</summary>
 		public TransactionBase(LoginData objLogin, TransactionWrapper objTrans)
 		{
 			mLogin = objLogin;
-			mTransaction = objTrans;
+			mTransaction = objTrans ?? new TransactionWrapper(objLogin.AccountDatabaseConnectionString, null);
 		}
 
 		/// <summary>For the classes that work on a connection string alone, with no login and no wrapper.</summary>
