@@ -30,7 +30,7 @@ namespace SELSARO.U8.Budget.SystemFramework
 		public TransactionBase(LoginData objLogin, TransactionWrapper objTrans)
 		{
 			mLogin = objLogin;
-			mTransaction = objTrans ?? new TransactionWrapper(objLogin.AccountDatabaseConnectionString, null);
+			mTransaction = objTrans != null || objLogin == null ? objTrans : new TransactionWrapper(objLogin.AccountDatabaseConnectionString, null);
 		}
 
 		/// <summary>For the classes that work on a connection string alone, with no login and no wrapper.</summary>
