@@ -445,6 +445,10 @@ namespace SqlServerStandIn
             {
                 RowVersionTriggers(schema, name, cd.ColumnIdentifier.Value);
             }
+            if (schema != "temp")   // as in SQL Server, a #table's foreign keys are not enforced
+            {
+                ForeignKeyTriggers(schema, name, def);
+            }
             if (identity != null)
             {
                 s.Exec("INSERT INTO " + Translator.Q(schema) + ".__identity (tbl, col, type) VALUES (@p0, @p1, @p2)", new object[] { name, identity.Name, identity.Type.Name });
@@ -465,6 +469,47 @@ namespace SqlServerStandIn
             string set = " BEGIN UPDATE __rowversion SET v = v + 1; UPDATE " + Translator.Q(table) + " SET " + Translator.Q(column) + " = (SELECT v FROM __rowversion) WHERE rowid = NEW.rowid; END";
             s.Exec("CREATE TRIGGER " + q + "." + Translator.Q(table + "__rv_i") + " AFTER INSERT ON " + Translator.Q(table) + set, new object[0]);
             s.Exec("CREATE TRIGGER " + q + "." + Translator.Q(table + "__rv_u") + " AFTER UPDATE ON " + Translator.Q(table) + " WHEN NEW." + Translator.Q(column) + " IS OLD." + Translator.Q(column) + set, new object[0]);
+        }
+
+        /// <summary>
+        /// FOREIGN KEY ... REFERENCES parent (columns), with no action: triggers that refuse a child row whose parent
+        /// is missing, and a parent's delete or key change while child rows point at it, with SQL Server's error 547.
+        /// </summary>
+        void ForeignKeyTriggers(string schema, string table, TableDefinition def)
+        {
+            var keys = def.TableConstraints.OfType<ForeignKeyConstraintDefinition>().Select(k => Tuple.Create(k, k.Columns.Select(c => c.Value).ToList()))
+                .Concat(def.ColumnDefinitions.SelectMany(cd => cd.Constraints.OfType<ForeignKeyConstraintDefinition>()
+                    .Select(k => Tuple.Create(k, new List<string> { cd.ColumnIdentifier.Value })))).ToList();
+            for (int n = 0; n < keys.Count; n++)
+            {
+                ForeignKeyConstraintDefinition k = keys[n].Item1;
+                List<string> cols = keys[n].Item2;
+                List<string> pcols = k.ReferencedTableColumns.Select(c => c.Value).ToList();
+                string parent = k.ReferenceTableName.BaseIdentifier.Value;
+                if ((k.DeleteAction != DeleteUpdateAction.NotSpecified && k.DeleteAction != DeleteUpdateAction.NoAction)
+                    || (k.UpdateAction != DeleteUpdateAction.NotSpecified && k.UpdateAction != DeleteUpdateAction.NoAction)
+                    || pcols.Count != cols.Count || k.ReferenceTableName.DatabaseIdentifier != null)
+                {
+                    throw Translator.Unsupported("FOREIGN KEY with an action, without its referenced columns, or to another database");
+                }
+                string fk = k.ConstraintIdentifier?.Value ?? "FK__" + table + "__" + parent;
+                string q = Translator.Q(schema) + ".", T = Translator.Q(table), P = Translator.Q(parent);
+                string childHas = string.Join(" AND ", cols.Select((c, i) => "x." + Translator.Q(c) + " = OLD." + Translator.Q(pcols[i])));
+                string parentHas = string.Join(" AND ", cols.Select((c, i) => "x." + Translator.Q(pcols[i]) + " = NEW." + Translator.Q(c)));
+                string newSet = string.Join(" AND ", cols.Select(c => "NEW." + Translator.Q(c) + " IS NOT NULL"));
+                string keyChanged = string.Join(" OR ", pcols.Select(c => "NEW." + Translator.Q(c) + " IS NOT OLD." + Translator.Q(c)));
+                Func<string, string, string, string, string> raise = (verb, kind, where, col) => " BEGIN SELECT RAISE(ABORT, " + Translator.Lit("The " + verb
+                    + " statement conflicted with the " + kind + " constraint \"" + fk + "\". The conflict occurred in table \"dbo." + where + "\", column '" + col + "'.") + "); END";
+                string name = table + "__fk" + n + "_";
+                s.Exec("CREATE TRIGGER " + q + Translator.Q(name + "i") + " BEFORE INSERT ON " + T + " WHEN " + newSet + " AND NOT EXISTS (SELECT 1 FROM " + P + " x WHERE " + parentHas + ")"
+                    + raise("INSERT", "FOREIGN KEY", parent, pcols[0]), new object[0]);
+                s.Exec("CREATE TRIGGER " + q + Translator.Q(name + "u") + " BEFORE UPDATE ON " + T + " WHEN " + newSet + " AND NOT EXISTS (SELECT 1 FROM " + P + " x WHERE " + parentHas + ")"
+                    + raise("UPDATE", "FOREIGN KEY", parent, pcols[0]), new object[0]);
+                s.Exec("CREATE TRIGGER " + q + Translator.Q(name + "pd") + " BEFORE DELETE ON " + P + " WHEN EXISTS (SELECT 1 FROM " + T + " x WHERE " + childHas + ")"
+                    + raise("DELETE", "REFERENCE", table, cols[0]), new object[0]);
+                s.Exec("CREATE TRIGGER " + q + Translator.Q(name + "pu") + " BEFORE UPDATE ON " + P + " WHEN (" + keyChanged + ") AND EXISTS (SELECT 1 FROM " + T + " x WHERE " + childHas + ")"
+                    + raise("UPDATE", "REFERENCE", table, cols[0]), new object[0]);
+            }
         }
 
         void DropTable(DropTableStatement st, Frame f)
@@ -493,6 +538,11 @@ namespace SqlServerStandIn
         void DropTemp(string schema, string name)
         {
             s.Exec("DROP TABLE " + Translator.Q(schema) + "." + Translator.Q(name), new object[0]);
+            // the parent-side triggers of this table's foreign keys sit on the parent table
+            foreach (object[] tr in s.Rows("SELECT name FROM " + Translator.Q(schema) + ".sqlite_master WHERE type = 'trigger' AND substr(name, 1, length(@p0)) = @p0", new object[] { name + "__fk" }))
+            {
+                s.Exec("DROP TRIGGER " + Translator.Q(schema) + "." + Translator.Q((string)tr[0]), new object[0]);
+            }
             s.Exec("DELETE FROM " + Translator.Q(schema) + ".__identity WHERE tbl = @p0", new object[] { name });
             s.Catalog.Clear();
         }

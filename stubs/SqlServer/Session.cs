@@ -365,6 +365,10 @@ namespace SqlServerStandIn
                 string where = target == null ? "" : (target.Schema == "temp" ? "tempdb." : target.Schema + ".") + (target.Schema == "temp" ? "dbo." + target.Name : target.Display);
                 return new SqlErrorException("Cannot insert the value NULL into column '" + col + "', table '" + where + "'; column does not allow nulls. " + (kind == StatementKind.Update ? "UPDATE" : "INSERT") + " fails.", 515);
             }
+            if (msg.Contains(" statement conflicted with the "))   // a foreign key's trigger (Interpreter.ForeignKeyTriggers)
+            {
+                return new SqlErrorException(msg, 547);
+            }
             if (msg.StartsWith("no such table:"))
             {
                 return new SqlErrorException("Invalid object name '" + msg.Substring(14).Trim() + "'.", 208);
