@@ -23,6 +23,11 @@ namespace SELSARO.U8.Budget.SystemFramework
 			mCode = code;
 		}
 
+		/// <summary>A message key with the arguments its text takes (none where the thrower gives an empty array).</summary>
+		public AppException(string message, string[] args) : base(message)
+		{
+		}
+
 		public int Code
 		{
 			get { return mCode; }
