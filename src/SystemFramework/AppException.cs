@@ -18,11 +18,6 @@ namespace SELSARO.U8.Budget.SystemFramework
 		{
 		}
 
-		/// <summary>A message key with the arguments of its text (the callers give none).</summary>
-		public AppException(string message, string[] args) : base(message)
-		{
-		}
-
 		public AppException(string message, int code) : base(message)
 		{
 			mCode = code;
