@@ -145,6 +145,8 @@ namespace SqlServerStandIn
                 case DropProcedureStatement x: DropProcedure(x, f); break;
                 case ViewStatementBody x: StoreView(x, f); break;
                 case DropViewStatement x: DropView(x, f); break;
+                case DeclareCursorStatement x: DeclareCursor(x); break;
+                case CursorStatement x: CursorOp(x, f); break;
                 case ExecuteStatement x: Execute(x, f); break;
                 case DeclareVariableStatement x: Declare(x, f); break;
                 case DeclareTableVariableStatement x: DeclareTable(x, f); break;
@@ -645,6 +647,11 @@ namespace SqlServerStandIn
             {
                 throw new SqlErrorException("Invalid object name '" + name + "'.", 208);
             }
+            if (exists && st is AlterViewStatement && SameView(ViewOf(s.Catalog.View(schema, name)), st))
+            {
+                Done(StatementKind.Other, null);   // the definition it has already: nothing to write, so no other session's lock to wait for
+                return;
+            }
             s.Exec("INSERT OR REPLACE INTO " + Translator.Q(schema) + ".__views (name, definition) VALUES (@p0, @p1)", new object[] { name, Translator.Text(st) });
             s.Catalog.Clear();
             Done(StatementKind.Other, null);
@@ -668,6 +675,12 @@ namespace SqlServerStandIn
             Done(StatementKind.Other, null);
         }
 
+        static bool SameView(ViewStatementBody a, ViewStatementBody b)
+        {
+            Func<ViewStatementBody, string> body = v => Regex.Replace(Translator.Text(v.SelectStatement), @"\s+", " ").Trim();
+            return a.Columns.Count == b.Columns.Count && string.Equals(body(a), body(b), StringComparison.OrdinalIgnoreCase);
+        }
+
         static readonly ConcurrentDictionary<string, ViewStatementBody> views = new ConcurrentDictionary<string, ViewStatementBody>();
 
         public static ViewStatementBody ViewOf(string text)
@@ -688,6 +701,92 @@ namespace SqlServerStandIn
                 }
                 return (ProcedureStatementBody)list[0];
             });
+        }
+
+        // ---------------------------------------------------------------- cursors
+
+        /// <summary>A cursor of the session (global, SQL Server's default): its query and, while open, the rows read at OPEN.</summary>
+        sealed class Cursor
+        {
+            public SelectStatement Select;
+            public Query Query;
+            public List<object[]> Rows;
+            public int Next;
+        }
+
+        readonly Dictionary<string, Cursor> cursors = new Dictionary<string, Cursor>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>Connection-pool reset: the session's cursors go.</summary>
+        public void ResetCursors()
+        {
+            cursors.Clear();
+        }
+
+        void DeclareCursor(DeclareCursorStatement st)
+        {
+            if (cursors.ContainsKey(st.Name.Value))
+            {
+                throw new SqlErrorException("A cursor with the name '" + st.Name.Value + "' already exists.", 16915);
+            }
+            cursors[st.Name.Value] = new Cursor { Select = st.CursorDefinition.Select };
+        }
+
+        /// <summary>OPEN, FETCH NEXT ... INTO, CLOSE and DEALLOCATE of a cursor declared by name.</summary>
+        void CursorOp(CursorStatement st, Frame f)
+        {
+            string name = st.Cursor.IsGlobal ? null : st.Cursor.Name.Identifier?.Value;
+            if (name == null)
+            {
+                throw Translator.Unsupported("cursor variables and GLOBAL cursor names");
+            }
+            Cursor c;
+            if (!cursors.TryGetValue(name, out c))
+            {
+                throw new SqlErrorException("A cursor with the name '" + name + "' does not exist.", 16916);
+            }
+            if (st is DeallocateCursorStatement)
+            {
+                cursors.Remove(name);
+                return;
+            }
+            if (st is OpenCursorStatement)
+            {
+                if (c.Rows != null)
+                {
+                    throw new SqlErrorException("The cursor is already open.", 16905);
+                }
+                var tr = new Translator(s, f);
+                c.Query = tr.Select(c.Select.QueryExpression, null, true);
+                c.Rows = s.FmtOnly ? new List<object[]>() : s.Rows(c.Query.Sql, tr.Params);
+                c.Next = 0;
+                return;
+            }
+            if (c.Rows == null)
+            {
+                throw new SqlErrorException("The cursor is not open.", 16917);
+            }
+            if (st is CloseCursorStatement)
+            {
+                c.Rows = null;
+                return;
+            }
+            var fetch = st as FetchCursorStatement;
+            if (fetch == null || fetch.FetchType != null && fetch.FetchType.Orientation != FetchOrientation.Next && fetch.FetchType.Orientation != FetchOrientation.None)
+            {
+                throw Translator.Unsupported(st.GetType().Name.Replace("Statement", "") + " other than FETCH NEXT");
+            }
+            if (fetch.IntoVariables.Count != c.Query.Columns.Count)
+            {
+                throw new SqlErrorException("Cursor Fetch: The number of variables declared in the INTO list must match that of selected columns.", 16924);
+            }
+            if (c.Next < c.Rows.Count)
+            {
+                object[] row = c.Rows[c.Next++];
+                for (int i = 0; i < row.Length; i++)
+                {
+                    Assign(f.Var(fetch.IntoVariables[i].Name), row[i], c.Query.Columns[i].Type);
+                }
+            }
         }
 
         // ---------------------------------------------------------------- EXEC, procedures, sp_executesql

@@ -183,6 +183,7 @@ namespace SqlServerStandIn
                 }
                 Exec("DELETE FROM temp.__identity", new object[0]);
                 Catalog.Clear();
+                Interpreter.ResetCursors();
                 Database = firstDatabase;
                 NoCount = FmtOnly = Browse = false;
                 LastIdentity = null;

@@ -636,6 +636,8 @@ namespace SqlServerStandIn
                         throw new SqlErrorException("Must declare the scalar variable \"" + v.Name + "\".", 137);
                     }
                     return new Ex(P(var.Value), var.Type);
+                case GlobalVariableExpression g when f.Vars.ContainsKey(g.Name):   // a variable or parameter named @@x
+                    return new Ex(P(f.Vars[g.Name].Value), f.Vars[g.Name].Type);
                 case GlobalVariableExpression g:
                     return Global(g.Name);
                 case ParenthesisExpression p:

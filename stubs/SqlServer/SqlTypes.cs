@@ -166,6 +166,15 @@ namespace SqlServerStandIn
             {
                 return null;
             }
+            if (to.RowVersion && v is byte[] rv)
+            {
+                long n = 0;   // a timestamp is kept as its number, as its column holds it
+                foreach (byte x in rv)
+                {
+                    n = (n << 8) | x;
+                }
+                return n;
+            }
             if (v is long && from != null && from.Type == SqlType.VarBinary)
             {
                 v = ToBytes(v, null);   // a timestamp column holds its number
