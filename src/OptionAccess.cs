@@ -1,9 +1,8 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using SELSARO.U8.Budget.SystemFrameworks;
-using SELSARO.U8.Budget.Common;
-using SELSARO.U8.Budget.Common.Data;
+using SELSARO.U8.Budget.SystemFramework;
+using BGEnum = SELSARO.U8.Budget.BO.BGEnum;
 
 namespace SELSARO.U8.Budget.Access
 {

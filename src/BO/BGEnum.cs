@@ -11,5 +11,14 @@ namespace SELSARO.U8.Budget.BO
 			集团 = 0,
 			自定 = 1
 		}
+
+		/// <summary>
+		/// Who has the final approval (option 01 of AccInformation, stored as its number). 部门审批,
+		/// approval by the department, is what holds when the option is not configured.
+		/// </summary>
+		public enum AuditAuthEnum
+		{
+			部门审批 = 0
+		}
 	}
 }
