@@ -132,11 +132,6 @@ CREATE TABLE BG_Item (
     cItemName nvarchar(100) NULL
 )
 GO
--- shared: BG_CtrlRulesMaster
-CREATE TABLE BG_CtrlRulesMaster (
-    cItemCode nvarchar(20) NULL
-)
-GO
 -- shared: BG_V_CtrlItem
 -- The budget items that control rules use.
 CREATE VIEW BG_V_CtrlItem as select distinct b.cItemCode,b.cItemName from BG_CtrlRulesMaster a inner join BG_Item b on b.cItemCode = a.cItemCode
@@ -149,11 +144,6 @@ GO
 -- shared: BG_FormFactDatas
 CREATE TABLE BG_FormFactDatas (
     cFFDID uniqueidentifier NOT NULL DEFAULT (newid()) PRIMARY KEY
-)
-GO
--- shared: BG_CtrlFactDatas
-CREATE TABLE BG_CtrlFactDatas (
-    cRowID uniqueidentifier NOT NULL DEFAULT (newid()) PRIMARY KEY
 )
 GO
 -- Clears one group of the account's data: @iType 1 the budget data of the forms, 2 their fact

@@ -126,7 +126,7 @@ namespace Budget.Tests
             }
             finally
             {
-                Scalar("insert into BG_FormBGDatas (cFBDID) values (newid()) insert into BG_FormFactDatas (cFFDID) values (newid()) insert into BG_CtrlFactDatas (cRowID) values (newid())");
+                Scalar("insert into BG_FormBGDatas (cFBDID) values (newid()) insert into BG_FormFactDatas (cFFDID) values (newid()) insert into BG_CtrlFactDatas (cItemCode, cTargetCode) values (N'R01', N'T0900001')");
             }
         }
     }

@@ -34,5 +34,5 @@ INSERT INTO AccInformation (cSysID, cID, cName, cCaption, cType, cValue, cDefaul
 INSERT INTO BG_FormBGDatas (cFBDID) VALUES (newid())
 INSERT INTO BG_FormBGDatas (cFBDID) VALUES (newid())
 INSERT INTO BG_FormFactDatas (cFFDID) VALUES (newid())
-INSERT INTO BG_CtrlFactDatas (cRowID) VALUES (newid())
+INSERT INTO BG_CtrlFactDatas (cItemCode, cTargetCode) VALUES (N'R01', N'T0900001')
 GO
