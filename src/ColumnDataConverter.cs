@@ -1,8 +1,6 @@
 namespace SELSARO.U8.Budget.Access {
     using System.Data.SqlClient;
     using SELSARO.U8.Budget.BO;
-    using SELSARO.U8.Budget.SystemFramework.Resources;
-    using SELSARO.U8.Budget.SystemFramework.Log;
     using SELSARO.U8.Budget.SystemFramework;
 
     /// <summary>
