@@ -91,7 +91,7 @@ namespace SELSARO.U8.Budget.Access
 				queryString += "cExpr,";
 				queryString += "CONVERT(nvarchar, CONVERT(money, tStamp), 2) AS tStamp,";
 				queryString = queryString.Remove(queryString.Length-1,1)+ " from BG_SynExpr " +
-					"where cast(cID as nvarchar)=@cID order by cID";
+					"where cast(cID as nvarchar(36))=@cID order by cID";
 				this.mLoadByIDCmd = Transaction.NewCommand();
 				this.mLoadByIDCmd.CommandType = CommandType.Text;
 				this.mLoadByIDCmd.CommandText = queryString;
@@ -161,8 +161,8 @@ namespace SELSARO.U8.Budget.Access
 				queryString += "cExpr=@cExpr,";
 				queryString = queryString.Remove(queryString.Length-1,1)+ " where cID=@cID";
 				this.mUpdateCmd.CommandText = queryString;
-				// UniqueIdentifier, so obj.ID must be a string ADO.NET accepts as a GUID.
-				// Otherwise ExecuteNonQuery throws and the whole batch rolls back.
+				// UniqueIdentifier, so Update sets obj.ID as a Guid. An ID that is no GUID's
+				// text throws there and the whole batch rolls back.
 				this.mUpdateCmd.Parameters.Add(cID_Parm,SqlDbType.UniqueIdentifier,16);
 				this.mUpdateCmd.Parameters.Add(cSynCode_Parm,SqlDbType.NVarChar,20);
 				this.mUpdateCmd.Parameters.Add(iCol_Parm,SqlDbType.Int);
@@ -365,7 +365,7 @@ namespace SELSARO.U8.Budget.Access
 					// its WHERE clause, so concurrency is caught only if ValidityData ran first.
 					if (obj.Stamp != "")
 					{
-						GetUpdateCmd().Parameters[cID_Parm].Value=obj.ID;						
+						GetUpdateCmd().Parameters[cID_Parm].Value=new Guid(obj.ID);						
 						GetUpdateCmd().Parameters[cSynCode_Parm].Value=obj.SynCode;
 						GetUpdateCmd().Parameters[iCol_Parm].Value=obj.Col;
 						GetUpdateCmd().Parameters[iRow_Parm].Value=obj.Row;

@@ -174,7 +174,6 @@ inner join BG_Target on BG_Target.cTargetCode=BG_Target_Res.cTargetCode and BG_T
 				cmd.ExecuteNonQuery();
 
 				Transaction.Commit();
-                Transaction.Close();
 			}
 			catch(Exception ex)
 			{
@@ -241,7 +240,6 @@ inner join BG_Target on BG_Target.cTargetCode=BG_Target_Res.cTargetCode and BG_T
                     cmd.ExecuteNonQuery();
                 }
                 Transaction.Commit();
-                Transaction.Close();
             }
             catch (Exception ex)
             {
@@ -396,7 +394,6 @@ inner join BG_Target on BG_Target.cTargetCode=BG_Target_Res.cTargetCode and BG_T
                 }
 
                 Transaction.Commit();
-                Transaction.Close();
             }
             catch (Exception ex)
             {

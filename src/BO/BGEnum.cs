@@ -11,5 +11,11 @@ namespace SELSARO.U8.Budget.BO
 			集团 = 0,
 			自定 = 1
 		}
+
+		/// <summary>The source an iSource value stores: 0 the group, any other value custom.</summary>
+		public static SourceEnum ToSourceEnum(short iSource)
+		{
+			return iSource == 0 ? SourceEnum.集团 : SourceEnum.自定;
+		}
 	}
 }

@@ -1,0 +1,14 @@
+using System;
+using System.Collections.ObjectModel;
+
+namespace SELSARO.U8.Budget.BO
+{
+	/// <summary>Summary-template formulas in the order added, found by id.</summary>
+	public class SynExprCollection : KeyedCollection<string, SynExpr>
+	{
+		protected override string GetKeyForItem(SynExpr item)
+		{
+			return item.ID;
+		}
+	}
+}
