@@ -1,5 +1,5 @@
 // SQL Server stand-in (not SQL Server): what the engine knows of tables and procedures, read from SQLite
-// (PRAGMA table_info, the stand-in's own __identity, __procedures and __views tables), and the system views it
+// (PRAGMA table_info, the stand-in's own __identity, __procedures, __views and __functions tables), and the system views it
 // shows (sysobjects). To add a system view: one case in Virtual.
 using System;
 using System.Collections.Generic;
@@ -144,6 +144,12 @@ namespace SqlServerStandIn
         public string View(string schema, string name)
         {
             return schema == "temp" ? null : Definition(schema, "__views", name);
+        }
+
+        /// <summary>The text of a user scalar function (its CREATE statement), or null.</summary>
+        public string Function(string schema, string name)
+        {
+            return schema == "temp" ? null : Definition(schema, "__functions", name);
         }
 
         string Definition(string schema, string table, string name)

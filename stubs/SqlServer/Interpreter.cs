@@ -144,6 +144,7 @@ namespace SqlServerStandIn
                 case ProcedureStatementBody x: StoreProcedure(x, f); break;
                 case DropProcedureStatement x: DropProcedure(x, f); break;
                 case ViewStatementBody x: StoreView(x, f); break;
+                case FunctionStatementBody x: StoreFunction(x, f); break;
                 case DropViewStatement x: DropView(x, f); break;
                 case ExecuteStatement x: Execute(x, f); break;
                 case DeclareVariableStatement x: Declare(x, f); break;
@@ -666,6 +667,45 @@ namespace SqlServerStandIn
             }
             s.Catalog.Clear();
             Done(StatementKind.Other, null);
+        }
+
+        /// <summary>CREATE FUNCTION of a scalar function without parameters whose body is one RETURN: kept, and inlined where it is called.</summary>
+        void StoreFunction(FunctionStatementBody st, Frame f)
+        {
+            if (s.FmtOnly)
+            {
+                return;
+            }
+            if (!(st is CreateFunctionStatement) || st.Parameters.Count > 0 || FunctionReturn(st) == null)
+            {
+                throw Translator.Unsupported("function other than a scalar one without parameters whose body is one RETURN (" + First(Translator.Text(st)) + ")");
+            }
+            string name = st.Name.BaseIdentifier.Value;
+            string schema = SchemaOrFail(f.Database);
+            if (s.Catalog.Function(schema, name) != null)
+            {
+                throw new SqlErrorException("There is already an object named '" + name + "' in the database.", 2714);
+            }
+            s.Exec("INSERT INTO " + Translator.Q(schema) + ".__functions (name, definition) VALUES (@p0, @p1)", new object[] { name, Translator.Text(st) });
+            Done(StatementKind.Other, null);
+        }
+
+        static readonly ConcurrentDictionary<string, FunctionStatementBody> functions = new ConcurrentDictionary<string, FunctionStatementBody>();
+
+        public static FunctionStatementBody FunctionOf(string text)
+        {
+            return functions.GetOrAdd(text, t => (FunctionStatementBody)Parse(t)[0]);
+        }
+
+        /// <summary>The expression that a scalar function's one RETURN returns, or null.</summary>
+        public static ScalarExpression FunctionReturn(FunctionStatementBody st)
+        {
+            IList<TSqlStatement> list = st.ReturnType is ScalarFunctionReturnType ? st.StatementList?.Statements : null;
+            while (list != null && list.Count == 1 && list[0] is BeginEndBlockStatement b)
+            {
+                list = b.StatementList.Statements;
+            }
+            return list != null && list.Count == 1 && list[0] is ReturnStatement r ? r.Expression : null;
         }
 
         static readonly ConcurrentDictionary<string, ViewStatementBody> views = new ConcurrentDictionary<string, ViewStatementBody>();

@@ -651,6 +651,10 @@ namespace SqlServerStandIn
                 case BinaryExpression be:
                     return Arith(be.BinaryExpressionType, Scalar(be.FirstExpression, sc), Scalar(be.SecondExpression, sc));
                 case FunctionCall fc:
+                    if (fc.CallTarget is MultiPartIdentifierCallTarget ct && fc.OverClause == null)
+                    {
+                        return UserFunction(ct.MultiPartIdentifier.Identifiers.Select(i => i.Value).ToList(), fc, sc);
+                    }
                     if (fc.CallTarget != null || fc.OverClause != null)
                     {
                         throw Unsupported(fc);
@@ -1141,6 +1145,24 @@ namespace SqlServerStandIn
                 default:
                     throw Unsupported("function " + name);
             }
+        }
+
+        /// <summary>A user scalar function ([db.]schema.name()), inlined: the expression its one RETURN returns, as its return type.</summary>
+        Ex UserFunction(List<string> parts, FunctionCall fc, Scope sc)
+        {
+            string name = fc.FunctionName.Value;
+            string schema = s.Schema(parts.Count > 1 ? parts[0] : f.Database);
+            string text = schema == null ? null : s.Catalog.Function(schema, name);
+            if (text == null)
+            {
+                throw new SqlErrorException("Cannot find either column \"" + parts.Last() + "\" or the user-defined function or aggregate \"" + string.Join(".", parts) + "." + name + "\", or the name is ambiguous.", 4121);
+            }
+            if (fc.Parameters.Count > 0)
+            {
+                throw new SqlErrorException("Procedure or function " + name + " has too many arguments specified.", 8144);
+            }
+            FunctionStatementBody body = Interpreter.FunctionOf(text);
+            return Cast(Scalar(Interpreter.FunctionReturn(body), sc), TypeOf(((ScalarFunctionReturnType)body.ReturnType).DataType, 1), null);
         }
 
         Ex Arg(IList<ScalarExpression> ps, int min, int max, string name, Scope sc)

@@ -223,6 +223,10 @@ namespace SqlServerStandIn
                     }
                     return bytes;
                 default:
+                    if (from != null && from.Type == SqlType.UniqueIdentifier && to.Length > 0 && to.Length < 36)
+                    {
+                        throw new SqlErrorException("Insufficient result space to convert uniqueidentifier value to char.", 8170);
+                    }
                     string s = ToText(v, from, style);
                     return to.Length > 0 && s.Length > to.Length ? s.Substring(0, to.Length) : s;
             }
