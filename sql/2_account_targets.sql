@@ -1,0 +1,153 @@
+-- The account database's targets and target groups, the parsed parts of budget formulas, the
+-- formulas of summary templates, the calculation flags of versions and units, and the codes of
+-- archives with their column values. Made in model, as 2_account.sql.
+USE model
+GO
+-- The language the names of targets and target groups are read in.
+-- shared: UDF_GetLocaleID
+CREATE FUNCTION dbo.UDF_GetLocaleID()
+RETURNS nvarchar(10)
+AS
+BEGIN
+    RETURN N'zh-CN'
+END
+GO
+-- shared: BG_Item
+CREATE TABLE BG_Item (
+    cItemCode nvarchar(50) NOT NULL PRIMARY KEY
+)
+GO
+-- shared: BG_Organ
+CREATE TABLE BG_Organ (
+    cOrganCode nvarchar(18) NOT NULL PRIMARY KEY,
+    cOrganName nvarchar(100) NOT NULL
+)
+GO
+-- shared: BG_FormOrgan
+CREATE TABLE BG_FormOrgan (
+    cFormCode nvarchar(20) NOT NULL,
+    cOrganCode nvarchar(18) NOT NULL,
+    PRIMARY KEY (cFormCode, cOrganCode)
+)
+GO
+-- shared: BG_Archive
+CREATE TABLE BG_Archive (
+    cKey nvarchar(40) NOT NULL PRIMARY KEY,
+    cName nvarchar(200) NOT NULL,
+    cSortKey varchar(20) NULL,
+    iSource smallint NOT NULL DEFAULT (1),
+    cTimeStamp timestamp NOT NULL
+)
+GO
+-- shared: BG_ArchiveColumn
+CREATE TABLE BG_ArchiveColumn (
+    cKey nvarchar(40) NOT NULL,
+    cColumnCode nvarchar(100) NOT NULL,
+    cColumnName nvarchar(200) NOT NULL,
+    cColumnType nvarchar(10) NULL,
+    iDataType smallint NOT NULL DEFAULT (0),
+    iDataLength smallint NOT NULL DEFAULT (0),
+    iPrecision smallint NOT NULL DEFAULT (0),
+    iOrder smallint NOT NULL DEFAULT (0),
+    PRIMARY KEY (cKey, cColumnCode)
+)
+GO
+-- The codes of an archive. The owner organization's codes are stored with cOrganCode ''.
+CREATE TABLE BG_ArchiveData (
+    cKey nvarchar(40) NOT NULL,
+    cItemCode nvarchar(100) NOT NULL,
+    cItemName nvarchar(200) NOT NULL,
+    cSortCode nvarchar(50) NULL,
+    cOrganCode nvarchar(18) NOT NULL DEFAULT (''),
+    iSource smallint NOT NULL DEFAULT (1),
+    CONSTRAINT PK_BG_ARCHIVEDATA PRIMARY KEY (cKey, cItemCode, cOrganCode),
+    CONSTRAINT FK_BG_ARCHI_REFERENCE_BG_ARCHI_1 FOREIGN KEY (cKey) REFERENCES BG_Archive (cKey)
+)
+GO
+-- The value of one column of an archive for one code of one organization.
+CREATE TABLE BG_ArchiveColumnData (
+    cKey nvarchar(40) NOT NULL,
+    cItemCode nvarchar(100) NOT NULL,
+    cColumnCode nvarchar(100) NOT NULL,
+    cOrganCode nvarchar(18) NOT NULL DEFAULT (''),
+    cColumnValue nvarchar(200) NULL,
+    PRIMARY KEY (cKey, cItemCode, cOrganCode, cColumnCode)
+)
+GO
+CREATE TABLE BG_TargetGroup (
+    cGroupCode nvarchar(20) NOT NULL PRIMARY KEY,
+    bPeriodicity bit NOT NULL DEFAULT (0),
+    bDefFormula bit NOT NULL DEFAULT (0),
+    bTotal bit NOT NULL DEFAULT (0),
+    iType int NOT NULL DEFAULT (0),
+    iSource smallint NOT NULL DEFAULT (1),
+    tStamp timestamp NOT NULL
+)
+GO
+-- A target group's name in each language; a name is used once in a language.
+CREATE TABLE BG_TargetGroup_Res (
+    cGroupCode nvarchar(20) NOT NULL,
+    cLangID nvarchar(10) NOT NULL,
+    cGroupName nvarchar(100) NOT NULL,
+    PRIMARY KEY (cGroupCode, cLangID),
+    CONSTRAINT IX_BG_TargetGroup_Res UNIQUE (cLangID, cGroupName),
+    CONSTRAINT FK_BG_TargetGroup_Res_BG_TargetGroup FOREIGN KEY (cGroupCode) REFERENCES BG_TargetGroup (cGroupCode)
+)
+GO
+-- A target belongs to one group (the last three characters of its code are the group's).
+CREATE TABLE BG_Target (
+    cTargetCode nvarchar(20) NOT NULL PRIMARY KEY,
+    cGroupCode nvarchar(20) NOT NULL,
+    CONSTRAINT FK_BG_Target_BG_TargetGroup FOREIGN KEY (cGroupCode) REFERENCES BG_TargetGroup (cGroupCode)
+)
+GO
+CREATE TABLE BG_Target_Res (
+    cTargetCode nvarchar(20) NOT NULL,
+    cLangID nvarchar(10) NOT NULL,
+    cTargetName nvarchar(100) NOT NULL,
+    cTargetAlias nvarchar(100) NULL,
+    PRIMARY KEY (cTargetCode, cLangID),
+    CONSTRAINT FK_BG_Target_Res_BG_Target FOREIGN KEY (cTargetCode) REFERENCES BG_Target (cTargetCode)
+)
+GO
+-- The parsed parts of a budget formula (cPKID), in formula order (iIndex).
+CREATE TABLE BG_BudgetFormulaParse (
+    cPKID nvarchar(36) NOT NULL,
+    iIndex int NOT NULL,
+    cExpr nvarchar(400) NULL,
+    cVersion nvarchar(50) NULL,
+    cItem nvarchar(50) NULL,
+    cTarget nvarchar(50) NULL,
+    cPeriodType nvarchar(50) NULL,
+    cPeriod nvarchar(50) NULL,
+    cCaliberKey1 nvarchar(50) NULL,
+    cCaliberCode1 nvarchar(120) NULL,
+    cCaliberKey2 nvarchar(50) NULL,
+    cCaliberCode2 nvarchar(120) NULL,
+    cCaliberKey3 nvarchar(50) NULL,
+    cCaliberCode3 nvarchar(120) NULL,
+    cAccount nvarchar(50) NULL,
+    cYear nvarchar(50) NULL,
+    tStamp timestamp NOT NULL,
+    PRIMARY KEY (cPKID, iIndex),
+    CONSTRAINT FK_BG_BudgetFormulaParse_BG_Item FOREIGN KEY (cItem) REFERENCES BG_Item (cItemCode)
+)
+GO
+-- The formula of one cell (iCol, iRow) of a summary template (cSynCode).
+CREATE TABLE BG_SynExpr (
+    cID uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
+    cSynCode nvarchar(20) NOT NULL,
+    iCol int NOT NULL,
+    iRow int NOT NULL,
+    cExpr nvarchar(3000) NULL,
+    tStamp timestamp NOT NULL
+)
+GO
+-- Whether a unit's figures in a version have been calculated; the row with a null cOrganCode
+-- stands for the version as a whole.
+CREATE TABLE BG_CalcFlag (
+    cVersionCode nvarchar(20) NOT NULL,
+    cOrganCode nvarchar(18) NULL,
+    bCalced bit NOT NULL DEFAULT (0)
+)
+GO
