@@ -119,6 +119,8 @@ namespace Budget.Tests
                 select = columns.GetSelectColumnDataCommand();
                 select.Parameters["@cKey"].Value = "Fund";
                 Assert.Equal(2, Read(select).Count);
+                Run(items.DeleteCommand, "@cItemCode", "A02");
+                Assert.Empty(Read(select));
                 Run(columns.DeleteCommand, "@cKey", "Fund");
                 Run(head.DeleteCommand, "@cKey", "Fund");
                 select = head.SelectCommand;
