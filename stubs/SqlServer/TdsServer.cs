@@ -463,15 +463,16 @@ namespace SqlServerStandIn
             int request = r.UShort();
             switch (request)
             {
+                // The transaction's name comes with its length in bytes (SqlClient writes it so), not in characters.
                 case 5:     // TM_BEGIN_XACT: isolation level, name
                     r.Byte();
-                    r.BVarChar();
+                    r.Bytes(r.Byte());
                     session.BeginTransaction();
                     return false;
                 case 7:     // TM_COMMIT_XACT / TM_ROLLBACK_XACT: name, flags (0x01: begin a new one: isolation, name)
                 case 8:
                 {
-                    r.BVarChar();
+                    r.Bytes(r.Byte());
                     int flags = r.AtEnd ? 0 : r.Byte();
                     if (request == 7)
                     {
