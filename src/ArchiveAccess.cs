@@ -3,9 +3,9 @@ using System.Collections;
 using System.Xml;
 using System.Data;
 using System.Data.SqlClient;
-using SELSARO.U8.Budget.Common.BGEnum;
-using SELSARO.U8.Budget.Common.Data;
-using SELSARO.U8.Budget.SystemFrameworks;
+using static SELSARO.U8.Budget.BO.BGEnum;
+using SELSARO.U8.Budget.BO;
+using SELSARO.U8.Budget.SystemFramework;
 
 namespace SELSARO.U8.Budget.Access
 {
@@ -942,7 +942,7 @@ namespace SELSARO.U8.Budget.Access
             {
                 // Organisations marked as own or superior budget bodies are excluded from unit
                 // lookups.
-                strSql += " and  " + strCode + " not in (select cOrganCode from BG_Organ where bOwner=1 or bSuper=1)";
+                strSql += " and  " + strCode + " not in (select cOrganCode from BG_Organ where bOwner=1 or bParent=1)";
             }
 
             //获取档案连接
@@ -1030,7 +1030,7 @@ namespace SELSARO.U8.Budget.Access
                     // The unit filter is appended after the bracketed OR, so it applies to both
                     // branches.
                     if (strKey == "EntityUnit")
-                        strSql += " and " + strCode + " not in (select cOrganCode from BG_Organ where bOwner=1 or bSuper=1) ";
+                        strSql += " and " + strCode + " not in (select cOrganCode from BG_Organ where bOwner=1 or bParent=1) ";
                 }
                 else//项目核算类型
                 {
@@ -1224,7 +1224,7 @@ namespace SELSARO.U8.Budget.Access
             SqlConnection conn = new SqlConnection(AccountSqlConnectionString);
             try
             {
-                string strSql = "select cOrganCode As code from BG_Organ where bSuper=1 or bOwner=1";
+                string strSql = "select cOrganCode As code from BG_Organ where bParent=1 or bOwner=1";
                 SqlCommand cmd = GetRightCommand(conn);
                 cmd.CommandType = CommandType.Text;
                 cmd.CommandText = strSql;

@@ -11,5 +11,12 @@ namespace SELSARO.U8.Budget.BO
 			集团 = 0,
 			自定 = 1
 		}
+
+		/// <summary>The kind of budget body that draws up a budget: a unit, or a department.</summary>
+		public enum DrawUpOrganizationEnum
+		{
+			ENTITYUNIT,
+			DEPTUNIT
+		}
 	}
 }
