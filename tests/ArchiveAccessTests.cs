@@ -100,6 +100,17 @@ namespace Budget.Tests
             Assert.Equal("'部门'档案的分类编号'02'与子级编号对应同一个上级集团分类编号,非法!", Assert.Throws<AppException>(() => mAccess.GetChildArchiveData("Department", "G2")).Message);
             Assert.Equal("编号为 '01' 的项目大类没有下级对照.", Assert.Throws<AppException>(() => mAccess.GetChildArchiveData("01", "G1")).Message);
             Assert.Equal("美元", mAccess.GetForeignCurrencyContra("USD"));
+
+            DataTable children = new DataTable();
+            children.Columns.Add("sChildArcKey");
+            children.Columns.Add("sChildCode");
+            children.Rows.Add("Department", "0101");
+            children.Rows.Add("00", "101@A01");
+            Assert.Equal(new[] { "00|101@A01|新品研发|00|G1@GA|集团研发", "Department|0101|财务科|Department|G1|集团职能" },
+                mAccess.GetArchiveContraByChild(children).Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)).OrderBy(s => s, StringComparer.Ordinal));
+            Assert.Equal(new[] { "G2|集团销售" }, mAccess.GetGroupArchiveItemName("Department", new[] { "G2", "G9" }).Rows.Cast<DataRow>().Select(r => r["code"] + "|" + r["name"]));
+            children.Rows.Add("Department", "0202");
+            Assert.Equal("'部门' 档案中编号为'0202'的项没有进行对照,操作失败!", Assert.Throws<AppException>(() => mAccess.GetArchiveContraByChild(children)).Message);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 -- The archives' data of account 001, year 2024: customers and inventory are sorted, vendors not;
 -- departments 01 (own budget body) and 0201 (the body above) are budget bodies; project class 00
--- with its sorts and projects; the group's mappings; currencies and their fixed rates.
+-- with its sorts and projects; the group's mappings and the group's archives it has received
+-- (<table>_ContraRef); currencies and their fixed rates.
 USE UFDATA_001_2024
 GO
 INSERT INTO AccInformation (cSysID, cID, cName, cValue) VALUES (N'AA', N'1', N'bCustClass', N'True')
@@ -76,4 +77,15 @@ INSERT INTO GrpArchContrapose (ArchID, cParentCode, cChildCode) VALUES (5, N'G1'
 INSERT INTO GrpArchContrapose (ArchID, cParentCode, cChildCode) VALUES (5, N'G1', N'102')
 INSERT INTO GrpArchContrapose (ArchID, cParentCode, cChildCode) VALUES (6, N'GC', N'C001')
 INSERT INTO GrpArchContrapose (ArchID, cParentCode, cChildCode) VALUES (6, N'GC', N'C003')
+GO
+CREATE TABLE Department_ContraRef (cDepCode nvarchar(12) NOT NULL PRIMARY KEY, cDepName nvarchar(60) NOT NULL)
+GO
+CREATE TABLE fitemss00_ContraRef (citemcode nvarchar(20) NOT NULL PRIMARY KEY, citemname nvarchar(60) NOT NULL, citemccode nvarchar(12) NOT NULL)
+GO
+CREATE TABLE fitemss00class_ContraRef (citemccode nvarchar(12) NOT NULL PRIMARY KEY, citemcname nvarchar(60) NOT NULL)
+GO
+INSERT INTO Department_ContraRef (cDepCode, cDepName) VALUES (N'G1', N'集团职能')
+INSERT INTO Department_ContraRef (cDepCode, cDepName) VALUES (N'G2', N'集团销售')
+INSERT INTO fitemss00_ContraRef (citemcode, citemname, citemccode) VALUES (N'GA', N'集团研发', N'G1')
+INSERT INTO fitemss00class_ContraRef (citemccode, citemcname) VALUES (N'G1', N'集团研发类')
 GO
