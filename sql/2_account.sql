@@ -27,3 +27,132 @@ WHERE EXISTS (SELECT * FROM ufsystem.dbo.UA_HoldAuth h
               WHERE h.cUser_Id = g.cGroup_Id AND h.cAcc_Id = @AccID AND h.iYear = @iYear)
 ORDER BY g.cGroup_Id
 GO
+-- Tables and objects that several areas of the account database use.
+-- The account's options, by subsystem (cSysID) and name.
+CREATE TABLE AccInformation (
+    cSysID nvarchar(2) NOT NULL,
+    cID nvarchar(20) NOT NULL,
+    cName nvarchar(50) NOT NULL,
+    cCaption nvarchar(100) NULL,
+    cType nvarchar(20) NULL,
+    cValue nvarchar(255) NULL,
+    cDefault nvarchar(255) NULL,
+    pubufts timestamp NOT NULL
+)
+GO
+-- The budget bodies: bOwner marks this account's own body, bParent the body above it.
+CREATE TABLE BG_Organ (
+    cOrganCode nvarchar(20) NOT NULL PRIMARY KEY,
+    cOrganName nvarchar(100) NOT NULL,
+    cEMail nvarchar(30) NULL,
+    cServer nvarchar(50) NULL,
+    cMark nvarchar(200) NULL,
+    cTel nvarchar(50) NULL,
+    bOwner bit NOT NULL DEFAULT (0),
+    bParent bit NOT NULL DEFAULT (0),
+    bUpOrgan bit NOT NULL DEFAULT (0),
+    bAuditAuth bit NOT NULL DEFAULT (0),
+    cYear nchar(8) NULL,
+    iSource smallint NOT NULL DEFAULT (1),
+    cOrganClass nvarchar(20) NULL,
+    cDataSource nvarchar(400) NULL,
+    tStamp timestamp NOT NULL
+)
+GO
+CREATE TABLE BG_Item (
+    cItemCode nvarchar(20) NOT NULL PRIMARY KEY,
+    cItemName nvarchar(100) NULL
+)
+GO
+CREATE TABLE BG_CtrlRulesMaster (
+    cID uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
+    cItemCode nvarchar(20) NOT NULL
+)
+GO
+-- The lines of a control rule (cID is the rule's ID in BG_CtrlRulesMaster), one per sequence number.
+CREATE TABLE BG_CtrlRulesDetail (
+    cID nvarchar(36) NOT NULL,
+    cSequenceNum int NOT NULL,
+    iPeriod int NOT NULL,
+    cTargetCode nchar(8) NOT NULL,
+    iCtrlType smallint NOT NULL,
+    cCtrlSign nvarchar(10) NULL,
+    fCtrlPoint float NOT NULL DEFAULT (0),
+    iCtrlMode smallint NOT NULL,
+    cCaliberGroupCode nvarchar(20) NULL,
+    tStamp timestamp NOT NULL,
+    PRIMARY KEY (cID, cSequenceNum)
+)
+GO
+-- The actual figures that control rules check, per item, target, caliber codes and period type,
+-- with one amount per period.
+CREATE TABLE BG_CtrlFactDatas (
+    cRowID nvarchar(36) NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
+    cItemCode nvarchar(20) NOT NULL,
+    cTargetCode nchar(8) NOT NULL,
+    cCaliberKey1 nvarchar(20) NULL,
+    cCaliberCode1 nvarchar(50) NULL,
+    cCaliberKey2 nvarchar(20) NULL,
+    cCaliberCode2 nvarchar(50) NULL,
+    cCaliberKey3 nvarchar(20) NULL,
+    cCaliberCode3 nvarchar(50) NULL,
+    cPeriod nvarchar(2) NULL,
+    fPeriod1 decimal(28, 6) NOT NULL DEFAULT (0),
+    fPeriod2 decimal(28, 6) NOT NULL DEFAULT (0),
+    fPeriod3 decimal(28, 6) NOT NULL DEFAULT (0),
+    fPeriod4 decimal(28, 6) NOT NULL DEFAULT (0),
+    fPeriod5 decimal(28, 6) NOT NULL DEFAULT (0),
+    fPeriod6 decimal(28, 6) NOT NULL DEFAULT (0),
+    fPeriod7 decimal(28, 6) NOT NULL DEFAULT (0),
+    fPeriod8 decimal(28, 6) NOT NULL DEFAULT (0),
+    fPeriod9 decimal(28, 6) NOT NULL DEFAULT (0),
+    fPeriod10 decimal(28, 6) NOT NULL DEFAULT (0),
+    fPeriod11 decimal(28, 6) NOT NULL DEFAULT (0),
+    fPeriod12 decimal(28, 6) NOT NULL DEFAULT (0),
+    tStamp timestamp NOT NULL
+)
+GO
+CREATE TABLE BG_FormBGDatas (
+    cFBDID uniqueidentifier NOT NULL DEFAULT (newid()) PRIMARY KEY
+)
+GO
+CREATE TABLE BG_FormFactDatas (
+    cFFDID uniqueidentifier NOT NULL DEFAULT (newid()) PRIMARY KEY
+)
+GO
+CREATE FUNCTION dbo.UDF_GetLocaleID()
+RETURNS nvarchar(10)
+AS
+BEGIN
+    RETURN N'zh-CN'
+END
+GO
+CREATE TABLE BG_FormOrgan (
+    cFormCode nvarchar(20) NOT NULL,
+    cOrganCode nvarchar(18) NOT NULL,
+    PRIMARY KEY (cFormCode, cOrganCode)
+)
+GO
+CREATE TABLE BG_Archive (
+    cKey nvarchar(40) NOT NULL PRIMARY KEY,
+    cName nvarchar(200) NOT NULL,
+    cSortKey varchar(20) NULL,
+    iSource smallint NOT NULL DEFAULT (1),
+    cTimeStamp timestamp NOT NULL
+)
+GO
+CREATE TABLE BG_ArchiveColumn (
+    cKey nvarchar(40) NOT NULL,
+    cColumnCode nvarchar(100) NOT NULL,
+    cColumnName nvarchar(200) NOT NULL,
+    cColumnType nvarchar(10) NULL,
+    iDataType smallint NOT NULL DEFAULT (0),
+    iDataLength smallint NOT NULL DEFAULT (0),
+    iPrecision smallint NOT NULL DEFAULT (0),
+    iOrder smallint NOT NULL DEFAULT (0),
+    PRIMARY KEY (cKey, cColumnCode)
+)
+GO
+-- The budget items that control rules use.
+CREATE VIEW BG_V_CtrlItem as select distinct b.cItemCode,b.cItemName from BG_CtrlRulesMaster a inner join BG_Item b on b.cItemCode = a.cItemCode
+GO

@@ -45,9 +45,3 @@ CREATE TABLE BG_CtrlVersion (
     tStamp timestamp NOT NULL
 )
 GO
--- shared: BG_CtrlRulesMaster
-CREATE TABLE BG_CtrlRulesMaster (
-    cID uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
-    cItemCode nvarchar(20) NOT NULL
-)
-GO

@@ -22,22 +22,6 @@ CREATE TABLE BG_CtrlRulesCaliberGroup_Detail (
     tStamp timestamp NOT NULL
 )
 GO
--- shared: BG_CtrlRulesDetail
--- The lines of a control rule (cID is the rule's ID in BG_CtrlRulesMaster), one per sequence number.
-CREATE TABLE BG_CtrlRulesDetail (
-    cID nvarchar(36) NOT NULL,
-    cSequenceNum int NOT NULL,
-    iPeriod int NOT NULL,
-    cTargetCode nchar(8) NOT NULL,
-    iCtrlType smallint NOT NULL,
-    cCtrlSign nvarchar(10) NULL,
-    fCtrlPoint float NOT NULL DEFAULT (0),
-    iCtrlMode smallint NOT NULL,
-    cCaliberGroupCode nvarchar(20) NULL,
-    tStamp timestamp NOT NULL,
-    PRIMARY KEY (cID, cSequenceNum)
-)
-GO
 -- In a control account, the subject that an item and target group are checked against; one
 -- subject maps to one item per account and target group.
 CREATE TABLE BG_SubjectContradistinguish_Master (
@@ -56,34 +40,5 @@ CREATE TABLE BG_SubjectContradistinguish_Master (
     cExplain nvarchar(200) NULL,
     tStamp timestamp NOT NULL,
     UNIQUE (cAccountID, cTargetGroup, cSubjectCode)
-)
-GO
--- shared: BG_CtrlFactDatas
--- The actual figures that control rules check, per item, target, caliber codes and period type,
--- with one amount per period.
-CREATE TABLE BG_CtrlFactDatas (
-    cRowID nvarchar(36) NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
-    cItemCode nvarchar(20) NOT NULL,
-    cTargetCode nchar(8) NOT NULL,
-    cCaliberKey1 nvarchar(20) NULL,
-    cCaliberCode1 nvarchar(50) NULL,
-    cCaliberKey2 nvarchar(20) NULL,
-    cCaliberCode2 nvarchar(50) NULL,
-    cCaliberKey3 nvarchar(20) NULL,
-    cCaliberCode3 nvarchar(50) NULL,
-    cPeriod nvarchar(2) NULL,
-    fPeriod1 decimal(28, 6) NOT NULL DEFAULT (0),
-    fPeriod2 decimal(28, 6) NOT NULL DEFAULT (0),
-    fPeriod3 decimal(28, 6) NOT NULL DEFAULT (0),
-    fPeriod4 decimal(28, 6) NOT NULL DEFAULT (0),
-    fPeriod5 decimal(28, 6) NOT NULL DEFAULT (0),
-    fPeriod6 decimal(28, 6) NOT NULL DEFAULT (0),
-    fPeriod7 decimal(28, 6) NOT NULL DEFAULT (0),
-    fPeriod8 decimal(28, 6) NOT NULL DEFAULT (0),
-    fPeriod9 decimal(28, 6) NOT NULL DEFAULT (0),
-    fPeriod10 decimal(28, 6) NOT NULL DEFAULT (0),
-    fPeriod11 decimal(28, 6) NOT NULL DEFAULT (0),
-    fPeriod12 decimal(28, 6) NOT NULL DEFAULT (0),
-    tStamp timestamp NOT NULL
 )
 GO

@@ -4,49 +4,6 @@
 USE model
 GO
 -- The language the names of targets and target groups are read in.
--- shared: UDF_GetLocaleID
-CREATE FUNCTION dbo.UDF_GetLocaleID()
-RETURNS nvarchar(10)
-AS
-BEGIN
-    RETURN N'zh-CN'
-END
-GO
--- shared: BG_Organ
-CREATE TABLE BG_Organ (
-    cOrganCode nvarchar(18) NOT NULL PRIMARY KEY,
-    cOrganName nvarchar(100) NOT NULL
-)
-GO
--- shared: BG_FormOrgan
-CREATE TABLE BG_FormOrgan (
-    cFormCode nvarchar(20) NOT NULL,
-    cOrganCode nvarchar(18) NOT NULL,
-    PRIMARY KEY (cFormCode, cOrganCode)
-)
-GO
--- shared: BG_Archive
-CREATE TABLE BG_Archive (
-    cKey nvarchar(40) NOT NULL PRIMARY KEY,
-    cName nvarchar(200) NOT NULL,
-    cSortKey varchar(20) NULL,
-    iSource smallint NOT NULL DEFAULT (1),
-    cTimeStamp timestamp NOT NULL
-)
-GO
--- shared: BG_ArchiveColumn
-CREATE TABLE BG_ArchiveColumn (
-    cKey nvarchar(40) NOT NULL,
-    cColumnCode nvarchar(100) NOT NULL,
-    cColumnName nvarchar(200) NOT NULL,
-    cColumnType nvarchar(10) NULL,
-    iDataType smallint NOT NULL DEFAULT (0),
-    iDataLength smallint NOT NULL DEFAULT (0),
-    iPrecision smallint NOT NULL DEFAULT (0),
-    iOrder smallint NOT NULL DEFAULT (0),
-    PRIMARY KEY (cKey, cColumnCode)
-)
-GO
 -- The codes of an archive. The owner organization's codes are stored with cOrganCode ''.
 CREATE TABLE BG_ArchiveData (
     cKey nvarchar(40) NOT NULL,

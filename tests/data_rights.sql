@@ -30,7 +30,6 @@ INSERT INTO Bg_DefConsult (cConsultKey, cKey, cName, cValue, iOrder) VALUES (N'P
 INSERT INTO Bg_DefConsult (cConsultKey, cKey, cName, cValue, iOrder) VALUES (N'Other', N'O1', N'无主', N'x', 1)
 INSERT INTO AccInformation (cSysID, cID, cName, cCaption, cType, cValue, cDefault) VALUES ('BG', '01', 'iAuditAuth', '最终审批权', 'int', '2', '0')
 INSERT INTO AccInformation (cSysID, cID, cName, cCaption, cType, cValue, cDefault) VALUES ('BG', '02', 'bCtrl', '启用控制', 'bool', NULL, '1')
-INSERT INTO AccInformation (cSysID, cID, cName, cCaption, cType, cValue, cDefault) VALUES ('AA', '01', 'bCustClass', '客户分类', 'bool', '1', '0')
 INSERT INTO BG_FormBGDatas (cFBDID) VALUES (newid())
 INSERT INTO BG_FormBGDatas (cFBDID) VALUES (newid())
 INSERT INTO BG_FormFactDatas (cFFDID) VALUES (newid())

@@ -3,7 +3,6 @@
 USE UFDATA_001_2024
 GO
 -- Units 0101, 0102 and 02 fill forms; 01 fills none.
-INSERT INTO BG_Organ (cOrganCode, cOrganName) VALUES (N'01', N'总部')
 INSERT INTO BG_Organ (cOrganCode, cOrganName) VALUES (N'0101', N'一分厂')
 INSERT INTO BG_Organ (cOrganCode, cOrganName) VALUES (N'0102', N'二分厂')
 INSERT INTO BG_Organ (cOrganCode, cOrganName) VALUES (N'02', N'销售部')

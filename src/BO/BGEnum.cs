@@ -26,5 +26,12 @@ namespace SELSARO.U8.Budget.BO
 		{
 			return iSource == 0 ? SourceEnum.集团 : SourceEnum.自定;
 		}
+
+		/// <summary>The kind of budget body that draws up a budget: a unit, or a department.</summary>
+		public enum DrawUpOrganizationEnum
+		{
+			ENTITYUNIT,
+			DEPTUNIT
+		}
 	}
 }
