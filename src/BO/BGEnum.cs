@@ -11,5 +11,48 @@ namespace SELSARO.U8.Budget.BO
 			集团 = 0,
 			自定 = 1
 		}
+
+		/// <summary>
+		/// The kind of a budget form (BG_Form.iFormType, smallint), kept as its stored number. The
+		/// code shows 0 and 4 (cBudgetContent) among the numbers; the members are written with the
+		/// callers that name them.
+		/// </summary>
+		public enum FormType
+		{
+		}
+
+		/// <summary>A form's money unit (BG_Form.iMoneyUnit, smallint), kept as its stored number.</summary>
+		public enum MoneyUnitEnum
+		{
+		}
+
+		/// <summary>
+		/// The period type of a budget item's target group (iPeriodType, smallint), kept as its stored
+		/// number: 0 gives 12 periods (months), 1 gives 4 (quarters), 2 and 3 one period.
+		/// </summary>
+		public enum PeriodType
+		{
+		}
+
+		public static FormType ToFormType(short iFormType)
+		{
+			return (FormType)iFormType;
+		}
+
+		public static MoneyUnitEnum ToMoneyUnit(short iMoneyUnit)
+		{
+			return (MoneyUnitEnum)iMoneyUnit;
+		}
+
+		public static PeriodType ToPeriodType(short iPeriodType)
+		{
+			return (PeriodType)iPeriodType;
+		}
+
+		/// <summary>The period type stored as the text of its number.</summary>
+		public static PeriodType ToPeriodType(string iPeriodType)
+		{
+			return (PeriodType)short.Parse(iPeriodType);
+		}
 	}
 }
