@@ -738,8 +738,7 @@ namespace SELSARO.U8.Budget.Access
         public SqlCommand GetSelectDelCaliberCommand(string formCode)
         {
             SqlCommand cmd = Transaction.NewCommand();
-            // The table name is written out here instead of taken from formAccess.
-            cmd.CommandText = @"select cCaliberCode1,cCaliberCode2,cCaliberCode3 from BG_DelFormCaliberCombination  where " + cFormCode + "=" + cFormCodeVar;
+            cmd.CommandText = @"select cCaliberCode1,cCaliberCode2,cCaliberCode3 from " + formAccess.BG_DelFormCaliberCombination + "  where " + cFormCode + "=" + cFormCodeVar;
 
             SqlParameter parameter = cmd.Parameters.Add(cFormCodeVar, SqlDbType.NVarChar, 10);
             parameter.Value = formCode;
@@ -1068,8 +1067,7 @@ namespace SELSARO.U8.Budget.Access
                 sqlStr.Append(" inner join " + formAccess.BG_FormItemTargetGroup + " on " + formAccess.BG_FormItemTarget + ".cItemCode=" + formAccess.BG_FormItemTargetGroup + ".cItemCode" + " and " +
                     "right(" + formAccess.BG_FormItemTarget + ".cTargetCode,3)=" + formAccess.BG_FormItemTargetGroup + ".cTargetGroup");
 
-                // The table name BG_FormOrgan is written out on the right side of this join.
-                sqlStr.Append(" inner join " + formAccess.BG_FormOrgan + " on " + formAccess.BG_FormItemTarget + ".cFormCode=BG_FormOrgan.cFormCode");
+                sqlStr.Append(" inner join " + formAccess.BG_FormOrgan + " on " + formAccess.BG_FormItemTarget + ".cFormCode=" + formAccess.BG_FormOrgan + ".cFormCode");
 
                 if (form.CaliberKeys.Count > 1)
                 {
