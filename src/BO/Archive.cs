@@ -20,11 +20,17 @@ namespace SELSARO.U8.Budget.BO
 		/// <summary>The tables and fields of the standard archives.</summary>
 		protected static readonly ArchiveConfig Config = new ArchiveConfig();
 
-		private readonly string mKeyWord;
+		private string mKeyWord;
 		private readonly string mName;
 		private readonly bool mIsCaliber;
 		private readonly string mConnectionString;
 		private readonly SqlCommand mCommand;
+		private readonly ArchiveColumnCollection mColumns = new ArchiveColumnCollection();
+
+		/// <summary>An archive as the forms and calibers hold it: its key and columns set by the caller.</summary>
+		public Archive()
+		{
+		}
 
 		protected Archive(string keyWord, string name, bool isCaliber, string connectionString, SqlCommand cmd)
 		{
@@ -38,6 +44,18 @@ namespace SELSARO.U8.Budget.BO
 		public string KeyWord
 		{
 			get { return mKeyWord; }
+		}
+
+		/// <summary>The archive's key: the same as KeyWord, under the name the forms and calibers use.</summary>
+		public string Key
+		{
+			get { return mKeyWord; }
+			set { mKeyWord = value; }
+		}
+
+		public ArchiveColumnCollection Columns
+		{
+			get { return mColumns; }
 		}
 
 		public string Name
