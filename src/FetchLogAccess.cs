@@ -165,7 +165,7 @@ namespace SELSARO.U8.Budget.Access
                 this.mDeleteCmd = base.Transaction.NewCommand();
                 this.mDeleteCmd.CommandType = CommandType.Text;
                 this.mDeleteCmd.CommandText = "Delete from BG_FetchLog where cFLId=@cFLId";
-                this.mDeleteCmd.Parameters.Add("@cFLId", SqlDbType.UniqueIdentifier, 0x10);
+                this.mDeleteCmd.Parameters.Add("@cFLId", SqlDbType.NVarChar, 36);
             }
             return this.mDeleteCmd;
         }
@@ -232,7 +232,7 @@ namespace SELSARO.U8.Budget.Access
                 this.mLoadByFLIdCmd.CommandType = CommandType.Text;
                 this.mLoadByFLIdCmd.CommandText = textCommand;
                 // A string that is not a valid GUID fails when the command executes, not here.
-                this.mLoadByFLIdCmd.Parameters.Add("@cFLId", SqlDbType.UniqueIdentifier, 0x10);
+                this.mLoadByFLIdCmd.Parameters.Add("@cFLId", SqlDbType.NVarChar, 36);
             }
             // The id is set on every call, even when the cached command is reused.
             this.mLoadByFLIdCmd.Parameters["@cFLId"].Value = flid;
@@ -248,7 +248,7 @@ namespace SELSARO.U8.Budget.Access
                 // Counts rows whose id starts with this id but is not equal to it; the LIKE prefix
                 // test works on the id's text form.
                 command.CommandText = "select count(*) iCount from BG_FetchLog where cFLId like @cFLId+'%' and cFLId <> @cFLId";
-                command.Parameters.Add("@cFLId", SqlDbType.UniqueIdentifier, 0x10);
+                command.Parameters.Add("@cFLId", SqlDbType.NVarChar, 36);
                 command.Parameters["@cFLId"].Value = flid;
                 // The count is read as Int16, so the result must stay within its range.
                 if (Convert.ToInt16(command.ExecuteScalar()) > 0)

@@ -41,6 +41,16 @@ namespace SqlServerStandIn
                     names[db] = db;
                 }
             }
+            // msdb (SQL Server Agent's jobs): made by msdb.sql, built into the stand-in, when the folder has none.
+            if (!names.ContainsKey("msdb"))
+            {
+                MakeFile(PathOf("msdb"), null);
+                names["msdb"] = "msdb";
+                using (var r = new StreamReader(typeof(Engine).Assembly.GetManifestResourceStream("msdb.sql")))
+                {
+                    RunScript(r.ReadToEnd());
+                }
+            }
         }
 
         internal string PathOf(string database)

@@ -1,0 +1,14 @@
+using System;
+using System.Collections.ObjectModel;
+
+namespace SELSARO.U8.Budget.BO
+{
+	/// <summary>Form/organization pairs in the order added, found by their key (PKID).</summary>
+	public class FormOrganCollection : KeyedCollection<string, FormOrgan>
+	{
+		protected override string GetKeyForItem(FormOrgan item)
+		{
+			return item.PKID;
+		}
+	}
+}
