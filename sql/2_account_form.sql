@@ -3,33 +3,6 @@
 -- coordinates of their input points. Made in model, as 2_account.sql.
 USE model
 GO
--- A budget form. Caliber keys left empty are stored as ''. tStamp is read as text to see whether
--- the row changed; a new form has no saved style yet, so its style is dirty.
-CREATE TABLE BG_Form (
-    cFormCode nvarchar(10) NOT NULL PRIMARY KEY,
-    cFormName nvarchar(120) NOT NULL,
-    cGenreCode nvarchar(12) NULL,
-    iFormType smallint NOT NULL,
-    iSource smallint NOT NULL,
-    iMoneyUnit smallint NOT NULL,
-    cDesigner nvarchar(20) NULL,
-    cAuditor nvarchar(20) NOT NULL DEFAULT (''),
-    iRelativeYear smallint NOT NULL DEFAULT (0),
-    bMakingDutyOrganSame bit NOT NULL DEFAULT (0),
-    bDynamic bit NOT NULL DEFAULT (0),
-    bListForm bit NOT NULL DEFAULT (0),
-    bRowMaking bit NOT NULL DEFAULT (0),
-    cCaliberKey1 nvarchar(20) NOT NULL DEFAULT (''),
-    cCaliberKey2 nvarchar(20) NOT NULL DEFAULT (''),
-    cCaliberKey3 nvarchar(20) NOT NULL DEFAULT (''),
-    cStyleOption ntext NULL,
-    dFile image NULL,
-    iDynamicRefRow int NOT NULL DEFAULT (0),
-    bStyleDirty bit NOT NULL DEFAULT (1),
-    iStyleSource smallint NOT NULL DEFAULT (0),
-    tStamp timestamp NOT NULL
-)
-GO
 -- A budget item with one target group (the last three characters of its targets' codes) on a form:
 -- its period type and whether it is an input point.
 CREATE TABLE BG_FormItemTargetGroup (
