@@ -146,6 +146,12 @@ namespace SqlServerStandIn
             return schema == "temp" ? null : Definition(schema, "__views", name);
         }
 
+        /// <summary>The text of a user-defined function (its CREATE statement), or null.</summary>
+        public string Function(string schema, string name)
+        {
+            return schema == "temp" ? null : Definition(schema, "__functions", name);
+        }
+
         string Definition(string schema, string table, string name)
         {
             List<object[]> r = s.Rows("SELECT definition FROM " + Translator.Q(schema) + "." + table + " WHERE name = @p0", new object[] { name });

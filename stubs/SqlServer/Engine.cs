@@ -108,6 +108,7 @@ namespace SqlServerStandIn
                 Run(c, "PRAGMA journal_mode = WAL");
                 Run(c, "CREATE TABLE IF NOT EXISTS __procedures (name TEXT COLLATE NOCASE PRIMARY KEY, definition TEXT)");
                 Run(c, "CREATE TABLE IF NOT EXISTS __views (name TEXT COLLATE NOCASE PRIMARY KEY, definition TEXT)");
+                Run(c, "CREATE TABLE IF NOT EXISTS __functions (name TEXT COLLATE NOCASE PRIMARY KEY, definition TEXT)");
                 Run(c, "CREATE TABLE IF NOT EXISTS __identity (tbl TEXT COLLATE NOCASE, col TEXT COLLATE NOCASE, type TEXT, PRIMARY KEY (tbl, col))");
             }
         }

@@ -145,6 +145,7 @@ namespace SqlServerStandIn
                 case DropProcedureStatement x: DropProcedure(x, f); break;
                 case ViewStatementBody x: StoreView(x, f); break;
                 case DropViewStatement x: DropView(x, f); break;
+                case CreateFunctionStatement x: StoreFunction(x, f); break;
                 case ExecuteStatement x: Execute(x, f); break;
                 case DeclareVariableStatement x: Declare(x, f); break;
                 case DeclareTableVariableStatement x: DeclareTable(x, f); break;
@@ -719,6 +720,30 @@ namespace SqlServerStandIn
         }
 
         static readonly ConcurrentDictionary<string, ViewStatementBody> views = new ConcurrentDictionary<string, ViewStatementBody>();
+
+        /// <summary>CREATE FUNCTION: kept by name, run where a query calls it (Translator.UserFunction).</summary>
+        void StoreFunction(CreateFunctionStatement st, Frame f)
+        {
+            if (s.FmtOnly)
+            {
+                return;
+            }
+            string name = st.Name.BaseIdentifier.Value;
+            string schema = SchemaOrFail(f.Database);
+            if (s.Catalog.Function(schema, name) != null || s.Catalog.Procedure(schema, name) != null || s.Catalog.Table(schema, name) != null)
+            {
+                throw new SqlErrorException("There is already an object named '" + name + "' in the database.", 2714);
+            }
+            s.Exec("INSERT INTO " + Translator.Q(schema) + ".__functions (name, definition) VALUES (@p0, @p1)", new object[] { name, Translator.Text(st) });
+            Done(StatementKind.Other, null);
+        }
+
+        public static FunctionStatementBody FunctionOf(string text)
+        {
+            return functions.GetOrAdd(text, t => (FunctionStatementBody)Parse(t)[0]);
+        }
+
+        static readonly ConcurrentDictionary<string, FunctionStatementBody> functions = new ConcurrentDictionary<string, FunctionStatementBody>();
 
         public static ViewStatementBody ViewOf(string text)
         {

@@ -651,6 +651,10 @@ namespace SqlServerStandIn
                 case BinaryExpression be:
                     return Arith(be.BinaryExpressionType, Scalar(be.FirstExpression, sc), Scalar(be.SecondExpression, sc));
                 case FunctionCall fc:
+                    if (fc.CallTarget is MultiPartIdentifierCallTarget ct && ct.MultiPartIdentifier.Count == 1 && fc.OverClause == null)
+                    {
+                        return UserFunction(ct.MultiPartIdentifier[0].Value, fc);
+                    }
                     if (fc.CallTarget != null || fc.OverClause != null)
                     {
                         throw Unsupported(fc);
@@ -1141,6 +1145,37 @@ namespace SqlServerStandIn
                 default:
                     throw Unsupported("function " + name);
             }
+        }
+
+        /// <summary>
+        /// schema.function(): a user-defined scalar function without parameters whose body is one RETURN,
+        /// its expression translated in the function's own database, cast to the type it returns.
+        /// </summary>
+        Ex UserFunction(string owner, FunctionCall fc)
+        {
+            string schema = s.Schema(f.Database);
+            string text = schema == null ? null : s.Catalog.Function(schema, fc.FunctionName.Value);
+            if (text == null)
+            {
+                throw new SqlErrorException("Cannot find either column \"" + owner + "\" or the user-defined function or aggregate \"" + owner + "." + fc.FunctionName.Value + "\", or the name is ambiguous.", 4121);
+            }
+            FunctionStatementBody body = Interpreter.FunctionOf(text);
+            IList<TSqlStatement> list = body.StatementList.Statements;
+            if (list.Count == 1 && list[0] is BeginEndBlockStatement block)
+            {
+                list = block.StatementList.Statements;
+            }
+            if (body.Parameters.Count > 0 || fc.Parameters.Count > 0 || !(body.ReturnType is ScalarFunctionReturnType rt) || list.Count != 1 || !(list[0] is ReturnStatement ret))
+            {
+                throw Unsupported("function " + fc.FunctionName.Value);
+            }
+            var tr = new Translator(s, new Frame(schema, null, f.Depth + 1));
+            Ex x = tr.Scalar(ret.Expression, new Scope(null));
+            if (tr.Params.Count > 0)
+            {
+                throw Unsupported("function " + fc.FunctionName.Value);
+            }
+            return Cast(x, TypeOf(rt.DataType, 1), null);
         }
 
         Ex Arg(IList<ScalarExpression> ps, int min, int max, string name, Scope sc)
