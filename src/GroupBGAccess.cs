@@ -34,6 +34,8 @@ namespace SELSARO.U8.Budget.Access
         private const string NEWTOKEN = "@newToken";
         LoginData mLogin;
 
+        public GroupBGAccess(LoginData objLogin) : this(objLogin, null) { }
+
         public GroupBGAccess(LoginData objLogin, TransactionWrapper objTrans) : base(objLogin,objTrans)
         {
             this.mLogin = objLogin;
@@ -360,6 +362,7 @@ WHERE (dOperateDate = @operateDate) AND (@operateDate <>
                 loadCommand.Parameters.AddWithValue("@opType", cOperType);
                 loadCommand.Parameters.AddWithValue("@organCode", organCode);
                 SqlDataReader dr = loadCommand.ExecuteReader();
+                using (dr)
                 if (dr.Read())
                 {
                     // Column 0 is cNowToken and column 1 is cNewToken, in the order of the SELECT.

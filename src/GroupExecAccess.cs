@@ -1,6 +1,5 @@
 using System.Data.SqlClient;
-using SELSARO.U8.Budget.Common;
-using SELSARO.U8.Budget.Common.Data;
+using SELSARO.U8.Budget.SystemFramework;
 
 namespace SELSARO.U8.Budget.Access
 {

@@ -1,0 +1,36 @@
+using System;
+
+namespace SELSARO.U8.Budget.SystemFramework.Utility
+{
+	/// <summary>
+	/// Conversions of values read from the database (or held by business objects) that take NULL
+	/// (DBNull or null) as the type's empty value: 0 for numbers, "" for text.
+	/// </summary>
+	public class DataTypeConvert
+	{
+		private static bool IsNull(object value)
+		{
+			return value == null || value == DBNull.Value;
+		}
+
+		public static decimal ConvertToDecimal(object value)
+		{
+			return IsNull(value) ? 0m : Convert.ToDecimal(value);
+		}
+
+		public static string ConvertToString(object value)
+		{
+			return IsNull(value) ? "" : Convert.ToString(value);
+		}
+
+		public static short ConvertToInt16(object value)
+		{
+			return IsNull(value) ? (short)0 : Convert.ToInt16(value);
+		}
+
+		public static int ConvertToInt32(object value)
+		{
+			return IsNull(value) ? 0 : Convert.ToInt32(value);
+		}
+	}
+}
