@@ -157,9 +157,9 @@ namespace SELSARO.U8.Budget.Access
             strSQL += " from BG_RegulateBills as R ";
             strSQL += " left outer join BG_Item as Item on R.cItemCode = Item.cItemCode ";
             strSQL += " left outer join BG_Target_Res as Tar on R.cTargetCode = Tar.cTargetCode ";
+            strSQL += " and Tar.cLangID = dbo.UDF_GetLocaleID()";
             // The detail list keeps only lines whose header is a group bill, through RB.iType.
             strSQL += " left outer join BG_RegulateBill as RB on R.cBillCode = RB.cBillCode ";
-            strSQL += " and Tar.cLangID = dbo.UDF_GetLocaleID()";
             strSQL += " where RB.iType = " + strBillType;
             // The ordering groups lines by item, target, caliber codes and then period.
             strSQL += " order by R.cItemCode,R.cTargetCode,R.cCaliberCode1,R.cCaliberCode2,R.cCaliberCode3,R.iPeriod";
@@ -187,8 +187,8 @@ namespace SELSARO.U8.Budget.Access
             strSQL += " from BG_RegulateBills as R ";
             strSQL += " left outer join BG_Item as Item on R.cItemCode = Item.cItemCode ";
             strSQL += " left outer join BG_Target_Res as Tar on R.cTargetCode = Tar.cTargetCode ";
-            strSQL += " left outer join BG_RegulateBill as RB on R.cBillCode = RB.cBillCode ";
             strSQL += " and Tar.cLangID = dbo.UDF_GetLocaleID()";
+            strSQL += " left outer join BG_RegulateBill as RB on R.cBillCode = RB.cBillCode ";
             // This filters on the detail's own bill code. The header join does not limit which
             // lines return.
             strSQL += " where R.cBillCode = @cBillCode";
@@ -590,8 +590,8 @@ namespace SELSARO.U8.Budget.Access
                 }
                 // At most one group bill per version may be in state 5. Two or more throw. None
                 // returns a new, empty Regulatebill rather than null.
-                if (count > 1) throw new AppException("Regulate.HasMoreNotUpGroupBill");
                 dr.Close();
+                if (count > 1) throw new AppException("Regulate.HasMoreNotUpGroupBill");
                 return bill;
             }
             #endregion

@@ -63,17 +63,13 @@ namespace Budget.Tests
 		}
 
 		[Fact]
-		public void TheLastLogIsTheNewestOfItsOrganisationAndType()
+		public void TheLastLogIsTheNewestOfItsPairAndDeleteKeepsIt()
 		{
 			DataTable last = mAccess.GetLastMutualLogData("GB1", "1").Tables["BG_MutualLog"];
 			Assert.Equal("2024-03-01|N3|bob", ((DateTime)last.Rows.Cast<DataRow>().Single()["dOperateDate"]).ToString("yyyy-MM-dd") + "|" + last.Rows[0]["cNowToken"] + "|" + last.Rows[0]["cOperater"]);
 			Assert.Equal("M1", mAccess.GetLastMutualLogData("GB1", "2").Tables["BG_MutualLog"].Rows[0]["cNowToken"]);
 			Assert.Empty(mAccess.GetLastMutualLogData("GB2", "2").Tables["BG_MutualLog"].Rows);
-		}
 
-		[Fact]
-		public void DeleteRemovesTheLogsOfTheGivenDatesButKeepsTheNewestOfEachPair()
-		{
 			MutualLogData gone = new MutualLogData();
 			DataTable table = gone.Tables["BG_MutualLog"];
 			foreach (string date in new[] { "2024-01-01 10:00", "2024-03-01 10:00" })

@@ -421,7 +421,7 @@ namespace SqlServerStandIn
                         break;
                     case SelectScalarExpression se:
                         Ex e = Scalar(se.Expression, sc);
-                        string name = se.ColumnName?.Value ?? (e.Col != null && se.Expression is ColumnReferenceExpression ? e.Col.Name : "");
+                        string name = se.ColumnName?.Value ?? (e.Col != null && (se.Expression is ColumnReferenceExpression || se.Expression is ParenthesisExpression) ? e.Col.Name : "");
                         Column col = e.Col != null ? e.Col.Renamed(name) : new Column { Name = name, Type = e.Type };
                         Item(items, aliases, q, e.Sql, col, top, ordinal);
                         break;
