@@ -2,17 +2,35 @@ using System;
 
 namespace SELSARO.U8.Budget.SystemFramework.Utility
 {
-	/// <summary>Reads database values (DBNull for NULL) as .NET values: NULL gives the type's empty value.</summary>
+	/// <summary>
+	/// Conversions of values read from the database (or held by business objects) that take NULL
+	/// (DBNull or null) as the type's empty value: 0 for numbers, "" for text.
+	/// </summary>
 	public class DataTypeConvert
 	{
-		public static short ConvertToInt16(object value)
+		private static bool IsNull(object value)
 		{
-			return value == null || value is DBNull ? (short)0 : Convert.ToInt16(value);
+			return value == null || value == DBNull.Value;
+		}
+
+		public static decimal ConvertToDecimal(object value)
+		{
+			return IsNull(value) ? 0m : Convert.ToDecimal(value);
 		}
 
 		public static string ConvertToString(object value)
 		{
-			return value == null || value is DBNull ? "" : Convert.ToString(value);
+			return IsNull(value) ? "" : Convert.ToString(value);
+		}
+
+		public static short ConvertToInt16(object value)
+		{
+			return IsNull(value) ? (short)0 : Convert.ToInt16(value);
+		}
+
+		public static int ConvertToInt32(object value)
+		{
+			return IsNull(value) ? 0 : Convert.ToInt32(value);
 		}
 	}
 }
