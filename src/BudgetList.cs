@@ -4,10 +4,7 @@ using System.Collections;
 using SELSARO.U8.Budget.SystemFramework;
 using SELSARO.U8.Budget.BO;
 using SELSARO.U8.Budget.BO.MakingData;
-using SELSARO.U8.Budget.AccessBase;
-using CELLLib;
-using SELSARO.U8.Budget.BO.MakingData.BudgetDataAntetype;
-using SELSARO.U8.Budget.Access.RowHandle;
+using static SELSARO.U8.Budget.BO.MakingData.BudgetDataAntetype;
 
 namespace SELSARO.U8.Budget.Access
 {

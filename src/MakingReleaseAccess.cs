@@ -4,7 +4,6 @@ namespace SELSARO.U8.Budget.Access{
 	using System.Data.SqlClient;
 	using SELSARO.U8.Budget.BO;
 	using SELSARO.U8.Budget.SystemFramework.Resources;
-	using SELSARO.U8.Budget.SystemFramework.Log;
 	using SELSARO.U8.Budget.SystemFramework;
 	
 	/// <summary>

@@ -1,6 +1,6 @@
 using System;
 using System.Data.SqlClient;
-using SELSARO.U8.Budget.BO.BGEnum;
+using static SELSARO.U8.Budget.BO.BGEnum;
 
 namespace SELSARO.U8.Budget.Access
 {
