@@ -44,7 +44,7 @@ namespace SqlServerStandIn
             { "power", a => Null(a[1], a[2]) ? null : Power(a[1], Dbl(a[2])) },
             { "sign", a => Null(a[1]) ? null : a[1] is long l ? (object)(long)Math.Sign(l) : (double)Math.Sign(Dbl(a[1])) },
             { "sqrt", a => Null(a[1]) ? null : (object)Math.Sqrt(Dbl(a[1])) },
-            { "getdate", a => DateTime.Now.ToString(SqlConv.DateFormat, inv) },
+            { "getdate", a => new System.Data.SqlTypes.SqlDateTime(DateTime.Now).Value.ToString(SqlConv.DateFormat, inv) },   // datetime's 1/300 s, as a datetime parameter comes
             { "datepart", a => Null(a[2]) ? null : (object)DatePart(Text(a[1]), SqlConv.ToDate(a[2], -1)) },
             { "dateadd", a => Null(a[2], a[3]) ? null : DateAdd(Text(a[1]), Dbl(a[2]), SqlConv.ToDate(a[3], -1)).ToString(SqlConv.DateFormat, inv) },
             { "datediff", a => Null(a[2], a[3]) ? null : (object)DateDiff(Text(a[1]), SqlConv.ToDate(a[2], -1), SqlConv.ToDate(a[3], -1)) },

@@ -1,0 +1,332 @@
+-- Budget making in the account database: the forms, the cells and item/target groups of their
+-- layouts, the budget, actual and text figures, the forms' states per version and organ (made,
+-- submitted, audited, released) with the group's states, audit snapshots, and the hypothesis
+-- values kept at submit; the procedures that audit, submit and release forms.
+-- Form states (iState): 1 made (saved), 2 submitted, 3 audited, 4 released.
+USE model
+GO
+-- shared: BG_Form
+-- The budget forms: type (iFormType: 0 input, 1 input change, 2 analysis, 3 audit table, 4 goal,
+-- 5 custom query), source (iSource: 0 from the group, 1 custom), and whether one form serves
+-- each organ that makes it (bMakingDutyOrganSame: its cells take the organ chosen).
+CREATE TABLE BG_Form (
+    cFormCode nvarchar(10) NOT NULL PRIMARY KEY,
+    cFormName nvarchar(50) NOT NULL,
+    cGenreCode nvarchar(20) NULL,
+    iFormType smallint NOT NULL DEFAULT (0),
+    iSource smallint NOT NULL DEFAULT (1),
+    iMoneyUnit smallint NOT NULL DEFAULT (0),
+    cDesigner nvarchar(20) NULL,
+    cAuditor nvarchar(20) NULL DEFAULT (''),
+    iRelativeYear smallint NOT NULL DEFAULT (0),
+    bMakingDutyOrganSame bit NOT NULL DEFAULT (0),
+    bDynamic bit NOT NULL DEFAULT (0),
+    bListForm bit NOT NULL DEFAULT (0),
+    bRowMaking bit NOT NULL DEFAULT (0),
+    cCaliberKey1 nvarchar(20) NULL,
+    cCaliberKey2 nvarchar(20) NULL,
+    cCaliberKey3 nvarchar(20) NULL,
+    cStyleOption ntext NULL,
+    dFile image NULL,
+    iDynamicRefRow int NULL,
+    bStyleDirty bit NOT NULL DEFAULT (0),
+    tStamp timestamp NOT NULL
+)
+GO
+-- shared: BG_FormItemTargetGroup
+-- The item and target groups (last three characters of a target code) a form holds, whether the
+-- form is where they are input, and their period type.
+CREATE TABLE BG_FormItemTargetGroup (
+    cFormCode nvarchar(10) NOT NULL,
+    cItemCode nvarchar(20) NOT NULL,
+    cTargetGroup nchar(3) NOT NULL,
+    bInput bit NOT NULL DEFAULT (0),
+    iPeriodType smallint NOT NULL DEFAULT (0),
+    PRIMARY KEY (cFormCode, cItemCode, cTargetGroup)
+)
+GO
+-- shared: BG_FormItemTarget
+-- The targets a form shows for its items, in order.
+CREATE TABLE BG_FormItemTarget (
+    cFormCode nvarchar(10) NOT NULL,
+    cItemCode nvarchar(20) NOT NULL,
+    cItemGroup nvarchar(20) NULL,
+    cTargetCode nchar(8) NOT NULL,
+    cTargetShowName nvarchar(50) NULL,
+    iOrder int NOT NULL DEFAULT (0),
+    PRIMARY KEY (cFormCode, cItemCode, cTargetCode)
+)
+GO
+-- The targets of each form with their group, input flag and period type.
+CREATE VIEW BG_MKV_Target AS
+SELECT t.cFormCode, t.cItemCode, t.cTargetCode, g.cTargetGroup, g.bInput, g.iPeriodType
+FROM BG_FormItemTarget t INNER JOIN BG_FormItemTargetGroup g
+    ON g.cFormCode = t.cFormCode AND g.cItemCode = t.cItemCode AND g.cTargetGroup = RIGHT(t.cTargetCode, 3)
+GO
+-- The cells of each form's layout (kept as a table here): position, item, period, target,
+-- target column, the three calibers, and whether the cell is input and dynamic.
+CREATE TABLE BG_MKV_BudgetQuery (
+    cFormCode nvarchar(10) NOT NULL,
+    iRowPos int NOT NULL,
+    iColPos int NOT NULL,
+    cItemCode nvarchar(20) NOT NULL,
+    iPeriod smallint NOT NULL DEFAULT (1),
+    iPeriodType smallint NOT NULL DEFAULT (0),
+    cTargetCode nchar(8) NOT NULL,
+    cColumnCode nvarchar(20) NULL,
+    cCaliberKey1 nvarchar(20) NULL,
+    cCaliberCode1 nvarchar(90) NULL,
+    cCaliberKey2 nvarchar(20) NULL,
+    cCaliberCode2 nvarchar(90) NULL,
+    cCaliberKey3 nvarchar(20) NULL,
+    cCaliberCode3 nvarchar(90) NULL,
+    bInput bit NOT NULL DEFAULT (0),
+    bDynamic bit NOT NULL DEFAULT (0),
+    cVersionCode nvarchar(6) NULL,
+    PRIMARY KEY (cFormCode, iRowPos, iColPos)
+)
+GO
+-- The cells of the analysis forms and audit tables (iFormType 2 and 3).
+CREATE VIEW BG_MKV_AnalyQuery AS
+SELECT q.* FROM BG_MKV_BudgetQuery q INNER JOIN BG_Form f ON f.cFormCode = q.cFormCode
+WHERE f.iFormType IN (2, 3)
+GO
+-- shared: BG_FormBGDatas
+-- The budget figures: one row per item, target, calibers and version, with twelve period values.
+CREATE TABLE BG_FormBGDatas (
+    cFBDId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
+    cFormCode nvarchar(10) NULL,
+    cItemCode nvarchar(20) NOT NULL,
+    cTargetCode nchar(8) NOT NULL,
+    iPeriodType smallint NOT NULL DEFAULT (0),
+    cCaliberKey1 nvarchar(20) NULL,
+    cCaliberCode1 nvarchar(90) NULL,
+    cCaliberKey2 nvarchar(20) NULL,
+    cCaliberCode2 nvarchar(90) NULL,
+    cCaliberKey3 nvarchar(20) NULL,
+    cCaliberCode3 nvarchar(90) NULL,
+    cVersionCode nvarchar(6) NOT NULL,
+    iRowID int NULL,
+    bDynamic bit NOT NULL DEFAULT (0),
+    fPeriod1 decimal(21, 8) NULL, fPeriod2 decimal(21, 8) NULL, fPeriod3 decimal(21, 8) NULL,
+    fPeriod4 decimal(21, 8) NULL, fPeriod5 decimal(21, 8) NULL, fPeriod6 decimal(21, 8) NULL,
+    fPeriod7 decimal(21, 8) NULL, fPeriod8 decimal(21, 8) NULL, fPeriod9 decimal(21, 8) NULL,
+    fPeriod10 decimal(21, 8) NULL, fPeriod11 decimal(21, 8) NULL, fPeriod12 decimal(21, 8) NULL
+)
+GO
+-- shared: BG_FormBGTextDatas
+-- The budget figures in text (targets whose fourth character is 7), shaped as BG_FormBGDatas.
+CREATE TABLE BG_FormBGTextDatas (
+    cFBDId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
+    cFormCode nvarchar(10) NULL,
+    cItemCode nvarchar(20) NOT NULL,
+    cTargetCode nchar(8) NOT NULL,
+    iPeriodType smallint NOT NULL DEFAULT (0),
+    cCaliberKey1 nvarchar(20) NULL,
+    cCaliberCode1 nvarchar(90) NULL,
+    cCaliberKey2 nvarchar(20) NULL,
+    cCaliberCode2 nvarchar(90) NULL,
+    cCaliberKey3 nvarchar(20) NULL,
+    cCaliberCode3 nvarchar(90) NULL,
+    cVersionCode nvarchar(6) NOT NULL,
+    iRowID int NULL,
+    bDynamic bit NOT NULL DEFAULT (0),
+    fPeriod1 nvarchar(256) NULL, fPeriod2 nvarchar(256) NULL, fPeriod3 nvarchar(256) NULL,
+    fPeriod4 nvarchar(256) NULL, fPeriod5 nvarchar(256) NULL, fPeriod6 nvarchar(256) NULL,
+    fPeriod7 nvarchar(256) NULL, fPeriod8 nvarchar(256) NULL, fPeriod9 nvarchar(256) NULL,
+    fPeriod10 nvarchar(256) NULL, fPeriod11 nvarchar(256) NULL, fPeriod12 nvarchar(256) NULL
+)
+GO
+-- shared: BG_FormFactDatas
+-- The actual figures (not versioned): one row per item, target and calibers.
+CREATE TABLE BG_FormFactDatas (
+    cFFDId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
+    cFormCode nvarchar(20) NULL,
+    cItemCode nvarchar(20) NOT NULL,
+    cTargetCode nchar(8) NOT NULL,
+    cCaliberKey1 nvarchar(20) NULL,
+    cCaliberCode1 nvarchar(90) NULL,
+    cCaliberKey2 nvarchar(20) NULL,
+    cCaliberCode2 nvarchar(90) NULL,
+    cCaliberKey3 nvarchar(20) NULL,
+    cCaliberCode3 nvarchar(90) NULL,
+    fPeriod1 decimal(21, 8) NULL, fPeriod2 decimal(21, 8) NULL, fPeriod3 decimal(21, 8) NULL,
+    fPeriod4 decimal(21, 8) NULL, fPeriod5 decimal(21, 8) NULL, fPeriod6 decimal(21, 8) NULL,
+    fPeriod7 decimal(21, 8) NULL, fPeriod8 decimal(21, 8) NULL, fPeriod9 decimal(21, 8) NULL,
+    fPeriod10 decimal(21, 8) NULL, fPeriod11 decimal(21, 8) NULL, fPeriod12 decimal(21, 8) NULL
+)
+GO
+-- shared: BG_FormData
+-- The state of a form in a version for an organ ('' when the form is one for every organ): who
+-- made, submitted and audited it, when it was audited, and the auditor's opinion.
+CREATE TABLE BG_FormData (
+    cFormDataId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
+    cFormCode nvarchar(10) NOT NULL,
+    cVersionCode nvarchar(6) NOT NULL,
+    cOrganCode nvarchar(20) NULL,
+    cOrganizer nvarchar(20) NULL,
+    cSubmit nvarchar(20) NULL,
+    cAuditor nvarchar(20) NULL,
+    cAuditOpinion nvarchar(255) NULL,
+    iSource smallint NULL,
+    iState smallint NOT NULL DEFAULT (1),
+    iFormType smallint NOT NULL DEFAULT (0),
+    dAuditDate datetime NULL
+)
+GO
+-- The group's states of its forms, shaped as BG_FormData.
+CREATE TABLE BG_GroupFormData (
+    cFormDataId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
+    cFormCode nvarchar(10) NOT NULL,
+    cVersionCode nvarchar(6) NOT NULL,
+    cOrganCode nvarchar(20) NULL,
+    cOrganizer nvarchar(20) NULL,
+    cSubmit nvarchar(20) NULL,
+    cAuditor nvarchar(20) NULL,
+    cAuditOpinion nvarchar(255) NULL,
+    iSource smallint NULL,
+    iState smallint NOT NULL DEFAULT (1),
+    iFormType smallint NOT NULL DEFAULT (0),
+    dAuditDate datetime NULL
+)
+GO
+-- Every form an organ makes, with its state in each version.
+CREATE VIEW BG_MKV_InputTableListAll AS
+SELECT d.cFormCode, f.cFormName, d.cVersionCode, d.cOrganCode, d.iState, f.iFormType, f.bMakingDutyOrganSame
+FROM BG_FormData d INNER JOIN BG_Form f ON f.cFormCode = d.cFormCode
+GO
+-- Snapshots of a form's data taken at audit, one per moment (dDate).
+CREATE TABLE BG_HistoryData (
+    cFormCode nvarchar(10) NOT NULL,
+    cVersionCode nvarchar(6) NOT NULL,
+    cOrganCode varchar(20) NOT NULL,
+    dDate datetime NOT NULL,
+    dOldData image NULL
+)
+GO
+-- The hypothesis values a form of an organ was submitted with in a version.
+CREATE TABLE BG_FormHypothesisValue (
+    cID uniqueidentifier NOT NULL PRIMARY KEY,
+    cFormCode nvarchar(10) NOT NULL,
+    cHypCode nvarchar(20) NOT NULL,
+    cOrganCode nvarchar(20) NOT NULL,
+    cVersionCode nvarchar(6) NOT NULL,
+    fHypValue float NOT NULL
+)
+GO
+-- A form's audit state, auditor ('' or NULL before audit) and audit time as text ('' before audit).
+CREATE PROCEDURE BG_MK_GetAuditingInfo
+    @versionCode nvarchar(6),
+    @formCode nvarchar(10),
+    @organCode nvarchar(20)
+AS
+SET NOCOUNT ON
+SELECT iState, cAuditor, ISNULL(CONVERT(varchar(19), dAuditDate, 120), '') AS dAuditDate
+FROM BG_FormData
+WHERE cVersionCode = @versionCode AND cFormCode = @formCode AND ISNULL(cOrganCode, '') = ISNULL(@organCode, '')
+GO
+-- The same for a form of the group.
+CREATE PROCEDURE BG_MK_GetGroupAuditingInfo
+    @versionCode nvarchar(6),
+    @formCode nvarchar(10),
+    @organCode nvarchar(20)
+AS
+SET NOCOUNT ON
+SELECT iState, cAuditor, ISNULL(CONVERT(varchar(19), dAuditDate, 120), '') AS dAuditDate
+FROM BG_GroupFormData
+WHERE cVersionCode = @versionCode AND cFormCode = @formCode AND ISNULL(cOrganCode, '') = ISNULL(@organCode, '')
+GO
+-- Audits a submitted form; no row changes when it is not submitted.
+CREATE PROCEDURE BG_MK_Auditing
+    @versionCode nvarchar(6),
+    @formCode nvarchar(10),
+    @organCode nvarchar(20),
+    @auditor nvarchar(20)
+AS
+UPDATE BG_FormData SET iState = 3, cAuditor = @auditor, dAuditDate = GETDATE()
+WHERE cVersionCode = @versionCode AND cFormCode = @formCode AND ISNULL(cOrganCode, '') = ISNULL(@organCode, '')
+    AND iState = 2
+GO
+-- Keeps the auditor's opinion of a submitted or audited form.
+CREATE PROCEDURE BG_MK_AuditOpinion
+    @versionCode nvarchar(6),
+    @formCode nvarchar(10),
+    @organCode nvarchar(20),
+    @auditOpinion nvarchar(255)
+AS
+UPDATE BG_FormData SET cAuditOpinion = @auditOpinion
+WHERE cVersionCode = @versionCode AND cFormCode = @formCode AND ISNULL(cOrganCode, '') = ISNULL(@organCode, '')
+    AND iState >= 2
+GO
+-- Takes an audited form back to submitted.
+CREATE PROCEDURE BG_MK_AuditingCancel
+    @versionCode nvarchar(6),
+    @formCode nvarchar(10),
+    @organCode nvarchar(20)
+AS
+UPDATE BG_FormData SET iState = 2, cAuditor = NULL, dAuditDate = NULL
+WHERE cVersionCode = @versionCode AND cFormCode = @formCode AND ISNULL(cOrganCode, '') = ISNULL(@organCode, '')
+    AND iState = 3
+GO
+-- The forms of a version that wait for audit (submitted), of the organs whose code starts with
+-- @organCode (all organs when it is NULL).
+CREATE PROCEDURE BG_MK_BatchAuditingList
+    @versionCode nvarchar(6),
+    @organCode nvarchar(20)
+AS
+SET NOCOUNT ON
+SELECT DISTINCT d.cFormCode, f.cFormName, f.iSource
+FROM BG_FormData d INNER JOIN BG_Form f ON f.cFormCode = d.cFormCode
+WHERE d.cVersionCode = @versionCode AND d.iState = 2
+    AND (@organCode IS NULL OR ISNULL(d.cOrganCode, '') LIKE @organCode + '%')
+ORDER BY d.cFormCode
+GO
+-- What stops a version's forms of a type from being released: each form not audited yet, as
+-- its organ, the form's name and its code.
+CREATE PROCEDURE BG_MK_ReleaseCheck
+    @versionCode nvarchar(6),
+    @formType int
+AS
+SET NOCOUNT ON
+SELECT d.cOrganCode, f.cFormName, d.cFormCode
+FROM BG_FormData d INNER JOIN BG_Form f ON f.cFormCode = d.cFormCode
+WHERE d.cVersionCode = @versionCode AND d.iFormType = @formType AND d.iState < 3
+ORDER BY d.cOrganCode, d.cFormCode
+GO
+-- Releases a version's audited forms of a type for execution.
+CREATE PROCEDURE BG_MK_ReleaseBudget
+    @versionCode nvarchar(6),
+    @formType int
+AS
+UPDATE BG_FormData SET iState = 4
+WHERE cVersionCode = @versionCode AND iFormType = @formType AND iState = 3
+GO
+-- Takes a version's released forms of a type back to audited.
+CREATE PROCEDURE BG_MK_ReleaseCancel
+    @versionCode nvarchar(6),
+    @formType int
+AS
+UPDATE BG_FormData SET iState = 3
+WHERE cVersionCode = @versionCode AND iFormType = @formType AND iState = 4
+GO
+-- Submits a made form, recording who submitted it.
+CREATE PROCEDURE BG_MK_SubmitBudget
+    @versionCode nvarchar(6),
+    @submit nvarchar(20),
+    @formCode nvarchar(10),
+    @organCode nvarchar(20)
+AS
+UPDATE BG_FormData SET iState = 2, cSubmit = @submit
+WHERE cVersionCode = @versionCode AND cFormCode = @formCode AND ISNULL(cOrganCode, '') = ISNULL(@organCode, '')
+    AND iState = 1
+GO
+-- Takes a submitted form back to made.
+CREATE PROCEDURE BG_MK_SubmitCancel
+    @versionCode nvarchar(6),
+    @formCode nvarchar(10),
+    @organCode nvarchar(20)
+AS
+UPDATE BG_FormData SET iState = 1, cSubmit = NULL
+WHERE cVersionCode = @versionCode AND cFormCode = @formCode AND ISNULL(cOrganCode, '') = ISNULL(@organCode, '')
+    AND iState = 2
+GO
