@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 
@@ -10,7 +11,8 @@ namespace SELSARO.U8.Budget.SystemFramework
 	/// outermost Close closes it, only the outermost Begin starts the transaction and only the
 	/// matching Commit commits it. RollBack undoes the whole transaction at once; Commit and
 	/// RollBack calls of the outer levels after it do nothing. Commands made while a transaction
-	/// is open carry it.
+	/// is open carry it; commands made before Begin on the open connection are given the
+	/// transaction Begin starts, as callers make their command first and begin after.
 	/// </summary>
 	public class TransactionWrapper
 	{
@@ -19,6 +21,7 @@ namespace SELSARO.U8.Budget.SystemFramework
 		private SqlTransaction mTransaction;
 		private int mOpenCount;
 		private int mBeginCount;
+		private readonly List<SqlCommand> mCommandsBeforeBegin = new List<SqlCommand>();
 
 		/// <param name="connectionString">the account database's connection string</param>
 		/// <param name="connection">a connection to work on instead of one made from the string, or null</param>
@@ -50,6 +53,7 @@ namespace SELSARO.U8.Budget.SystemFramework
 			// Closing with a transaction still pending ends it on the server without committing.
 			mTransaction = null;
 			mBeginCount = 0;
+			mCommandsBeforeBegin.Clear();
 			mConnection.Close();
 		}
 
@@ -61,7 +65,11 @@ namespace SELSARO.U8.Budget.SystemFramework
 		public void Begin(IsolationLevel level)
 		{
 			if (mBeginCount++ == 0)
+			{
 				mTransaction = mConnection.BeginTransaction(level);
+				foreach (SqlCommand cmd in mCommandsBeforeBegin)
+					cmd.Transaction = mTransaction;
+			}
 		}
 
 		public void Commit()
@@ -88,6 +96,8 @@ namespace SELSARO.U8.Budget.SystemFramework
 			SqlCommand cmd = new SqlCommand();
 			cmd.Connection = mConnection;
 			cmd.Transaction = mTransaction;
+			if (mTransaction == null)
+				mCommandsBeforeBegin.Add(cmd);
 			return cmd;
 		}
 
