@@ -112,12 +112,44 @@ CREATE TABLE BG_CtrlFactDatas (
     tStamp timestamp NOT NULL
 )
 GO
+-- The budget figures: one row per item, target, calibers and version, with twelve period values.
 CREATE TABLE BG_FormBGDatas (
-    cFBDID uniqueidentifier NOT NULL DEFAULT (newid()) PRIMARY KEY
+    cFBDId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
+    cFormCode nvarchar(10) NULL,
+    cItemCode nvarchar(20) NOT NULL,
+    cTargetCode nchar(8) NOT NULL,
+    iPeriodType smallint NOT NULL DEFAULT (0),
+    cCaliberKey1 nvarchar(20) NULL,
+    cCaliberCode1 nvarchar(90) NULL,
+    cCaliberKey2 nvarchar(20) NULL,
+    cCaliberCode2 nvarchar(90) NULL,
+    cCaliberKey3 nvarchar(20) NULL,
+    cCaliberCode3 nvarchar(90) NULL,
+    cVersionCode nvarchar(6) NOT NULL,
+    iRowID int NULL,
+    bDynamic bit NOT NULL DEFAULT (0),
+    fPeriod1 decimal(21, 8) NULL, fPeriod2 decimal(21, 8) NULL, fPeriod3 decimal(21, 8) NULL,
+    fPeriod4 decimal(21, 8) NULL, fPeriod5 decimal(21, 8) NULL, fPeriod6 decimal(21, 8) NULL,
+    fPeriod7 decimal(21, 8) NULL, fPeriod8 decimal(21, 8) NULL, fPeriod9 decimal(21, 8) NULL,
+    fPeriod10 decimal(21, 8) NULL, fPeriod11 decimal(21, 8) NULL, fPeriod12 decimal(21, 8) NULL
 )
 GO
+-- The actual figures (not versioned): one row per item, target and calibers.
 CREATE TABLE BG_FormFactDatas (
-    cFFDID uniqueidentifier NOT NULL DEFAULT (newid()) PRIMARY KEY
+    cFFDId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
+    cFormCode nvarchar(20) NULL,
+    cItemCode nvarchar(20) NOT NULL,
+    cTargetCode nchar(8) NOT NULL,
+    cCaliberKey1 nvarchar(20) NULL,
+    cCaliberCode1 nvarchar(90) NULL,
+    cCaliberKey2 nvarchar(20) NULL,
+    cCaliberCode2 nvarchar(90) NULL,
+    cCaliberKey3 nvarchar(20) NULL,
+    cCaliberCode3 nvarchar(90) NULL,
+    fPeriod1 decimal(21, 8) NULL, fPeriod2 decimal(21, 8) NULL, fPeriod3 decimal(21, 8) NULL,
+    fPeriod4 decimal(21, 8) NULL, fPeriod5 decimal(21, 8) NULL, fPeriod6 decimal(21, 8) NULL,
+    fPeriod7 decimal(21, 8) NULL, fPeriod8 decimal(21, 8) NULL, fPeriod9 decimal(21, 8) NULL,
+    fPeriod10 decimal(21, 8) NULL, fPeriod11 decimal(21, 8) NULL, fPeriod12 decimal(21, 8) NULL
 )
 GO
 CREATE FUNCTION dbo.UDF_GetLocaleID()
@@ -160,9 +192,9 @@ CREATE TABLE BG_Form (
     cFormCode nvarchar(10) NOT NULL PRIMARY KEY,
     cFormName nvarchar(120) NOT NULL,
     cGenreCode nvarchar(12) NULL,
-    iFormType smallint NOT NULL,
-    iSource smallint NOT NULL,
-    iMoneyUnit smallint NOT NULL,
+    iFormType smallint NOT NULL DEFAULT (0),
+    iSource smallint NOT NULL DEFAULT (1),
+    iMoneyUnit smallint NOT NULL DEFAULT (0),
     cDesigner nvarchar(20) NULL,
     cAuditor nvarchar(20) NOT NULL DEFAULT (''),
     iRelativeYear smallint NOT NULL DEFAULT (0),

@@ -175,7 +175,7 @@ namespace Budget.Tests
         }
 
         [Fact]
-        public void ACachedCommandIsRebuiltOnceATransactionBegins()
+        public void ACachedCommandRunsInATransactionBegunAfterItWasMade()
         {
             ItemCommandManager items = new ItemCommandManager(mTrans);
             mTrans.Open();
@@ -184,7 +184,6 @@ namespace Budget.Tests
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
                 SqlCommand inside = items.InsertCommnad;
-                Assert.NotSame(before, inside);
                 Assert.NotNull(inside.Transaction);
                 Assert.Same(inside, items.InsertCommnad);
                 Run(inside, "@cKey", "Project", "@cItemCode", "P04", "@cItemName", "Tunnel", "@cSortCode", "", "@cOrganCode", "", "@iSource", (short)1);

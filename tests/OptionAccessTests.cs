@@ -117,16 +117,17 @@ namespace Budget.Tests
             try
             {
                 OptionAccess access = Access();
+                object facts = Scalar("select count(*) from BG_FormFactDatas");
                 Assert.True(access.ClearData(5));
                 Assert.Equal("", access.ShareString);
-                Assert.Equal("0|1|0", Scalar("select convert(varchar,(select count(*) from BG_FormBGDatas))+'|'+convert(varchar,(select count(*) from BG_FormFactDatas))+'|'+convert(varchar,(select count(*) from BG_CtrlFactDatas))"));
+                Assert.Equal("0|" + facts + "|0", Scalar("select convert(varchar,(select count(*) from BG_FormBGDatas))+'|'+convert(varchar,(select count(*) from BG_FormFactDatas))+'|'+convert(varchar,(select count(*) from BG_CtrlFactDatas))"));
                 Assert.True(access.ClearData(2));
                 Assert.Equal(0, Scalar("select count(*) from BG_FormFactDatas"));
                 Assert.True(access.ClearData(8));
             }
             finally
             {
-                Scalar("insert into BG_FormBGDatas (cFBDID) values (newid()) insert into BG_FormFactDatas (cFFDID) values (newid()) insert into BG_CtrlFactDatas (cItemCode, cTargetCode) values (N'R01', N'T0900001')");
+                Scalar("insert into BG_FormBGDatas (cItemCode, cTargetCode, cVersionCode) values (N'R01', N'T0900001', N'V01') insert into BG_FormFactDatas (cItemCode, cTargetCode) values (N'R01', N'T0900001') insert into BG_CtrlFactDatas (cItemCode, cTargetCode) values (N'R01', N'T0900001')");
             }
         }
     }

@@ -35,4 +35,7 @@ GO
 INSERT INTO BG_Version (cVersionCode, cVersionName, iVersionState, iSource, cVersionRemark) VALUES (N'V01', N'集团版本', 1, 0, N'from the group')
 INSERT INTO BG_Version (cVersionCode, cVersionName, iVersionState, iSource, cVersionRemark) VALUES (N'V02', N'Draft', 0, 1, NULL)
 INSERT INTO BG_Version (cVersionCode, cVersionName, iVersionState, iSource, cVersionRemark) VALUES (N'V03', N'Plan B', 0, 1, N'second plan')
+-- Budget items that several areas' rows use.
+INSERT INTO BG_Item (cItemCode, cItemName) VALUES (N'I01', N'差旅费')
+INSERT INTO BG_Item (cItemCode, cItemName) VALUES (N'I02', N'办公费')
 GO
