@@ -21,6 +21,9 @@ namespace SELSARO.U8.Budget.SystemFramework.Resources
 			{ "Making.5609", "取消审核" },
 			{ "Making.5612", "请刷新后重试。" },
 			{ "Making.FormState3", "已审核" },
+			{ "System.Err.Delete", "记录不存在或已被他人修改。" },
+			{ "System.Err.HasChild", "存在下级，不能删除。" },
+			{ "System.Err.Insert", "编码已经存在，不能增加。" },
 			{ "System.Source.Custom", "自定" },
 			{ "System.Source.Down", "下发" }
 		};
