@@ -751,12 +751,13 @@ namespace SELSARO.U8.Budget.Access
 					}
 					if (ex.Message.IndexOf("BG_Item")>=0)
 					{
-						throw new AppException("预算项目(" + itemcodeindex + ")已经被使用!详细错误："+ex.Message,9999+"。");
+						throw new AppException("预算项目(" + itemcodeindex + ")已经被使用!详细错误："+ex.Message+"。",9999);
 					}
 					if (ex.Message.IndexOf("lock") > 0)
 						throw new AppException("Making.5555");
 
 					# endregion
+					throw ex;
 				}
 			}
 		}
