@@ -59,9 +59,24 @@ CREATE TABLE BG_Organ (
     tStamp timestamp NOT NULL
 )
 GO
+-- The item types that budget items belong to (an item's type is its parent's type).
+CREATE TABLE BG_ItemType (
+    cItemTypeCode nvarchar(18) NOT NULL PRIMARY KEY,
+    cItemTypeName nvarchar(50) NOT NULL,
+    bEnd bit NOT NULL DEFAULT (1),
+    iSource smallint NOT NULL DEFAULT (1),
+    tStamp timestamp NOT NULL
+)
+GO
+-- The budget items, coded by level (a child's code starts with its parent's): bEnd marks a
+-- last-level item, iSource where it comes from (0 the group, 1 the account's own).
 CREATE TABLE BG_Item (
     cItemCode nvarchar(20) NOT NULL PRIMARY KEY,
-    cItemName nvarchar(100) NULL
+    cItemName nvarchar(100) NULL,
+    cItemTypeCode nvarchar(18) NULL CONSTRAINT FK_BG_Item_BG_ItemType REFERENCES BG_ItemType (cItemTypeCode),
+    bEnd bit NOT NULL DEFAULT (1),
+    iSource smallint NOT NULL DEFAULT (1),
+    tStamp timestamp NOT NULL
 )
 GO
 CREATE TABLE BG_CtrlRulesMaster (
