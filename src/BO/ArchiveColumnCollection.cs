@@ -25,6 +25,19 @@ namespace SELSARO.U8.Budget.BO
 			return null;
 		}
 
+		/// <summary>The first column of the type, or null.</summary>
+		public ArchiveColumn GetColumnByType(BGEnum.ColumnType columnType)
+		{
+			foreach (ArchiveColumn column in this)
+			{
+				if (column.Type == columnType)
+				{
+					return column;
+				}
+			}
+			return null;
+		}
+
 		/// <summary>The columns' names, in order.</summary>
 		public ArrayList GetColumnNames()
 		{

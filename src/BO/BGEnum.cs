@@ -133,5 +133,13 @@ namespace SELSARO.U8.Budget.BO
 			Outturn = 0,
 			Text = 1
 		}
+
+		/// <summary>How a hypothesis placed on a form applies (BG_FormHypothesis.iDirection, stored as its number): to its row, to its column, or to the cell where both meet.</summary>
+		public enum HypothesisDimension
+		{
+			ByRow = 0,
+			ByColumn = 1,
+			ByRowAndColumn = 2
+		}
 	}
 }

@@ -17,6 +17,12 @@ namespace SELSARO.U8.Budget.BO
 		public string Name { get { return mName; } set { mName = value; } }
 		public string Alias { get { return mAlias; } set { mAlias = value; } }
 
+		/// <summary>The code of a target's group: the last three characters of the target's code.</summary>
+		public static string GetTargetGroupCode(string targetCode)
+		{
+			return targetCode.Substring(targetCode.Length - 3, 3);
+		}
+
 		/// <summary>A target of this period: dimension 1 is 'B'.</summary>
 		public bool IsCurPeriod
 		{

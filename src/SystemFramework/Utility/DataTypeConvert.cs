@@ -4,7 +4,7 @@ namespace SELSARO.U8.Budget.SystemFramework.Utility
 {
 	/// <summary>
 	/// Conversions of values read from the database (or held by business objects) that take NULL
-	/// (DBNull or null) as the type's empty value: 0 for numbers, "" for text.
+	/// (DBNull or null) as the type's empty value: 0 for numbers, "" for text, false for flags.
 	/// </summary>
 	public class DataTypeConvert
 	{
@@ -31,6 +31,11 @@ namespace SELSARO.U8.Budget.SystemFramework.Utility
 		public static int ConvertToInt32(object value)
 		{
 			return IsNull(value) ? 0 : Convert.ToInt32(value);
+		}
+
+		public static bool ConvertToBoolean(object value)
+		{
+			return IsNull(value) ? false : Convert.ToBoolean(value);
 		}
 	}
 }
