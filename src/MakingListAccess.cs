@@ -586,6 +586,7 @@ namespace SELSARO.U8.Budget.Access
                     if (sdr[0] != System.DBNull.Value)
                         iCount = Convert.ToInt32(sdr[0]);
                 }
+                sdr.Close();
             }
             catch (Exception ex)
             {
@@ -631,6 +632,7 @@ namespace SELSARO.U8.Budget.Access
                     if (sdr[0] != System.DBNull.Value)
                         iCount = Convert.ToInt32(sdr[0]);
                 }
+                sdr.Close();
             }
             catch (Exception ex)
             {
@@ -672,6 +674,7 @@ namespace SELSARO.U8.Budget.Access
                     if (sdr[0] != System.DBNull.Value)
                         iCount = Convert.ToInt32(sdr[0]);
                 }
+                sdr.Close();
             }
             catch (Exception ex)
             {
@@ -798,7 +801,7 @@ namespace SELSARO.U8.Budget.Access
                 MakingAccess makeingAccess = new MakingAccess(GetLoginData(), Transaction);
                 // Budget rows are saved first in the drafting state. The list and execution steps
                 // look up the cFBDId of these rows, so they must exist by then.
-                if (!makeingAccess.SaveBudgetData(bgData, bgDataText, versionCode, formCode, organCode, BGEnum.BudgetDataState.编制中, organizer))
+                if (!makeingAccess.SaveBudgetData(bgData, bgDataText, versionCode, formCode, organCode, (int)BGEnum.BudgetDataState.编制中, organizer))
                     throw new AppException(makeingAccess.ShareString, 0);
 
                 // 是否存在控制方案，决定是否记录执行数据

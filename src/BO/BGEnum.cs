@@ -133,5 +133,14 @@ namespace SELSARO.U8.Budget.BO
 			Outturn = 0,
 			Text = 1
 		}
+
+		/// <summary>
+		/// The state of a list form's row in a period (BG_FormListBGDatas.iState, smallint): 0 being
+		/// made, then 1 submitted and 2 audited.
+		/// </summary>
+		public enum BudgetDataState
+		{
+			编制中 = 0
+		}
 	}
 }
