@@ -215,3 +215,37 @@ CREATE TABLE BG_Form (
 GO
 CREATE VIEW BG_V_CtrlItem as select distinct b.cItemCode,b.cItemName from BG_CtrlRulesMaster a inner join BG_Item b on b.cItemCode = a.cItemCode
 GO
+-- The actual figures in text (targets whose fourth character is 7), shaped as BG_FormFactDatas.
+CREATE TABLE BG_FormFactTextDatas (
+    cFFDId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
+    cFormCode nvarchar(20) NULL,
+    cItemCode nvarchar(20) NOT NULL,
+    cTargetCode nchar(8) NOT NULL,
+    cCaliberKey1 nvarchar(20) NULL,
+    cCaliberCode1 nvarchar(90) NULL,
+    cCaliberKey2 nvarchar(20) NULL,
+    cCaliberCode2 nvarchar(90) NULL,
+    cCaliberKey3 nvarchar(20) NULL,
+    cCaliberCode3 nvarchar(90) NULL,
+    fPeriod1 nvarchar(256) NULL, fPeriod2 nvarchar(256) NULL, fPeriod3 nvarchar(256) NULL,
+    fPeriod4 nvarchar(256) NULL, fPeriod5 nvarchar(256) NULL, fPeriod6 nvarchar(256) NULL,
+    fPeriod7 nvarchar(256) NULL, fPeriod8 nvarchar(256) NULL, fPeriod9 nvarchar(256) NULL,
+    fPeriod10 nvarchar(256) NULL, fPeriod11 nvarchar(256) NULL, fPeriod12 nvarchar(256) NULL
+)
+GO
+-- The rows of list forms: one per budget row (cFBDId of BG_FormBGDatas or BG_FormBGTextDatas,
+-- bIsText telling which) and period, with who made, submitted and audited it, its state (0 being
+-- made, 1 submitted, 2 audited) and its place in the list (rows of one line share iOrder).
+CREATE TABLE BG_FormListBGDatas (
+    cFBDId uniqueidentifier NOT NULL,
+    iPeriodType smallint NOT NULL,
+    iPeriod smallint NOT NULL,
+    cOrganizer nvarchar(20) NULL,
+    cSubmitter nvarchar(20) NULL,
+    iState smallint NOT NULL DEFAULT (0),
+    cAuditor nvarchar(20) NULL,
+    bIsText bit NOT NULL DEFAULT (0),
+    iOrder int NOT NULL DEFAULT (0),
+    PRIMARY KEY (cFBDId, iPeriodType, iPeriod)
+)
+GO
