@@ -141,5 +141,14 @@ namespace SELSARO.U8.Budget.BO
 			ByColumn = 1,
 			ByRowAndColumn = 2
 		}
+
+		/// <summary>
+		/// The state of a list form's row in a period (BG_FormListBGDatas.iState, smallint): 0 being
+		/// made, then 1 submitted and 2 audited.
+		/// </summary>
+		public enum BudgetDataState
+		{
+			编制中 = 0
+		}
 	}
 }
