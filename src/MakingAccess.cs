@@ -7,7 +7,7 @@ using SELSARO.U8.Budget.BO;
 using SELSARO.U8.Budget.BO.MakingData;
 using System.Data.SqlClient;
 using System.Data;
-using SELSARO.U8.Budget.BO.BGEnum;
+using static SELSARO.U8.Budget.BO.BGEnum;
 using SELSARO.U8.Budget.SystemFramework.Resources;
 using System.Collections;
 

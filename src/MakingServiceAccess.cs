@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Xml;
 using SELSARO.U8.Budget.BO;
-using SELSARO.U8.Budget.BO.BGEnum;
+using static SELSARO.U8.Budget.BO.BGEnum;
 using SELSARO.U8.Budget.BO.MakingData;
 using SELSARO.U8.Budget.SystemFramework;
 using SELSARO.U8.Budget.SystemFramework.Resources;

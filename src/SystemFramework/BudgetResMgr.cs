@@ -13,9 +13,12 @@ namespace SELSARO.U8.Budget.SystemFramework.Resources
 		private static readonly Dictionary<string, string> mTexts = new Dictionary<string, string>
 		{
 			{ "Making.5001", "以下单位的预算表尚未审核，不能发布：" },
+			{ "Making.5003", "版本中已有上报的预算表，不能删除版本数据。" },
 			{ "Making.5006", "所选预算表中有已上报的数据，不能撤消。" },
 			{ "Making.5009", "预算版本不存在。" },
 			{ "Making.5012", "所选预算表尚未全部审核。" },
+			{ "Making.5029", "该单位的预算表已经上报，不能删除其数据。" },
+			{ "Making.5101", "预算数值超出了允许的范围。" },
 			{ "Making.5554", "预算表的状态已被改变，操作没有完成。" },
 			{ "Making.5555", "正有其他用户编制指定的预算表，请稍候重新发起操作。" },
 			{ "Making.5609", "取消审核" },
