@@ -184,7 +184,7 @@ namespace SELSARO.U8.Budget.Access
 				Transaction.Open();
 				Transaction.Begin();
 				cmd = Transaction.NewCommand();
-				cmd.CommandText = "delete from BG_GroupFormBGDatas";
+				cmd.CommandText = "delete from BG_GroupFormDatas";
 				cmd.CommandType = CommandType.Text;
 				cmd.ExecuteNonQuery();
 				if(!SaveGroupBudgetData(dt))
@@ -1692,6 +1692,7 @@ WHERE BG_MKV_BudgetQuery.cFormCode in (" + strFormList + ") and BG_FormBgDatas.c
 			{				
 				cmd.CommandText = "[BG_MK_SaveGroupBudgetData]";
 				cmd.CommandType = CommandType.StoredProcedure;
+				MakingAccess.AddCmdParam(cmd, BudgetDataType.Number, FormType.Basic);
 				dt.TableName = "BG_GroupFormDatas";
 				da.InsertCommand =cmd;
 				da.UpdateCommand = cmd;

@@ -90,8 +90,9 @@ namespace SELSARO.U8.Budget.BO
 		/// stage (BG_Form.iFormType = 1 in the execution uploads), 4 the goal forms (the group's
 		/// functionType 4 reads iFormType 4; the forms with organs are iFormType 0 and 4), 5 the
 		/// custom query styles (the form search leaves iFormType 5 out). All is -1 (every form).
-		/// AntetypeFact and AntetypeOpposeMakingSche name parameter layouts of the data saves, not
-		/// stored types.
+		/// AntetypeFact names the parameter layout of the actual-data saves, not a stored type;
+		/// AntetypeOpposeMakingSche is the goal forms' number, which takes the basic forms' layout
+		/// of the data saves (the group goal import's rows carry version, form and row).
 		/// </summary>
 		public enum FormType
 		{
@@ -119,7 +120,7 @@ namespace SELSARO.U8.Budget.BO
 			NormalFreeList = 15,
 			SpecialFreeList = 16,
 			AntetypeFact = 20,
-			AntetypeOpposeMakingSche = 21
+			AntetypeOpposeMakingSche = 4
 		}
 
 		/// <summary>
