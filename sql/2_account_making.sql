@@ -62,7 +62,8 @@ CREATE TABLE BG_FormBGTextDatas (
 )
 GO
 -- The state of a form in a version for an organ ('' when the form is one for every organ): who
--- made, submitted and audited it, when it was audited, and the auditor's opinion.
+-- made, submitted and audited it, when it was audited, the auditor's opinion, and when it was
+-- last made (saved).
 CREATE TABLE BG_FormData (
     cFormDataId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
     cFormCode nvarchar(10) NOT NULL,
@@ -75,7 +76,8 @@ CREATE TABLE BG_FormData (
     iSource smallint NULL,
     iState smallint NOT NULL DEFAULT (1),
     iFormType smallint NOT NULL DEFAULT (0),
-    dAuditDate datetime NULL
+    dAuditDate datetime NULL,
+    dMakingDate datetime NULL DEFAULT (GETDATE())
 )
 GO
 -- The group's states of its forms, shaped as BG_FormData.
@@ -94,10 +96,11 @@ CREATE TABLE BG_GroupFormData (
     dAuditDate datetime NULL
 )
 GO
--- Every form an organ makes, with its state in each version.
+-- Every form an organ makes, with its state in each version and the organ's name.
 CREATE VIEW BG_MKV_InputTableListAll AS
-SELECT d.cFormCode, f.cFormName, d.cVersionCode, d.cOrganCode, d.iState, f.iFormType, f.bMakingDutyOrganSame
+SELECT d.cFormCode, f.cFormName, d.cVersionCode, d.cOrganCode, o.cOrganName, d.iState, f.iFormType, f.bMakingDutyOrganSame
 FROM BG_FormData d INNER JOIN BG_Form f ON f.cFormCode = d.cFormCode
+    LEFT JOIN BG_Organ o ON o.cOrganCode = d.cOrganCode
 GO
 -- Snapshots of a form's data taken at audit, one per moment (dDate).
 CREATE TABLE BG_HistoryData (
