@@ -1330,7 +1330,11 @@ namespace SqlServerStandIn
         {
             if (target is NamedTableReference n && n.Alias == null && n.SchemaObject.DatabaseIdentifier == null)
             {
-                return sc.Sources.Find(x => x.Table != null && x.Table.VirtualSql == null && x.Exposed.Equals(n.SchemaObject.BaseIdentifier.Value, StringComparison.OrdinalIgnoreCase));
+                string name = n.SchemaObject.BaseIdentifier.Value;
+                Source named = sc.Sources.Find(x => x.Table != null && x.Table.VirtualSql == null && x.Exposed.Equals(name, StringComparison.OrdinalIgnoreCase));
+                // A table that FROM names once, under an alias, is the target too (as SQL Server takes it).
+                List<Source> same = sc.Sources.FindAll(x => x.Table != null && x.Table.VirtualSql == null && x.Table.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+                return named ?? (same.Count == 1 ? same[0] : null);
             }
             if (target is VariableTableReference v)
             {
