@@ -13,7 +13,8 @@ namespace SELSARO.U8.Budget.BO
 	/// BG_CaliberType, or a project class of fitem): its key and name, and the reads of its data
 	/// from the account database's own tables, on the command it was given or, without one, on a
 	/// connection of its own. A sort code restricts the data to the sort (and, when asked, its
-	/// sub-sorts) for the archives that are sorted.
+	/// sub-sorts) for the archives that are sorted. An archive the budget keeps itself (a row of
+	/// BG_Archive, its codes in BG_ArchiveData) carries its coding rule, sort archive, source and stamp.
 	/// </summary>
 	public class Archive
 	{
@@ -21,11 +22,15 @@ namespace SELSARO.U8.Budget.BO
 		protected static readonly ArchiveConfig Config = new ArchiveConfig();
 
 		private string mKeyWord;
-		private readonly string mName;
+		private string mName;
 		private readonly bool mIsCaliber;
 		private readonly string mConnectionString;
 		private readonly SqlCommand mCommand;
-		private readonly ArchiveColumnCollection mColumns = new ArchiveColumnCollection();
+		private ArchiveColumnCollection mColumns = new ArchiveColumnCollection();
+		private string mCodingRule = "";
+		private string mSortKey = "";
+		private BGEnum.SourceEnum mSource = BGEnum.SourceEnum.自定;
+		private string mTimeStamp = "";
 
 		/// <summary>An archive as the forms and calibers hold it: its key and columns set by the caller.</summary>
 		public Archive()
@@ -56,17 +61,55 @@ namespace SELSARO.U8.Budget.BO
 		public ArchiveColumnCollection Columns
 		{
 			get { return mColumns; }
+			set { mColumns = value; }
 		}
 
 		public string Name
 		{
 			get { return mName; }
+			set { mName = value; }
 		}
 
-		/// <summary>True for the archives whose codes are graded sorts.</summary>
+		/// <summary>
+		/// True for the archives whose codes are graded sorts: of the archives the budget keeps
+		/// itself, the ones with a coding rule and no sort archive of their own.
+		/// </summary>
 		public virtual bool IsSort
 		{
-			get { return false; }
+			get { return !HasSortArchive && !string.IsNullOrEmpty(mCodingRule); }
+		}
+
+		/// <summary>The coding rule of the archive's codes (BG_CodeRule.cRule), "" when it has none.</summary>
+		public string CodingRule
+		{
+			get { return mCodingRule; }
+			set { mCodingRule = value; }
+		}
+
+		/// <summary>The key of the archive that sorts this one's codes, "" when there is none.</summary>
+		public string SortKey
+		{
+			get { return mSortKey; }
+			set { mSortKey = value; }
+		}
+
+		/// <summary>True when another archive sorts this one's codes (SortKey is set).</summary>
+		public bool HasSortArchive
+		{
+			get { return !string.IsNullOrEmpty(mSortKey); }
+		}
+
+		public BGEnum.SourceEnum Source
+		{
+			get { return mSource; }
+			set { mSource = value; }
+		}
+
+		/// <summary>The stored row's stamp as text, "" for an archive not yet saved.</summary>
+		public string TimeStamp
+		{
+			get { return mTimeStamp; }
+			set { mTimeStamp = value; }
 		}
 
 		/// <summary>True when budgets may use the archive as a caliber.</summary>

@@ -35,5 +35,18 @@ namespace SELSARO.U8.Budget.BO
 			}
 			return names;
 		}
+
+		/// <summary>Whether a column holds values of its own (General), kept apart from the codes.</summary>
+		public bool ContainGeneralColumn()
+		{
+			foreach (ArchiveColumn column in this)
+			{
+				if (column.Type == BGEnum.ColumnType.General)
+				{
+					return true;
+				}
+			}
+			return false;
+		}
 	}
 }

@@ -133,5 +133,55 @@ namespace SELSARO.U8.Budget.BO
 			Outturn = 0,
 			Text = 1
 		}
+
+		/// <summary>
+		/// What an archive column holds (BG_ArchiveColumn.cColumnType, stored by name): the code, the
+		/// name, the sort's code and name, the organization's code and name, or a value of its own
+		/// (General, kept in BG_ArchiveColumnData). 编码, 名字 and 分类 are the code, name and sort
+		/// columns under the names the organization archive gives them.
+		/// </summary>
+		public enum ColumnType
+		{
+			Code = 0,
+			Name = 1,
+			SortCode = 2,
+			SortName = 3,
+			OrganCode = 4,
+			OrganName = 5,
+			General = 6,
+			编码 = Code,
+			名字 = Name,
+			分类 = SortCode
+		}
+
+		/// <summary>The column type stored under the name (either name of an aliased one); General for an empty or unknown name.</summary>
+		public static ColumnType ToColumnType(string cColumnType)
+		{
+			foreach (string name in Enum.GetNames(typeof(ColumnType)))
+			{
+				if (string.Equals(name, cColumnType, StringComparison.OrdinalIgnoreCase))
+				{
+					return (ColumnType)Enum.Parse(typeof(ColumnType), name);
+				}
+			}
+			return ColumnType.General;
+		}
+
+		/// <summary>The type of an archive column's values (BG_ArchiveColumn.iDataType, smallint). 字符 is Str under the organization archive's name.</summary>
+		public enum ColumnDataType
+		{
+			Str = 0,
+			Int = 1,
+			Mon = 2,
+			Qty = 3,
+			Date = 4,
+			Bool = 5,
+			字符 = Str
+		}
+
+		public static ColumnDataType ToColumnDataType(int iDataType)
+		{
+			return (ColumnDataType)iDataType;
+		}
 	}
 }

@@ -12,5 +12,7 @@ namespace SELSARO.U8.Budget.BO
 		public string UserID { get { return mUserID; } set { mUserID = value; } }
 		public string UserName { get { return mUserName; } set { mUserName = value; } }
 		public string AuthID { get { return mAuthID; } set { mAuthID = value; } }
+		/// <summary>Whether the user is an administrator of the account (AuthID "Admin").</summary>
+		public bool IsAdmin { get { return mAuthID == "Admin"; } }
 	}
 }

@@ -24,7 +24,7 @@ namespace SELSARO.U8.Budget.SystemFramework
 		}
 
 		/// <summary>A message key with the arguments its text takes (none where the thrower gives an empty array).</summary>
-		public AppException(string message, string[] args) : base(message)
+		public AppException(string message, params string[] args) : base(message)
 		{
 		}
 

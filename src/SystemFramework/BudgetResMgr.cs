@@ -19,6 +19,7 @@ namespace SELSARO.U8.Budget.SystemFramework.Resources
 			{ "Making.5554", "预算表的状态已被改变，操作没有完成。" },
 			{ "Making.5555", "正有其他用户编制指定的预算表，请稍候重新发起操作。" },
 			{ "Making.5609", "取消审核" },
+			{ "Organ.Title", "预算机构" },
 			{ "Making.5612", "请刷新后重试。" },
 			{ "Making.FormState3", "已审核" },
 			{ "System.Source.Custom", "自定" },
