@@ -317,6 +317,7 @@ namespace SELSARO.U8.Budget.Access
 				{
 					itemCodes.Add(reader["cItemCode"].ToString());
 				}
+				reader.Close();
 
 				string[] _itemCodes = new string[itemCodes.Count];
 				itemCodes.CopyTo(_itemCodes, 0);
@@ -1254,6 +1255,7 @@ namespace SELSARO.U8.Budget.Access
 					item.ItemName = reader["cItemName"].ToString();
 					items.Add(item);
 				}
+				reader.Close();
 				return items;
 			}
 			finally
