@@ -159,10 +159,12 @@ BEGIN
     RETURN N'zh-CN'
 END
 GO
+-- The organizations that draw up each form; an organization named here cannot be deleted.
 CREATE TABLE BG_FormOrgan (
     cFormCode nvarchar(20) NOT NULL,
     cOrganCode nvarchar(18) NOT NULL,
-    PRIMARY KEY (cFormCode, cOrganCode)
+    PRIMARY KEY (cFormCode, cOrganCode),
+    CONSTRAINT FK_BG_FormOrgan_BG_Organ FOREIGN KEY (cOrganCode) REFERENCES BG_Organ (cOrganCode)
 )
 GO
 CREATE TABLE BG_Archive (
