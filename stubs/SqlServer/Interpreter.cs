@@ -575,6 +575,10 @@ namespace SqlServerStandIn
             {
                 throw Translator.Unsupported("ALTER TABLE ADD PRIMARY KEY / UNIQUE");
             }
+            if (st.Definition.TableConstraints.Count > 0)
+            {
+                throw Translator.Unsupported("ALTER TABLE ADD CONSTRAINT (" + First(Translator.Text(st)) + ")");
+            }
             foreach (ColumnDefinition cd in st.Definition.ColumnDefinitions)
             {
                 Column identity;
@@ -606,6 +610,10 @@ namespace SqlServerStandIn
                         throw new SqlErrorException("ALTER TABLE DROP COLUMN failed because column '" + el.Name.Value + "' does not exist in table '" + t.Name + "'.", 4924);
                     }
                     s.Exec("ALTER TABLE " + t.SqlName + " DROP COLUMN " + Translator.Q(el.Name.Value), new object[0]);
+                }
+                else
+                {
+                    throw Translator.Unsupported("ALTER TABLE DROP " + el.TableElementType + " " + el.Name.Value);
                 }
             }
             s.Catalog.Clear();
@@ -941,6 +949,11 @@ namespace SqlServerStandIn
                             a.Value = bare.MultiPartIdentifier.Identifiers[0].Value;   // EXEC p @a = word: a string
                             a.Type = TypeInfo.NVarChar;
                         }
+                        else if (ep.ParameterValue is IdentifierLiteral word)
+                        {
+                            a.Value = word.Value;   // p word (a procedure first in its batch, as sp_columns BG_Organ): a string
+                            a.Type = TypeInfo.NVarChar;
+                        }
                         else
                         {
                             Tuple<object, TypeInfo> v = Eval(ep.ParameterValue, f);
@@ -1011,6 +1024,10 @@ namespace SqlServerStandIn
                 schema = s.Schema("master");
                 text = s.Catalog.Procedure(schema, name);
             }
+            if (text == null && name.Equals("sp_columns", StringComparison.OrdinalIgnoreCase))
+            {
+                return SpColumns(args, caller);
+            }
             if (text == null)
             {
                 throw new SqlErrorException("Could not find stored procedure '" + string.Join(".", parts.SkipWhile(x => x.Length == 0)) + "'.", 2812);
@@ -1034,6 +1051,40 @@ namespace SqlServerStandIn
                 DropTables(pf);
             }
             return pf.ReturnStatus;
+        }
+
+        /// <summary>
+        /// sp_columns @table_name: a row per column of the table (none for a table it does not find), with the
+        /// columns of SQL Server's result that callers read: names, type, PRECISION (characters of a string
+        /// column, digits of a number), LENGTH (bytes), SCALE, NULLABLE and ORDINAL_POSITION.
+        /// </summary>
+        int SpColumns(List<Arg> args, Frame caller)
+        {
+            if (args.Count == 0 || args[0].Value == null)
+            {
+                throw new SqlErrorException("Procedure or function 'sp_columns' expects parameter '@table_name', which was not supplied.", 201);
+            }
+            TableInfo t = s.FmtOnly ? null : new Translator(s, caller).FindTable(null, null, SqlConv.ToText(args[0].Value, null, -1));
+            string[] names = { "TABLE_QUALIFIER", "TABLE_OWNER", "TABLE_NAME", "COLUMN_NAME", "TYPE_NAME", "PRECISION", "LENGTH", "SCALE", "NULLABLE", "ORDINAL_POSITION" };
+            TypeInfo sysname = TypeInfo.Parse("sysname"), smallint = TypeInfo.Parse("smallint");
+            TypeInfo[] types = { sysname, sysname, sysname, sysname, sysname, TypeInfo.Int, TypeInfo.Int, smallint, smallint, TypeInfo.Int };
+            var cols = names.Select((n, i) => new Column { Name = n, Type = types[i] }).ToList();
+            var rows = new List<object[]>();
+            for (int i = 0; t != null && t.VirtualSql == null && i < t.Columns.Count; i++)
+            {
+                TypeInfo ct = t.Columns[i].Type;
+                string typeName = ct == null ? "" : Regex.Replace(ct.Name, @"\(.*", "");
+                int digits = ct == null ? 0 : ct.IsString || ct.Type == SqlType.VarBinary ? ct.Length : ct.Type == SqlType.TinyInt ? 3 : ct.Type == SqlType.SmallInt ? 5
+                    : ct.Type == SqlType.Int ? 10 : ct.Type == SqlType.BigInt ? 19 : ct.Type == SqlType.Bit ? 1 : ct.Type == SqlType.Float ? 15 : ct.Type == SqlType.Real ? 7
+                    : ct.Type == SqlType.DateTime ? 23 : ct.Type == SqlType.UniqueIdentifier ? 36 : ct.Precision;
+                int bytes = ct != null && ct.IsString && ct.Unicode ? 2 * digits : digits;
+                rows.Add(new object[] { s.Database, "dbo", t.Name, t.Columns[i].Name, typeName, (long)digits, (long)bytes,
+                    ct != null && ct.IsExact ? (object)(long)ct.Scale : null, t.Columns[i].Nullable ? 1L : 0L, (long)(i + 1) });
+            }
+            s.Items.Add(ResultOf(cols, rows));
+            s.RowCount = rows.Count;
+            Done(StatementKind.Select, rows.Count);
+            return 0;
         }
 
         /// <summary>sp_executesql: @stmt, @params (the declarations), then the values by name.</summary>

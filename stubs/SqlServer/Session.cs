@@ -341,6 +341,18 @@ namespace SqlServerStandIn
             }
         }
 
+        /// <summary>The name a table's key was declared with (CONSTRAINT name PRIMARY KEY / UNIQUE), else prefix + table.</summary>
+        string KeyName(TableInfo target, string kind, string prefix)
+        {
+            if (target == null)
+            {
+                return prefix;
+            }
+            List<object[]> r = Rows("SELECT sql FROM " + Translator.Q(target.Schema) + ".sqlite_master WHERE type = 'table' AND name = @p0", new object[] { target.Name });
+            System.Text.RegularExpressions.Match m = r.Count == 0 ? System.Text.RegularExpressions.Match.Empty : System.Text.RegularExpressions.Regex.Match(r[0][0] as string ?? "", "CONSTRAINT \"((?:[^\"]|\"\")+)\" " + kind + " \\(");
+            return m.Success ? m.Groups[1].Value.Replace("\"\"", "\"") : prefix + target.Name;
+        }
+
         /// <summary>SQLite's errors as SQL Server's (number and message) where there is a match.</summary>
         SqlErrorException Map(SqliteException e, TableInfo target, StatementKind kind)
         {
@@ -357,8 +369,8 @@ namespace SqlServerStandIn
                 bool pk = target != null && cols.All(c => target.Find(c)?.IsKey == true);
                 string key = "(" + string.Join(", ", cols) + ")";
                 return pk
-                    ? new SqlErrorException("Violation of PRIMARY KEY constraint 'PK_" + target.Name + "'. Cannot insert duplicate key in object '" + table + "'. The duplicate key value is " + key + ".", 2627, 14)
-                    : new SqlErrorException("Violation of UNIQUE KEY constraint 'UQ_" + (target?.Name ?? "") + "'. Cannot insert duplicate key in object '" + table + "'. The duplicate key value is " + key + ".", 2627, 14);
+                    ? new SqlErrorException("Violation of PRIMARY KEY constraint '" + KeyName(target, "PRIMARY KEY", "PK_") + "'. Cannot insert duplicate key in object '" + table + "'. The duplicate key value is " + key + ".", 2627, 14)
+                    : new SqlErrorException("Violation of UNIQUE KEY constraint '" + KeyName(target, "UNIQUE", "UQ_") + "'. Cannot insert duplicate key in object '" + table + "'. The duplicate key value is " + key + ".", 2627, 14);
             }
             if (msg.StartsWith("NOT NULL constraint failed:"))
             {

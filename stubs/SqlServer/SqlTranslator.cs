@@ -1478,7 +1478,9 @@ namespace SqlServerStandIn
                     var names = u.Columns.Select(cs => Q(cs.Column.MultiPartIdentifier.Identifiers.Last().Value)).ToList();
                     if (!(u.IsPrimaryKey && identity != null && names.Count == 1 && names[0].Equals(Q(identity.Name), StringComparison.OrdinalIgnoreCase)))
                     {
-                        parts.Add((u.IsPrimaryKey && !hasIdentity ? "PRIMARY KEY (" : "UNIQUE (") + string.Join(", ", names) + ")");
+                        // a named key keeps its name (CONSTRAINT "PK_X"), for the duplicate key error (Session.Map)
+                        parts.Add((u.ConstraintIdentifier != null ? "CONSTRAINT " + Q(u.ConstraintIdentifier.Value) + " " : "")
+                            + (u.IsPrimaryKey && !hasIdentity ? "PRIMARY KEY (" : "UNIQUE (") + string.Join(", ", names) + ")");
                     }
                 }
             }
