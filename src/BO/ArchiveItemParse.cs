@@ -29,6 +29,15 @@ namespace SELSARO.U8.Budget.BO
 			return parts.Length > 1 ? parts[1] : code;
 		}
 
+		/// <summary>
+		/// The code as it is stored and sent as a parameter: a doubled apostrophe (as a code written
+		/// for SQL text carries it) made single again, as the rights save stores its codes.
+		/// </summary>
+		public static string GetParaName(string code)
+		{
+			return code.Replace("''", "'");
+		}
+
 		/// <summary>The organization's code: the part after the second apostrophe ("" when there is none).</summary>
 		public static string GetOrganCode(string code)
 		{
