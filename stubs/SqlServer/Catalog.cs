@@ -1,6 +1,6 @@
 // SQL Server stand-in (not SQL Server): what the engine knows of tables and procedures, read from SQLite
 // (PRAGMA table_info, the stand-in's own __identity, __procedures, __views and __functions tables), and the system views it
-// shows (sysobjects). To add a system view: one case in Virtual.
+// shows (sysobjects, sysindexes, syscolumns). To add a system view: one case in Virtual.
 using System;
 using System.Collections.Generic;
 
@@ -129,6 +129,24 @@ namespace SqlServerStandIn
                     t.Columns.Add(new Column { Name = "parent_obj", Type = TypeInfo.Int });
                     t.Columns.Add(new Column { Name = "crdate", Type = TypeInfo.DateTime });
                     return t;
+                // LIMIT -1 keeps SQLite from merging these into a join's loops, so each is read once.
+                case "sysindexes":   // a table's primary key, as its index 1 (status 0x800)
+                    var ix = new TableInfo { Schema = schema, Name = "sysindexes", Display = name };
+                    ix.VirtualSql = "SELECT tsql('objid', " + lit + ", m.name, 1) AS id, 1 AS indid, 2048 AS status, 'PK_' || m.name AS name FROM " + q + ".sqlite_master m"
+                        + " WHERE m.type = 'table' AND EXISTS (SELECT 1 FROM pragma_table_info(m.name, " + Translator.Lit(schema) + ") p WHERE p.pk > 0) LIMIT -1";
+                    ix.Columns.Add(new Column { Name = "id", Type = TypeInfo.Int });
+                    ix.Columns.Add(new Column { Name = "indid", Type = TypeInfo.Parse("smallint") });
+                    ix.Columns.Add(new Column { Name = "status", Type = TypeInfo.Int });
+                    ix.Columns.Add(new Column { Name = "name", Type = TypeInfo.Parse("sysname") });
+                    return ix;
+                case "syscolumns":
+                    var cs = new TableInfo { Schema = schema, Name = "syscolumns", Display = name };
+                    cs.VirtualSql = "SELECT tsql('objid', " + lit + ", m.name, 1) AS id, p.name COLLATE NOCASE AS name, p.cid + 1 AS colid FROM " + q + ".sqlite_master m, pragma_table_info(m.name, " + Translator.Lit(schema) + ") p"
+                        + " WHERE m.type = 'table' AND m.name NOT LIKE '\\_\\_%' ESCAPE '\\' LIMIT -1";
+                    cs.Columns.Add(new Column { Name = "id", Type = TypeInfo.Int });
+                    cs.Columns.Add(new Column { Name = "name", Type = TypeInfo.Parse("sysname") });
+                    cs.Columns.Add(new Column { Name = "colid", Type = TypeInfo.Parse("smallint") });
+                    return cs;
                 default:
                     return null;
             }

@@ -732,16 +732,16 @@ namespace SqlServerStandIn
             return a.Columns.Count == b.Columns.Count && string.Equals(body(a), body(b), StringComparison.OrdinalIgnoreCase);
         }
 
-        /// <summary>CREATE FUNCTION of a scalar function without parameters whose body is one RETURN: kept, and inlined where it is called.</summary>
+        /// <summary>CREATE FUNCTION of a scalar function whose body is one RETURN: kept, and inlined where it is called (its parameters bound to the arguments).</summary>
         void StoreFunction(FunctionStatementBody st, Frame f)
         {
             if (s.FmtOnly)
             {
                 return;
             }
-            if (!(st is CreateFunctionStatement) || st.Parameters.Count > 0 || FunctionReturn(st) == null)
+            if (!(st is CreateFunctionStatement) || st.Parameters.Any(p => p.Value != null || p.Modifier != ParameterModifier.None) || FunctionReturn(st) == null)
             {
-                throw Translator.Unsupported("function other than a scalar one without parameters whose body is one RETURN (" + First(Translator.Text(st)) + ")");
+                throw Translator.Unsupported("function other than a scalar one whose body is one RETURN, with parameters without defaults (" + First(Translator.Text(st)) + ")");
             }
             string name = st.Name.BaseIdentifier.Value;
             string schema = SchemaOrFail(f.Database);

@@ -629,6 +629,8 @@ namespace SqlServerStandIn
                 case BinaryLiteral b:
                     string hex = b.Value.Substring(2);
                     return new Ex("X'" + (hex.Length % 2 == 1 ? "0" : "") + hex + "'", TypeInfo.VarBinary);
+                case VariableReference v when fnArgs != null && fnArgs.ContainsKey(v.Name):   // a parameter of a user function being inlined
+                    return fnArgs[v.Name];
                 case VariableReference v:
                     Variable var = f.Var(v.Name);
                     if (var.TableName != null)
@@ -812,6 +814,10 @@ namespace SqlServerStandIn
         /// known, else at run time by tsql('add').</summary>
         public Ex Arith(BinaryExpressionType op, Ex l, Ex r)
         {
+            if (op == BinaryExpressionType.BitwiseAnd || op == BinaryExpressionType.BitwiseOr || op == BinaryExpressionType.BitwiseXor)
+            {
+                Coerce(ref l, ref r);
+            }
             bool ls = l.Type?.IsString == true, rs = r.Type?.IsString == true;
             bool ln = l.Type?.IsNumeric == true, rn = r.Type?.IsNumeric == true;
             bool ld = l.Type?.Type == SqlType.DateTime, rd = r.Type?.Type == SqlType.DateTime;
@@ -889,6 +895,11 @@ namespace SqlServerStandIn
             else if (r.Type.Type == SqlType.DateTime && l.Type.IsString)
             {
                 l = new Ex("tsql('convert', " + l.Sql + ", 'datetime', NULL, NULL)", r.Type);
+            }
+            else if (l.Type.IsNumeric || r.Type.IsNumeric)
+            {
+                l = BinaryAsInt(l);   // x = 0x800: the constant is the integer its bytes spell
+                r = BinaryAsInt(r);
             }
         }
 
@@ -1029,6 +1040,10 @@ namespace SqlServerStandIn
             {
                 return ObjectId(ps, sc);
             }
+            if (n == "INDEX_COL")
+            {
+                return IndexCol(ps, sc);
+            }
             List<Ex> a = ps.Select(p => Scalar(p, sc)).ToList();
             string d = distinct ? "DISTINCT " : "";
             switch (n)
@@ -1064,6 +1079,9 @@ namespace SqlServerStandIn
                 case "CHARINDEX":
                     Need(a, 2, 3, n);
                     return new Ex(Tsql("charindex", a.ToArray()), TypeInfo.Int);
+                case "QUOTENAME":
+                    Need(a, 1, 1, n);
+                    return new Ex("('[' || replace(" + a[0].Sql + ", ']', ']]') || ']')", TypeInfo.Parse("nvarchar(258)"));
                 case "REPLACE":
                     Need(a, 3, 3, n);
                     return new Ex(Tsql("replace", a[0], a[1], a[2]), TypeInfo.NVarChar);
@@ -1149,7 +1167,7 @@ namespace SqlServerStandIn
             }
         }
 
-        /// <summary>A user scalar function ([db.]schema.name()), inlined: the expression its one RETURN returns, as its return type.</summary>
+        /// <summary>A user scalar function ([db.]schema.name(args)), inlined: the expression its one RETURN returns, with its parameters bound to the arguments, as its return type.</summary>
         Ex UserFunction(List<string> parts, FunctionCall fc, Scope sc)
         {
             string name = fc.FunctionName.Value;
@@ -1159,13 +1177,33 @@ namespace SqlServerStandIn
             {
                 throw new SqlErrorException("Cannot find either column \"" + parts.Last() + "\" or the user-defined function or aggregate \"" + string.Join(".", parts) + "." + name + "\", or the name is ambiguous.", 4121);
             }
-            if (fc.Parameters.Count > 0)
-            {
-                throw new SqlErrorException("Procedure or function " + name + " has too many arguments specified.", 8144);
-            }
             FunctionStatementBody body = Interpreter.FunctionOf(text);
-            return Cast(Scalar(Interpreter.FunctionReturn(body), sc), TypeOf(((ScalarFunctionReturnType)body.ReturnType).DataType, 1), null);
+            if (fc.Parameters.Count != body.Parameters.Count)
+            {
+                throw fc.Parameters.Count > body.Parameters.Count
+                    ? new SqlErrorException("Procedure or function " + name + " has too many arguments specified.", 8144)
+                    : new SqlErrorException("An insufficient number of arguments were supplied for the procedure or function " + name + ".", 313);
+            }
+            // The parameters are bound to the arguments (translated here, as their types convert them).
+            var args = new Dictionary<string, Ex>(StringComparer.OrdinalIgnoreCase);
+            for (int i = 0; i < fc.Parameters.Count; i++)
+            {
+                args[body.Parameters[i].VariableName.Value] = Cast(Scalar(fc.Parameters[i], sc), TypeOf(body.Parameters[i].DataType, 1), null);
+            }
+            Dictionary<string, Ex> outer = fnArgs;
+            fnArgs = args;
+            try
+            {
+                return Cast(Scalar(Interpreter.FunctionReturn(body), sc), TypeOf(((ScalarFunctionReturnType)body.ReturnType).DataType, 1), null);
+            }
+            finally
+            {
+                fnArgs = outer;
+            }
         }
+
+        /// <summary>The arguments of the user function being inlined, by parameter name, or null.</summary>
+        Dictionary<string, Ex> fnArgs;
 
         Ex Arg(IList<ScalarExpression> ps, int min, int max, string name, Scope sc)
         {
@@ -1209,6 +1247,17 @@ namespace SqlServerStandIn
             string kind = ps.Count > 1 ? ConstText(ps[1])?.Trim().ToUpperInvariant() : null;
             long? id = name == null ? null : ObjectIdOf(name, kind);
             return new Ex(id.HasValue ? id.Value.ToString(CultureInfo.InvariantCulture) : "NULL", TypeInfo.Int);
+        }
+
+        /// <summary>INDEX_COL('table', indid, keyno): the keyno-th column of the table's primary key, which sysindexes shows as index 1; looked up now.</summary>
+        Ex IndexCol(IList<ScalarExpression> ps, Scope sc)
+        {
+            Need(ps, 3, 3, "INDEX_COL");
+            List<string> parts = Engine.SplitName(ConstText(ps[0]) ?? "");
+            string sch = s.Schema(parts.Count >= 3 && parts[parts.Count - 3].Length > 0 ? parts[parts.Count - 3] : f.Database);
+            List<object[]> keys = sch == null ? new List<object[]>() : s.Rows("SELECT name, pk FROM pragma_table_info(@p0, @p1) WHERE pk > 0 ORDER BY pk", new object[] { parts[parts.Count - 1], sch });
+            string whens = string.Concat(keys.Select(k => " WHEN " + k[1] + " THEN " + Lit((string)k[0])));
+            return new Ex(keys.Count == 0 ? "NULL" : "(CASE WHEN " + Scalar(ps[1], sc).Sql + " = 1 THEN CASE " + Scalar(ps[2], sc).Sql + whens + " END END)", TypeInfo.Parse("sysname"));
         }
 
         public long? ObjectIdOf(string name, string kind)
@@ -1354,6 +1403,10 @@ namespace SqlServerStandIn
                 from = From(u.FromClause.TableReferences, sc);
                 src = TargetSource(sc, u.Target);
             }
+            if (from == null && u.Target is NamedTableReference vn && ViewQuery(vn) is QuerySpecification vq)
+            {
+                return UpdateView(u, vn, vq);
+            }
             if (src == null)
             {
                 string exposed;
@@ -1396,6 +1449,68 @@ namespace SqlServerStandIn
             }
             return new Dml { Table = t, Sql = "UPDATE " + t.SqlName + " AS \"__u\" SET " + string.Join(", ", names.Select((x, i) => x + " = \"__f\".\"__v" + i + "\""))
                 + " FROM (SELECT " + Q(src.Alias) + ".rowid AS \"__rid\"" + string.Concat(values.Select((x, i) => ", " + x + " AS \"__v" + i + "\"")) + " FROM " + from + where + limit + ") AS \"__f\""
+                + " WHERE \"__u\".rowid = \"__f\".\"__rid\"" };
+        }
+
+        static Ex BinaryAsInt(Ex e)
+        {
+            return e.Type?.Type == SqlType.VarBinary && e.Sql.StartsWith("X'") ? new Ex(Convert.ToInt64(e.Sql.Substring(2, e.Sql.Length - 3), 16).ToString(CultureInfo.InvariantCulture), TypeInfo.BigInt) : e;
+        }
+
+        /// <summary>The one SELECT of a view of the current database that a name refers to, or null.</summary>
+        QuerySpecification ViewQuery(NamedTableReference n)
+        {
+            string sch = n.SchemaObject.DatabaseIdentifier == null ? s.Schema(f.Database) : null;
+            string text = sch == null || s.Catalog.Table(sch, n.SchemaObject.BaseIdentifier.Value) != null ? null : s.Catalog.View(sch, n.SchemaObject.BaseIdentifier.Value);
+            return text == null ? null : Interpreter.ViewOf(text).SelectStatement.QueryExpression as QuerySpecification;
+        }
+
+        /// <summary>
+        /// UPDATE of a view whose columns are columns of its tables: the one table that the SET columns
+        /// come from is changed, in the rows the view shows (matched on rowid), as SQL Server does.
+        /// </summary>
+        Dml UpdateView(UpdateSpecification u, NamedTableReference n, QuerySpecification vq)
+        {
+            TableInfo vt = Table(n.SchemaObject);
+            var vsc = new Scope(null);
+            string vfrom = From(vq.FromClause.TableReferences, vsc);
+            var cols = new List<Ex>();
+            foreach (SelectElement e in vq.SelectElements)
+            {
+                if (!(e is SelectScalarExpression se && se.Expression is ColumnReferenceExpression))
+                {
+                    throw Unsupported("changing the view " + vt.Display + ", whose columns are not all columns of its tables");
+                }
+                cols.Add(Scalar(se.Expression, vsc));
+            }
+            Source owner = null;
+            var sets = new List<AssignmentSetClause>();
+            var targets = new List<Column>();
+            foreach (SetClause set in u.SetClauses)
+            {
+                var a = set as AssignmentSetClause;
+                if (a == null || a.Column == null || a.Variable != null || a.AssignmentKind != AssignmentKind.Equals || u.TopRowFilter != null)
+                {
+                    throw Unsupported(set);
+                }
+                Column c = cols[vt.Columns.IndexOf(Col(vt, a.Column.MultiPartIdentifier.Identifiers))].Col;
+                Source o = vsc.Sources.Find(x => x.Table != null && x.Table.VirtualSql == null && x.Columns.Contains(c));
+                if (o == null || owner != null && o != owner)
+                {
+                    throw new SqlErrorException("View or function '" + vt.Display + "' is not updatable because the modification affects multiple base tables.", 4405);
+                }
+                owner = o;
+                sets.Add(a);
+                targets.Add(c);
+            }
+            string inner = "SELECT " + Q(owner.Alias) + ".rowid AS \"__rid\"" + string.Concat(cols.Select((c, i) => ", " + c.Sql + " AS " + Q(vt.Columns[i].Name)))
+                + " FROM " + vfrom + (vq.WhereClause != null ? " WHERE " + Where(vq.WhereClause, vsc) : "");
+            var sc = new Scope(null);
+            Source vs = AddSource(sc, new TableInfo { Schema = vt.Schema, Name = vt.Name, Display = vt.Display, Columns = vt.Columns, VirtualSql = inner }, n.Alias?.Value ?? vt.Name, null);
+            List<string> values = sets.Select((a, i) => Fit(Scalar(a.NewValue, sc), targets[i])).ToList();
+            string where = u.WhereClause != null ? " WHERE " + Where(u.WhereClause, sc) : "";
+            return new Dml { Table = owner.Table, Sql = "UPDATE " + owner.Table.SqlName + " AS \"__u\" SET " + string.Join(", ", targets.Select((c, i) => Q(c.Name) + " = \"__f\".\"__v" + i + "\""))
+                + " FROM (SELECT " + Q(vs.Alias) + ".\"__rid\" AS \"__rid\"" + string.Concat(values.Select((x, i) => ", " + x + " AS \"__v" + i + "\"")) + " FROM (" + inner + ") AS " + Q(vs.Alias) + where + ") AS \"__f\""
                 + " WHERE \"__u\".rowid = \"__f\".\"__rid\"" };
         }
 
