@@ -25,7 +25,7 @@ GO
 -- In a control account, the subject that an item and target group are checked against; one
 -- subject maps to one item per account and target group.
 CREATE TABLE BG_SubjectContradistinguish_Master (
-    cID nvarchar(36) NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
+    cID uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
     cAccountID nvarchar(36) NOT NULL,
     cItemCode nvarchar(20) NOT NULL,
     cTargetGroup nchar(3) NOT NULL,

@@ -6,7 +6,7 @@
 //
 ////////////////////////
 using SELSARO.U8.Budget.BO;
-using SELSARO.U8.Budget.BO.BGEnum;
+using static SELSARO.U8.Budget.BO.BGEnum;
 using SELSARO.U8.Budget.SystemFramework;
 
 namespace SELSARO.U8.Budget.Access

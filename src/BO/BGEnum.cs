@@ -133,5 +133,17 @@ namespace SELSARO.U8.Budget.BO
 			Outturn = 0,
 			Text = 1
 		}
+
+		/// <summary>
+		/// Where a code change (an archive, item or hypothesis code renamed) is carried: into the stored
+		/// data (Data), the forms' cells (Cel) or the formulas (Expression). UpdateCodeFactory hands out
+		/// the class for each.
+		/// </summary>
+		public enum UpdateCodeEnum
+		{
+			Data,
+			Cel,
+			Expression
+		}
 	}
 }

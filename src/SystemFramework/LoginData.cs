@@ -64,6 +64,15 @@ namespace SELSARO.U8.Budget.SystemFramework
 			set { mAccountDatabaseConnectionString = value; }
 		}
 
+		/// <summary>
+		/// What the formula parser is made with: the account database that the formulas' functions
+		/// (GETBG and the others) read, as its connection string.
+		/// </summary>
+		public string GetExpr()
+		{
+			return mAccountDatabaseConnectionString;
+		}
+
 		/// <summary>The server named by a connection string.</summary>
 		public static string GetServerName(string connectionString)
 		{

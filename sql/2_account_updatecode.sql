@@ -1,0 +1,222 @@
+-- Code changes carried through the account database (UpdateCodeFactory's classes): the function that
+-- escapes LIKE's wildcards, the formula tables whose text names codes, and the tables of other areas
+-- that hold archive, item and organ codes and are not made elsewhere yet. Made in model, as
+-- 2_account.sql.
+USE model
+GO
+-- A text made to be matched literally by LIKE: [ % and _ each put in brackets, [ first so that the
+-- brackets added for % and _ are not escaped again.
+CREATE FUNCTION dbo.BPM_BM_SpecialChar(@Text nvarchar(4000))
+RETURNS nvarchar(4000)
+AS
+BEGIN
+    RETURN replace(replace(replace(@Text, N'[', N'[[]'), N'%', N'[%]'), N'_', N'[_]')
+END
+GO
+-- Alerts: a formula (cExpr) whose result is shown to users.
+CREATE TABLE BG_Alert (
+    cAlertID nvarchar(36) NOT NULL PRIMARY KEY,
+    iOrder int NOT NULL DEFAULT (0),
+    cExpr nvarchar(4000) NULL,
+    cMessage nvarchar(500) NULL,
+    cAlertMode nvarchar(20) NULL,
+    cUserCode nvarchar(20) NULL,
+    bRealTime bit NOT NULL DEFAULT (0),
+    tStamp timestamp NOT NULL
+)
+GO
+-- The budget, actual and reference formulas of an item, target and caliber codes.
+CREATE TABLE BG_BudgetFormula (
+    cPKID nvarchar(36) NOT NULL PRIMARY KEY,
+    cItemCode nvarchar(20) NOT NULL,
+    cTargetCode nchar(8) NOT NULL,
+    cCaliberKey1 nvarchar(20) NULL,
+    cCaliberCode1 nvarchar(120) NULL,
+    cCaliberKey2 nvarchar(20) NULL,
+    cCaliberCode2 nvarchar(120) NULL,
+    cCaliberKey3 nvarchar(20) NULL,
+    cCaliberCode3 nvarchar(120) NULL,
+    iPeriod int NOT NULL DEFAULT (0),
+    cExpr nvarchar(4000) NULL,
+    tStamp timestamp NOT NULL
+)
+GO
+CREATE TABLE BG_FactFormula (
+    cPKID nvarchar(36) NOT NULL PRIMARY KEY,
+    cItemCode nvarchar(20) NOT NULL,
+    cTargetCode nchar(8) NOT NULL,
+    cCaliberKey1 nvarchar(20) NULL,
+    cCaliberCode1 nvarchar(120) NULL,
+    cCaliberKey2 nvarchar(20) NULL,
+    cCaliberCode2 nvarchar(120) NULL,
+    cCaliberKey3 nvarchar(20) NULL,
+    cCaliberCode3 nvarchar(120) NULL,
+    cExpr nvarchar(4000) NULL,
+    tStamp timestamp NOT NULL
+)
+GO
+CREATE TABLE BG_RefFormula (
+    cPKID nvarchar(36) NOT NULL PRIMARY KEY,
+    cItemCode nvarchar(20) NOT NULL,
+    cTargetCode nchar(8) NOT NULL,
+    cCaliberKey1 nvarchar(20) NULL,
+    cCaliberCode1 nvarchar(120) NULL,
+    cCaliberKey2 nvarchar(20) NULL,
+    cCaliberCode2 nvarchar(120) NULL,
+    cCaliberKey3 nvarchar(20) NULL,
+    cCaliberCode3 nvarchar(120) NULL,
+    cExpr nvarchar(4000) NULL,
+    tStamp timestamp NOT NULL
+)
+GO
+-- Named item formulas (cFormula).
+CREATE TABLE BG_ItemFormula (
+    cUID nvarchar(36) NOT NULL PRIMARY KEY,
+    cName nvarchar(50) NOT NULL,
+    cFormula nvarchar(3000) NULL,
+    iType int NOT NULL DEFAULT (0),
+    cErrInfo nvarchar(200) NULL,
+    tStampe timestamp NOT NULL
+)
+GO
+-- The effects of adjustment bills, as BG_RegulateBills holds the bills' lines.
+CREATE TABLE BG_RegulateEffect (
+    cRBId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
+    cBillCode nvarchar(22) NOT NULL,
+    cItemCode nvarchar(20) NOT NULL,
+    cTargetCode nchar(8) NOT NULL,
+    cCaliberKey1 nvarchar(20) NULL,
+    cCaliberCode1 nvarchar(90) NULL,
+    cCaliberKey2 nvarchar(20) NULL,
+    cCaliberCode2 nvarchar(90) NULL,
+    cCaliberKey3 nvarchar(20) NULL,
+    cCaliberCode3 nvarchar(90) NULL,
+    iPeriodType smallint NOT NULL DEFAULT (0),
+    iPeriod smallint NOT NULL DEFAULT (0),
+    fOldValue money NULL,
+    fNewValue money NULL,
+    cOldValue nvarchar(256) NULL,
+    cNewValue nvarchar(256) NULL,
+    cReason nvarchar(1000) NULL,
+    iCol int NULL,
+    iRow int NULL,
+    cFormCode nvarchar(10) NULL,
+    tStamp timestamp NOT NULL
+)
+GO
+-- Rights of a user or group (bGroup) on up to four keyed codes (cAuthKeyN, cAuthCodeN).
+CREATE TABLE BG_AuthData (
+    cUID uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
+    cUserID nvarchar(20) NOT NULL,
+    bGroup bit NOT NULL DEFAULT (0),
+    cRelAuthID nvarchar(36) NULL,
+    cAuthKey1 nvarchar(20) NULL,
+    cAuthCode1 nvarchar(90) NULL,
+    cAuthKey2 nvarchar(20) NULL,
+    cAuthCode2 nvarchar(90) NULL,
+    cAuthKey3 nvarchar(20) NULL,
+    cAuthCode3 nvarchar(90) NULL,
+    cAuthKey4 nvarchar(20) NULL,
+    cAuthCode4 nvarchar(90) NULL,
+    cAuths nvarchar(200) NULL
+)
+GO
+-- The actual text figures, as BG_FormFactDatas holds the numbers.
+CREATE TABLE BG_FormFactTextDatas (
+    cFFDId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
+    cFormCode nvarchar(20) NULL,
+    cItemCode nvarchar(20) NOT NULL,
+    cTargetCode nchar(8) NOT NULL,
+    cCaliberKey1 nvarchar(20) NULL,
+    cCaliberCode1 nvarchar(90) NULL,
+    cCaliberKey2 nvarchar(20) NULL,
+    cCaliberCode2 nvarchar(90) NULL,
+    cCaliberKey3 nvarchar(20) NULL,
+    cCaliberCode3 nvarchar(90) NULL,
+    fPeriod1 nvarchar(256) NULL, fPeriod2 nvarchar(256) NULL, fPeriod3 nvarchar(256) NULL,
+    fPeriod4 nvarchar(256) NULL, fPeriod5 nvarchar(256) NULL, fPeriod6 nvarchar(256) NULL,
+    fPeriod7 nvarchar(256) NULL, fPeriod8 nvarchar(256) NULL, fPeriod9 nvarchar(256) NULL,
+    fPeriod10 nvarchar(256) NULL, fPeriod11 nvarchar(256) NULL, fPeriod12 nvarchar(256) NULL
+)
+GO
+-- The group forms' budget figures, numbers and texts, as BG_FormBGDatas and BG_FormBGTextDatas.
+CREATE TABLE BG_GroupFormBGDatas (
+    cFBDId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
+    cFormCode nvarchar(10) NULL,
+    cItemCode nvarchar(20) NOT NULL,
+    cTargetCode nchar(8) NOT NULL,
+    iPeriodType smallint NOT NULL DEFAULT (0),
+    cCaliberKey1 nvarchar(20) NULL,
+    cCaliberCode1 nvarchar(90) NULL,
+    cCaliberKey2 nvarchar(20) NULL,
+    cCaliberCode2 nvarchar(90) NULL,
+    cCaliberKey3 nvarchar(20) NULL,
+    cCaliberCode3 nvarchar(90) NULL,
+    cVersionCode nvarchar(6) NOT NULL,
+    iRowID int NULL,
+    bDynamic bit NOT NULL DEFAULT (0),
+    fPeriod1 decimal(21, 8) NULL, fPeriod2 decimal(21, 8) NULL, fPeriod3 decimal(21, 8) NULL,
+    fPeriod4 decimal(21, 8) NULL, fPeriod5 decimal(21, 8) NULL, fPeriod6 decimal(21, 8) NULL,
+    fPeriod7 decimal(21, 8) NULL, fPeriod8 decimal(21, 8) NULL, fPeriod9 decimal(21, 8) NULL,
+    fPeriod10 decimal(21, 8) NULL, fPeriod11 decimal(21, 8) NULL, fPeriod12 decimal(21, 8) NULL
+)
+GO
+CREATE TABLE BG_GroupFormBGTextDatas (
+    cFBDId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
+    cFormCode nvarchar(10) NULL,
+    cItemCode nvarchar(20) NOT NULL,
+    cTargetCode nchar(8) NOT NULL,
+    iPeriodType smallint NOT NULL DEFAULT (0),
+    cCaliberKey1 nvarchar(20) NULL,
+    cCaliberCode1 nvarchar(90) NULL,
+    cCaliberKey2 nvarchar(20) NULL,
+    cCaliberCode2 nvarchar(90) NULL,
+    cCaliberKey3 nvarchar(20) NULL,
+    cCaliberCode3 nvarchar(90) NULL,
+    cVersionCode nvarchar(6) NOT NULL,
+    iRowID int NULL,
+    bDynamic bit NOT NULL DEFAULT (0),
+    fPeriod1 nvarchar(256) NULL, fPeriod2 nvarchar(256) NULL, fPeriod3 nvarchar(256) NULL,
+    fPeriod4 nvarchar(256) NULL, fPeriod5 nvarchar(256) NULL, fPeriod6 nvarchar(256) NULL,
+    fPeriod7 nvarchar(256) NULL, fPeriod8 nvarchar(256) NULL, fPeriod9 nvarchar(256) NULL,
+    fPeriod10 nvarchar(256) NULL, fPeriod11 nvarchar(256) NULL, fPeriod12 nvarchar(256) NULL
+)
+GO
+-- The caliber code combinations a form is input for (bInput), and the same with the form's caliber
+-- keys beside the codes.
+CREATE TABLE BG_FormInputCaliber (
+    cRowId int IDENTITY(1, 1) NOT NULL PRIMARY KEY,
+    cFormCode nvarchar(10) NOT NULL,
+    cCaliberCode1 nvarchar(90) NOT NULL DEFAULT (''),
+    cCaliberCode2 nvarchar(90) NOT NULL DEFAULT (''),
+    cCaliberCode3 nvarchar(90) NOT NULL DEFAULT (''),
+    bInput bit NOT NULL DEFAULT (1)
+)
+GO
+CREATE VIEW BG_V_FormInputCaliber AS
+SELECT a.cRowId, a.cFormCode, b.cCaliberKey1, a.cCaliberCode1, b.cCaliberKey2, a.cCaliberCode2,
+    b.cCaliberKey3, a.cCaliberCode3, a.bInput
+FROM BG_FormInputCaliber a INNER JOIN BG_Form b ON b.cFormCode = a.cFormCode
+GO
+-- Which item (and organ, group) refers to which, in order.
+CREATE TABLE BG_ItemRelation (
+    iOrder int NOT NULL PRIMARY KEY,
+    cLeftItemCode nvarchar(20) NOT NULL,
+    cLeftGroupCode nchar(3) NULL,
+    cLeftOrganCode nvarchar(18) NULL,
+    cRightItemCode nvarchar(20) NOT NULL,
+    cRightGroupCode nchar(3) NULL,
+    cRightOrganCode nvarchar(18) NULL,
+    tStamp timestamp NOT NULL
+)
+GO
+-- Which budget archive (cBudgetArchiveKey) a control archive (cCtrlArchiveKey) of an account is
+-- mapped to; BG_CtrlContradistinguish_Detail holds the codes.
+CREATE TABLE BG_CtrlContradistinguish_Master (
+    cID uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
+    cAccountID nvarchar(36) NOT NULL,
+    cCtrlArchiveKey nvarchar(20) NOT NULL,
+    cBudgetArchiveKey nvarchar(20) NOT NULL,
+    tStamp timestamp NOT NULL
+)
+GO

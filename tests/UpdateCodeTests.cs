@@ -1,0 +1,112 @@
+using System;
+using System.Collections;
+using System.Data.SqlClient;
+using SELSARO.U8.Budget.Access;
+using SELSARO.U8.Budget.BO;
+using SELSARO.U8.Budget.SystemFramework;
+using Xunit;
+
+namespace Budget.Tests
+{
+    /// <summary>Code changes carried by the classes UpdateCodeFactory hands out, each in a transaction rolled back.</summary>
+    public class UpdateCodeTests : IClassFixture<StandIn>
+    {
+        private readonly TransactionWrapper mTrans;
+        private readonly UpdateCodeFactory mFactory;
+
+        public UpdateCodeTests(StandIn standIn)
+        {
+            LoginData login = standIn.Login();
+            mTrans = standIn.NewTransaction(login);
+            mFactory = new UpdateCodeFactory(login, mTrans);
+        }
+
+        private static Hashtable Map(params string[] oldNew)
+        {
+            Hashtable ht = new Hashtable();
+            for (int i = 0; i < oldNew.Length; i += 2)
+                ht[oldNew[i]] = oldNew[i + 1];
+            return ht;
+        }
+
+        private string Read(string sql)
+        {
+            SqlCommand cmd = mTrans.NewCommand();
+            cmd.CommandText = sql;
+            return Convert.ToString(cmd.ExecuteScalar());
+        }
+
+        private void Update(BGEnum.UpdateCodeEnum kind, string key, Hashtable ht)
+        {
+            mFactory.GetUpdateCodeAccessInstance(kind).Update(key, ht);
+        }
+
+        [Fact]
+        public void ExpressionsTakeTheNewArchiveCodesOfTheirKeyOnly()
+        {
+            Assert.Null(mFactory.GetUpdateCodeAccessInstance((BGEnum.UpdateCodeEnum)99));
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                Update(BGEnum.UpdateCodeEnum.Expression, "UCArch", Map("UCA1", "UCA8", "UCA2", "UCA9", "UCA7", "UCA6"));
+                Assert.Equal("GETBG(\"V01\",\"UCI1\",\"B1300001\",\"1\",\"3\",\"UCArch\",\"UCA8\")+YSKZSJS(\"UCI1\",\"B1300001\")", Read("select cExpr from BG_BudgetFormula where cPKID = 'UCBF1'"));
+                Assert.Equal("YSKZSJS(\"UCI2\",\"B1300001\",\"UCArch\",\"UCA9\")", Read("select cExpr from BG_FactFormula where cPKID = 'UCFF1'"));
+                Assert.Equal("IF(GETBG(\"V01\",\"UCI2\",\"B1300001\",\"1\",\"3\",\"UCArch\",\"UCA9\")>YSJSV(\"UCH1\"),1,0)", Read("select cExpr from BG_Alert where cAlertID = 'UCAL1'"));
+                Assert.EndsWith("\"Organ\",\"UCA1\")", Read("select cFormula from BG_ItemFormula where cUID = 'UCIF1'"));
+            });
+        }
+
+        [Fact]
+        public void ItemAndHypothesisCodesChangeOnlyInTheirFunctionsCalls()
+        {
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                Update(BGEnum.UpdateCodeEnum.Expression, "Item", Map("UCI1", "UCI7"));
+                Assert.Equal("GETBG(\"V01\",\"UCI7\",\"B1300001\",\"1\",\"3\",\"UCArch\",\"UCA1\")+YSKZSJS(\"UCI7\",\"B1300001\")", Read("select cExpr from BG_BudgetFormula where cPKID = 'UCBF1'"));
+                // A version written as the bare word 预算版本号 stays unquoted; SUM's argument is no item.
+                Assert.Equal("ROUND(GETBG(预算版本号,\"UCI7\",\"B1300001\"),2)*SUM(\"UCI1\")", Read("select cExpr from BG_BudgetFormula where cPKID = 'UCBF2'"));
+                Update(BGEnum.UpdateCodeEnum.Expression, "Hypothesis", Map("UCH1", "UCH5"));
+                Assert.Equal("YSJSV(\"UCH5\")+GETBG(\"V01\",\"UCI7\",\"B1300001\",\"1\",\"3\",\"Organ\",\"UCA1\")", Read("select cFormula from BG_ItemFormula where cUID = 'UCIF1'"));
+                Assert.Contains(">YSJSV(\"UCH5\")", Read("select cExpr from BG_Alert where cAlertID = 'UCAL1'"));
+            });
+        }
+
+        [Fact]
+        public void DataRowsTakeTheNewArchiveCodesUnderTheirKey()
+        {
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                Update(BGEnum.UpdateCodeEnum.Data, "UCArch", Map("UCA1", "UCA8", "UCA2", "UCA9"));
+                Assert.Equal("UCA8|UCA1", Read("select cCaliberCode1 + '|' + cCaliberCode2 from BG_BudgetFormula where cPKID = 'UCBF1'"));
+                Assert.Equal("UCA9", Read("select cCaliberCode3 from BG_BudgetFormula where cPKID = 'UCBF2'"));
+                Assert.Equal("UCA9", Read("select cCaliberCode1 from BG_FactFormula where cPKID = 'UCFF1'"));
+                Assert.Equal("UCA9|UCO1", Read("select cCaliberCode1 + '|' + cCaliberCode2 from BG_FormBGDatas where cFormCode = 'UCF1'"));
+                Assert.Equal("UCI1|UCA8", Read("select cAuthCode1 + '|' + cAuthCode2 from BG_AuthData where cUserID = 'demo' and cAuthKey2 = 'UCArch'"));
+                Assert.Equal("UCA8", Read("select cCaliberCode from BG_FormCaliber where cFormCode = 'UCF1'"));
+                Assert.Equal("UCA9|UCO1", Read("select cCaliberCode1 + '|' + cCaliberCode2 from BG_FormCoordinateConstitute where cFormCode = 'UCF1'"));
+                Assert.Equal("UCA8|UCO2", Read("select cCaliberCode1 + '|' + cCaliberCode2 from BG_FormInputCaliber where cFormCode = 'UCF1'"));
+                Assert.Equal("UCA9", Read("select cBudgetArchiveCode from BG_CtrlContradistinguish_Detail where cCtrlArchiveCode = 'D01'"));
+                Assert.Equal("UCA8", Read("select cCaliberCode1 from BG_SubjectContradistinguish_Master where cSubjectCode = 'UC6601'"));
+            });
+        }
+
+        [Fact]
+        public void OrganAndItemCodesChangeInTheirOwnColumnsToo()
+        {
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                Update(BGEnum.UpdateCodeEnum.Data, "Organ", Map("UCO1", "UCO6", "UCO2", "UCO5"));
+                Assert.Equal("UCO6", Read("select cCaliberCode1 from BG_BudgetFormula where cPKID = 'UCBF2'"));
+                Assert.Equal("UCO6", Read("select cOrganCode from BG_FormData where cFormCode = 'UCF2'"));
+                Assert.Equal("1", Read("select count(*) from BG_MutualLog where cOrganCode = 'UCO5'"));
+                Assert.Equal("UCO6|UCO1", Read("select cLeftOrganCode + '|' + cRightOrganCode from BG_ItemRelation where iOrder = 9001"));
+
+                Update(BGEnum.UpdateCodeEnum.Data, "Item", Map("UCI1", "UCI7"));
+                Assert.Equal("UCI7", Read("select cItemCode from BG_BudgetFormula where cPKID = 'UCBF1'"));
+                Assert.Equal("UCI7|UCI1", Read("select cLeftItemCode + '|' + cRightItemCode from BG_ItemRelation where iOrder = 9001"));
+                Assert.Equal("UCI7", Read("select cAuthCode1 from BG_AuthData where cUserID = 'demo' and cAuthKey2 = 'UCArch'"));
+                Assert.Equal("UCI7", Read("select cItemCode from BG_FormCoordinateConstitute where cFormCode = 'UCF1'"));
+                Assert.Equal("UCI7", Read("select cItemCode from BG_SubjectContradistinguish_Master where cSubjectCode = 'UC6601'"));
+            });
+        }
+    }
+}
