@@ -277,7 +277,7 @@ namespace SELSARO.U8.Budget.Access
 			// The first half of the union reads only the user's own rows (bGroup 0). The second
 			// half adds rows of every group the user belongs to.
 			bool bGroup = false;
-			Hashtable retHt = new Hashtable();
+			Hashtable retHt = new Hashtable(StructuralComparisons.StructuralEqualityComparer);
 			//以父本的概念去查询权限表
 			try
 			{

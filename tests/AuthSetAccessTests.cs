@@ -33,11 +33,11 @@ namespace Budget.Tests
             mAccess = new AuthSetAccess(mLogin, mTrans);
         }
 
-        /// <summary>An access class working for bob, who is no administrator, on a wrapper of its own.</summary>
-        private AuthSetAccess AsBob()
+        /// <summary>An access class working for one who is no administrator (bob, carl), on a wrapper of its own.</summary>
+        private AuthSetAccess As(string user, string password)
         {
             LoginAccess login = new LoginAccess();
-            Assert.True(login.Login("BG", "001", "2024", "bob", "b", "2024-03-01", mStandIn.Server, ""));
+            Assert.True(login.Login("BG", "001", "2024", user, password, "2024-03-01", mStandIn.Server, ""));
             return new AuthSetAccess(login.GetLoginData(), null);
         }
 
@@ -82,13 +82,14 @@ namespace Budget.Tests
             AuthData as1 = new AuthData { RelAuthID = Form, AuthKey1 = "Form", AuthCode1 = "AS1" };
             Assert.Equal("0110000000000000", mAccess.GetAuth("bob", false, relations.GetAuthRelation(Form), as1));
 
-            AuthSetAccess bob = AsBob();
+            AuthSetAccess bob = As("bob", "b");
             bool isAll = true;
             Assert.Equal(new[] { "AS1" }, bob.GetAuthDataCode(Table("Form", ""), ref isAll, 1).Keys.Cast<string>());
             Assert.False(isAll);
             Assert.Equal(new[] { "AS1", "AS2" }, bob.GetAuthDataCode(Table("Form", ""), ref isAll, -1).Keys.Cast<string>().OrderBy(c => c));
             Hashtable both = bob.GetAuthDataCode(Table("Form", "", "Organ", ""), ref isAll, -1);
             Assert.Equal(new[] { "AS1", "AS01" }, (string[])both.Keys.Cast<object>().Single());
+            Assert.Equal(new[] { "AS3" }, As("carl", "c").GetAuthDataCode(Table("Form", ""), ref isAll, -1).Keys.Cast<string>());
             Assert.Empty(mAccess.GetAuthDataCode(Table("Form", ""), ref isAll, 1));
             Assert.True(isAll);
         }
@@ -96,7 +97,7 @@ namespace Budget.Tests
         [Fact]
         public void CodesOverKeysWithoutOneObjectComeFromTheSingleObjectsThatAreControlled()
         {
-            AuthSetAccess bob = AsBob();
+            AuthSetAccess bob = As("bob", "b");
             bool isAll = true;
             Assert.Empty(bob.GetAuthDataCode(Table("Organ", "", "Version", "V01"), ref isAll, -1));
             Assert.True(isAll);
