@@ -177,7 +177,7 @@ GO
 -- The organizations that draw up each form; an organization named here cannot be deleted.
 CREATE TABLE BG_FormOrgan (
     cFormCode nvarchar(20) NOT NULL,
-    cOrganCode nvarchar(18) NOT NULL,
+    cOrganCode nvarchar(20) NOT NULL,
     PRIMARY KEY (cFormCode, cOrganCode),
     CONSTRAINT FK_BG_FormOrgan_BG_Organ FOREIGN KEY (cOrganCode) REFERENCES BG_Organ (cOrganCode)
 )

@@ -52,6 +52,17 @@ SELECT r.cObjectKey FROM BG_CodeRule r
 WHERE r.cObjectKey = N'Organ'
    OR r.cObjectKey IN (SELECT a.cKey FROM BG_Archive a WHERE ISNULL(a.cSortKey, '') = '')
 GO
+-- The hypothesis values of the group's forms, as BG_FormHypothesisValue holds those of the account's
+-- own forms; renumbering organizations or hypotheses rebuilds its keys to them.
+CREATE TABLE BG_GroupFormHypothesisValue (
+    cID uniqueidentifier NOT NULL PRIMARY KEY,
+    cFormCode nvarchar(10) NOT NULL,
+    cHypCode nvarchar(20) NOT NULL,
+    cOrganCode nvarchar(20) NOT NULL,
+    cVersionCode nvarchar(6) NOT NULL,
+    fHypValue float NOT NULL
+)
+GO
 USE ufsystem
 GO
 -- The accounts: the unit's name, and cIsCompanyVer '0' for an account whose departments keep

@@ -1819,7 +1819,7 @@ namespace SELSARO.U8.Budget.Access
                     foreach (ColumnDataRow row in columnData.Rows)
                     {
                         string itemCode = row[0].ToString();
-                        row[0] = sortItems[itemCode].SortCode + "'" + itemCode;
+                        row[0] = sortItems[itemCode].SortCode + "'" + itemCode + "'" + row.OrganCode;
                     }
 
                     // With plain codes present, a new table is built in the order of items.

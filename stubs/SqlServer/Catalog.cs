@@ -1,5 +1,5 @@
 // SQL Server stand-in (not SQL Server): what the engine knows of tables and procedures, read from SQLite
-// (PRAGMA table_info, the stand-in's own __identity, __procedures, __views and __functions tables), and the system views it
+// (PRAGMA table_info, the stand-in's own __identity, __procedures, __views, __functions and __foreignkeys tables), and the system views it
 // shows (sysobjects). To add a system view: one case in Virtual.
 using System;
 using System.Collections.Generic;
@@ -120,7 +120,8 @@ namespace SqlServerStandIn
                     t.VirtualSql = "SELECT name COLLATE NOCASE AS name, tsql('objid', " + lit + ", name, 1) AS id, 'U' AS xtype, 'U' AS type, 1 AS uid, 0 AS parent_obj, '2000-01-01 00:00:00.000' AS crdate"
                         + " FROM " + q + ".sqlite_master WHERE type = 'table' AND name NOT LIKE '\\_\\_%' ESCAPE '\\' AND name NOT LIKE 'sqlite\\_%' ESCAPE '\\'"
                         + " UNION ALL SELECT name, tsql('objid', " + lit + ", name, 2), 'P', 'P', 1, 0, '2000-01-01 00:00:00.000' FROM " + q + ".__procedures"
-                        + " UNION ALL SELECT name, tsql('objid', " + lit + ", name, 3), 'V', 'V', 1, 0, '2000-01-01 00:00:00.000' FROM " + q + ".__views";
+                        + " UNION ALL SELECT name, tsql('objid', " + lit + ", name, 3), 'V', 'V', 1, 0, '2000-01-01 00:00:00.000' FROM " + q + ".__views"
+                        + " UNION ALL SELECT name, tsql('objid', " + lit + ", name, 0), 'F', 'F', 1, tsql('objid', " + lit + ", tbl, 1), '2000-01-01 00:00:00.000' FROM " + q + ".__foreignkeys";
                     t.Columns.Add(new Column { Name = "name", Type = TypeInfo.Parse("sysname") });
                     t.Columns.Add(new Column { Name = "id", Type = TypeInfo.Int });
                     t.Columns.Add(new Column { Name = "xtype", Type = TypeInfo.Parse("char(2)") });
@@ -132,6 +133,17 @@ namespace SqlServerStandIn
                 default:
                     return null;
             }
+        }
+
+        /// <summary>The triggers' prefix of a foreign key (of the table, when one is given), or null.</summary>
+        public string ForeignKey(string schema, string name, string table = null)
+        {
+            if (schema == "temp")
+            {
+                return null;
+            }
+            List<object[]> r = s.Rows("SELECT triggers FROM " + Translator.Q(schema) + ".__foreignkeys WHERE name = @p0 AND (@p1 IS NULL OR tbl = @p1)", new object[] { name, table });
+            return r.Count == 0 ? null : (string)r[0][0];
         }
 
         /// <summary>The text of a stored procedure (its CREATE statement), or null.</summary>

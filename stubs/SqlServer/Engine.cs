@@ -120,6 +120,7 @@ namespace SqlServerStandIn
                 Run(c, "CREATE TABLE IF NOT EXISTS __views (name TEXT COLLATE NOCASE PRIMARY KEY, definition TEXT)");
                 Run(c, "CREATE TABLE IF NOT EXISTS __functions (name TEXT COLLATE NOCASE PRIMARY KEY, definition TEXT)");
                 Run(c, "CREATE TABLE IF NOT EXISTS __identity (tbl TEXT COLLATE NOCASE, col TEXT COLLATE NOCASE, type TEXT, PRIMARY KEY (tbl, col))");
+                Run(c, "CREATE TABLE IF NOT EXISTS __foreignkeys (name TEXT COLLATE NOCASE, tbl TEXT COLLATE NOCASE, triggers TEXT)");
             }
         }
 

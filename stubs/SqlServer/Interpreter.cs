@@ -477,9 +477,13 @@ namespace SqlServerStandIn
         /// <summary>
         /// FOREIGN KEY ... REFERENCES parent (columns), with no action: triggers that refuse a child row whose parent
         /// is missing, and a parent's delete or key change while child rows point at it, with SQL Server's error 547.
+        /// ON DELETE / ON UPDATE CASCADE: the parent's delete or key change is carried into the child rows instead.
+        /// Each key is listed in __foreignkeys (its name, table and triggers' prefix) for sysobjects and DROP CONSTRAINT;
+        /// the triggers of a key that ALTER TABLE added are named after the key.
         /// </summary>
-        void ForeignKeyTriggers(string schema, string table, TableDefinition def)
+        void ForeignKeyTriggers(string schema, string table, TableDefinition def, bool altered = false)
         {
+            Func<DeleteUpdateAction, bool> taken = a => a == DeleteUpdateAction.NotSpecified || a == DeleteUpdateAction.NoAction || a == DeleteUpdateAction.Cascade;
             var keys = def.TableConstraints.OfType<ForeignKeyConstraintDefinition>().Select(k => Tuple.Create(k, k.Columns.Select(c => c.Value).ToList()))
                 .Concat(def.ColumnDefinitions.SelectMany(cd => cd.Constraints.OfType<ForeignKeyConstraintDefinition>()
                     .Select(k => Tuple.Create(k, new List<string> { cd.ColumnIdentifier.Value })))).ToList();
@@ -489,11 +493,9 @@ namespace SqlServerStandIn
                 List<string> cols = keys[n].Item2;
                 List<string> pcols = k.ReferencedTableColumns.Select(c => c.Value).ToList();
                 string parent = k.ReferenceTableName.BaseIdentifier.Value;
-                if ((k.DeleteAction != DeleteUpdateAction.NotSpecified && k.DeleteAction != DeleteUpdateAction.NoAction)
-                    || (k.UpdateAction != DeleteUpdateAction.NotSpecified && k.UpdateAction != DeleteUpdateAction.NoAction)
-                    || pcols.Count != cols.Count || k.ReferenceTableName.DatabaseIdentifier != null)
+                if (!taken(k.DeleteAction) || !taken(k.UpdateAction) || pcols.Count != cols.Count || k.ReferenceTableName.DatabaseIdentifier != null)
                 {
-                    throw Translator.Unsupported("FOREIGN KEY with an action, without its referenced columns, or to another database");
+                    throw Translator.Unsupported("FOREIGN KEY with SET NULL / SET DEFAULT, without its referenced columns, or to another database");
                 }
                 string fk = k.ConstraintIdentifier?.Value ?? "FK__" + table + "__" + parent;
                 string q = Translator.Q(schema) + ".", T = Translator.Q(table), P = Translator.Q(parent);
@@ -503,15 +505,20 @@ namespace SqlServerStandIn
                 string keyChanged = string.Join(" OR ", pcols.Select(c => "NEW." + Translator.Q(c) + " IS NOT OLD." + Translator.Q(c)));
                 Func<string, string, string, string, string> raise = (verb, kind, where, col) => " BEGIN SELECT RAISE(ABORT, " + Translator.Lit("The " + verb
                     + " statement conflicted with the " + kind + " constraint \"" + fk + "\". The conflict occurred in table \"dbo." + where + "\", column '" + col + "'.") + "); END";
-                string name = table + "__fk" + n + "_";
+                string name = table + "__fk" + (altered ? "_" + fk : n.ToString()) + "_";
+                string childOf = string.Join(" AND ", cols.Select((c, i) => Translator.Q(c) + " = OLD." + Translator.Q(pcols[i])));
                 s.Exec("CREATE TRIGGER " + q + Translator.Q(name + "i") + " BEFORE INSERT ON " + T + " WHEN " + newSet + " AND NOT EXISTS (SELECT 1 FROM " + P + " x WHERE " + parentHas + ")"
                     + raise("INSERT", "FOREIGN KEY", parent, pcols[0]), new object[0]);
                 s.Exec("CREATE TRIGGER " + q + Translator.Q(name + "u") + " BEFORE UPDATE ON " + T + " WHEN " + newSet + " AND NOT EXISTS (SELECT 1 FROM " + P + " x WHERE " + parentHas + ")"
                     + raise("UPDATE", "FOREIGN KEY", parent, pcols[0]), new object[0]);
-                s.Exec("CREATE TRIGGER " + q + Translator.Q(name + "pd") + " BEFORE DELETE ON " + P + " WHEN EXISTS (SELECT 1 FROM " + T + " x WHERE " + childHas + ")"
-                    + raise("DELETE", "REFERENCE", table, cols[0]), new object[0]);
-                s.Exec("CREATE TRIGGER " + q + Translator.Q(name + "pu") + " BEFORE UPDATE ON " + P + " WHEN (" + keyChanged + ") AND EXISTS (SELECT 1 FROM " + T + " x WHERE " + childHas + ")"
-                    + raise("UPDATE", "REFERENCE", table, cols[0]), new object[0]);
+                s.Exec("CREATE TRIGGER " + q + Translator.Q(name + "pd") + (k.DeleteAction == DeleteUpdateAction.Cascade
+                    ? " AFTER DELETE ON " + P + " BEGIN DELETE FROM " + T + " WHERE " + childOf + "; END"
+                    : " BEFORE DELETE ON " + P + " WHEN EXISTS (SELECT 1 FROM " + T + " x WHERE " + childHas + ")" + raise("DELETE", "REFERENCE", table, cols[0])), new object[0]);
+                s.Exec("CREATE TRIGGER " + q + Translator.Q(name + "pu") + (k.UpdateAction == DeleteUpdateAction.Cascade
+                    ? " AFTER UPDATE ON " + P + " WHEN " + keyChanged + " BEGIN UPDATE " + T + " SET " + string.Join(", ", cols.Select((c, i) => Translator.Q(c) + " = NEW." + Translator.Q(pcols[i])))
+                        + " WHERE " + childOf + "; END"
+                    : " BEFORE UPDATE ON " + P + " WHEN (" + keyChanged + ") AND EXISTS (SELECT 1 FROM " + T + " x WHERE " + childHas + ")" + raise("UPDATE", "REFERENCE", table, cols[0])), new object[0]);
+                s.Exec("INSERT INTO " + q + "__foreignkeys (name, tbl, triggers) VALUES (@p0, @p1, @p2)", new object[] { fk, table, name });
             }
         }
 
@@ -547,6 +554,10 @@ namespace SqlServerStandIn
                 s.Exec("DROP TRIGGER " + Translator.Q(schema) + "." + Translator.Q((string)tr[0]), new object[0]);
             }
             s.Exec("DELETE FROM " + Translator.Q(schema) + ".__identity WHERE tbl = @p0", new object[] { name });
+            if (schema != "temp")
+            {
+                s.Exec("DELETE FROM " + Translator.Q(schema) + ".__foreignkeys WHERE tbl = @p0", new object[] { name });
+            }
             s.Catalog.Clear();
         }
 
@@ -577,7 +588,8 @@ namespace SqlServerStandIn
             }
             if (st.Definition.TableConstraints.Count > 0)
             {
-                throw Translator.Unsupported("ALTER TABLE ADD CONSTRAINT (" + First(Translator.Text(st)) + ")");
+                AlterAddForeignKeys(st, t);
+                return;
             }
             foreach (ColumnDefinition cd in st.Definition.ColumnDefinitions)
             {
@@ -590,6 +602,26 @@ namespace SqlServerStandIn
                 }
                 s.Exec("ALTER TABLE " + t.SqlName + " ADD COLUMN " + col, new object[0]);
             }
+            s.Catalog.Clear();
+            Done(StatementKind.Other, null);
+        }
+
+        /// <summary>ALTER TABLE ... WITH NOCHECK ADD CONSTRAINT name FOREIGN KEY ...: the key's triggers; existing rows are not checked.</summary>
+        void AlterAddForeignKeys(AlterTableAddTableElementStatement st, TableInfo t)
+        {
+            if (st.ExistingRowsCheckEnforcement != ConstraintEnforcement.NoCheck || st.Definition.ColumnDefinitions.Count > 0 || t.Schema == "temp"
+                || st.Definition.TableConstraints.Any(c => !(c is ForeignKeyConstraintDefinition) || c.ConstraintIdentifier == null))
+            {
+                throw Translator.Unsupported("ALTER TABLE ADD CONSTRAINT other than WITH NOCHECK ADD CONSTRAINT name FOREIGN KEY (" + First(Translator.Text(st)) + ")");
+            }
+            foreach (ConstraintDefinition c in st.Definition.TableConstraints)
+            {
+                if (s.Catalog.ForeignKey(t.Schema, c.ConstraintIdentifier.Value) != null)
+                {
+                    throw new SqlErrorException("There is already an object named '" + c.ConstraintIdentifier.Value + "' in the database.", 2714);
+                }
+            }
+            ForeignKeyTriggers(t.Schema, t.Name, st.Definition, true);
             s.Catalog.Clear();
             Done(StatementKind.Other, null);
         }
@@ -610,6 +642,20 @@ namespace SqlServerStandIn
                         throw new SqlErrorException("ALTER TABLE DROP COLUMN failed because column '" + el.Name.Value + "' does not exist in table '" + t.Name + "'.", 4924);
                     }
                     s.Exec("ALTER TABLE " + t.SqlName + " DROP COLUMN " + Translator.Q(el.Name.Value), new object[0]);
+                }
+                else if (el.TableElementType == TableElementType.Constraint)
+                {
+                    // a foreign key only: its triggers go
+                    string triggers = s.Catalog.ForeignKey(t.Schema, el.Name.Value, t.Name);
+                    if (triggers == null)
+                    {
+                        throw new SqlErrorException("'" + el.Name.Value + "' is not a constraint. Could not drop constraint. See previous errors.", 3728);
+                    }
+                    foreach (string kind in new[] { "i", "u", "pd", "pu" })
+                    {
+                        s.Exec("DROP TRIGGER IF EXISTS " + Translator.Q(t.Schema) + "." + Translator.Q(triggers + kind), new object[0]);
+                    }
+                    s.Exec("DELETE FROM " + Translator.Q(t.Schema) + ".__foreignkeys WHERE name = @p0 AND tbl = @p1", new object[] { el.Name.Value, t.Name });
                 }
                 else
                 {

@@ -1237,6 +1237,10 @@ namespace SqlServerStandIn
             {
                 return TsqlFunction.ObjectId(sch, obj, 3);
             }
+            if ((kind == null || kind == "F") && s.Catalog.ForeignKey(sch, obj) != null)
+            {
+                return TsqlFunction.ObjectId(sch, obj, 0);
+            }
             return null;
         }
 
