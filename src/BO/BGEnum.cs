@@ -201,5 +201,17 @@ namespace SELSARO.U8.Budget.BO
 		{
 			return (ColumnDataType)iDataType;
 		}
+
+		/// <summary>
+		/// Where a code change (an archive, item or hypothesis code renamed) is carried: into the stored
+		/// data (Data), the forms' cells (Cel) or the formulas (Expression). UpdateCodeFactory hands out
+		/// the class for each.
+		/// </summary>
+		public enum UpdateCodeEnum
+		{
+			Data,
+			Cel,
+			Expression
+		}
 	}
 }
