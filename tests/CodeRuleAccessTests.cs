@@ -105,6 +105,7 @@ namespace Budget.Tests
         {
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
+                Scalar("insert into BG_FormOrgan (cFormCode, cOrganCode) values ('TOF1', '9101')");
                 mAccess.UpdateDataBaseRelations("Organ", "add", mTrans);
                 mAccess.UpdateCodeRuleDatas("Organ", new Hashtable { { "9101", "9105" } }, new Hashtable { { "9106", "" } }, mTrans);
                 mAccess.UpdateDataBaseRelations("Organ", "drop", mTrans);
@@ -117,7 +118,7 @@ namespace Budget.Tests
                     mAccess.UpdateCodeRuleDatas("Organ", new Hashtable { { "9105", "9107" } }, new Hashtable(), mTrans));
                 Assert.Contains("FK_BG_FormOrgan_BG_Organ", refused.Message);
             });
-            Assert.Equal(1, Convert.ToInt32(Scalar("select count(*) from BG_FormOrgan where cOrganCode='9101'")));
+            Assert.Equal(1, Convert.ToInt32(Scalar("select count(*) from BG_Organ where cOrganCode='9101'")));
         }
 
         [Fact]

@@ -44,6 +44,9 @@ namespace Budget.Tests
             return new Organ { OrganCode = code, OrganName = name };
         }
 
+        /// <summary>Form TOF1 drawn up by 9101 and 910201, inside the test's transaction (other areas list every form's units).</summary>
+        private const string FormOrgans = "insert into BG_FormOrgan (cFormCode, cOrganCode) values ('TOF1', '9101') insert into BG_FormOrgan (cFormCode, cOrganCode) values ('TOF1', '910201')";
+
         private void Exec(string sql)
         {
             System.Data.SqlClient.SqlCommand cmd = mTrans.NewCommand();
@@ -78,9 +81,13 @@ namespace Budget.Tests
         [Fact]
         public void GetOrgansByFormCodeAndByFormOrganGiveTheFormsUnitsWithTheUnitsAbove()
         {
-            Assert.Equal(new[] { "91", "9101", "9102", "910201" }, Mine(mAccess.GetOrgansByFormCode("TOF1")));
-            Assert.Empty(mAccess.GetOrgansByFormCode("TOF9"));
-            Assert.Equal(new[] { "91", "9101", "9102", "910201" }, Mine(mAccess.GetOrgansByFormOrgan()));
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                Exec(FormOrgans);
+                Assert.Equal(new[] { "91", "9101", "9102", "910201" }, Mine(mAccess.GetOrgansByFormCode("TOF1")));
+                Assert.Empty(mAccess.GetOrgansByFormCode("TOF9"));
+                Assert.Equal(new[] { "91", "9101", "9102", "910201" }, Mine(mAccess.GetOrgansByFormOrgan()));
+            });
         }
 
         [Fact]
@@ -170,8 +177,12 @@ namespace Budget.Tests
         public void DeleteRefusesAUnitWithUnitsBelowOrOneThatFillsForms()
         {
             Assert.Equal("System.Err.HasChild", Assert.Throws<AppException>(() => mAccess.Delete("9102")).Message);
-            Assert.Equal("编码为:910201的机构，已经定义为编制机构，不允许删除，请先在编制机构指定模块将其删除",
-                Assert.Throws<AppException>(() => mAccess.Delete("910201")).Message);
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                Exec(FormOrgans);
+                Assert.Equal("编码为:910201的机构，已经定义为编制机构，不允许删除，请先在编制机构指定模块将其删除",
+                    Assert.Throws<AppException>(() => mAccess.Delete("910201")).Message);
+            });
             Assert.True(mAccess.Contains("910201"));
         }
 

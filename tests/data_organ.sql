@@ -16,8 +16,6 @@ INSERT INTO BG_Organ (cOrganCode, cOrganName, bUpOrgan, cOrganClass) VALUES (N'9
 INSERT INTO BG_Organ (cOrganCode, cOrganName, bUpOrgan, cOrganClass) VALUES (N'9102', N'TO二部', 0, N'TO乙')
 INSERT INTO BG_Organ (cOrganCode, cOrganName, bUpOrgan, cOrganClass) VALUES (N'910201', N'TO二部一组', 0, N'TO乙')
 INSERT INTO BG_Organ (cOrganCode, cOrganName, bUpOrgan, cOrganClass) VALUES (N'9103', N'TO三部', 0, N'TO乙')
-INSERT INTO BG_FormOrgan (cFormCode, cOrganCode) VALUES (N'TOF1', N'9101')
-INSERT INTO BG_FormOrgan (cFormCode, cOrganCode) VALUES (N'TOF1', N'910201')
 -- bob may see 9101 himself; carl sees 910201 through his group G02.
 INSERT INTO BG_UserAuth (cUserID, bIsGroup, cFormCode, cDeptCode, cAuth) VALUES (N'bob', 0, N'TOF1', N'9101', N'R')
 INSERT INTO BG_UserAuth (cUserID, bIsGroup, cFormCode, cDeptCode, cAuth) VALUES (N'G02', 1, N'TOF1', N'910201', N'R')
