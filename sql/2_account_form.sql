@@ -7,7 +7,7 @@ GO
 -- its period type and whether it is an input point.
 CREATE TABLE BG_FormItemTargetGroup (
     cFormCode nvarchar(10) NOT NULL,
-    cItemCode nvarchar(50) NOT NULL CONSTRAINT FK_BG_FormItemTargetGroup_BG_Item REFERENCES BG_Item (cItemCode),
+    cItemCode nvarchar(20) NOT NULL CONSTRAINT FK_BG_FormItemTargetGroup_BG_Item REFERENCES BG_Item (cItemCode),
     cTargetGroup nvarchar(10) NOT NULL,
     bInput bit NOT NULL DEFAULT (0),
     iPeriodType smallint NOT NULL,
@@ -17,7 +17,7 @@ GO
 -- A budget item and target on a form, in form order (iOrder), with its item group and shown name.
 CREATE TABLE BG_FormItemTarget (
     cFormCode nvarchar(10) NOT NULL,
-    cItemCode nvarchar(50) NOT NULL CONSTRAINT FK_BG_FormItemTarget_BG_Item REFERENCES BG_Item (cItemCode),
+    cItemCode nvarchar(20) NOT NULL CONSTRAINT FK_BG_FormItemTarget_BG_Item REFERENCES BG_Item (cItemCode),
     cItemGroup nvarchar(50) NULL,
     cTargetCode nvarchar(10) NOT NULL,
     cTargetShowName nvarchar(50) NULL,

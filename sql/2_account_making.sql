@@ -115,7 +115,7 @@ GO
 CREATE TABLE BG_FormHypothesisValue (
     cID uniqueidentifier NOT NULL PRIMARY KEY,
     cFormCode nvarchar(10) NOT NULL,
-    cHypCode nvarchar(20) NOT NULL,
+    cHypCode nvarchar(15) NOT NULL,
     cOrganCode nvarchar(20) NOT NULL,
     cVersionCode nvarchar(6) NOT NULL,
     fHypValue float NOT NULL
