@@ -1,10 +1,12 @@
 using System;
 using System.Collections;
 using System.Data;
+using System.Data.SqlClient;
 using System.Linq;
 using System.Xml;
 using SELSARO.U8.Budget.Access;
 using SELSARO.U8.Budget.BO;
+using SELSARO.U8.Budget.BO.MakingData;
 using SELSARO.U8.Budget.SystemFramework;
 using Xunit;
 
@@ -61,6 +63,11 @@ namespace Budget.Tests
 			Assert.True(mAccess.Contain("FX1"));
 			Assert.False(mAccess.Contain("FX4"));
 			Assert.Throws<AppException>(() => mAccess.Delete("FX1"));
+			// An item that no longer exists undoes the whole save.
+			content.BgForm = new Form { Code = "FX6", Name = "Fx lost" };
+			content.ItemTargets[0].ItemCode = "FX9";
+			Assert.Equal("该预算表的预算项目已经不存在，请重新保存！", Assert.ThrowsAny<Exception>(() => mAccess.SaveFormContent(content)).Message);
+			Assert.False(mAccess.Contain("FX6"));
 		}
 
 		[Fact]
@@ -170,6 +177,174 @@ namespace Budget.Tests
 			Assert.Empty(mAccess.GetInputTargetGroupsByItemCode("FX9"));
 			TargetColumnCollection columns = mAccess.GetTargetColumns();
 			Assert.Equal(new[] { "1", "2", "3", "4", "5" }, columns.Select(c => c.Code));
+		}
+
+		[Fact]
+		public void CaliberCombinationsAreReadAndReplacedWithTheirInputFlags()
+		{
+			Assert.Equal("预算机构", mAccess.GetFormCaliberTypes("FX0101", "001").Cast<Archive>().Single().Name);
+			Assert.Equal("Form.NotInputPoint", Assert.Throws<AppException>(() => mAccess.GetFormCaliberTypes("FX02", "002")).Message);
+			Assert.Superset(new[] { "0201", "0202" }.ToHashSet(), mAccess.GetUsedCaliberItems("Organ").Cast<CaliberItem>().Select(i => i.CaliberCode).ToHashSet());
+			InputCaliberCombinationTable table = mAccess.GetInputCaliberCombinationTable("FX1");
+			Assert.Equal(new[] { "0201|1", "0202|1" }, table.Rows.Cast<DataRow>().Select(r => r["cCaliberCode1"] + "|" + r["bInput"]).OrderBy(s => s));
+
+			FormContent content = mAccess.GetFormContent("FX1");
+			DataTable combinations = new DataTable();
+			combinations.Columns.Add("Organ");
+			foreach (string code in new[] { "02", "0201", "01" })
+				combinations.Rows.Add(code);
+			StandIn.InRolledBackTransaction(mTrans, () =>
+			{
+				// The organ archive is graded, so "02" is cleared as the parent of "0201".
+				mAccess.InsertInputFormCaliberCombinations(content, combinations);
+				table = mAccess.GetInputCaliberCombinationTable("FX1");
+				Assert.Equal(new[] { "01|1", "02|0", "0201|1" }, table.Rows.Cast<DataRow>().Select(r => r["cCaliberCode1"] + "|" + r["bInput"]).OrderBy(s => s));
+				table.Select("cCaliberCode1 = '01'")[0]["bInput"] = 0;
+				table.Rows.Remove(table.Select("cCaliberCode1 = '0201'")[0]);
+				mAccess.SaveInputCaliberCombinationTable("FX1", table);
+				Assert.Equal(2, mAccess.GetInputCaliberCombinationTable("FX1").Select("bInput = 0").Length);
+				mAccess.SaveInputCaliberCombinationTable("FX1", new InputCaliberCombinationTable());
+				Assert.Equal(2, mAccess.GetInputCaliberCombinationTable("FX1").Rows.Count);
+				mAccess.InsertInputFormCaliberCombinations(content, new DataTable());
+				Assert.Empty(mAccess.GetInputCaliberCombinationTable("FX1").Rows.Cast<DataRow>());
+			});
+			Assert.Throws<AppException>(() => mAccess.SaveInputCaliberCombinationTable("FX1", table));
+		}
+
+		[Fact]
+		public void AnalysisConditionsAndTargetColumnsAreSavedReadAndDeleted()
+		{
+			Assert.Equal(new[] { "1|TargetColumn.BgData", "3|TargetColumn.Difference" }, mAccess.GetTargetColumns("FX2").Select(c => c.Code + "|" + c.Name));
+			AnalysisCondition condition = mAccess.GetAnalysisCondition("FX2");
+			Assert.Equal(new object[] { "V01", (BGEnum.PeriodType)1, 2, 3 }, new object[] { condition.VersionCode, condition.PeriodType, condition.StartMonth, condition.EndMonth });
+			Assert.Null(mAccess.GetAnalysisCondition("FX1"));
+			AnalysisFormContent content = Assert.IsType<AnalysisFormContent>(mAccess.GetFormContent("FX2"));
+			Assert.Equal(2, content.TargetColumns.Count);
+			Assert.Equal("V01", content.Condition.VersionCode);
+			Assert.Equal("发生额", content.Targets.Cast<BudgetTarget>().Single().Name);
+
+			StandIn.InRolledBackTransaction(mTrans, () =>
+			{
+				TargetColumnCollection columns = mAccess.GetTargetColumns();
+				columns.RemoveAt(0);
+				mAccess.SaveAnalysisTargetColumn("FX1", columns);
+				Assert.Equal(new[] { "2", "3", "4", "5" }, mAccess.GetTargetColumns("FX1").Select(c => c.Code).OrderBy(c => c));
+				mAccess.SaveAnalysisCondition("FX1", new AnalysisCondition { VersionCode = "V02", PeriodType = (BGEnum.PeriodType)0, StartMonth = 1, EndMonth = 12 });
+				Assert.Equal(12, mAccess.GetAnalysisCondition("FX1").EndMonth);
+				mAccess.DeleteAnalysisCondition("FX2");
+				mAccess.DeleteAnalysisTargetColumn("FX2");
+				Assert.Null(mAccess.GetAnalysisCondition("FX2"));
+				Assert.Empty(mAccess.GetTargetColumns("FX2"));
+			});
+			Assert.Throws<AppException>(() => mAccess.SaveAnalysisCondition("FX1", condition));
+			Assert.Throws<AppException>(() => mAccess.DeleteAnalysisTargetColumn("FX2"));
+		}
+
+		[Fact]
+		public void AuditFlagIsSetAndCleared()
+		{
+			Assert.True(mAccess.IsAudited("FX2"));
+			Assert.False(mAccess.IsAudited("FX1"));
+			StandIn.InRolledBackTransaction(mTrans, () =>
+			{
+				mAccess.UpdateAuditStateFlag("FX1", "bob");
+				mAccess.UpdateAuditStateFlag("FX2", null);
+				Assert.Equal("bob", mAccess.GetForm("FX1").Auditor);
+				Assert.False(mAccess.IsAudited("FX2"));
+			});
+			Assert.Throws<AppException>(() => mAccess.UpdateAuditStateFlag("FX1", "bob"));
+		}
+
+		[Fact]
+		public void UsesOfArchivesItemsGenresAndFormsAreFound()
+		{
+			Assert.True(mAccess.IsArchiveUsed("Organ", "预算机构"));
+			Assert.Contains("FX1,", mAccess.GetErrorMessage());
+			Assert.False(mAccess.IsArchiveUsed("FXNone", "none"));
+			Assert.True(mAccess.IsArchiveItemsUsed("FXArc", new ArrayList { "S1'A1", "A2", "A9" }));
+			Assert.Equal("Fx archive(A1,A2)被预算表(FX2)使用！\n", mAccess.GetErrorMessage());
+			Assert.False(mAccess.IsArchiveItemsUsed("FXArc", new ArrayList { "A9" }));
+			Assert.Throws<AppException>(() => mAccess.IsArchiveItemsUsed("FXArc", new ArrayList()));
+			Assert.Equal(new[] { "FX1", "FX2" }, Codes(mAccess.GetItemRef("FX02"), f => ((Form)f).Code));
+			Assert.Empty(mAccess.GetItemRef("FX01"));
+			Assert.Equal(new[] { "FX1", "FX2", "FX3" }, Codes(mAccess.GetMatchedItems("", new QueryCondition { MatchCodeOrName = "Fx" }), f => ((Form)f).Code));
+			Assert.Equal("FX2", mAccess.GetCodeName("", "Fx analysis").Code);
+			Assert.Null(mAccess.GetCodeName("", "FX9"));
+			mTrans.Open();
+			try
+			{
+				Assert.Contains("FXG", mAccess.GetUsedGenres().Select(g => g.GenreCode));
+			}
+			finally
+			{
+				mTrans.Close();
+			}
+			Assert.Equal(new[] { "Cost", "Other" }, mAccess.GetItemGroups("FX1").Cast<string>().OrderBy(g => g));
+			Assert.True(mAccess.IsHaveMoreItemGroup("FX1"));
+			Assert.False(mAccess.IsHaveMoreItemGroup("FX3"));
+		}
+
+		[Fact]
+		public void CellsComeAsConstitutesAndAParentCodeBesideItsChildLosesItsInput()
+		{
+			// A static form takes the input cells as the procedure gives them, the parent code 02 too.
+			FormConstituteCollection cells = mAccess.GetCoordinateConstitute("FX1", "", "V01");
+			Assert.Equal(new[] { "FX0101#B1300001#02", "FX0101#B1300001#0201", "FX0101#B1300001#0202" }, cells.Select(c => c.HashKey).OrderBy(k => k));
+			CoordinateCollection places = ((FormCoordinateConstitute)cells["FX0101#B1300001#0201"]).PeriodCoordinates;
+			Assert.Equal("1,1|1,2", places[1].Col + "," + places[1].Row + "|" + places[2].Col + "," + places[2].Row);
+			Assert.Null(places[3]);
+
+			// The pass over graded codes drops 02, the parent of 0201, or keeps it as no input.
+			DataRow[] rows = mAccess.GetCoordinateConstitute("V01", "FX1", "", true).Tables[0].Rows.Cast<DataRow>().ToArray();
+			Assert.Equal(new[] { "0201", "0201", "0202" }, rows.Select(r => (string)r["cCaliberCode1"]).OrderBy(c => c));
+			rows = mAccess.GetCoordinateConstitute("V01", "FX1", "", false).Tables[0].Rows.Cast<DataRow>().ToArray();
+			Assert.Equal(new[] { "0201|False", "02|False" }, rows.Where(r => !(bool)r["bInput"]).Select(r => r["cCaliberCode1"] + "|" + r["bInput"]).OrderBy(c => c, StringComparer.Ordinal));
+
+			// Figures of a parent and its child code together are refused.
+			BudgetData data = new BudgetData();
+			data.BG_FormBGDatas.Rows.Add(null, "FX3", "FX0102", "B1300001", (short)1, "Organ", "0201");
+			data.BG_FormBGDatas.Rows.Add(null, "FX3", "FX0102", "B1300001", (short)1, "Organ", "0202");
+			mAccess.CheckUpData(data);
+			data.BG_FormBGDatas.Rows.Add(null, "FX3", "FX0102", "B1300001", (short)1, "Organ", "02");
+			Assert.Equal(9999, Assert.Throws<AppException>(() => mAccess.CheckUpData(data)).Code);
+		}
+
+		[Fact]
+		public void InputConstitutesOfAnItemComeFromItsInputFormAndOfAParentFromItsChildren()
+		{
+			Assert.Equal(new[] { "FX02#B1300001#0201" }, mAccess.GetFormConstitute("FX02", "B1300001", "0201", "V01").Select(c => c.HashKey));
+			FormConstituteCollection all = mAccess.GetFormConstitute("FX02", "B1300001", "", "V01");
+			Assert.Equal(new[] { "FX02#B1300001#0201", "FX02#B1300001#0202" }, all.Select(c => c.HashKey).OrderBy(k => k));
+			Assert.Equal((BGEnum.PeriodType)1, all[0].PeriodType);
+			// FX3's organ is its making organ, read from BG_FormOrgan (set here: other areas list the organs there).
+			StandIn.InRolledBackTransaction(mTrans, () =>
+			{
+				SqlCommand cmd = mTrans.NewCommand();
+				cmd.CommandText = "insert into BG_FormOrgan (cFormCode, cOrganCode) values (N'FX3', N'0201')";
+				cmd.ExecuteNonQuery();
+				Assert.Equal(new[] { "FX0102#B1300001#0201" }, mAccess.GetFormConstitute("FX0102", "B1300001", "", "V01").Select(c => c.HashKey));
+			});
+			Assert.Equal("项目(FX02)、指标(B1200002)不是录入点!", Assert.Throws<AppException>(() => mAccess.GetFormConstitute("FX02", "B1200002", "", "V01")).Message);
+
+			// FX0101 on FX1 and FX0102 on the dynamic FX3 gather onto FX01; the organ codes are cut
+			// back to the top ones (02 for 0201 and 0202), with the largest period type.
+			FormConstituteCollection parent = mAccess.GetFormConstituteByItem("FX01", "B1300001", "", "V01");
+			Assert.Equal(new[] { "FX01#B1300001#01", "FX01#B1300001#02" }, parent.Select(c => c.HashKey).OrderBy(k => k));
+			Assert.All(parent, c => Assert.Equal((BGEnum.PeriodType)1, c.PeriodType));
+		}
+
+		[Fact]
+		public void ADirtyStyleGetsTheDefaultLayoutOfItsKindOfForm()
+		{
+			StandIn.InRolledBackTransaction(mTrans, () =>
+			{
+				mAccess.SetStyleDirty("FX2", true);
+				Assert.Equal("<StyleOption><StartX>2</StartX><StartY>1</StartY><IsSubSumNeeded>false</IsSubSumNeeded><RowTitle><Item><Group>Cost</Group></Item><Target /><TargetColumn /></RowTitle><ColTitle><Period /></ColTitle></StyleOption>",
+					mAccess.GetStyleData("FX2").StyleOption);
+				Form list = new Form { Code = "FX5", Name = "Fx list", IsListForm = true };
+				mAccess.SaveFormContent(new FormContent { BgForm = list, ItemTargets = new ItemTargetCollection(), CaliberContents = new ArchiveContentCollection(), DelCaliberCombinations = new DataTable() });
+				Assert.Equal("", mAccess.GetStyleData("FX5").StyleOption);
+			});
 		}
 	}
 }

@@ -1,9 +1,11 @@
--- Form definitions in account 001's year 2024 for FormAccess, DynamicConstitueAccess and
--- FormOrganItemAccess: items FX01 (with FX0101 and FX0102) and FX02; form FX1 (caliber Organ, codes
--- 0201 and 0202 of data_archive.sql, two item groups, its cells, hypotheses and layout), FX2 (an
--- analysis form from the group with a saved style, target columns and condition) and FX3 (a
--- dynamic form of FX0102 whose organ is its making organ, with budget figures only); the items
--- organs 0201 and 0202 show on FX1.
+-- Forms in account 001's year 2024 for FormAccess, DynamicConstitueAccess and FormOrganItemAccess:
+-- items FX01 (parent of FX0101 and FX0102) and FX02, hypotheses FXH1 and FXH2, archive FXArc.
+-- FX1: an input form with caliber Organ (codes 0201 and 0202 of data_archive.sql, 02 and 01 only in
+-- cells and figures), two item groups, input combinations, a taken combination, hypotheses, layout,
+-- cells (the parent code 02 beside 0201) and the items organs 0201 and 0202 show on it.
+-- FX2: an analysis form from the group, audited, with a saved style, target columns, condition and
+-- FXArc codes. FX3: a dynamic form of FX0102 whose organ is its making organ, with budget figures
+-- of V01 (number and text) and V02 only.
 USE UFDATA_001_2024
 GO
 IF NOT EXISTS (SELECT * FROM BG_CodeRule WHERE cObjectKey = N'Organ') INSERT INTO BG_CodeRule (cObjectKey, cObjectName, cRule) VALUES (N'Organ', N'Organ', N'22')
@@ -26,8 +28,6 @@ INSERT INTO BG_FormCaliberColumn (cFormCode, cCaliberKey, cColumnName, iOrder) V
 INSERT INTO BG_DelFormCaliberCombination (cFormCode, cCaliberCode1) VALUES (N'FX1', N'0202')
 INSERT INTO BG_FormInputCaliber (cFormCode, cCaliberCode1) VALUES (N'FX1', N'0201')
 INSERT INTO BG_FormInputCaliber (cFormCode, cCaliberCode1) VALUES (N'FX1', N'0202')
-INSERT INTO BG_FormOrgan (cFormCode, cOrganCode) VALUES (N'FX1', N'0201')
-INSERT INTO BG_FormOrgan (cFormCode, cOrganCode) VALUES (N'FX1', N'0202')
 INSERT INTO BG_FormHypothesis (cFormCode, iDirection, iCol, iRow, cHypCode) VALUES (N'FX1', 0, 2, -1, N'FXH1')
 INSERT INTO BG_FormHypothesis (cFormCode, iDirection, iCol, iRow, cHypCode) VALUES (N'FX1', 2, 3, 4, N'FXH2')
 INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode, iPeriodType, iPeriod, cCaliberCode1) VALUES (N'FX1', 0, 1, N'Cost', N'FX0101', N'B1300001', 0, 1, N'0201')
@@ -36,7 +36,14 @@ INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod,
 INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, bInput) VALUES (N'FX1', 2, 1, N'FX0101', 2, 0, N'B1300001', N'Organ', N'0201', 1)
 INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, bInput) VALUES (N'FX1', 1, 2, N'FX0101', 1, 0, N'B1300001', N'Organ', N'0202', 1)
 INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, bInput) VALUES (N'FX1', 3, 1, N'FX02', 1, 0, N'B1200002', N'Organ', N'0201', 0)
+INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, bInput) VALUES (N'FX1', 4, 1, N'FX0101', 1, 0, N'B1300001', N'Organ', N'02', 1)
+INSERT INTO BG_FormBGDatas (cFormCode, cItemCode, cTargetCode, iPeriodType, cCaliberKey1, cCaliberCode1, cVersionCode, iRowID, fPeriod1) VALUES (N'FX1', N'FX0101', N'B1300001', 0, N'Organ', N'0202', N'V01', 1, 5)
 INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, cAuditor, cStyleOption, dFile, iDynamicRefRow, bStyleDirty, iStyleSource) VALUES (N'FX2', N'Fx analysis', 2, 0, N'ann', N'<StyleOption><StartX>3</StartX></StyleOption>', 0x0A0B0C, 4, 0, 1)
+INSERT INTO BG_FormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, iPeriodType) VALUES (N'FX2', N'FX02', N'001', 0, 0)
+INSERT INTO BG_FormItemTarget (cFormCode, cItemCode, cItemGroup, cTargetCode, cTargetShowName, iOrder) VALUES (N'FX2', N'FX02', N'Cost', N'B0300001', N'Sum', 1)
+INSERT INTO BG_Archive (cKey, cName) VALUES (N'FXArc', N'Fx archive')
+INSERT INTO BG_FormCaliber (cFormCode, cCaliberKey, cCaliberCode, iOrder) VALUES (N'FX2', N'FXArc', N'S1''A1', 1)
+INSERT INTO BG_FormCaliber (cFormCode, cCaliberKey, cCaliberCode, iOrder) VALUES (N'FX2', N'FXArc', N'A2', 2)
 INSERT INTO BG_FormTargetColumn (cFormCode, cTargetColumn) VALUES (N'FX2', N'1')
 INSERT INTO BG_FormTargetColumn (cFormCode, cTargetColumn) VALUES (N'FX2', N'3')
 INSERT INTO BG_FormAnalysisCondition (cFormCode, cVersionCode, iPeriodType, iStartPeriod, iEndPeriod) VALUES (N'FX2', N'V01', 1, 2, 3)
@@ -45,7 +52,8 @@ INSERT INTO BG_FormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, 
 INSERT INTO BG_FormItemTarget (cFormCode, cItemCode, cItemGroup, cTargetCode, cTargetShowName, iOrder) VALUES (N'FX3', N'FX0102', N'Cost', N'B1300001', N'Plan', 1)
 INSERT INTO BG_FormBGDatas (cFormCode, cItemCode, cTargetCode, iPeriodType, cCaliberKey1, cCaliberCode1, cVersionCode, iRowID, bDynamic, fPeriod1) VALUES (N'FX3', N'FX0102', N'B1300001', 1, N'Organ', N'0201', N'V01', 1, 1, 10)
 INSERT INTO BG_FormBGDatas (cFormCode, cItemCode, cTargetCode, iPeriodType, cCaliberKey1, cCaliberCode1, cVersionCode, iRowID, bDynamic, fPeriod1) VALUES (N'FX3', N'FX0102', N'B1300001', 1, N'Organ', N'0201', N'V01', 2, 1, 20)
-INSERT INTO BG_FormBGDatas (cFormCode, cItemCode, cTargetCode, iPeriodType, cCaliberKey1, cCaliberCode1, cVersionCode, iRowID, bDynamic, fPeriod1) VALUES (N'FX3', N'FX0102', N'B1300001', 1, N'Organ', N'01', N'V01', 3, 1, 30)
+INSERT INTO BG_FormBGDatas (cFormCode, cItemCode, cTargetCode, iPeriodType, cCaliberKey1, cCaliberCode1, cVersionCode, iRowID, bDynamic, fPeriod1) VALUES (N'FX3', N'FX0102', N'B1300001', 1, N'Organ', N'02', N'V01', 3, 1, 30)
+INSERT INTO BG_FormBGDatas (cFormCode, cItemCode, cTargetCode, iPeriodType, cCaliberKey1, cCaliberCode1, cVersionCode, iRowID, bDynamic, fPeriod1) VALUES (N'FX3', N'FX0102', N'B1300001', 1, N'Organ', N'01', N'V01', 5, 1, 50)
 INSERT INTO BG_FormBGDatas (cFormCode, cItemCode, cTargetCode, iPeriodType, cCaliberKey1, cCaliberCode1, cVersionCode, iRowID, bDynamic, fPeriod1) VALUES (N'FX3', N'FX0102', N'B1300001', 1, N'Organ', N'0202', N'V02', 1, 1, 40)
 INSERT INTO BG_FormBGTextDatas (cFormCode, cItemCode, cTargetCode, iPeriodType, cCaliberKey1, cCaliberCode1, cVersionCode, iRowID, bDynamic, fPeriod1) VALUES (N'FX3', N'FX0102', N'B1370001', 1, N'Organ', N'0202', N'V01', 4, 1, N'note')
 INSERT INTO BG_FormOrganItem (cFormCode, cOrganCode, cItemCode, bShow) VALUES (N'FX1', N'0201', N'FX0101', 1)
