@@ -8,8 +8,6 @@
 -- of V01 (number and text) and V02 only.
 USE UFDATA_001_2024
 GO
--- The organs' coding rule, unless data loaded before gave it.
-IF NOT EXISTS (SELECT * FROM BG_CodeRule WHERE cObjectKey = N'Organ') INSERT INTO BG_CodeRule (cObjectKey, cObjectName, cRule, iSource) VALUES (N'Organ', N'预算机构', N'222', 1)
 INSERT INTO BG_Item (cItemCode, cItemName, bEnd) VALUES (N'FX01', N'Fx travel', 0)
 INSERT INTO BG_Item (cItemCode, cItemName) VALUES (N'FX0101', N'Fx air')
 INSERT INTO BG_Item (cItemCode, cItemName) VALUES (N'FX0102', N'Fx rail')
