@@ -522,6 +522,7 @@ namespace SELSARO.U8.Budget.Access
                 {
                     objBudgetFormulaCol=BindBudgetFormula(dr);
                 }
+                dr.Close();
                 return objBudgetFormulaCol;
 
             }
