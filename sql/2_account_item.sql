@@ -3,8 +3,8 @@
 -- items, and the items and targets of inter-table audit formulas. Made in model, as 2_account.sql.
 USE model
 GO
--- A new item, last-level (its parent, when it has one, is last-level no more). A code that already
--- exists is refused through @errinfo.
+-- A new item, last-level unless items under it were saved before it in the same batch (its parent,
+-- when it has one, is last-level no more). A code that already exists is refused through @errinfo.
 CREATE PROCEDURE BG_Item_Insert
     @cItemCode nvarchar(20),
     @cParentCode nvarchar(20),
@@ -20,7 +20,8 @@ BEGIN
     RETURN
 END
 INSERT INTO BG_Item (cItemCode, cItemName, cItemTypeCode, bEnd, iSource)
-VALUES (@cItemCode, @cItemName, @cItemTypeCode, 1, @iSource)
+VALUES (@cItemCode, @cItemName, @cItemTypeCode,
+    CASE WHEN EXISTS (SELECT * FROM BG_Item WHERE cItemCode LIKE @cItemCode + N'%') THEN 0 ELSE 1 END, @iSource)
 IF ISNULL(@cParentCode, N'') <> N''
     UPDATE BG_Item SET bEnd = 0 WHERE cItemCode = @cParentCode
 GO

@@ -108,7 +108,7 @@ namespace Budget.Tests
                 Item q3 = mAccess.GetItem("Q3");
                 q3.ItemName = "Q杂项";
                 q3.Source = 0;
-                mAccess.Update(Items(NewItem("Q6", "Q六", "QT2"), NewItem("Q601", "Q六一", "QT2"), NewItem("Q103", "Q代销", "QT1"), q3));
+                mAccess.Update(Items(NewItem("Q601", "Q六一", "QT2"), NewItem("Q6", "Q六", "QT2"), NewItem("Q103", "Q代销", "QT1"), q3));
                 Item q6 = mAccess.GetItem("Q6");
                 Assert.Equal(new object[] { "Q六", "QT2", false, (short)1 }, new object[] { q6.ItemName, q6.ItemTypeCode, q6.End, q6.Source });
                 Assert.True(mAccess.GetItem("Q601").End);
@@ -184,7 +184,7 @@ namespace Budget.Tests
                 Assert.Equal(9999, used.Code);
                 Assert.Equal("预算项目(Q5)已经被预算表引用！", Assert.Throws<AppException>(() => mAccess.Delete("Q5")).Message);
                 mAccess.Update(Items(NewItem("Q6", "Q六", "QT2")));
-                new FactFormulaAccess(mLogin, mTrans).Update("Q6", new FactFormulaCollection { new FactFormula { ItemCode = "Q6", TargetCode = "B2300001", Expr = "1" } });
+                new FactFormulaAccess(mLogin, mTrans).Update("Q6", new FactFormulaCollection { new FactFormula { ItemCode = "Q6", TargetCode = "B2300001", CaliberKey1 = "", CaliberCode1 = "", CaliberKey2 = "", CaliberCode2 = "", CaliberKey3 = "", CaliberCode3 = "", Expr = "1" } });
                 Assert.Equal("预算项目(Q6)已经定义实际数公式！", Assert.Throws<AppException>(() => mAccess.Delete("Q6")).Message);
                 new FactFormulaAccess(mLogin, mTrans).DeleteByItemCode("Q6");
                 new ItemformulatargetAccess(mLogin, mTrans).Update(new ItemformulatargetCollection { new Itemformulatarget { UID = "QU6", Name = "QF6", ItemCode = "Q6", TargetCode = "B1300001" } });
