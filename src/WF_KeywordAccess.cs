@@ -62,7 +62,7 @@ namespace SELSARO.U8.Budget.Access {
                 strSQL += "cName,";
                 strSQL += "cTable,";
                 strSQL += "cCodeField,";
-                strSQL += "cNameField,";
+                strSQL += "cNameField,bIsDynamicCreate,";
                 strSQL += "CONVERT(nvarchar, CONVERT(money, tStamp), 2) AS tStamp,";
                 strSQL = strSQL.Remove(strSQL.Length - 1, 1);
 

@@ -439,7 +439,7 @@ namespace SELSARO.U8.Budget.Access
 			Transaction.Begin( System.Data.IsolationLevel.Serializable );
 			try
 			{
-				
+				ValidityData( objs );
 				foreach( WF_Object obj in objs )
 				{	
 					// The stamp chooses the statement: non-empty updates an existing row, empty
