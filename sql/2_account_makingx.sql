@@ -82,7 +82,7 @@ FROM BG_Version v CROSS JOIN BG_FormOrgan fo
         AND ISNULL(d.cOrganCode, N'') = CASE WHEN f.bMakingDutyOrganSame = 1 THEN fo.cOrganCode ELSE N'' END
 GO
 -- Saves one budget row in numbers: the row of the same item, target, calibers and version is
--- updated, or a new one is added.
+-- updated, or a new one is added. A version that BG_Version does not hold is refused.
 CREATE PROCEDURE BG_MK_SaveBudgetData
     @itemCode nvarchar(20),
     @targetCode nchar(8),
@@ -110,6 +110,11 @@ CREATE PROCEDURE BG_MK_SaveBudgetData
     @period11 decimal(21, 8),
     @period12 decimal(21, 8)
 AS
+IF NOT EXISTS (SELECT * FROM BG_Version WHERE cVersionCode = @versionCode)
+BEGIN
+    RAISERROR (N'The row''s version is not in BG_Version.', 16, 1)
+    RETURN
+END
 UPDATE BG_FormBGDatas SET cFormCode = @formCode, iPeriodType = ISNULL(@periodType, 0), iRowID = @rowID, bDynamic = ISNULL(@dynamic, 0),
     fPeriod1 = @period1, fPeriod2 = @period2, fPeriod3 = @period3, fPeriod4 = @period4, fPeriod5 = @period5, fPeriod6 = @period6, fPeriod7 = @period7, fPeriod8 = @period8, fPeriod9 = @period9, fPeriod10 = @period10, fPeriod11 = @period11, fPeriod12 = @period12
 WHERE cItemCode = @itemCode AND cTargetCode = @targetCode AND cVersionCode = @versionCode
@@ -148,6 +153,11 @@ CREATE PROCEDURE BG_MK_SaveBudgetDataText
     @period11 nvarchar(256),
     @period12 nvarchar(256)
 AS
+IF NOT EXISTS (SELECT * FROM BG_Version WHERE cVersionCode = @versionCode)
+BEGIN
+    RAISERROR (N'The row''s version is not in BG_Version.', 16, 1)
+    RETURN
+END
 UPDATE BG_FormBGTextDatas SET cFormCode = @formCode, iPeriodType = ISNULL(@periodType, 0), iRowID = @rowID, bDynamic = ISNULL(@dynamic, 0),
     fPeriod1 = @period1, fPeriod2 = @period2, fPeriod3 = @period3, fPeriod4 = @period4, fPeriod5 = @period5, fPeriod6 = @period6, fPeriod7 = @period7, fPeriod8 = @period8, fPeriod9 = @period9, fPeriod10 = @period10, fPeriod11 = @period11, fPeriod12 = @period12
 WHERE cItemCode = @itemCode AND cTargetCode = @targetCode AND cVersionCode = @versionCode
