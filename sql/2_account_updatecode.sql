@@ -60,9 +60,10 @@ CREATE TABLE BG_RegulateEffect (
     tStamp timestamp NOT NULL
 )
 GO
--- The group forms' budget figures, numbers and texts, as BG_FormBGDatas and BG_FormBGTextDatas.
+-- The group forms' budget figures, numbers and texts, as BG_FormBGDatas and BG_FormBGTextDatas
+-- (their key cGFDId, as the group's queries read it).
 CREATE TABLE BG_GroupFormBGDatas (
-    cFBDId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
+    cGFDId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
     cFormCode nvarchar(10) NULL,
     cItemCode nvarchar(20) NOT NULL,
     cTargetCode nchar(8) NOT NULL,
@@ -83,7 +84,7 @@ CREATE TABLE BG_GroupFormBGDatas (
 )
 GO
 CREATE TABLE BG_GroupFormBGTextDatas (
-    cFBDId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
+    cGFDId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
     cFormCode nvarchar(10) NULL,
     cItemCode nvarchar(20) NOT NULL,
     cTargetCode nchar(8) NOT NULL,

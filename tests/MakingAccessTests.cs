@@ -15,7 +15,8 @@ namespace Budget.Tests
     /// <summary>
     /// Forms of data_makingx.sql: MX01 made by each organ (cells 11 and 12 budget figures of periods 1
     /// and 2, 21 a budget text, 31 an actual figure of period 3, 41 an actual text), MX02 made once
-    /// for organ 01, MX03 a goal form audited in V02 and half audited in V03. Writes are rolled back.
+    /// for organ 01 (21 a preset cell), MX03 a goal form audited in V02 and half audited in V03 with
+    /// the group's figures, MX04 a dynamic form. Writes are rolled back.
     /// </summary>
     public class MakingAccessTests : IClassFixture<StandIn>
     {
@@ -39,6 +40,7 @@ namespace Budget.Tests
             r["iPeriodType"] = (short)0;
             r["cCaliberKey1"] = "Organ";
             r["cCaliberCode1"] = organ;
+            r["cCaliberKey2"] = r["cCaliberCode2"] = r["cCaliberKey3"] = r["cCaliberCode3"] = "";
             r["cVersionCode"] = version;
             r["bDynamic"] = false;
             for (int i = 0; i < periods.Length; i++)
@@ -153,7 +155,7 @@ namespace Budget.Tests
                 Assert.Equal(new object[] { 5m }, mAccess.BudgetConsultQuery("V02", "MX02", "").Tables[0].Rows.Cast<DataRow>().Select(r => r["fPeriod1"]));
 
                 Assert.Equal(new[] { "11:10.00000000", "12:20.00000000", "21:甲", "31:", "41:" }, Cells(mAccess.GetQueryData("V02", "MX01", "0201")));
-                Assert.Equal(new[] { "11:5.00000000" }, Cells(mAccess.GetQueryData("V02", "MX02", "")));
+                Assert.Equal(new[] { "11:5.00000000", "21:" }, Cells(mAccess.GetQueryData("V02", "MX02", "")));
             });
         }
 
@@ -315,6 +317,48 @@ namespace Budget.Tests
                 Assert.Equal(new object[] { "11100001", 10m, 20m }, new[] { figures["cTargetCode"], figures["fPeriod1"], figures["fPeriod2"] });
                 Assert.Equal(new object[] { "甲" }, query.GetBudgetTextData("MX01", "0201", "V03").BG_FormBGDatas.Rows.Cast<DataRow>().Select(r => r["fPeriod1"]));
                 Assert.Equal("H01=2.5", string.Join(",", hypotheses.ReadHypothesisWhenSubmitAfter("V03", "MX01", "0201").Select(v => v.HypCode + "=" + v.HypValue)));
+            });
+        }
+
+        [Fact]
+        public void TheGroupsFiguresOfAFormSentDownAreReadForAnOrgan()
+        {
+            Assert.Equal(new[] { "11:60.00000000", "21:目标" }, Cells(mAccess.GroupBudgetQuery("V02", "MX03", "0201")));
+            Assert.Equal(new[] { "11:70.00000000", "21:" }, Cells(mAccess.GroupBudgetQuery("V02", "MX03", "0202")));
+            Assert.Equal(new[] { "11:80.00000000", "21:" }, Cells(mAccess.GroupBudgetQuery("V03", "MX03", "0201")));
+            Assert.Empty(mAccess.GroupBudgetQuery("V02", "MX01", "0201").Tables[0].Rows);
+        }
+
+        [Fact]
+        public void SavingADynamicFormDropsTheOrgansRowsAboveItsRowsCodes()
+        {
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                SqlCommand cmd = mTrans.NewCommand();
+                cmd.CommandText = "INSERT INTO BG_CodeRule (cObjectKey, cRule) VALUES (N'Project', N'22')";
+                cmd.ExecuteNonQuery();
+                BudgetData data = new BudgetData();
+                foreach (string project in new[] { "P01", "P0101", "P02" })
+                {
+                    DataRow r = Rows(data, "MX04", "11100001", "0201", "V02", 1m).BG_FormBGDatas.Rows[data.BG_FormBGDatas.Rows.Count - 1];
+                    r["cCaliberKey2"] = "Project";
+                    r["cCaliberCode2"] = project;
+                }
+                Assert.True(mAccess.SaveBudgetData(data, new BudgetDataText(), "V02", "MX04", "0201", 0, "bob"));
+                Assert.Equal(new[] { "P0101", "P02" }, mAccess.GetSingleRowData("MX04", "0201", "I01", "11100001").Tables[0].Rows.Cast<DataRow>().Select(r => (string)r["cCaliberCode2"]).OrderBy(c => c));
+            });
+        }
+
+        [Fact]
+        public void PresetCellsAreFilledFromTheFiguresOfTheAccountDatabaseGiven()
+        {
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                Assert.True(mAccess.SaveBudgetData(Rows(new BudgetData(), "MX02", "11100001", "01", "V02", 5m), new BudgetDataText(), "V02", "MX02", "", 0, "ann"));
+                BudgetDataCell cells = mAccess.BudgetQuery("V02", "MX02", "");
+                Assert.Equal(new[] { "11:5.00000000", "21:" }, Cells(cells));
+                mAccess.BudgetForepartQuery("V02", "MX02", "", cells, BGEnum.FormType.Basic, "UFDATA_001_2024");
+                Assert.Equal(new[] { "11:5.00000000", "21:5.00000000" }, Cells(cells));
             });
         }
     }

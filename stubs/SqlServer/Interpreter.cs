@@ -30,7 +30,7 @@ namespace SqlServerStandIn
         public int Depth;
         public int ReturnStatus;
         public readonly Dictionary<string, Variable> Vars = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
-        public readonly List<string> DropAtEnd = new List<string>();   // temp tables of table variables, #tables of a procedure
+        public readonly List<string> DropAtEnd = new List<string>();   // temp tables of table variables, #tables of a procedure, sp_executesql or EXEC(text)
 
         public Frame(string database, string procedure, int depth)
         {
@@ -308,7 +308,7 @@ namespace SqlServerStandIn
             s.Exec("CREATE TABLE " + sqlName + " (" + string.Join(", ", defs) + ")", new object[0]);
             s.Catalog.Clear();
             s.ExecRows("INSERT INTO " + sqlName + " VALUES (" + string.Join(", ", q.Columns.Select((c, i) => "@p" + i)) + ")", rows);
-            if (schema == "temp" && f.Procedure != null)
+            if (schema == "temp" && f.Depth > 0)
             {
                 f.DropAtEnd.Add(name);
             }
@@ -427,7 +427,7 @@ namespace SqlServerStandIn
             string name = st.SchemaObjectName.BaseIdentifier.Value;
             string schema = name.StartsWith("#") ? "temp" : SchemaOrFail(st.SchemaObjectName.DatabaseIdentifier?.Value ?? f.Database);
             MakeTable(schema, name, st.Definition, f);
-            if (schema == "temp" && f.Procedure != null)
+            if (schema == "temp" && f.Depth > 0)
             {
                 f.DropAtEnd.Add(name);
             }
