@@ -110,6 +110,9 @@ namespace Budget.Tests
             Assert.False(mAccess.SaveBudgetData(Rows(new BudgetData(), "MX01", "11100001", "0201", "V99", 1m), new BudgetDataText(), "V99", "MX01", "0201", 0, "bob"));
             Assert.Equal(BudgetResMgr.GetResString("Making.5009"), mAccess.ShareString);
             Assert.Equal("", Organizer("V99", "MX01", "0201"));
+            // So is a figure too large for its column.
+            Assert.False(mAccess.SaveBudgetData(Rows(new BudgetData(), "MX01", "11100001", "0201", "V02", 1e15m), new BudgetDataText(), "V02", "MX01", "0201", 0, "bob"));
+            Assert.Equal(BudgetResMgr.GetResString("Making.5101"), mAccess.ShareString);
         }
 
         [Fact]
@@ -244,6 +247,11 @@ namespace Budget.Tests
                 Assert.False(mAccess.FormIsExistOrgan("V03", "MX03", "0201", 1));
                 Assert.Equal("'0202'", mAccess.GetAllOrgan("V03", "demo", 1));
                 Assert.Equal("", mAccess.GetAllOrgan("V03", "demo", 2));
+                bool all;
+                Func<bool, string[]> organs = audit => mAccess.GetAllOrgan(audit, out all).Tables[0].Rows.Cast<DataRow>().Select(r => r["cOrganCode"] + ":" + r["cOrganName"]).ToArray();
+                Assert.Contains("0201:销售一组", organs(false));
+                Assert.Contains("0202:销售二组", organs(true));
+                Assert.DoesNotContain("0201:销售一组", organs(true));
 
                 // Summing up needs every goal form sent down to be audited.
                 Assert.Equal(FormStatusEnum.Audited, mAccess.GetFormUpState("V02", BGEnum.FormType.Aim));
@@ -344,8 +352,14 @@ namespace Budget.Tests
                     r["cCaliberKey2"] = "Project";
                     r["cCaliberCode2"] = project;
                 }
+                data.BG_FormBGDatas.Rows[1]["bDynamic"] = true;
                 Assert.True(mAccess.SaveBudgetData(data, new BudgetDataText(), "V02", "MX04", "0201", 0, "bob"));
-                Assert.Equal(new[] { "P0101", "P02" }, mAccess.GetSingleRowData("MX04", "0201", "I01", "11100001").Tables[0].Rows.Cast<DataRow>().Select(r => (string)r["cCaliberCode2"]).OrderBy(c => c));
+                Func<string[]> projects = () => mAccess.GetSingleRowData("MX04", "0201", "I01", "11100001").Tables[0].Rows.Cast<DataRow>().Select(r => (string)r["cCaliberCode2"]).OrderBy(c => c).ToArray();
+                Assert.Equal(new[] { "P0101", "P02" }, projects());
+
+                // Making the form again first takes away the organ's dynamic rows.
+                mAccess.ResetDynamicRowMaking("V02", "MX04", "0201");
+                Assert.Equal(new[] { "P02" }, projects());
             });
         }
 

@@ -1163,6 +1163,12 @@ namespace SqlServerStandIn
                 bool has = given.TryGetValue(v.Name, out a);
                 if (has && !a.IsDefault)
                 {
+                    // A number too large for a decimal parameter is refused (SQL Server's error 8114).
+                    if (v.Type.Type == SqlType.Decimal && a.Value != null && a.Type != null && a.Type.IsNumeric
+                        && Math.Abs(SqlConv.ToDouble(a.Value, a.Type)) >= Math.Pow(10, v.Type.Precision - v.Type.Scale))
+                    {
+                        throw new SqlErrorException("Error converting data type numeric to decimal.", 8114);
+                    }
                     Assign(v, a.Value, a.Type);
                 }
                 else if (p.Value != null)
