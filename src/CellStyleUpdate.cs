@@ -2,7 +2,7 @@ using System;
 using System.Xml;
 using SELSARO.U8.Budget.BO;
 using SELSARO.U8.Budget.SystemFramework;
-using SELSARO.U8.Budget.SystemFramework.Utility;
+using Utility = SELSARO.U8.Budget.SystemFramework.Utility;
 namespace SELSARO.U8.Budget.Access
 {
 	public class CellStyleUpdate

@@ -5,7 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using SELSARO.U8.Budget.SystemFramework;
 using SELSARO.U8.Budget.BO;
-using SELSARO.U8.Budget.BO.BGEnum;
+using static SELSARO.U8.Budget.BO.BGEnum;
 
 namespace SELSARO.U8.Budget.Access
 {

@@ -5,7 +5,7 @@ using System.Data.SqlClient;
 
 using SELSARO.U8.Budget.BO;
 using SELSARO.U8.Budget.SystemFramework;
-using SELSARO.U8.Budget.SystemFramework.Utility;
+using Utility = SELSARO.U8.Budget.SystemFramework.Utility;
 namespace SELSARO.U8.Budget.Access
 {
 	/// <summary>

@@ -5,6 +5,8 @@ USE UFDATA_001_2024
 GO
 INSERT INTO BG_Item (cItemCode) VALUES (N'UCI1')
 INSERT INTO BG_Item (cItemCode) VALUES (N'UCI2')
+-- The item code UCI1 is renamed to, already kept among the items, as the formulas' items must be.
+INSERT INTO BG_Item (cItemCode) VALUES (N'UCI7')
 INSERT INTO BG_Form (cFormCode, cFormName, cCaliberKey1, cCaliberKey2) VALUES (N'UCF1', N'改码表一', N'UCArch', N'Organ')
 INSERT INTO BG_Form (cFormCode, cFormName, cCaliberKey1) VALUES (N'UCF2', N'改码表二', N'Organ')
 GO

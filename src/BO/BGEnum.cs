@@ -5,11 +5,12 @@ namespace SELSARO.U8.Budget.BO
 	/// <summary>The budget's enumerations, with the numbers the database stores for them.</summary>
 	public class BGEnum
 	{
-		/// <summary>Where a budget object comes from (iSource): sent down from the group, or defined here.</summary>
+		/// <summary>Where a budget object comes from (iSource): sent down from the group, or defined here (自定, also named Self).</summary>
 		public enum SourceEnum
 		{
 			集团 = 0,
-			自定 = 1
+			自定 = 1,
+			Self = 1
 		}
 
 		/// <summary>
