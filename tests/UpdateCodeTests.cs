@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using SELSARO.U8.Budget.Access;
 using SELSARO.U8.Budget.BO;
 using SELSARO.U8.Budget.SystemFramework;
+using Utility = SELSARO.U8.Budget.SystemFramework.Utility;
 using Xunit;
 
 namespace Budget.Tests
@@ -11,14 +12,53 @@ namespace Budget.Tests
     /// <summary>Code changes carried by the classes UpdateCodeFactory hands out, each in a transaction rolled back.</summary>
     public class UpdateCodeTests : IClassFixture<StandIn>
     {
+        private readonly LoginData mLogin;
         private readonly TransactionWrapper mTrans;
         private readonly UpdateCodeFactory mFactory;
+        private readonly FormAccess mForms;
 
         public UpdateCodeTests(StandIn standIn)
         {
-            LoginData login = standIn.Login();
-            mTrans = standIn.NewTransaction(login);
-            mFactory = new UpdateCodeFactory(login, mTrans);
+            mLogin = standIn.Login();
+            mTrans = standIn.NewTransaction(mLogin);
+            mFactory = new UpdateCodeFactory(mLogin, mTrans);
+            mForms = new FormAccess(mLogin, mTrans);
+        }
+
+        /// <summary>
+        /// Saves the workbooks of forms CLF1, CLF2 and CLF3 as a form designer does: notes on cells of
+        /// the first sheet (one cell left without a note) and one on a second sheet of CLF1.
+        /// </summary>
+        private void SaveStyles()
+        {
+            SaveStyle("CLF1", "<ItemGroup Name=\"G1\"><Item Code=\"CLI1\" /><Archive Key=\"CLArch\" Code=\"CLA1\" /><Archive Key=\"Organ\" Code=\"CLA1\" /></ItemGroup>",
+                "<Hypothesis><HypCode>CLH1</HypCode></Hypothesis>", "<Item Code=\"CLI1\" />");
+            SaveStyle("CLF2", "<ItemGroup Name=\"G1\"><Item Code=\"CLI2\" /><Archive Key=\"CLArch\" Code=\"CLA2\" /></ItemGroup>", "", "");
+            SaveStyle("CLF3", "<ItemGroup Name=\"G1\"><Archive Key=\"CLArch\" Code=\"CLA1\" /></ItemGroup>", "", "");
+        }
+
+        private void SaveStyle(string formCode, string note00, string note10, string note21)
+        {
+            CELL50LibU.CellClass cell = new CELL50LibU.CellClass();
+            cell.SetTotalSheets(2);
+            cell.SetCols(3, 0);
+            cell.SetRows(2, 0);
+            cell.SetCellNote(0, 0, 0, note00);
+            cell.SetCellNote(1, 0, 0, note10);
+            cell.SetCellNote(2, 1, 0, note21);
+            cell.SetCols(1, 1);
+            cell.SetRows(1, 1);
+            cell.SetCellNote(0, 0, 1, note00);
+            object buffer = null;
+            cell.SaveToBuffer(ref buffer);
+            mForms.SaveStyleFile(formCode, (byte[])buffer);
+        }
+
+        /// <summary>The note of a cell (column, row, sheet) in the form's saved workbook.</summary>
+        private string Note(string formCode, int col, int row, int sheet)
+        {
+            CELL50LibU.CellClass cell = Utility.CellFunction.GetCellFromStream(mForms.GetStyleData(formCode).StyleFile);
+            return cell.GetCellNote(col, row, sheet);
         }
 
         private static Hashtable Map(params string[] oldNew)
@@ -107,6 +147,47 @@ namespace Budget.Tests
                 Assert.Equal("UCI7", Read("select cItemCode from BG_FormCoordinateConstitute where cFormCode = 'UCF1'"));
                 Assert.Equal("UCI7", Read("select cItemCode from BG_SubjectContradistinguish_Master where cSubjectCode = 'UC6601'"));
             });
+        }
+
+        [Fact]
+        public void CellNotesOfTheFormsTakeTheNewArchiveCodesOfTheirKey()
+        {
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                SaveStyles();
+                Update(BGEnum.UpdateCodeEnum.Cel, "CLArch", Map("CLA1", "CLA8", "CLA2", "CLA9"));
+                Assert.Equal("<ItemGroup Name=\"G1\"><Item Code=\"CLI1\" /><Archive Key=\"CLArch\" Code=\"CLA8\" /><Archive Key=\"Organ\" Code=\"CLA1\" /></ItemGroup>", Note("CLF1", 0, 0, 0));
+                Assert.Equal("<Item Code=\"CLI1\" />", Note("CLF1", 2, 1, 0));
+                Assert.Equal("<ItemGroup Name=\"G1\"><Item Code=\"CLI2\" /><Archive Key=\"CLArch\" Code=\"CLA9\" /></ItemGroup>", Note("CLF2", 0, 0, 0));
+                Assert.Equal("", Note("CLF2", 1, 0, 0));
+                // Only the first sheet, and only forms of the listed types (CLF3 is an input form).
+                Assert.Contains("Code=\"CLA1\"", Note("CLF1", 0, 0, 1));
+                Assert.Contains("Code=\"CLA1\"", Note("CLF3", 0, 0, 0));
+            });
+        }
+
+        [Fact]
+        public void CellNotesAndListOptionsTakeNewItemCodesAndNotesNewHypothesisCodes()
+        {
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                SaveStyles();
+                CellStyleUpdate update = new CellStyleUpdate(mLogin, mTrans) { Key = "Item", ItemTable = Map("CLI1", "CLI7", "CLI2", "CLI6") };
+                update.UpdateStyleCell();
+                Assert.Equal("<ItemGroup Name=\"G1\"><Item Code=\"CLI7\" /><Archive Key=\"CLArch\" Code=\"CLA1\" /><Archive Key=\"Organ\" Code=\"CLA1\" /></ItemGroup>", Note("CLF1", 0, 0, 0));
+                Assert.Equal("<Item Code=\"CLI7\" />", Note("CLF1", 2, 1, 0));
+                Assert.Contains("Code=\"CLI6\"", Note("CLF2", 0, 0, 0));
+                // Only the titles of item targets in the list option change.
+                Assert.Equal("<Style><Cols><Col><Title Type=\"ItemTarget\" ItemCode=\"CLI7\" /></Col><Col><Title Type=\"Text\" ItemCode=\"CLI1\" /></Col><Col><Title Type=\"ItemTarget\" ItemCode=\"CLI6\" /></Col></Cols></Style>", mForms.GetStyleData("CLF2").StyleOption);
+
+                update.Key = "Hypothesis";
+                update.ItemTable = Map("CLH1", "CLH5");
+                update.UpdateStyleCell();
+                Assert.Equal("<Hypothesis><HypCode>CLH5</HypCode></Hypothesis>", Note("CLF1", 1, 0, 0));
+                Assert.Equal("<Item Code=\"CLI7\" />", Note("CLF1", 2, 1, 0));
+            });
+            // The forms are saved in the caller's transaction only.
+            Assert.Throws<AppException>(() => new CellStyleUpdate(mLogin, mTrans) { Key = "Item", ItemTable = Map() }.UpdateStyleCell());
         }
     }
 }
