@@ -442,6 +442,7 @@ namespace SELSARO.U8.Budget.Access
             this.Transaction.Begin(IsolationLevel.Serializable);
             try
             {
+                ValidityData(objs);
                 #region update
                 foreach (BudgetAccount o in objs)
                 {

@@ -578,6 +578,7 @@ namespace SELSARO.U8.Budget.Access
 
             try
             {
+                ValidityData(objs);
                 foreach (CtrlRulesDetail obj in objs)
                 {
                     // A non-empty stamp selects update and an empty stamp selects insert. A null

@@ -305,6 +305,7 @@ mLoadByVersionCodeCmd.CommandType = System.Data.CommandType.Text;
             Transaction.Begin(System.Data.IsolationLevel.Serializable);
             try
             {
+                ValidityData(objs);
                 // Rows with a stamp go to the update command and rows without one go to the insert
                 // command. All of them share one transaction, so a failure on any row rolls back
                 // the whole batch.

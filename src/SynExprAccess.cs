@@ -359,6 +359,7 @@ namespace SELSARO.U8.Budget.Access
 			Transaction.Begin(IsolationLevel.Serializable);
 			try
 			{
+				ValidityData(objs);
 				foreach(SynExpr obj in objs)
 				{
 					// The stamp alone picks update or insert. Update does not check the stamp in

@@ -61,7 +61,7 @@ namespace Budget.Tests
         public void DeleteRefusesAParentAndAMissingCodeAndUpdateUndoesTheWholeBatch()
         {
             Assert.Equal("System.Err.Delete", Assert.Throws<AppException>(() => mAccess.Delete("V99")).Message);
-            Assert.Throws<System.Data.SqlClient.SqlException>(() => mAccess.Update(Versions(Version("V02", ""), Version("V01", ""))));
+            Assert.Equal("System.Err.Insert", Assert.Throws<AppException>(() => mAccess.Update(Versions(Version("V02", ""), Version("V01", "")))).Message);
             Assert.False(mAccess.Contains("V02"));
 
             StandIn.InRolledBackTransaction(mTrans, () =>

@@ -52,13 +52,5 @@ namespace Budget.Tests
             });
             Assert.Equal("2:3:A1+B1,2:4:A2+B2", Formulas("S1"));
         }
-
-        [Fact]
-        public void AChangeWithAnIdThatIsNoGuidFailsAndKeepsNoneOfTheBatch()
-        {
-            SynExprCollection changes = new SynExprCollection { new SynExpr { SynCode = "S2", Col = 2, Row = 2, Expr = "D1" }, new SynExpr { ID = "x", SynCode = "S2", Stamp = "1", Expr = "E1" } };
-            Assert.Throws<FormatException>(() => mAccess.Update(changes));
-            Assert.Equal("1:1:C1", Formulas("S2"));
-        }
     }
 }

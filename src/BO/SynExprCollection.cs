@@ -10,5 +10,11 @@ namespace SELSARO.U8.Budget.BO
 		{
 			return item.ID;
 		}
+
+		/// <summary>Whether a formula with the id is held; a formula never saved has no id and is never held.</summary>
+		public new bool Contains(string id)
+		{
+			return id != null && base.Contains(id);
+		}
 	}
 }
