@@ -249,9 +249,7 @@ mLoadByNameCmd.CommandType = System.Data.CommandType.Text;
                 {
                     Itemformula objitemformula = BindItemformula(dr);
                     dr.Close();
-                    // Targets are fetched here by the formula's Name, while GetItemformulas passes
-                    // Code to the same method.
-                    objitemformula.TargetAndItem = GetItemFormulaTargetAccess().GetItemformulatargetsByName(objitemformula.Name);
+                    objitemformula.TargetAndItem = GetItemFormulaTargetAccess().GetItemformulatargetsByName(objitemformula.Code);
                     return objitemformula;
                 }
                 dr.Close();
@@ -375,7 +373,7 @@ mLoadByNameCmd.CommandType = System.Data.CommandType.Text;
                     dr.Close();
                     foreach (Itemformula tItemformula in itemformulasList)
                     {
-                        tItemformula.TargetAndItem = GetItemFormulaTargetAccess().GetItemformulatargetsByName(tItemformula.Name);
+                        tItemformula.TargetAndItem = GetItemFormulaTargetAccess().GetItemformulatargetsByName(tItemformula.Code);
                     }
                 }
                 return itemformulasList;

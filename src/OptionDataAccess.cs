@@ -6,6 +6,7 @@ namespace SELSARO.U8.Budget.Access
 	using System.Data.SqlClient;
 	using SELSARO.U8.Budget.SystemFramework;
 	using SELSARO.U8.Budget.BO;
+	using OptionData = SELSARO.U8.Budget.BO.OptionData;
 	using System.Collections;
     using System.Collections.Generic;
 

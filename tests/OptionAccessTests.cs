@@ -5,6 +5,7 @@ using System.Linq;
 using SELSARO.U8.Budget.Access;
 using SELSARO.U8.Budget.BO;
 using SELSARO.U8.Budget.SystemFramework;
+using OptionData = SELSARO.U8.Budget.SystemFramework.OptionData;
 using Xunit;
 
 namespace Budget.Tests
