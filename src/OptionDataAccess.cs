@@ -413,7 +413,7 @@ namespace SELSARO.U8.Budget.Access
 
 				FormAccess accss=new FormAccess(base.GetLoginData(),this.Transaction );
 
-				FormCollection forms=accss.GetForms(BO.BGEnum.FormType.All  );
+				FormCollection forms=accss.GetForms();
 				sqlCommand.CommandType=CommandType.Text;
 				// @formCode is added once and reused for every form. Each pass sets its value
 				// before the first delete, and the second delete in that pass reuses the same
