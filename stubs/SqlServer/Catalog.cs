@@ -1,6 +1,6 @@
 // SQL Server stand-in (not SQL Server): what the engine knows of tables and procedures, read from SQLite
-// (PRAGMA table_info, the stand-in's own __identity, __procedures, __views and __functions tables), and the system views it
-// shows (sysobjects). To add a system view: one case in Virtual.
+// (PRAGMA table_info, the stand-in's own __identity, __procedures, __views, __functions and __foreignkeys tables), and the system views it
+// shows (sysobjects, sysindexes, syscolumns). To add a system view: one case in Virtual.
 using System;
 using System.Collections.Generic;
 
@@ -120,7 +120,8 @@ namespace SqlServerStandIn
                     t.VirtualSql = "SELECT name COLLATE NOCASE AS name, tsql('objid', " + lit + ", name, 1) AS id, 'U' AS xtype, 'U' AS type, 1 AS uid, 0 AS parent_obj, '2000-01-01 00:00:00.000' AS crdate"
                         + " FROM " + q + ".sqlite_master WHERE type = 'table' AND name NOT LIKE '\\_\\_%' ESCAPE '\\' AND name NOT LIKE 'sqlite\\_%' ESCAPE '\\'"
                         + " UNION ALL SELECT name, tsql('objid', " + lit + ", name, 2), 'P', 'P', 1, 0, '2000-01-01 00:00:00.000' FROM " + q + ".__procedures"
-                        + " UNION ALL SELECT name, tsql('objid', " + lit + ", name, 3), 'V', 'V', 1, 0, '2000-01-01 00:00:00.000' FROM " + q + ".__views";
+                        + " UNION ALL SELECT name, tsql('objid', " + lit + ", name, 3), 'V', 'V', 1, 0, '2000-01-01 00:00:00.000' FROM " + q + ".__views"
+                        + " UNION ALL SELECT name, tsql('objid', " + lit + ", name, 0), 'F', 'F', 1, tsql('objid', " + lit + ", tbl, 1), '2000-01-01 00:00:00.000' FROM " + q + ".__foreignkeys";
                     t.Columns.Add(new Column { Name = "name", Type = TypeInfo.Parse("sysname") });
                     t.Columns.Add(new Column { Name = "id", Type = TypeInfo.Int });
                     t.Columns.Add(new Column { Name = "xtype", Type = TypeInfo.Parse("char(2)") });
@@ -129,9 +130,38 @@ namespace SqlServerStandIn
                     t.Columns.Add(new Column { Name = "parent_obj", Type = TypeInfo.Int });
                     t.Columns.Add(new Column { Name = "crdate", Type = TypeInfo.DateTime });
                     return t;
+                // LIMIT -1 keeps SQLite from merging these into a join's loops, so each is read once.
+                case "sysindexes":   // a table's primary key, as its index 1 (status 0x800)
+                    var ix = new TableInfo { Schema = schema, Name = "sysindexes", Display = name };
+                    ix.VirtualSql = "SELECT tsql('objid', " + lit + ", m.name, 1) AS id, 1 AS indid, 2048 AS status, 'PK_' || m.name AS name FROM " + q + ".sqlite_master m"
+                        + " WHERE m.type = 'table' AND EXISTS (SELECT 1 FROM pragma_table_info(m.name, " + Translator.Lit(schema) + ") p WHERE p.pk > 0) LIMIT -1";
+                    ix.Columns.Add(new Column { Name = "id", Type = TypeInfo.Int });
+                    ix.Columns.Add(new Column { Name = "indid", Type = TypeInfo.Parse("smallint") });
+                    ix.Columns.Add(new Column { Name = "status", Type = TypeInfo.Int });
+                    ix.Columns.Add(new Column { Name = "name", Type = TypeInfo.Parse("sysname") });
+                    return ix;
+                case "syscolumns":
+                    var cs = new TableInfo { Schema = schema, Name = "syscolumns", Display = name };
+                    cs.VirtualSql = "SELECT tsql('objid', " + lit + ", m.name, 1) AS id, p.name COLLATE NOCASE AS name, p.cid + 1 AS colid FROM " + q + ".sqlite_master m, pragma_table_info(m.name, " + Translator.Lit(schema) + ") p"
+                        + " WHERE m.type = 'table' AND m.name NOT LIKE '\\_\\_%' ESCAPE '\\' LIMIT -1";
+                    cs.Columns.Add(new Column { Name = "id", Type = TypeInfo.Int });
+                    cs.Columns.Add(new Column { Name = "name", Type = TypeInfo.Parse("sysname") });
+                    cs.Columns.Add(new Column { Name = "colid", Type = TypeInfo.Parse("smallint") });
+                    return cs;
                 default:
                     return null;
             }
+        }
+
+        /// <summary>The triggers' prefix of a foreign key (of the table, when one is given), or null.</summary>
+        public string ForeignKey(string schema, string name, string table = null)
+        {
+            if (schema == "temp")
+            {
+                return null;
+            }
+            List<object[]> r = s.Rows("SELECT triggers FROM " + Translator.Q(schema) + ".__foreignkeys WHERE name = @p0 AND (@p1 IS NULL OR tbl = @p1)", new object[] { name, table });
+            return r.Count == 0 ? null : (string)r[0][0];
         }
 
         /// <summary>The text of a stored procedure (its CREATE statement), or null.</summary>
