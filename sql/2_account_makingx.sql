@@ -2,8 +2,8 @@
 -- the rows that group sums are made from, the views of the forms' cells (every form's, the group's
 -- forms'), the saves of budget, actual and text figures, the queries of a form's cells with their
 -- figures, the forms' state lists, the form headers and the group exchange's procedures.
--- Tables of BG_FormBGDatas' shape that other areas make (BG_FormFactTextDatas, BG_FormListBGDatas)
--- are not made here; the group's forms and their figures are.
+-- Tables of BG_FormBGDatas' shape that other areas make (BG_FormFactTextDatas, BG_FormListBGDatas,
+-- the group's figures) are not made here; the group's forms and their input groups are.
 USE model
 GO
 -- The files attached to a form of an organ: who uploaded each and when.
@@ -82,53 +82,6 @@ CREATE TABLE BG_GroupFormItemTargetGroup (
     bInput bit NOT NULL DEFAULT (0),
     iPeriodType smallint NOT NULL,
     PRIMARY KEY (cFormCode, cItemCode, cTargetGroup)
-)
-GO
--- The budget and goal figures the group's forms are made with, shaped as BG_FormBGDatas: one row
--- per item, target, calibers and version (IX_BG_GroupFormBGDatas), of a known version and item.
-CREATE TABLE BG_GroupFormBGDatas (
-    cGFDId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
-    cFormCode nvarchar(10) NULL,
-    cItemCode nvarchar(20) NOT NULL CONSTRAINT FK_BG_GroupFormBGDatas_BG_Item REFERENCES BG_Item (cItemCode),
-    cTargetCode nchar(8) NOT NULL,
-    iPeriodType smallint NOT NULL DEFAULT (0),
-    cCaliberKey1 nvarchar(20) NULL,
-    cCaliberCode1 nvarchar(90) NULL,
-    cCaliberKey2 nvarchar(20) NULL,
-    cCaliberCode2 nvarchar(90) NULL,
-    cCaliberKey3 nvarchar(20) NULL,
-    cCaliberCode3 nvarchar(90) NULL,
-    cVersionCode nvarchar(20) NOT NULL CONSTRAINT FK_BG_GroupFormBGDatas_BG_Version REFERENCES BG_Version (cVersionCode),
-    iRowID int NULL,
-    bDynamic bit NOT NULL DEFAULT (0),
-    fPeriod1 decimal(21, 8) NULL, fPeriod2 decimal(21, 8) NULL, fPeriod3 decimal(21, 8) NULL,
-    fPeriod4 decimal(21, 8) NULL, fPeriod5 decimal(21, 8) NULL, fPeriod6 decimal(21, 8) NULL,
-    fPeriod7 decimal(21, 8) NULL, fPeriod8 decimal(21, 8) NULL, fPeriod9 decimal(21, 8) NULL,
-    fPeriod10 decimal(21, 8) NULL, fPeriod11 decimal(21, 8) NULL, fPeriod12 decimal(21, 8) NULL,
-    CONSTRAINT IX_BG_GroupFormBGDatas UNIQUE (cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cVersionCode)
-)
-GO
--- The same in text.
-CREATE TABLE BG_GroupFormBGTextDatas (
-    cGFDId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
-    cFormCode nvarchar(10) NULL,
-    cItemCode nvarchar(20) NOT NULL CONSTRAINT FK_BG_GroupFormBGTextDatas_BG_Item REFERENCES BG_Item (cItemCode),
-    cTargetCode nchar(8) NOT NULL,
-    iPeriodType smallint NOT NULL DEFAULT (0),
-    cCaliberKey1 nvarchar(20) NULL,
-    cCaliberCode1 nvarchar(90) NULL,
-    cCaliberKey2 nvarchar(20) NULL,
-    cCaliberCode2 nvarchar(90) NULL,
-    cCaliberKey3 nvarchar(20) NULL,
-    cCaliberCode3 nvarchar(90) NULL,
-    cVersionCode nvarchar(20) NOT NULL CONSTRAINT FK_BG_GroupFormBGTextDatas_BG_Version REFERENCES BG_Version (cVersionCode),
-    iRowID int NULL,
-    bDynamic bit NOT NULL DEFAULT (0),
-    fPeriod1 nvarchar(256) NULL, fPeriod2 nvarchar(256) NULL, fPeriod3 nvarchar(256) NULL,
-    fPeriod4 nvarchar(256) NULL, fPeriod5 nvarchar(256) NULL, fPeriod6 nvarchar(256) NULL,
-    fPeriod7 nvarchar(256) NULL, fPeriod8 nvarchar(256) NULL, fPeriod9 nvarchar(256) NULL,
-    fPeriod10 nvarchar(256) NULL, fPeriod11 nvarchar(256) NULL, fPeriod12 nvarchar(256) NULL,
-    CONSTRAINT IX_BG_GroupFormBGTextDatas UNIQUE (cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cVersionCode)
 )
 GO
 -- The cells of every form's layout, with the version a cell is kept for (NULL: every version).

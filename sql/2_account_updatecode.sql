@@ -60,11 +60,12 @@ CREATE TABLE BG_RegulateEffect (
     tStamp timestamp NOT NULL
 )
 GO
--- The group forms' budget figures, numbers and texts, as BG_FormBGDatas and BG_FormBGTextDatas.
+-- The group forms' budget figures, numbers and texts, as BG_FormBGDatas and BG_FormBGTextDatas:
+-- one row per item, target, calibers and version (IX_...), of a known item and version.
 CREATE TABLE BG_GroupFormBGDatas (
-    cFBDId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
+    cGFDId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
     cFormCode nvarchar(10) NULL,
-    cItemCode nvarchar(20) NOT NULL,
+    cItemCode nvarchar(20) NOT NULL CONSTRAINT FK_BG_GroupFormBGDatas_BG_Item REFERENCES BG_Item (cItemCode),
     cTargetCode nchar(8) NOT NULL,
     iPeriodType smallint NOT NULL DEFAULT (0),
     cCaliberKey1 nvarchar(20) NULL,
@@ -73,19 +74,20 @@ CREATE TABLE BG_GroupFormBGDatas (
     cCaliberCode2 nvarchar(90) NULL,
     cCaliberKey3 nvarchar(20) NULL,
     cCaliberCode3 nvarchar(90) NULL,
-    cVersionCode nvarchar(6) NOT NULL,
+    cVersionCode nvarchar(20) NOT NULL CONSTRAINT FK_BG_GroupFormBGDatas_BG_Version REFERENCES BG_Version (cVersionCode),
     iRowID int NULL,
     bDynamic bit NOT NULL DEFAULT (0),
     fPeriod1 decimal(21, 8) NULL, fPeriod2 decimal(21, 8) NULL, fPeriod3 decimal(21, 8) NULL,
     fPeriod4 decimal(21, 8) NULL, fPeriod5 decimal(21, 8) NULL, fPeriod6 decimal(21, 8) NULL,
     fPeriod7 decimal(21, 8) NULL, fPeriod8 decimal(21, 8) NULL, fPeriod9 decimal(21, 8) NULL,
-    fPeriod10 decimal(21, 8) NULL, fPeriod11 decimal(21, 8) NULL, fPeriod12 decimal(21, 8) NULL
+    fPeriod10 decimal(21, 8) NULL, fPeriod11 decimal(21, 8) NULL, fPeriod12 decimal(21, 8) NULL,
+    CONSTRAINT IX_BG_GroupFormBGDatas UNIQUE (cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cVersionCode)
 )
 GO
 CREATE TABLE BG_GroupFormBGTextDatas (
-    cFBDId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
+    cGFDId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
     cFormCode nvarchar(10) NULL,
-    cItemCode nvarchar(20) NOT NULL,
+    cItemCode nvarchar(20) NOT NULL CONSTRAINT FK_BG_GroupFormBGTextDatas_BG_Item REFERENCES BG_Item (cItemCode),
     cTargetCode nchar(8) NOT NULL,
     iPeriodType smallint NOT NULL DEFAULT (0),
     cCaliberKey1 nvarchar(20) NULL,
@@ -94,13 +96,14 @@ CREATE TABLE BG_GroupFormBGTextDatas (
     cCaliberCode2 nvarchar(90) NULL,
     cCaliberKey3 nvarchar(20) NULL,
     cCaliberCode3 nvarchar(90) NULL,
-    cVersionCode nvarchar(6) NOT NULL,
+    cVersionCode nvarchar(20) NOT NULL CONSTRAINT FK_BG_GroupFormBGTextDatas_BG_Version REFERENCES BG_Version (cVersionCode),
     iRowID int NULL,
     bDynamic bit NOT NULL DEFAULT (0),
     fPeriod1 nvarchar(256) NULL, fPeriod2 nvarchar(256) NULL, fPeriod3 nvarchar(256) NULL,
     fPeriod4 nvarchar(256) NULL, fPeriod5 nvarchar(256) NULL, fPeriod6 nvarchar(256) NULL,
     fPeriod7 nvarchar(256) NULL, fPeriod8 nvarchar(256) NULL, fPeriod9 nvarchar(256) NULL,
-    fPeriod10 nvarchar(256) NULL, fPeriod11 nvarchar(256) NULL, fPeriod12 nvarchar(256) NULL
+    fPeriod10 nvarchar(256) NULL, fPeriod11 nvarchar(256) NULL, fPeriod12 nvarchar(256) NULL,
+    CONSTRAINT IX_BG_GroupFormBGTextDatas UNIQUE (cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cVersionCode)
 )
 GO
 CREATE VIEW BG_V_FormInputCaliber AS
