@@ -6,7 +6,6 @@ using SELSARO.U8.Budget.Access;
 using SELSARO.U8.Budget.BO;
 using SELSARO.U8.Budget.BO.MakingData;
 using SELSARO.U8.Budget.SystemFramework;
-using SELSARO.U8.Budget.SystemFramework.Resources;
 using Xunit;
 
 namespace Budget.Tests
@@ -70,7 +69,7 @@ namespace Budget.Tests
         }
 
         [Fact]
-        public void FillRegulateDataTakesTheOldValueOfTheBillsPeriod()
+        public void BillsTakeTheOldValueOfTheirPeriodAndCellsAskedForTheirFigures()
         {
             Regulatebills quarter = new Regulatebills { ItemCode = "MSI1", TargetCode = "11100001", CaliberKey1 = "Organ", CaliberCode1 = "0201", PeriodType = 1, Period = 2 };
             mAccess.FillRegulateData(quarter, "V03");
@@ -84,6 +83,19 @@ namespace Budget.Tests
             Regulatebills missing = new Regulatebills { ItemCode = "MSI1", TargetCode = "11100001", CaliberKey1 = "Organ", CaliberCode1 = "0209", Period = 1, DOldValue = 3m };
             mAccess.FillRegulateData(missing, "V03");
             Assert.Equal(3m, missing.DOldValue);
+
+            // Cells asked for with the figures of the analysis form's input groups; then those a condition keeps.
+            Func<BudgetDataCell> cells = () =>
+            {
+                BudgetDataCell asked = new BudgetDataCell();
+                foreach (short period in new short[] { 1, 2, 4 })
+                    asked.Tables[0].Rows.Add(null, null, "MSN", null, "MSI1", period, (short)0, "11100001", null, "Organ", "0201", "", "", "", "");
+                return asked;
+            };
+            CustomQueryFormContent query = new CustomQueryFormContent { VersionCode = "V03" };
+            Assert.Equal(new[] { "1|10.00000000", "2|20.00000000", "4|40.00000000" }, Texts(mAccess.FillBudgetData(query, cells()).Tables[0].Select(), "iPeriod", "fPeriod"));
+            query.ConditionExpression = "fPeriodNumber > 15";
+            Assert.Equal(new[] { "2", "4" }, Texts(mAccess.FillBudgetData(query, cells()).Tables[0].Select(), "iPeriod"));
         }
 
         [Fact]
@@ -203,12 +215,40 @@ namespace Budget.Tests
         }
 
         [Fact]
-        public void AnalysisSumsAndCoordinatesAreRead()
+        public void AnalysisCellsSumsAndCoordinatesAreRead()
         {
+            // Each cell of the analysis form with its figure in the months asked.
+            Form form = new Form { Code = "MSN", Type = BGEnum.FormType.AnalysisForm };
+            Assert.Equal(new[] { "3|1|10.00000000", "3|2|20.00000000" }, Texts(mAccess.AnalyQuery("V03", 1, 12, form).Tables[0].Select("iRowPos = 3"), "iRowPos", "iColPos", "fPeriod"));
+            Assert.Equal(new[] { "3|1|0.00000000", "3|2|20.00000000" }, Texts(mAccess.AnalyQuery("V03", 2, 12, form).Tables[0].Select("iRowPos = 3"), "iRowPos", "iColPos", "fPeriod"));
+
             Assert.Equal(new[] { "1|1|MSI1|0", "1|2|『SUM』|1", "2|1|MSI1|1" }, Texts(mAccess.GetAnalySumData().Tables[0].Select("cFormCode = 'MSN'"), "iRowPos", "iColPos", "cItemCode", "iPeriod"));
 
             Assert.Equal(new[] { "1|1|0201|True" }, Texts(mAccess.GetCoordinateConstitute("V03", "MS1", "0201", true).Tables[0].Select(), "iRowPos", "iColPos", "cCaliberCode1", "bInput"));
             Assert.Equal(2, mAccess.GetCoordinateConstitute("V03", "MS1", "0201", false).Tables[0].Rows.Count);
+        }
+
+        [Fact]
+        public void GroupFiguresGoUpToTheGroupFormsOrgans()
+        {
+            // A detail target's figures of several organs are not added up for the organ above them.
+            BudgetData up = (BudgetData)mAccess.GroupBudgetDataUp("V03", "MSG", "02", BGEnum.BudgetDataType.Number, "", 1);
+            Assert.Equal(new[] { "MS1|0201|V03|10.00000000" }, Texts(up.BG_FormBGDatas.Select(), "cFormCode", "cCaliberCode1", "cVersionCode", "fPeriod1"));
+            BudgetDataCell cells = (BudgetDataCell)mAccess.GroupBudgetDataUp("V03", "MSG", "0201", BGEnum.BudgetDataType.Number, "", 0);
+            Assert.Equal(new[] { "1|1|0201|10.00000000" }, Texts(cells.Tables[0].Select(), "iRowPos", "iColPos", "cCaliberCode1", "fPeriod"));
+        }
+
+        [Fact]
+        public void DynamicWasteRowsAboveTheCellsOrganGo()
+        {
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                // 02 is above the cells' organ 0201; 0_ is not, its _ being no wildcard.
+                mAccess.ClearDynamicWasteData("V02", "MSD", "", BGEnum.BudgetDataType.Number);
+                Assert.Equal(new[] { "0_", "0201", "0202" }, Texts(Rows("SELECT * FROM BG_FormBGDatas WHERE cItemCode = 'MSI3' AND cVersionCode = 'V02'"), "cCaliberCode1"));
+                mAccess.ClearDynamicWasteData("V02", "MSD", "", BGEnum.BudgetDataType.Number, "BG_FormFactDatas", "BG_FormFactListBGDatas");
+                Assert.Equal(new[] { "0201", "0202" }, Texts(Rows("SELECT * FROM BG_FormFactDatas WHERE cItemCode = 'MSI3'"), "cCaliberCode1"));
+            });
         }
 
         [Fact]
@@ -228,7 +268,7 @@ namespace Budget.Tests
                 Assert.Empty(Rows("SELECT * FROM BG_FormFactDatas WHERE cItemCode = 'MSI1'"));
 
                 mAccess.AdjustExecDataForDynamic("", "V03");
-                Assert.Equal(2, Rows("SELECT * FROM BG_FormFactDatas WHERE cItemCode = 'MSI3'").Length);
+                Assert.Equal(3, Rows("SELECT * FROM BG_FormFactDatas WHERE cItemCode = 'MSI3'").Length);
                 mAccess.AdjustExecDataForDynamic("V02", "V03");
                 Assert.Equal(new[] { "0201" }, Texts(Rows("SELECT * FROM BG_FormFactDatas WHERE cItemCode = 'MSI3'"), "cCaliberCode1"));
             });

@@ -30,7 +30,7 @@ namespace SqlServerStandIn
         public int Depth;
         public int ReturnStatus;
         public readonly Dictionary<string, Variable> Vars = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
-        public readonly List<string> DropAtEnd = new List<string>();   // temp tables of table variables, #tables of a procedure
+        public readonly List<string> DropAtEnd = new List<string>();   // temp tables of table variables, #tables of a procedure or of sp_executesql's text
 
         public Frame(string database, string procedure, int depth)
         {
@@ -308,7 +308,7 @@ namespace SqlServerStandIn
             s.Exec("CREATE TABLE " + sqlName + " (" + string.Join(", ", defs) + ")", new object[0]);
             s.Catalog.Clear();
             s.ExecRows("INSERT INTO " + sqlName + " VALUES (" + string.Join(", ", q.Columns.Select((c, i) => "@p" + i)) + ")", rows);
-            if (schema == "temp" && f.Procedure != null)
+            if (schema == "temp" && f.Depth > 0)   // made in a procedure, sp_executesql or EXEC (string): dropped when it ends
             {
                 f.DropAtEnd.Add(name);
             }
@@ -427,7 +427,7 @@ namespace SqlServerStandIn
             string name = st.SchemaObjectName.BaseIdentifier.Value;
             string schema = name.StartsWith("#") ? "temp" : SchemaOrFail(st.SchemaObjectName.DatabaseIdentifier?.Value ?? f.Database);
             MakeTable(schema, name, st.Definition, f);
-            if (schema == "temp" && f.Procedure != null)
+            if (schema == "temp" && f.Depth > 0)   // made in a procedure, sp_executesql or EXEC (string): dropped when it ends
             {
                 f.DropAtEnd.Add(name);
             }
@@ -561,7 +561,7 @@ namespace SqlServerStandIn
             s.Catalog.Clear();
         }
 
-        /// <summary>Drops the table variables of a frame, and the #tables a procedure made.</summary>
+        /// <summary>Drops the table variables of a frame, and the #tables a procedure or sp_executesql's text made.</summary>
         public void DropTables(Frame f)
         {
             foreach (string name in f.DropAtEnd)
