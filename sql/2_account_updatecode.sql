@@ -60,8 +60,9 @@ CREATE TABLE BG_RegulateEffect (
     tStamp timestamp NOT NULL
 )
 GO
--- The group forms' budget figures, numbers and texts, as BG_FormBGDatas and BG_FormBGTextDatas:
--- one row per item, target, calibers and version (IX_...), of a known item and version.
+-- The group forms' budget figures, numbers and texts, as BG_FormBGDatas and BG_FormBGTextDatas
+-- (their key cGFDId, as the group's queries read it): one row per item, target, calibers and
+-- version (IX_...), of a known item and version; a version's figures go with it.
 CREATE TABLE BG_GroupFormBGDatas (
     cGFDId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
     cFormCode nvarchar(10) NULL,
@@ -74,7 +75,7 @@ CREATE TABLE BG_GroupFormBGDatas (
     cCaliberCode2 nvarchar(90) NULL,
     cCaliberKey3 nvarchar(20) NULL,
     cCaliberCode3 nvarchar(90) NULL,
-    cVersionCode nvarchar(20) NOT NULL CONSTRAINT FK_BG_GroupFormBGDatas_BG_Version REFERENCES BG_Version (cVersionCode),
+    cVersionCode nvarchar(20) NOT NULL CONSTRAINT FK_BG_GroupFormBGDatas_BG_Version REFERENCES BG_Version (cVersionCode) ON DELETE CASCADE,
     iRowID int NULL,
     bDynamic bit NOT NULL DEFAULT (0),
     fPeriod1 decimal(21, 8) NULL, fPeriod2 decimal(21, 8) NULL, fPeriod3 decimal(21, 8) NULL,
@@ -96,7 +97,7 @@ CREATE TABLE BG_GroupFormBGTextDatas (
     cCaliberCode2 nvarchar(90) NULL,
     cCaliberKey3 nvarchar(20) NULL,
     cCaliberCode3 nvarchar(90) NULL,
-    cVersionCode nvarchar(20) NOT NULL CONSTRAINT FK_BG_GroupFormBGTextDatas_BG_Version REFERENCES BG_Version (cVersionCode),
+    cVersionCode nvarchar(20) NOT NULL CONSTRAINT FK_BG_GroupFormBGTextDatas_BG_Version REFERENCES BG_Version (cVersionCode) ON DELETE CASCADE,
     iRowID int NULL,
     bDynamic bit NOT NULL DEFAULT (0),
     fPeriod1 nvarchar(256) NULL, fPeriod2 nvarchar(256) NULL, fPeriod3 nvarchar(256) NULL,

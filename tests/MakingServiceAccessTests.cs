@@ -102,7 +102,7 @@ namespace Budget.Tests
         public void AuditStatesGoUpAreReadDownAndAreImported()
         {
             FormData up = mAccess.BudgetAuditingUp("V03", "0201", BGEnum.FormType.Aim);
-            Assert.Equal(new[] { "MSA|目标表|0201|3|4", "MSA|目标表|0202|4|4" }, Texts(up.BG_State.Select(), "cFormCode", "cFormName", "cOrganCode", "iState", "iFormType"));
+            Assert.Equal(new[] { "MSA|目标表|0201|3|4", "MSA|目标表|0202|4|4" }, Texts(up.BG_State.Select("cFormCode = 'MSA'"), "cFormCode", "cFormName", "cOrganCode", "iState", "iFormType"));
             Assert.Equal(new[] { "MSX|0201" }, Texts(mAccess.ExecBudgetAuditingUp("0201").Select("cFormCode LIKE 'MS%'"), "cFormCode", "cOrganCode"));
 
             string down = mAccess.BudgetAuditingDown("V03", "02").OuterXml;
@@ -128,8 +128,8 @@ namespace Budget.Tests
             Assert.Equal("Making.5608", Assert.Throws<AppException>(() => mAccess.BudgetAuditingUp("V03", "0201", BGEnum.FormType.InputChg)).Message);
             // In the group's version V01 the group has audited MSG, which it has no form of.
             Assert.Equal("Making.5607", Assert.Throws<AppException>(() => mAccess.BudgetAuditingDown("V01", "02")).Message);
-            // MS1 is only made at 0201 in V02.
-            Assert.Equal("Making.NoData", Assert.Throws<AppException>(() => mAccess.BudgetAuditingDown("V02", "0201")).Message);
+            // MS1 is only made at 0203 in V02.
+            Assert.Equal("Making.NoData", Assert.Throws<AppException>(() => mAccess.BudgetAuditingDown("V02", "0203")).Message);
         }
 
         [Fact]
@@ -171,8 +171,8 @@ namespace Budget.Tests
                 Assert.True(mAccess.GroupGoalDataImport(goal, new BudgetDataText()));
                 Assert.True(mAccess.GroupBudgetDataImport(second, text));
                 Assert.Equal(new[] { "MSA|MSI2|0201|7.00000000|0.00000000", "MSG|MSI1|0203|0.00000000|5.00000000" },
-                    Texts(Rows("SELECT * FROM BG_GroupFormBGDatas"), "cFormCode", "cItemCode", "cCaliberCode1", "fPeriod1", "fPeriod2"));
-                Assert.Equal(new[] { "MSI1|0201|" }, Texts(Rows("SELECT * FROM BG_GroupFormBGTextDatas"), "cItemCode", "cCaliberCode1", "fPeriod1"));
+                    Texts(Rows("SELECT * FROM BG_GroupFormBGDatas WHERE cFormCode LIKE 'MS%'"), "cFormCode", "cItemCode", "cCaliberCode1", "fPeriod1", "fPeriod2"));
+                Assert.Equal(new[] { "MSI1|0201|" }, Texts(Rows("SELECT * FROM BG_GroupFormBGTextDatas WHERE cFormCode LIKE 'MS%'"), "cItemCode", "cCaliberCode1", "fPeriod1"));
 
                 DataSet sums = new DataSet();
                 sums.Tables.Add("BG_FormData");
@@ -196,7 +196,7 @@ namespace Budget.Tests
             Assert.Equal("Group.002", Assert.Throws<AppException>(() => mAccess.GroupBudgetDataImport(Row(new BudgetData(), "MSG", "MSI9", "11100001", "0201", "V03"), new BudgetDataText())).Message);
             BudgetDataText twice = Row(Row(new BudgetDataText(), "MSG", "MSI1", "11170001", "0201", "V03"), "MSG", "MSI1", "11170001", "0201", "V03");
             Assert.Equal("Group.003", Assert.Throws<AppException>(() => mAccess.GroupBudgetDataImport(Row(new BudgetData(), "MSG", "MSI1", "11100001", "0201", "V03"), twice)).Message);
-            Assert.Empty(Rows("SELECT * FROM BG_GroupFormBGDatas"));
+            Assert.Empty(Rows("SELECT * FROM BG_GroupFormBGDatas WHERE cFormCode LIKE 'MS%'"));
 
             // A sum of a row without its item is refused as a whole.
             DataSet sums = new DataSet();
@@ -280,14 +280,14 @@ namespace Budget.Tests
             const string states = "SELECT * FROM BG_FormData WHERE cFormCode IN ('MS1', 'MS2') AND cVersionCode = 'V02'";
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
-                mAccess.SetMakingPerson("V02", "MS1", "0201", "ok", FormStatusEnum.strSubmit, "carl");
+                mAccess.SetMakingPerson("V02", "MS1", "0203", "ok", FormStatusEnum.strSubmit, "carl");
                 mAccess.SetMakingPerson("V02", "MS2", "0201", "", FormStatusEnum.strAudit, "ann");
-                Assert.Equal(new[] { "MS1|0201|bob|carl||ok|2", "MS2||bob||ann||3" }, Texts(Rows(states), "cFormCode", "cOrganCode", "cOrganizer", "cSubmit", "cAuditor", "cAuditOpinion", "iState"));
+                Assert.Equal(new[] { "MS1|0203|bob|carl||ok|2", "MS2||bob||ann||3" }, Texts(Rows(states), "cFormCode", "cOrganCode", "cOrganizer", "cSubmit", "cAuditor", "cAuditOpinion", "iState"));
 
-                mAccess.SetFormListPerson("V02", "MS1", "0201", 4, "dave");
+                mAccess.SetFormListPerson("V02", "MS1", "0203", 4, "dave");
                 mAccess.SetCancelFormListPerson("V02", "MS2", "0202", 3);
                 mAccess.SetFormListPerson("V02", "MS2", "0202", 1, "dave");
-                Assert.Equal(new[] { "MS1|0201|bob|carl|||4", "MS2||dave||||1" }, Texts(Rows(states), "cFormCode", "cOrganCode", "cOrganizer", "cSubmit", "cAuditor", "cAuditOpinion", "iState"));
+                Assert.Equal(new[] { "MS1|0203|bob|carl|||4", "MS2||dave||||1" }, Texts(Rows(states), "cFormCode", "cOrganCode", "cOrganizer", "cSubmit", "cAuditor", "cAuditOpinion", "iState"));
             });
         }
 
@@ -300,7 +300,7 @@ namespace Budget.Tests
                 Assert.Equal(new[] { "MS1|0201|10.00000000|40.00000000", "MS1|0202|5.00000000|" }, Texts(Rows("SELECT * FROM BG_FormBGDatas WHERE cVersionCode = 'V02' AND cItemCode = 'MSI1'"), "cFormCode", "cCaliberCode1", "fPeriod1", "fPeriod4"));
                 Assert.Equal(new[] { "钢材" }, Texts(Rows("SELECT * FROM BG_FormBGTextDatas WHERE cVersionCode = 'V02' AND cItemCode = 'MSI1'"), "fPeriod1"));
                 // A released state comes back as audited.
-                Assert.Equal(new[] { "MS1|0201|1", "MS1|0201|3", "MS1|0202|3", "MSA|0201|3", "MSA|0202|3" }, Texts(Rows("SELECT * FROM BG_FormData WHERE cVersionCode = 'V02' AND cFormCode IN ('MS1', 'MSA')"), "cFormCode", "cOrganCode", "iState"));
+                Assert.Equal(new[] { "MS1|0201|3", "MS1|0202|3", "MS1|0203|1", "MSA|0201|3", "MSA|0202|3" }, Texts(Rows("SELECT * FROM BG_FormData WHERE cVersionCode = 'V02' AND cFormCode IN ('MS1', 'MSA')"), "cFormCode", "cOrganCode", "iState"));
                 Assert.Equal(new[] { "bob|1" }, Texts(Rows("SELECT l.* FROM BG_FormListBGDatas l INNER JOIN BG_FormBGDatas d ON d.cFBDId = l.cFBDId WHERE d.cVersionCode = 'V02' AND d.cItemCode = 'MSI1'"), "cOrganizer", "iOrder"));
             });
         }

@@ -58,7 +58,7 @@ INSERT INTO BG_FormFactDatas (cFFDId, cFormCode, cItemCode, cTargetCode, cCalibe
 INSERT INTO BG_FormFactDatas (cFFDId, cFormCode, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, fPeriod1) VALUES ('F5000000-0000-0000-0000-000000000005', N'MSD', N'MSI3', N'12100001', N'Organ', N'02', N'', N'', N'', N'', 1)
 INSERT INTO BG_FormData (cFormCode, cVersionCode, cOrganCode, cOrganizer, cSubmit, cAuditor, iState, iSource, iFormType) VALUES (N'MS1', N'V03', N'0201', N'bob', N'bob', N'ann', 3, 1, 0)
 INSERT INTO BG_FormData (cFormCode, cVersionCode, cOrganCode, cOrganizer, cSubmit, cAuditor, iState, iSource, iFormType) VALUES (N'MS1', N'V03', N'0202', N'carl', N'carl', N'ann', 4, 1, 0)
-INSERT INTO BG_FormData (cFormCode, cVersionCode, cOrganCode, cOrganizer, iState, iSource, iFormType) VALUES (N'MS1', N'V02', N'0201', N'bob', 1, 1, 0)
+INSERT INTO BG_FormData (cFormCode, cVersionCode, cOrganCode, cOrganizer, iState, iSource, iFormType) VALUES (N'MS1', N'V02', N'0203', N'bob', 1, 1, 0)
 INSERT INTO BG_FormData (cFormCode, cVersionCode, cOrganCode, cOrganizer, iState, iSource, iFormType) VALUES (N'MS2', N'V02', N'', N'bob', 1, 1, 0)
 INSERT INTO BG_FormData (cFormCode, cVersionCode, cOrganCode, cOrganizer, cSubmit, cAuditor, iState, iSource, iFormType) VALUES (N'MSA', N'V03', N'0201', N'bob', N'bob', N'ann', 3, 0, 4)
 INSERT INTO BG_FormData (cFormCode, cVersionCode, cOrganCode, cOrganizer, cSubmit, cAuditor, iState, iSource, iFormType) VALUES (N'MSA', N'V03', N'0202', N'carl', N'carl', N'ann', 4, 0, 4)
