@@ -80,11 +80,12 @@ CREATE TABLE BG_FormData (
     dMakingDate datetime NULL DEFAULT (GETDATE())
 )
 GO
--- The group's states of its forms, shaped as BG_FormData.
+-- The group's states of its forms, shaped as BG_FormData, in versions that exist (a version's
+-- states go with it).
 CREATE TABLE BG_GroupFormData (
     cFormDataId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
     cFormCode nvarchar(10) NOT NULL,
-    cVersionCode nvarchar(6) NOT NULL,
+    cVersionCode nvarchar(20) NOT NULL CONSTRAINT FK_BG_GroupFormData_BG_Version REFERENCES BG_Version (cVersionCode) ON DELETE CASCADE,
     cOrganCode nvarchar(20) NULL,
     cOrganizer nvarchar(20) NULL,
     cSubmit nvarchar(20) NULL,

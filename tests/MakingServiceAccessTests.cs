@@ -128,6 +128,8 @@ namespace Budget.Tests
             Assert.Equal("Making.5608", Assert.Throws<AppException>(() => mAccess.BudgetAuditingUp("V03", "0201", BGEnum.FormType.InputChg)).Message);
             // In the group's version V01 the group has audited MSG, which it has no form of.
             Assert.Equal("Making.5607", Assert.Throws<AppException>(() => mAccess.BudgetAuditingDown("V01", "02")).Message);
+            // The group's states of a version not kept are refused.
+            Assert.Equal("Making.5009", Assert.Throws<AppException>(() => mAccess.BudgetAuditingImport(States(new object[] { "MS1", null, "V09", "0201", "bob", "bob", "ann", null, null, (short)3, null }))).Message);
             // MS1 is only made at 0203 in V02.
             Assert.Equal("Making.NoData", Assert.Throws<AppException>(() => mAccess.BudgetAuditingDown("V02", "0203")).Message);
         }
