@@ -3,7 +3,7 @@
 -- forms'), the saves of budget, actual and text figures, the queries of a form's cells with their
 -- figures, the forms' state lists, the form headers and the group exchange's procedures.
 -- Tables of BG_FormBGDatas' shape that other areas make (BG_FormFactTextDatas, BG_FormListBGDatas,
--- the group's figures) are not made here; the group's forms and their input groups are.
+-- the group forms and their figures) are not made here.
 USE model
 GO
 -- The files attached to a form of an organ: who uploaded each and when.
@@ -45,43 +45,6 @@ CREATE TABLE BG_GroupFormDatas (
     fPeriod10 decimal(21, 8) NULL,
     fPeriod11 decimal(21, 8) NULL,
     fPeriod12 decimal(21, 8) NULL
-)
-GO
--- The forms the group sent down, shaped as BG_Form.
-CREATE TABLE BG_GroupForm (
-    cFormCode nvarchar(10) NOT NULL PRIMARY KEY,
-    cFormName nvarchar(120) NOT NULL,
-    cGenreCode nvarchar(12) NULL,
-    iFormType smallint NOT NULL DEFAULT (0),
-    iSource smallint NOT NULL DEFAULT (0),
-    iMoneyUnit smallint NOT NULL DEFAULT (0),
-    cDesigner nvarchar(20) NULL,
-    cAuditor nvarchar(20) NOT NULL DEFAULT (''),
-    iRelativeYear smallint NOT NULL DEFAULT (0),
-    bMakingDutyOrganSame bit NOT NULL DEFAULT (0),
-    bDynamic bit NOT NULL DEFAULT (0),
-    bListForm bit NOT NULL DEFAULT (0),
-    bRowMaking bit NOT NULL DEFAULT (0),
-    cCaliberKey1 nvarchar(20) NOT NULL DEFAULT (''),
-    cCaliberKey2 nvarchar(20) NOT NULL DEFAULT (''),
-    cCaliberKey3 nvarchar(20) NOT NULL DEFAULT (''),
-    cStyleOption ntext NULL,
-    dFile image NULL,
-    iDynamicRefRow int NOT NULL DEFAULT (0),
-    bStyleDirty bit NOT NULL DEFAULT (1),
-    iStyleSource smallint NOT NULL DEFAULT (0),
-    tStamp timestamp NOT NULL
-)
-GO
--- The item and target groups of the group's forms, shaped as BG_FormItemTargetGroup: which the
--- group's figures are input in.
-CREATE TABLE BG_GroupFormItemTargetGroup (
-    cFormCode nvarchar(10) NOT NULL,
-    cItemCode nvarchar(50) NOT NULL,
-    cTargetGroup nvarchar(10) NOT NULL,
-    bInput bit NOT NULL DEFAULT (0),
-    iPeriodType smallint NOT NULL,
-    PRIMARY KEY (cFormCode, cItemCode, cTargetGroup)
 )
 GO
 -- The cells of every form's layout, with the version a cell is kept for (NULL: every version).
