@@ -1157,7 +1157,7 @@ namespace SELSARO.U8.Budget.Access
                 bool fAdmin = true;
                 // Admins skip the row rights filter below. The current user must be in the user
                 // list, or the lookup fails.
-                Users users = new UserAccess(GetLoginData(), Transaction).GetUsers()[GetLoginData().UserID];
+                User users = new UserAccess(GetLoginData(), Transaction).GetUsers()[GetLoginData().UserID];
                 fAdmin = users.IsAdmin;
 				for(int i=0;i<xlTmp.Count;i++)
 				{
