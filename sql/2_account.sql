@@ -79,9 +79,19 @@ CREATE TABLE BG_Item (
     tStamp timestamp NOT NULL
 )
 GO
+-- A control rule: the budget item and target group it controls (one rule each), how a period's
+-- budget is spread (iAverageFunction, 1 an even split), up to three caliber keys it controls by
+-- ('' where not used) and whether control is started.
 CREATE TABLE BG_CtrlRulesMaster (
     cID uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
-    cItemCode nvarchar(20) NOT NULL
+    cItemCode nvarchar(20) NOT NULL,
+    cTargetGroup nchar(3) NOT NULL DEFAULT (''),
+    iAverageFunction smallint NOT NULL DEFAULT (1),
+    cCaliberKey1 nvarchar(90) NOT NULL DEFAULT (''),
+    cCaliberKey2 nvarchar(90) NOT NULL DEFAULT (''),
+    cCaliberKey3 nvarchar(90) NOT NULL DEFAULT (''),
+    bStartCtrl bit NOT NULL DEFAULT (0),
+    tStamp timestamp NOT NULL
 )
 GO
 -- The lines of a control rule (cID is the rule's ID in BG_CtrlRulesMaster), one per sequence number.

@@ -740,16 +740,19 @@ namespace SqlServerStandIn
             return a.Columns.Count == b.Columns.Count && string.Equals(body(a), body(b), StringComparison.OrdinalIgnoreCase);
         }
 
-        /// <summary>CREATE FUNCTION of a scalar function whose body is one RETURN: kept, and inlined where it is called (its parameters bound to the arguments).</summary>
+        /// <summary>
+        /// CREATE FUNCTION of a scalar function whose body is one RETURN, or of an inline table-valued one
+        /// (RETURNS TABLE AS RETURN SELECT ...): kept, and inlined where it is called (its parameters bound to the arguments).
+        /// </summary>
         void StoreFunction(FunctionStatementBody st, Frame f)
         {
             if (s.FmtOnly)
             {
                 return;
             }
-            if (!(st is CreateFunctionStatement) || st.Parameters.Any(p => p.Value != null || p.Modifier != ParameterModifier.None) || FunctionReturn(st) == null)
+            if (!(st is CreateFunctionStatement) || st.Parameters.Any(p => p.Value != null || p.Modifier != ParameterModifier.None) || (FunctionReturn(st) == null && !(st.ReturnType is SelectFunctionReturnType)))
             {
-                throw Translator.Unsupported("function other than a scalar one whose body is one RETURN, with parameters without defaults (" + First(Translator.Text(st)) + ")");
+                throw Translator.Unsupported("function other than a scalar one whose body is one RETURN or an inline table-valued one, with parameters without defaults (" + First(Translator.Text(st)) + ")");
             }
             string name = st.Name.BaseIdentifier.Value;
             string schema = SchemaOrFail(f.Database);

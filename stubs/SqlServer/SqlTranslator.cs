@@ -600,6 +600,30 @@ namespace SqlServerStandIn
                 }
                 case JoinParenthesisTableReference p:
                     return "(" + TableRef(p.Join, sc) + ")";
+                case SchemaObjectFunctionTableReference fr:   // an inline table-valued function: its SELECT, as a derived table
+                {
+                    string name = fr.SchemaObject.BaseIdentifier.Value;
+                    FunctionStatementBody body = FunctionBody(fr.SchemaObject.DatabaseIdentifier?.Value, name, fr.Parameters, sc, out Dictionary<string, Ex> args);
+                    if (!(body.ReturnType is SelectFunctionReturnType sr))
+                    {
+                        throw new SqlErrorException("The request for procedure '" + name + "' failed because '" + name + "' is a function object.", 2809);
+                    }
+                    Dictionary<string, Ex> outer = fnArgs;
+                    fnArgs = args;
+                    Query q;
+                    try
+                    {
+                        q = Select(sr.SelectStatement.QueryExpression, sc.Parent, false);
+                    }
+                    finally
+                    {
+                        fnArgs = outer;
+                    }
+                    List<Column> cols = q.Columns.Select((c, i) => c.Name.Length == 0 ? c.Renamed("__c" + i) : c).ToList();
+                    string alias = fr.Alias?.Value ?? name;
+                    Source src = AddSource(sc, new TableInfo { Name = alias, Display = alias, Columns = cols }, alias, null);
+                    return "(" + q.Sql + ") AS " + Q(src.Alias);
+                }
                 default:
                     throw Unsupported(r);
             }
@@ -1200,6 +1224,30 @@ namespace SqlServerStandIn
             {
                 fnArgs = outer;
             }
+        }
+
+        /// <summary>An inline table-valued function's definition ([db.]name), with its parameters bound to the arguments (translated here, as their types convert them).</summary>
+        FunctionStatementBody FunctionBody(string db, string name, IList<ScalarExpression> ps, Scope sc, out Dictionary<string, Ex> args)
+        {
+            string schema = s.Schema(db ?? f.Database);
+            string text = schema == null ? null : s.Catalog.Function(schema, name);
+            if (text == null)
+            {
+                throw new SqlErrorException("Invalid object name '" + name + "'.", 208);
+            }
+            FunctionStatementBody body = Interpreter.FunctionOf(text);
+            if (ps.Count != body.Parameters.Count)
+            {
+                throw ps.Count > body.Parameters.Count
+                    ? new SqlErrorException("Procedure or function " + name + " has too many arguments specified.", 8144)
+                    : new SqlErrorException("An insufficient number of arguments were supplied for the procedure or function " + name + ".", 313);
+            }
+            args = new Dictionary<string, Ex>(StringComparer.OrdinalIgnoreCase);
+            for (int i = 0; i < ps.Count; i++)
+            {
+                args[body.Parameters[i].VariableName.Value] = Cast(Scalar(ps[i], sc), TypeOf(body.Parameters[i].DataType, 1), null);
+            }
+            return body;
         }
 
         /// <summary>The arguments of the user function being inlined, by parameter name, or null.</summary>
