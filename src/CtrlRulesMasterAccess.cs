@@ -711,7 +711,7 @@ namespace SELSARO.U8.Budget.Access
 					// is sent, as the database keeps the row version itself.
 					if (objCtrlRulesMaster.Stamp != "")
 					{
-						GetUpdateCmd().Parameters[cID_Parm].Value = objCtrlRulesMaster.ID;
+						GetUpdateCmd().Parameters[cID_Parm].Value = new Guid(objCtrlRulesMaster.ID);
 						GetUpdateCmd().Parameters[cItemCode_Parm].Value = objCtrlRulesMaster.ItemCode;
 						GetUpdateCmd().Parameters[cTargetGroup_Parm].Value = objCtrlRulesMaster.TargetGroup;
 						GetUpdateCmd().Parameters[iAverageFunction_Parm].Value = objCtrlRulesMaster.AverageFunction;

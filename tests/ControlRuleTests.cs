@@ -88,5 +88,133 @@ namespace Budget.Tests
             });
             Assert.Equal("False", Add().Contains("C2C", "K2G"));
         }
+
+        /// <summary>Leaves only this area's rules (other areas' rules lack what the list reads), inside the test's transaction.</summary>
+        private void OnlyOwnRules()
+        {
+            SqlCommand cmd = mTrans.NewCommand();
+            cmd.CommandText = "delete from BG_CtrlRulesMaster where cItemCode not like N'C2%'";
+            cmd.ExecuteNonQuery();
+        }
+
+        [Fact]
+        public void ControlRulesAreListedWithNamesStartedAskedAndDeleted()
+        {
+            ControlRuleAccess rules = new ControlRuleAccess(mLogin, mTrans);
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                OnlyOwnRules();
+                CtrlRuleCollection list = rules.GetAllCtrlRule();
+                Assert.Equal(new[] { "C2A|C2 travel|C2费用|C2部门|C2Dept,C2Prj,|C2部门+C2项目|False", "C2B|C2 office|C2费用||C2Dept,C2Prj,|C2部门+C2项目|True" },
+                    list.Select(r => r.ItemCode + "|" + r.ItemName + "|" + r.TargetGroupName + "|" + r.CaliberKeyName + "|" + r.DesignCaliberKey1 + "," + r.DesignCaliberKey2 + "," + r.DesignCaliberKey3 + "|" + r.DesignCaliberKeyName + "|" + r.StartCtrl));
+
+                string stamp = list[0].Stamp;
+                Assert.Equal("true", rules.SetCtrlRuleStart("C2A", "K2G", "true", stamp));
+                Assert.Equal("true", rules.IsCtrlRuleStart("C2A", "K2G"));
+
+                Assert.Equal("true", rules.DelCtrlRule("C2A", "K2G", Masters().GetCtrlRulesMaster("C2A", "K2G").Stamp, true));
+                Assert.Null(Masters().GetCtrlRulesMaster("C2A", "K2G"));
+                Assert.Empty(Facts().GetCtrlFactDatass("C2A", "K2G"));
+            });
+            Assert.Equal("false", rules.IsCtrlRuleStart("C2A", "K2G"));
+            // A stale stamp is refused before anything is written; a missing rule is told.
+            Assert.Equal("Err:System.Err.Update", rules.SetCtrlRuleStart("C2A", "K2G", "true", "0.0001"));
+            Assert.Equal("System.Err.Update", rules.DelCtrlRule("C2B", "K2G", "0.0001", false));
+            Assert.Equal("Err:该条控制规则不存在！", rules.IsCtrlRuleStart("C2C", "K2G"));
+        }
+
+        private static CtrlRulesMasterCollection Of(params CtrlRulesMaster[] items)
+        {
+            CtrlRulesMasterCollection objs = new CtrlRulesMasterCollection();
+            foreach (CtrlRulesMaster item in items)
+                objs.Add(item);
+            return objs;
+        }
+
+        [Fact]
+        public void RuleMastersAreReadSavedCheckedAndDeleted()
+        {
+            CtrlRulesMaster c2a = Masters().GetCtrlRulesMaster("C2A", "K2G");
+            Assert.Equal("c2000000-0000-0000-0000-00000000000a|1|C2Dept||False", c2a.ID + "|" + c2a.AverageFunction + "|" + c2a.CaliberKey1 + "|" + c2a.CaliberKey2 + "|" + c2a.StartCtrl);
+            Assert.NotEqual("", c2a.Stamp);
+            Assert.Equal(new[] { "C2B#K2G" }, Masters().GetCtrlRulesMaster("C2B").Select(m => m.ItemCode + "#" + m.TargetGroup));
+            Assert.Contains("C2A#K2G", Masters().GetCtrlRulesMasters().Select(m => m.ItemCode + "#" + m.TargetGroup));
+            Assert.Equal("C2A", Masters().GetCtrlRulesMasterForCheckOnly("C2A01", "K2G").ItemCode);
+            Assert.Null(Masters().GetCtrlRulesMasterForCheckOnly("C2", "K5G"));
+            Assert.True(Masters().Contains("C2B", "K2G"));
+            Assert.False(Masters().Contains("C2C", "K2G"));
+            Assert.True(Masters().CheckCtrlRuleCaliber("C2Dept"));
+            Assert.False(Masters().CheckCtrlRuleCaliber("C2Prj"));
+
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                SqlCommand cmd = mTrans.NewCommand();
+                cmd.CommandText = "update BG_CtrlRulesDetail set cCaliberGroupCode=N'C2CG' where cID=N'c2000000-0000-0000-0000-00000000000b'";
+                cmd.ExecuteNonQuery();
+                Assert.Equal(new[] { "C2B" }, Masters().GetCtrlRulesMasterByCtrlCaliberGroupCode("C2CG").Select(m => m.ItemCode));
+
+                c2a.AverageFunction = 2;
+                c2a.CaliberKey2 = "C2Prj";
+                CtrlRulesMaster c2c = new CtrlRulesMaster { ItemCode = "C2C", TargetGroup = "K2G", AverageFunction = 1, CaliberKey1 = "C2Prj", StartCtrl = true };
+                Masters().Update(Of(c2a, c2c));
+                Assert.Equal("2|C2Prj", Masters().GetCtrlRulesMaster("C2A", "K2G").AverageFunction + "|" + Masters().GetCtrlRulesMaster("C2A", "K2G").CaliberKey2);
+                Assert.Equal("C2Prj|True", Masters().GetCtrlRulesMaster("C2C", "K2G").CaliberKey1 + "|" + Masters().GetCtrlRulesMaster("C2C", "K2G").StartCtrl);
+
+                Assert.Equal("true", Masters().StartCtrlUpdate("C2C", "K2G", "True", Masters().GetCtrlRulesMaster("C2C", "K2G").Stamp));
+                Assert.False(Masters().GetCtrlRulesMaster("C2C", "K2G").StartCtrl);
+
+                Masters().Delete("C2C", "K2G", Masters().GetCtrlRulesMaster("C2C", "K2G").Stamp, false);
+                Assert.False(Masters().Contains("C2C", "K2G"));
+            });
+            Assert.Equal(1, Masters().GetCtrlRulesMaster("C2A", "K2G").AverageFunction);
+
+            // A rule saved as new that is there already, a stale stamp, and a rule gone since it was read.
+            AppException insert = Assert.Throws<AppException>(() => Masters().Update(Of(new CtrlRulesMaster { ItemCode = "C2A", TargetGroup = "K2G" })));
+            Assert.Equal("System.Err.Insert", insert.Message);
+            c2a.Stamp = "0.0001";
+            Assert.Equal("System.Err.Update", Assert.Throws<AppException>(() => Masters().Update(Of(c2a))).Message);
+            Assert.Equal("该条控制记录已经被别人修改，请刷新界面后重试！", Assert.Throws<Exception>(() => Masters().Delete("C2C", "K2G", "0.0001", false)).Message);
+        }
+
+        [Fact]
+        public void ArchiveMappingsAreReadSavedCheckedAndDeleted()
+        {
+            CtrlContradistinguish_MasterAccess maps = new CtrlContradistinguish_MasterAccess(mLogin, mTrans);
+            CtrlContradistinguish_MasterCollection all = maps.GetCtrlContradistinguish_Masters("C2AC");
+            Assert.Equal(new[] { "department>C2Dept", "project>C2Prj" }, all.Select(m => m.CtrlArchiveKey + ">" + m.BudgetArchiveKey));
+            Assert.Equal("C2Dept", maps.GetCtrlContradistinguish_Master("C2AC", "department").BudgetArchiveKey);
+            Assert.Null(maps.GetCtrlContradistinguish_Master("C2AC", "person"));
+            Assert.Equal("department", maps.GetCtrlContradistinguish_MasterBudget("C2AC", "", "C2Dept").CtrlArchiveKey);
+            Assert.True(maps.Contains("C2AC", "project"));
+            Assert.False(maps.Contains("A1", "project"));
+            Assert.True(maps.IsArchiveItemsUsed("C2Dept", new ArrayList { "D9", "D1" }));
+            Assert.Equal("编码为<D1>档案被档案对照使用！", maps.GetErrorMessage());
+            Assert.False(maps.IsArchiveItemsUsed("C2Dept", new ArrayList { "D2" }));
+
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                CtrlContradistinguish_Master project = all["C2AC#project"];
+                project.BudgetArchiveKey = "C2Per";
+                CtrlContradistinguish_MasterCollection changes = new CtrlContradistinguish_MasterCollection();
+                changes.Add(project);
+                changes.Add(new CtrlContradistinguish_Master { AccountID = "C2AC", CtrlArchiveKey = "item", BudgetArchiveKey = "C2Item" });
+                maps.Update(changes);
+                Assert.Equal(new[] { "department>C2Dept", "item>C2Item", "project>C2Per" }, maps.GetCtrlContradistinguish_Masters("C2AC").Select(m => m.CtrlArchiveKey + ">" + m.BudgetArchiveKey));
+
+                maps.Delete("C2AC", "item");
+                Assert.False(maps.Contains("C2AC", "item"));
+            });
+            Assert.Equal("C2Prj", maps.GetCtrlContradistinguish_Master("C2AC", "project").BudgetArchiveKey);
+
+            // A budget archive mapped twice, one that a rule controls by, a missing mapping, a stale stamp.
+            CtrlContradistinguish_MasterCollection twice = new CtrlContradistinguish_MasterCollection();
+            twice.Add(new CtrlContradistinguish_Master { AccountID = "C2AC", CtrlArchiveKey = "person", BudgetArchiveKey = "C2Dept" });
+            Assert.Equal("已经有控制档案与此预算档案形成对照", Assert.Throws<Exception>(() => maps.Update(twice)).Message);
+            Assert.Equal("档案对照中的预算档案在控制规则中已被引用", Assert.Throws<Exception>(() => maps.Delete("C2AC", "department")).Message);
+            Assert.Equal("System.Err.Delete", Assert.Throws<AppException>(() => maps.Delete("C2AC", "person")).Message);
+            CtrlContradistinguish_MasterCollection stale = new CtrlContradistinguish_MasterCollection();
+            stale.Add(new CtrlContradistinguish_Master { AccountID = "C2AC", CtrlArchiveKey = "project", BudgetArchiveKey = "C2Prj", Stamp = "0.0001" });
+            Assert.Equal("System.Err.Update", Assert.Throws<AppException>(() => maps.Update(stale)).Message);
+        }
     }
 }

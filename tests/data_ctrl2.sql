@@ -1,9 +1,9 @@
 -- Control rules, their facts and their archive mappings in account 001's year 2024 (the control
 -- version V01 comes from data_ctrla.sql): items C2A..C2D, archives C2Dept and C2Prj, target group
--- K2G (actual targets 121..124, budget 113) and group K5G (one control target), form C2F with C2A,
+-- K2G (actual targets 121..124, budget 112) and group K5G (one control target), form C2F with C2A,
 -- C2B and C2C input in K2G. Rule C2A/K2G controls by C2Dept monthly (not started, facts for D1 and
 -- D2, a budget for D1), rule C2B/K2G by nothing quarterly (started). Control account C2AC maps its
--- archive "department" to C2Dept; its database UFDATA_902_2024 gives subject 660101 the auxiliary
+-- archive "department" to C2Dept (its code DEP01 to D1) and "project" to C2Prj; its database UFDATA_902_2024 gives subject 660101 the auxiliary
 -- item department and 660102 none (the tests point cConnString at the stand-in).
 USE UFDATA_001_2024
 GO
@@ -25,21 +25,21 @@ INSERT INTO BG_Target (cTargetCode, cGroupCode) VALUES (N'12300K2G', N'K2G')
 INSERT INTO BG_Target (cTargetCode, cGroupCode) VALUES (N'12100K2G', N'K2G')
 INSERT INTO BG_Target (cTargetCode, cGroupCode) VALUES (N'12200K2G', N'K2G')
 INSERT INTO BG_Target (cTargetCode, cGroupCode) VALUES (N'12400K2G', N'K2G')
-INSERT INTO BG_Target (cTargetCode, cGroupCode) VALUES (N'11300K2G', N'K2G')
+INSERT INTO BG_Target (cTargetCode, cGroupCode) VALUES (N'11200K2G', N'K2G')
 INSERT INTO BG_Target (cTargetCode, cGroupCode) VALUES (N'12500K5G', N'K5G')
 INSERT INTO BG_Target_Res (cTargetCode, cLangID, cTargetName) VALUES (N'12300K2G', N'zh-CN', N'实际发生')
 INSERT INTO BG_Target_Res (cTargetCode, cLangID, cTargetName) VALUES (N'12100K2G', N'zh-CN', N'实际期初')
 INSERT INTO BG_Target_Res (cTargetCode, cLangID, cTargetName) VALUES (N'12200K2G', N'zh-CN', N'实际累计')
 INSERT INTO BG_Target_Res (cTargetCode, cLangID, cTargetName) VALUES (N'12400K2G', N'zh-CN', N'实际实耗')
-INSERT INTO BG_Target_Res (cTargetCode, cLangID, cTargetName) VALUES (N'11300K2G', N'zh-CN', N'预算发生')
+INSERT INTO BG_Target_Res (cTargetCode, cLangID, cTargetName) VALUES (N'11200K2G', N'zh-CN', N'预算累计')
 INSERT INTO BG_Target_Res (cTargetCode, cLangID, cTargetName) VALUES (N'12500K5G', N'zh-CN', N'控制项')
 INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, cDesigner, cCaliberKey1, cCaliberKey2, cCaliberKey3) VALUES (N'C2F', N'C2 form', 0, 1, N'demo', N'C2Dept', N'C2Prj', N'')
 INSERT INTO BG_FormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, iPeriodType) VALUES (N'C2F', N'C2A', N'K2G', 1, 0)
 INSERT INTO BG_FormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, iPeriodType) VALUES (N'C2F', N'C2B', N'K2G', 1, 0)
 INSERT INTO BG_FormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, iPeriodType) VALUES (N'C2F', N'C2C', N'K2G', 1, 0)
-INSERT INTO BG_FormItemTarget (cFormCode, cItemCode, cItemGroup, cTargetCode, cTargetShowName, iOrder) VALUES (N'C2F', N'C2A', N'IG', N'11300K2G', N'Budget', 1)
-INSERT INTO BG_FormItemTarget (cFormCode, cItemCode, cItemGroup, cTargetCode, cTargetShowName, iOrder) VALUES (N'C2F', N'C2B', N'IG', N'11300K2G', N'Budget', 2)
-INSERT INTO BG_FormItemTarget (cFormCode, cItemCode, cItemGroup, cTargetCode, cTargetShowName, iOrder) VALUES (N'C2F', N'C2C', N'IG', N'11300K2G', N'Budget', 3)
+INSERT INTO BG_FormItemTarget (cFormCode, cItemCode, cItemGroup, cTargetCode, cTargetShowName, iOrder) VALUES (N'C2F', N'C2A', N'IG', N'11200K2G', N'Budget', 1)
+INSERT INTO BG_FormItemTarget (cFormCode, cItemCode, cItemGroup, cTargetCode, cTargetShowName, iOrder) VALUES (N'C2F', N'C2B', N'IG', N'11200K2G', N'Budget', 2)
+INSERT INTO BG_FormItemTarget (cFormCode, cItemCode, cItemGroup, cTargetCode, cTargetShowName, iOrder) VALUES (N'C2F', N'C2C', N'IG', N'11200K2G', N'Budget', 3)
 INSERT INTO BG_FormCaliber (cFormCode, cCaliberKey, cCaliberCode, iOrder) VALUES (N'C2F', N'C2Dept', N'D1', 1)
 INSERT INTO BG_FormCaliber (cFormCode, cCaliberKey, cCaliberCode, iOrder) VALUES (N'C2F', N'C2Dept', N'D2', 2)
 INSERT INTO BG_FormCaliber (cFormCode, cCaliberKey, cCaliberCode, iOrder) VALUES (N'C2F', N'C2Prj', N'P1', 1)
@@ -48,14 +48,14 @@ INSERT INTO BG_FormInputCaliber (cFormCode, cCaliberCode1, cCaliberCode2, cCalib
 INSERT INTO BG_FormInputCaliber (cFormCode, cCaliberCode1, cCaliberCode2, cCaliberCode3, bInput) VALUES (N'C2F', N'D2', N'P1', N'', 1)
 INSERT INTO BG_FormInputCaliber (cFormCode, cCaliberCode1, cCaliberCode2, cCaliberCode3, bInput) VALUES (N'C2F', N'D2', N'P2', N'', 1)
 INSERT INTO BG_FormBGDatas (cFormCode, cItemCode, cTargetCode, iPeriodType, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cVersionCode, fPeriod1, fPeriod2, fPeriod3, fPeriod4, fPeriod5, fPeriod6, fPeriod7, fPeriod8, fPeriod9, fPeriod10, fPeriod11, fPeriod12)
-    VALUES (N'C2F', N'C2A', N'11300K2G', 0, N'C2Dept', N'D1', N'C2Prj', N'P1', N'', N'', N'V01', 100, 100, 100, 100, 100, 100, 100, 100, 100, 100, 100, 100)
+    VALUES (N'C2F', N'C2A', N'11200K2G', 0, N'C2Dept', N'D1', N'C2Prj', N'P1', N'', N'', N'V01', 100, 100, 100, 100, 100, 100, 100, 100, 100, 100, 100, 100)
 INSERT INTO BG_CtrlRulesMaster (cID, cItemCode, cTargetGroup, iAverageFunction, cCaliberKey1, cCaliberKey2, cCaliberKey3, bStartCtrl) VALUES ('C2000000-0000-0000-0000-00000000000A', N'C2A', N'K2G', 1, N'C2Dept', N'', N'', 0)
 INSERT INTO BG_CtrlRulesMaster (cID, cItemCode, cTargetGroup, iAverageFunction, cCaliberKey1, cCaliberKey2, cCaliberKey3, bStartCtrl) VALUES ('C2000000-0000-0000-0000-00000000000B', N'C2B', N'K2G', 1, N'', N'', N'', 1)
 INSERT INTO BG_CtrlRulesDetail (cID, cSequenceNum, iPeriod, cTargetCode, iCtrlType, cCtrlSign, fCtrlPoint, iCtrlMode, cCaliberGroupCode) VALUES (N'c2000000-0000-0000-0000-00000000000a', 1, 0, N'12300K2G', 0, N'>', 1, 1, N'')
 INSERT INTO BG_CtrlRulesDetail (cID, cSequenceNum, iPeriod, cTargetCode, iCtrlType, cCtrlSign, fCtrlPoint, iCtrlMode, cCaliberGroupCode) VALUES (N'c2000000-0000-0000-0000-00000000000b', 1, 1, N'12300K2G', 0, N'>', 1, 1, N'')
 INSERT INTO BG_CtrlFactDatas (cRowID, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cPeriod, fPeriod1, fPeriod2, fPeriod3) VALUES (N'C2-A1', N'C2A', N'12100K2G', N'C2Dept', N'D1', N'', N'', N'', N'', N'0', 0, 0, 0)
-INSERT INTO BG_CtrlFactDatas (cRowID, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cPeriod, fPeriod1, fPeriod2, fPeriod3) VALUES (N'C2-A2', N'C2A', N'12200K2G', N'C2Dept', N'D1', N'', N'', N'', N'', N'0', 0, 0, 0)
-INSERT INTO BG_CtrlFactDatas (cRowID, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cPeriod, fPeriod1, fPeriod2, fPeriod3) VALUES (N'C2-A3', N'C2A', N'12300K2G', N'C2Dept', N'D1', N'', N'', N'', N'', N'0', 10, 20, 30)
+INSERT INTO BG_CtrlFactDatas (cRowID, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cPeriod, fPeriod1, fPeriod2, fPeriod3) VALUES (N'C2-A2', N'C2A', N'12200K2G', N'C2Dept', N'D1', N'', N'', N'', N'', N'0', 10, 20, 30)
+INSERT INTO BG_CtrlFactDatas (cRowID, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cPeriod, fPeriod1, fPeriod2, fPeriod3) VALUES (N'C2-A3', N'C2A', N'12300K2G', N'C2Dept', N'D1', N'', N'', N'', N'', N'0', 1, 2, 3)
 INSERT INTO BG_CtrlFactDatas (cRowID, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cPeriod, fPeriod1, fPeriod2, fPeriod3) VALUES (N'C2-A4', N'C2A', N'12400K2G', N'C2Dept', N'D1', N'', N'', N'', N'', N'0', 0, 0, 0)
 INSERT INTO BG_CtrlFactDatas (cRowID, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cPeriod, fPeriod1, fPeriod2, fPeriod3) VALUES (N'C2-A5', N'C2A', N'12100K2G', N'C2Dept', N'D2', N'', N'', N'', N'', N'0', 0, 0, 0)
 INSERT INTO BG_CtrlFactDatas (cRowID, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cPeriod, fPeriod1, fPeriod2, fPeriod3) VALUES (N'C2-A6', N'C2A', N'12200K2G', N'C2Dept', N'D2', N'', N'', N'', N'', N'0', 0, 0, 0)
@@ -68,6 +68,7 @@ INSERT INTO BG_CtrlFactDatas (cRowID, cItemCode, cTargetCode, cCaliberKey1, cCal
 INSERT INTO BG_CtrlAccount (cAccountID, cServerCode, cDataSource, cUserName, cUserPassword, cConnString, IsGroupVer) VALUES (N'C2AC', N'c2srv', N'UFDATA_902_2024', N'sa', N'', N'', 0)
 INSERT INTO BG_CtrlContradistinguish_Master (cID, cAccountID, cCtrlArchiveKey, cBudgetArchiveKey) VALUES ('C2000000-0000-0000-0000-0000000000C1', N'C2AC', N'department', N'C2Dept')
 INSERT INTO BG_CtrlContradistinguish_Master (cID, cAccountID, cCtrlArchiveKey, cBudgetArchiveKey) VALUES ('C2000000-0000-0000-0000-0000000000C2', N'C2AC', N'project', N'C2Prj')
+INSERT INTO BG_CtrlContradistinguish_Detail (cID, cCtrlArchiveCode, cBudgetArchiveCode) VALUES ('C2000000-0000-0000-0000-0000000000C1', N'DEP01', N'D1')
 GO
 CREATE DATABASE UFDATA_902_2024
 GO
