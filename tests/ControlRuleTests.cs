@@ -216,5 +216,114 @@ namespace Budget.Tests
             stale.Add(new CtrlContradistinguish_Master { AccountID = "C2AC", CtrlArchiveKey = "project", BudgetArchiveKey = "C2Prj", Stamp = "0.0001" });
             Assert.Equal("System.Err.Update", Assert.Throws<AppException>(() => maps.Update(stale)).Message);
         }
+
+        private static SubjectContradistinguish Line(string item, string subject, string type1, string code1, string type2 = "", string code2 = "")
+        {
+            return new SubjectContradistinguish { ID = "1", AccountID = "C2AC", ItemCode = item, SubjectCode = subject, CaliberType1 = type1, CaliberCode1 = code1, CaliberType2 = type2, CaliberCode2 = code2, CtrlDirection = "1" };
+        }
+
+        [Fact]
+        public void SubjectMappingsAreCheckedAgainstTheControlledSubjectsAuxiliaryItems()
+        {
+            const string second = "(第二种对应方式出错)在c2srv服务器UFDATA_902_2024账套的科目对照中，科目编码为";
+            const string third = "(第三种对应方式出错)在c2srv服务器的UFDATA_902_2024账套的科目对照中的科目编码为";
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                ConnectControlAccount();
+                Assert.Equal("无法登录控制账套，科目对照中的信息有错误！", Add().CheckCtrlRuleConstitute("C2XX", Line("C2C", "660101", "", ""), false));
+                Assert.Equal("True", Add().CheckCtrlRuleConstitute("C2AC", Line("C2C", "660101", "", ""), false));
+                // Every type with a code: no type may be an auxiliary item of the subject, and every type must be mapped.
+                Assert.Equal("True", Add().CheckCtrlRuleConstitute("C2AC", Line("C2C", "660102", "C2Dept", "D1"), false));
+                Assert.Equal(third + "660101的科目对照，预算项目有控制口径，每个控制口径类型都设置了明细值；对应科目不能以控制口径类型作为辅助核算项！",
+                    Add().CheckCtrlRuleConstitute("C2AC", Line("C2C", "660101", "C2Dept", "D1"), false));
+                Assert.Equal(third + "660101的科目对照在档案对照中口径类型对照不完整！", Add().CheckCtrlRuleConstitute("C2AC", Line("C2C", "660101", "C2Per", "X1"), false));
+                Assert.Equal("True", Add().CheckCtrlRuleConstitute("C2AC", Line("C2C", "660101", "C2Per", "X1"), true));
+                // A type without a code must be an auxiliary item of the subject, one with a code must not.
+                Assert.Equal("True", Add().CheckCtrlRuleConstitute("C2AC", Line("C2C", "660101", "C2Dept", ""), false));
+                Assert.Equal("False", Add().CheckCtrlRuleConstitute("C2AC", Line("C2C", "660102", "C2Dept", ""), false));
+                Assert.Equal(second + "660101的科目对照，没有设置明细值的控制口径类型必须是科目辅助核算的子集！", Add().CheckCtrlRuleConstitute("C2AC", Line("C2C", "660101", "C2Prj", ""), false));
+                Assert.Equal(second + "660103的科目对照，设置了明细值的控制口径类型不能作为对应科目的辅助核算项！", Add().CheckCtrlRuleConstitute("C2AC", Line("C2C", "660103", "C2Dept", "", "C2Prj", "P1"), false));
+            });
+        }
+
+        [Fact]
+        public void ARuleIsCheckedAgainstItsFactsMappingsAndLinesBeforeItIsSaved()
+        {
+            // A mapping's codes must be among the rule's facts; a subject (or one above or below it) maps to one item.
+            Add().CheckRelativeClass(Line("C2A", "660101", "C2Dept", "D2"), "K2G");
+            Assert.Equal("在控制帐套：c2srv-UFDATA_902_2024中的第1行科目对照所选的控制口径明细不是相对末级！",
+                Assert.Throws<Exception>(() => Add().CheckRelativeClass(Line("C2A", "660101", "C2Dept", "D3"), "K2G")).Message);
+            Add().CheckSubjectCode("C2AC", Masters().GetCtrlRulesMaster("C2A", "K2G"), Line("C2A", "6601", "", ""));
+            Assert.Equal("在控制帐套：c2srv中的第1行科目对照所选的科目或者其上级、下级科目已经和“C2A”预算项目进行了对照！",
+                Assert.Throws<Exception>(() => Add().CheckSubjectCode("C2AC", Masters().GetCtrlRulesMaster("C2B", "K2G"), Line("C2B", "6601", "", ""))).Message);
+
+            // The caliber keys of a rule with subject mappings stay as they are.
+            CtrlRulesMaster c2a = Masters().GetCtrlRulesMaster("C2A", "K2G");
+            Assert.Equal("true", Add().CheckCtrlRulesMaster(c2a));
+            c2a.CaliberKey1 = "C2Prj";
+            Assert.Equal("保存失败！当前控制规则已经存在科目对照，请先删除相关的科目对照后再进行更改！", Add().CheckCtrlRulesMaster(c2a));
+            Assert.Equal("true", Add().CheckCtrlRulesMaster(Masters().GetCtrlRulesMaster("C2B", "K2G")));
+
+            // The smallest period of the lines; a rule without lines has none.
+            CtrlRulePara para = Add().GetCtrlRulePara("C2A", "K2G");
+            Assert.Equal("C2Dept|C2Dept,C2Prj,|C2部门,C2项目,", para.CaliberKey1 + "|" + para.DesignCaliberKey1 + "," + para.DesignCaliberKey2 + "," + para.DesignCaliberKey3 + "|" + para.DesignCaliberKey1Name + "," + para.DesignCaliberKey2Name + "," + para.DesignCaliberKey3Name);
+            para.CtrlRulesDetail.Add(new CtrlRulesDetail { ID = para.ID, SequenceNum = 2, Period = 2 });
+            Assert.Equal("0", Add().GetSmallerPeriod(para.CtrlRulesDetail));
+            Assert.Null(Add().GetCtrlRulePara("C2C", "K2G"));
+            Assert.Equal("控制参数明细项不能为空！", Assert.Throws<Exception>(() => Add().GetSmallerPeriod(new CtrlRulesDetailCollection())).Message);
+
+            // A started rule is not changed; mappings that fit no way, or map a subject twice, undo the whole save.
+            Assert.Equal("该项目对应的控制规则已经启动，您无法修改该条控制规则！", Add().Update(Rule("C2B", ""), Packets(), false));
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                ConnectControlAccount();
+                Assert.Equal("在c2srv服务器UFDATA_902_2024账套中的科目对照不符合要求！", Add().Update(Rule("C2C", "C2Dept", 0), Packets(Line("C2C", "660102", "C2Dept", "")), false));
+            });
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                ConnectControlAccount();
+                AppException twice = Assert.Throws<AppException>(() => Add().Update(Rule("C2C", "C2Dept", 0), Packets(Line("C2C", "660102", "C2Dept", "D1"), Line("C2D", "660102", "C2Dept", "D2")), false));
+                Assert.Equal("在科目对照中，同一科目不能对照多个预算项目，请检查|9999", twice.Message + "|" + twice.Code);
+            });
+            Assert.False(Masters().Contains("C2C", "K2G"));
+        }
+
+        private string[] FactsOf(string item)
+        {
+            return Facts().GetCtrlFactDatass(item, "K2G").Select(Describe).OrderBy(f => f).ToArray();
+        }
+
+        [Fact]
+        public void SavingARulesFactsKeepsTheFiguresOfTheCalibersItKeepsAndRebuildsTheRest()
+        {
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                // A new combination on the input form gets rows of its own; the stored ones keep their figures.
+                SqlCommand cmd = mTrans.NewCommand();
+                cmd.CommandText = "insert into BG_FormInputCaliber (cFormCode, cCaliberCode1, cCaliberCode2, cCaliberCode3, bInput) values (N'C2F', N'D3', N'P1', N'', 1)";
+                cmd.ExecuteNonQuery();
+                CtrlRulesMaster c2a = Masters().GetCtrlRulesMaster("C2A", "K2G");
+                Add().SaveCtrlFactDatas(c2a, "0");
+                Assert.Equal(12, FactsOf("C2A").Length);
+                Assert.Contains("12200K2G|C2Dept:D1|0|10,0", FactsOf("C2A"));
+                Assert.Contains("12300K2G|C2Dept:D2|0|5,0", FactsOf("C2A"));
+                Assert.Contains("12300K2G|C2Dept:D3|0|0,0", FactsOf("C2A"));
+
+                // Fewer keys sum the figures over the keys dropped; quarters take the sum of their months
+                // (amounts so far) or their last month (amounts of the period).
+                c2a.CaliberKey1 = "";
+                Add().SaveCtrlFactDatas(c2a, "1");
+                Assert.Equal(new[] { "12100K2G|:|1|0,0", "12200K2G|:|1|60,0", "12300K2G|:|1|3,0", "12400K2G|:|1|0,0" }, FactsOf("C2A"));
+
+                // A key added, or a period smaller than the stored one, rebuilds the facts from the input form.
+                c2a.CaliberKey1 = "C2Prj";
+                Add().SaveCtrlFactDatas(c2a, "1");
+                Assert.Equal(new[] { "12100K2G|C2Prj:P1|1|0,0", "12100K2G|C2Prj:P2|1|0,0", "12200K2G|C2Prj:P1|1|0,0", "12200K2G|C2Prj:P2|1|0,0",
+                    "12300K2G|C2Prj:P1|1|0,0", "12300K2G|C2Prj:P2|1|0,0", "12400K2G|C2Prj:P1|1|0,0", "12400K2G|C2Prj:P2|1|0,0" }, FactsOf("C2A"));
+                Add().SaveCtrlFactDatas(Masters().GetCtrlRulesMaster("C2B", "K2G"), "0");
+                Assert.Equal(new[] { "12100K2G|:|0|0,0", "12200K2G|:|0|0,0", "12300K2G|:|0|0,0", "12400K2G|:|0|0,0" }, FactsOf("C2B"));
+            });
+            Assert.Equal("12300K2G|:|1|40,60", Describe(Facts().GetCtrlFactDatas("C2-B3")));
+        }
     }
 }

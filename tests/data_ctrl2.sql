@@ -3,7 +3,8 @@
 -- K2G (actual targets 121..124, budget 112) and group K5G (one control target), form C2F with C2A,
 -- C2B and C2C input in K2G. Rule C2A/K2G controls by C2Dept monthly (not started, facts for D1 and
 -- D2, a budget for D1), rule C2B/K2G by nothing quarterly (started). Control account C2AC maps its
--- archive "department" to C2Dept (its code DEP01 to D1) and "project" to C2Prj; its database UFDATA_902_2024 gives subject 660101 the auxiliary
+-- archive "department" to C2Dept (its code DEP01 to D1) and "project" to C2Prj, and its subject
+-- 660101 to C2A/K2G for department D1; its database UFDATA_902_2024 gives subject 660101 the auxiliary
 -- item department and 660102 none (the tests point cConnString at the stand-in).
 USE UFDATA_001_2024
 GO
@@ -68,6 +69,7 @@ INSERT INTO BG_CtrlFactDatas (cRowID, cItemCode, cTargetCode, cCaliberKey1, cCal
 INSERT INTO BG_CtrlAccount (cAccountID, cServerCode, cDataSource, cUserName, cUserPassword, cConnString, IsGroupVer) VALUES (N'C2AC', N'c2srv', N'UFDATA_902_2024', N'sa', N'', N'', 0)
 INSERT INTO BG_CtrlContradistinguish_Master (cID, cAccountID, cCtrlArchiveKey, cBudgetArchiveKey) VALUES ('C2000000-0000-0000-0000-0000000000C1', N'C2AC', N'department', N'C2Dept')
 INSERT INTO BG_CtrlContradistinguish_Master (cID, cAccountID, cCtrlArchiveKey, cBudgetArchiveKey) VALUES ('C2000000-0000-0000-0000-0000000000C2', N'C2AC', N'project', N'C2Prj')
+INSERT INTO BG_SubjectContradistinguish_Master (cAccountID, cItemCode, cTargetGroup, cSubjectCode, cCaliberType1, cCaliberCode1, iCtrlDirection, cExplain) VALUES (N'C2AC', N'C2A', N'K2G', N'660101', N'C2Dept', N'D1', 1, N'travel')
 INSERT INTO BG_CtrlContradistinguish_Detail (cID, cCtrlArchiveCode, cBudgetArchiveCode) VALUES ('C2000000-0000-0000-0000-0000000000C1', N'DEP01', N'D1')
 GO
 CREATE DATABASE UFDATA_902_2024
