@@ -51,11 +51,11 @@ namespace Budget.Tests
             return packets;
         }
 
-        /// <summary>Points control account C2AC at its database on the stand-in, inside the test's transaction.</summary>
+        /// <summary>Adds control account C2AC, its database on the stand-in, inside the test's transaction.</summary>
         private void ConnectControlAccount()
         {
             SqlCommand cmd = mTrans.NewCommand();
-            cmd.CommandText = "update BG_CtrlAccount set cConnString=@c where cAccountID=N'C2AC'";
+            cmd.CommandText = "insert into BG_CtrlAccount (cAccountID, cServerCode, cDataSource, cUserName, cUserPassword, cConnString, IsGroupVer) values (N'C2AC', N'c2srv', N'UFDATA_902_2024', N'sa', N'', @c, 0)";
             cmd.Parameters.AddWithValue("@c", new SqlConnectionStringBuilder(mLogin.AccountDatabaseConnectionString) { InitialCatalog = "UFDATA_902_2024" }.ConnectionString);
             cmd.ExecuteNonQuery();
         }
@@ -249,13 +249,17 @@ namespace Budget.Tests
         [Fact]
         public void ARuleIsCheckedAgainstItsFactsMappingsAndLinesBeforeItIsSaved()
         {
-            // A mapping's codes must be among the rule's facts; a subject (or one above or below it) maps to one item.
-            Add().CheckRelativeClass(Line("C2A", "660101", "C2Dept", "D2"), "K2G");
-            Assert.Equal("在控制帐套：c2srv-UFDATA_902_2024中的第1行科目对照所选的控制口径明细不是相对末级！",
-                Assert.Throws<Exception>(() => Add().CheckRelativeClass(Line("C2A", "660101", "C2Dept", "D3"), "K2G")).Message);
-            Add().CheckSubjectCode("C2AC", Masters().GetCtrlRulesMaster("C2A", "K2G"), Line("C2A", "6601", "", ""));
-            Assert.Equal("在控制帐套：c2srv中的第1行科目对照所选的科目或者其上级、下级科目已经和“C2A”预算项目进行了对照！",
-                Assert.Throws<Exception>(() => Add().CheckSubjectCode("C2AC", Masters().GetCtrlRulesMaster("C2B", "K2G"), Line("C2B", "6601", "", ""))).Message);
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                // A mapping's codes must be among the rule's facts; a subject (or one above or below it) maps to one item.
+                ConnectControlAccount();
+                Add().CheckRelativeClass(Line("C2A", "660101", "C2Dept", "D2"), "K2G");
+                Assert.Equal("在控制帐套：c2srv-UFDATA_902_2024中的第1行科目对照所选的控制口径明细不是相对末级！",
+                    Assert.Throws<Exception>(() => Add().CheckRelativeClass(Line("C2A", "660101", "C2Dept", "D3"), "K2G")).Message);
+                Add().CheckSubjectCode("C2AC", Masters().GetCtrlRulesMaster("C2A", "K2G"), Line("C2A", "6601", "", ""));
+                Assert.Equal("在控制帐套：c2srv中的第1行科目对照所选的科目或者其上级、下级科目已经和“C2A”预算项目进行了对照！",
+                    Assert.Throws<Exception>(() => Add().CheckSubjectCode("C2AC", Masters().GetCtrlRulesMaster("C2B", "K2G"), Line("C2B", "6601", "", ""))).Message);
+            });
 
             // The caliber keys of a rule with subject mappings stay as they are.
             CtrlRulesMaster c2a = Masters().GetCtrlRulesMaster("C2A", "K2G");

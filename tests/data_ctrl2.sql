@@ -2,10 +2,11 @@
 -- version V01 comes from data_ctrla.sql): items C2A..C2D, archives C2Dept and C2Prj, target group
 -- K2G (actual targets 121..124, budget 112) and group K5G (one control target), form C2F with C2A,
 -- C2B and C2C input in K2G. Rule C2A/K2G controls by C2Dept monthly (not started, facts for D1 and
--- D2, a budget for D1), rule C2B/K2G by nothing quarterly (started). Control account C2AC maps its
--- archive "department" to C2Dept (its code DEP01 to D1) and "project" to C2Prj, and its subject
--- 660101 to C2A/K2G for department D1; its database UFDATA_902_2024 gives subject 660101 the auxiliary
--- item department and 660102 none (the tests point cConnString at the stand-in).
+-- D2, a budget for D1), rule C2B/K2G by nothing quarterly (started). Control account C2AC (which the
+-- tests add, pointed at the stand-in) maps its archive "department" to C2Dept (its code DEP01 to D1)
+-- and "project" to C2Prj, and its subject 660101 to C2A/K2G for department D1; its database
+-- UFDATA_902_2024 gives subject 660101 the auxiliary item department, 660103 department and project,
+-- and 660102 none.
 USE UFDATA_001_2024
 GO
 INSERT INTO BG_Item (cItemCode, cItemName) VALUES (N'C2A', N'C2 travel')
@@ -66,7 +67,6 @@ INSERT INTO BG_CtrlFactDatas (cRowID, cItemCode, cTargetCode, cCaliberKey1, cCal
 INSERT INTO BG_CtrlFactDatas (cRowID, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cPeriod, fPeriod1, fPeriod4) VALUES (N'C2-B2', N'C2B', N'12200K2G', N'', N'', N'', N'', N'', N'', N'1', 15, 25)
 INSERT INTO BG_CtrlFactDatas (cRowID, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cPeriod, fPeriod1, fPeriod4) VALUES (N'C2-B3', N'C2B', N'12300K2G', N'', N'', N'', N'', N'', N'', N'1', 40, 60)
 INSERT INTO BG_CtrlFactDatas (cRowID, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cPeriod, fPeriod1, fPeriod4) VALUES (N'C2-B4', N'C2B', N'12400K2G', N'', N'', N'', N'', N'', N'', N'1', 0, 0)
-INSERT INTO BG_CtrlAccount (cAccountID, cServerCode, cDataSource, cUserName, cUserPassword, cConnString, IsGroupVer) VALUES (N'C2AC', N'c2srv', N'UFDATA_902_2024', N'sa', N'', N'', 0)
 INSERT INTO BG_CtrlContradistinguish_Master (cID, cAccountID, cCtrlArchiveKey, cBudgetArchiveKey) VALUES ('C2000000-0000-0000-0000-0000000000C1', N'C2AC', N'department', N'C2Dept')
 INSERT INTO BG_CtrlContradistinguish_Master (cID, cAccountID, cCtrlArchiveKey, cBudgetArchiveKey) VALUES ('C2000000-0000-0000-0000-0000000000C2', N'C2AC', N'project', N'C2Prj')
 INSERT INTO BG_SubjectContradistinguish_Master (cAccountID, cItemCode, cTargetGroup, cSubjectCode, cCaliberType1, cCaliberCode1, iCtrlDirection, cExplain) VALUES (N'C2AC', N'C2A', N'K2G', N'660101', N'C2Dept', N'D1', 1, N'travel')
