@@ -633,6 +633,7 @@ namespace SELSARO.U8.Budget.Access
 			
 			try
 			{
+				ValidityData(objs);
 				foreach(CtrlFactDatas obj in objs)
 				{
 					// Every GetUpdateCmd and GetInsertCmd call returns the same cached command
