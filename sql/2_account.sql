@@ -174,8 +174,10 @@ BEGIN
     RETURN N'zh-CN'
 END
 GO
--- The organizations that draw up each form; an organization named here cannot be deleted.
+-- The organizations that draw up each form; an organization named here cannot be deleted. cPKID
+-- is the pair's own key, by which the pairs are read and deleted one by one.
 CREATE TABLE BG_FormOrgan (
+    cPKID nvarchar(36) NOT NULL DEFAULT (NEWID()) UNIQUE,
     cFormCode nvarchar(20) NOT NULL,
     cOrganCode nvarchar(20) NOT NULL,
     PRIMARY KEY (cFormCode, cOrganCode),

@@ -71,7 +71,8 @@ FROM BG_FormItemTargetGroup g INNER JOIN BG_Form f ON f.cFormCode = g.cFormCode
 GO
 -- Where the cells of a form stand in a version for an organ (the cells of its layout, those of
 -- the version or of every version), only the input cells when @input is 1; when the form's
--- making organization is its duty organization, the first caliber's code is the organ asked for.
+-- making organization is its duty organization, the first caliber's code is the organ asked for;
+-- each cell names the version asked for, as the budget figures' keys end with it.
 CREATE PROCEDURE BG_GetCoordinateConstitute
     @versionCode nvarchar(6),
     @formCode nvarchar(10),
@@ -85,7 +86,7 @@ SELECT q.iRowPos, q.iColPos, q.cFormCode, q.cItemCode, q.iPeriod, q.iPeriodType,
     CASE WHEN f.bMakingDutyOrganSame = 1 THEN ISNULL(@organCode, '') ELSE ISNULL(q.cCaliberCode1, '') END AS cCaliberCode1,
     ISNULL(q.cCaliberKey2, '') AS cCaliberKey2, ISNULL(q.cCaliberCode2, '') AS cCaliberCode2,
     ISNULL(q.cCaliberKey3, '') AS cCaliberKey3, ISNULL(q.cCaliberCode3, '') AS cCaliberCode3,
-    q.bInput, q.bDynamic
+    q.bInput, q.bDynamic, @versionCode AS cVersionCode
 FROM BG_MKV_BudgetQuery q INNER JOIN BG_Form f ON f.cFormCode = q.cFormCode
 WHERE q.cFormCode = @formCode AND (q.cVersionCode = @versionCode OR q.cVersionCode IS NULL)
     AND (@input = 0 OR q.bInput = 1)

@@ -566,7 +566,7 @@ namespace SELSARO.U8.Budget.Access
 			objs.UpOrgan = Convert.ToBoolean(dr["bUpOrgan"]);
 			objs.AuditAuth = Convert.ToBoolean(dr["bAuditAuth"]);
 			objs.Year = Convert.ToString(dr["cYear"]);
-			objs.Source = (int)Convert.ToInt16(dr["iSource"]);
+			objs.Source = Convert.ToInt16(dr["iSource"]);
 			objs.OrganClass = Convert.ToString(dr["cOrganClass"]);
 			objs.DataSource = Convert.ToString(dr["cDataSource"]);
 			objs.OrganCode = Convert.ToString(dr[cOrganCode_Field]);

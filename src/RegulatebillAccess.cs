@@ -213,10 +213,10 @@ namespace SELSARO.U8.Budget.Access
 			strsql += " from BG_RegulateBills as R ";
 			strsql += " left outer join BG_Item as Item on R.cItemCode = Item.cItemCode ";
 			strsql += " left outer join BG_Target_Res as Tar on R.cTargetCode = Tar.cTargetCode ";
-			strsql += " left outer join BG_RegulateBill as RB on R.cBillCode = RB.cBillCode ";
 			// The language filter sits in the join condition, so lines without a matching
 			// localized target row are still returned, with a null alias.
 			strsql += " and Tar.cLangID = dbo.UDF_GetLocaleID()";
+			strsql += " left outer join BG_RegulateBill as RB on R.cBillCode = RB.cBillCode ";
 			strsql += " where R.cBillCode in (" + GetBillCodeInList(billcodes) + ")";
 			// Lines are ordered by column then row so they come back in grid order.
 			strsql += " order by iCol,iRow";

@@ -152,11 +152,9 @@ namespace SELSARO.U8.Budget.Access
             sql += " from BG_UserAuth where cUserID=" + cUserID_Parm +
                    " and bIsGroup=" + bIsGroup_Parm + " order by " + groupBy;
 
-            // This command is built fresh on every call and overwrites the cached single-uid
-            // command. The next GetLoadCmd(uid) then rebuilds it only if its own
-            // null-or-transaction test passes, otherwise it reuses this command with the wrong
-            // SQL.
-            mLoadByUIDCmd = Transaction.NewCommand();
+            // This command is built fresh on every call, in a local of its own, so the cached
+            // single-uid command stays as GetLoadCmd(uid) made it.
+            SqlCommand mLoadByUIDCmd = Transaction.NewCommand();
 
             mLoadByUIDCmd.CommandType = CommandType.Text;
             mLoadByUIDCmd.CommandText = sql;

@@ -213,5 +213,12 @@ namespace SELSARO.U8.Budget.BO
 			Cel,
 			Expression
 		}
+
+		/// <summary>How a user's authorizations are ordered: by form then organization (Form), or by organization then form.</summary>
+		public enum AuthOrder
+		{
+			Form,
+			Dept
+		}
 	}
 }

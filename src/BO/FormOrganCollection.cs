@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.ObjectModel;
 
 namespace SELSARO.U8.Budget.BO
@@ -9,6 +10,12 @@ namespace SELSARO.U8.Budget.BO
 		protected override string GetKeyForItem(FormOrgan item)
 		{
 			return item.PKID;
+		}
+
+		/// <summary>The pairs, in order, as a list.</summary>
+		public ArrayList Values
+		{
+			get { return new ArrayList(this); }
 		}
 	}
 }

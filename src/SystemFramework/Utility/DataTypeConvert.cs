@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 
 namespace SELSARO.U8.Budget.SystemFramework.Utility
 {
@@ -36,6 +37,21 @@ namespace SELSARO.U8.Budget.SystemFramework.Utility
 		public static bool ConvertToBoolean(object value)
 		{
 			return IsNull(value) ? false : Convert.ToBoolean(value);
+		}
+
+		/// <summary>
+		/// The key of a budget figure's row: item, target, the three caliber keys and codes, then the
+		/// version, each followed by an apostrophe ("I1'T1'K1'C1'K2'C2'K3'C3'V01'"), NULL as "".
+		/// </summary>
+		public static string GetBudgetDataKey(DataRow row)
+		{
+			string key = "";
+			foreach (string column in new string[] { "cItemCode", "cTargetCode", "cCaliberKey1", "cCaliberCode1",
+				"cCaliberKey2", "cCaliberCode2", "cCaliberKey3", "cCaliberCode3", "cVersionCode" })
+			{
+				key += ConvertToString(row[column]) + "'";
+			}
+			return key;
 		}
 	}
 }
