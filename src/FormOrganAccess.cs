@@ -202,7 +202,7 @@ namespace SELSARO.U8.Budget.Access
 		}
 		private SqlCommand GetDeleteCmd()
 		{
-			if (mDeleteCmd == null || (Transaction.IsSqlTransactionExist && mDeleteCmd.Transaction == null))
+			if (mDeleteCmd == null || !mDeleteCmd.Parameters.Contains(cPKID_Parm) || (Transaction.IsSqlTransactionExist && mDeleteCmd.Transaction == null))
 			{
 				mDeleteCmd = Transaction.NewCommand();
 				mDeleteCmd.CommandType = CommandType.Text;
@@ -212,13 +212,12 @@ namespace SELSARO.U8.Budget.Access
 			return mDeleteCmd;
 		}
 		/// <summary>
-		/// Shares mDeleteCmd with GetDeleteCmd and GetDeleteByOrganCodeCmd, and its text is set
-		/// only when the command is first built. Whichever of the three builds it first decides its
-		/// SQL and parameter for later calls until a new transaction rebuilds it.
+		/// Shares mDeleteCmd with GetDeleteCmd and GetDeleteByOrganCodeCmd; each of the three builds
+		/// it again when the cached command is another one's (its own parameter is missing).
 		/// </summary>
 		private SqlCommand GetDeleteByFormCodeCmd()
 		{
-			if (mDeleteCmd == null || (Transaction.IsSqlTransactionExist && mDeleteCmd.Transaction == null))
+			if (mDeleteCmd == null || !mDeleteCmd.Parameters.Contains(cFormCode_Parm) || (Transaction.IsSqlTransactionExist && mDeleteCmd.Transaction == null))
 			{
 				mDeleteCmd = Transaction.NewCommand();
 				mDeleteCmd.CommandType = CommandType.Text;
@@ -229,7 +228,7 @@ namespace SELSARO.U8.Budget.Access
 		}
 		private SqlCommand GetDeleteByOrganCodeCmd()
 		{
-			if (mDeleteCmd == null || (Transaction.IsSqlTransactionExist && mDeleteCmd.Transaction == null))
+			if (mDeleteCmd == null || !mDeleteCmd.Parameters.Contains(cOrganCode_Parm) || (Transaction.IsSqlTransactionExist && mDeleteCmd.Transaction == null))
 			{
 				mDeleteCmd = Transaction.NewCommand();
 				mDeleteCmd.CommandType = CommandType.Text;
@@ -1083,8 +1082,8 @@ namespace SELSARO.U8.Budget.Access
 			{
 				SqlCommand comm = Transaction.NewCommand();
 				// The check passes when the form is linked to the organ itself or to any organ
-				// whose code the organ's code extends. Example: a form linked to "01" is valid for
-				// organ "0102". charindex(...)=1 means "is a prefix of".
+				// whose code extends the organ's code. Example: a form linked to "0102" is valid for
+				// organ "01". charindex(...)=1 means "is a prefix of".
 				comm.CommandText = "select distinct bg_organ.cOrganCode from bg_organ "
 					+ " inner join (select cOrganCode from bg_formorgan where cFormCode=@cFormCode ) bbb on charindex(bg_organ.cOrganCode,bbb.cOrganCode)=1 "
 					+ " and bg_organ.cOrganCode=@cOrganCode order by bg_organ.cOrganCode ";
