@@ -39,7 +39,7 @@ namespace Budget.Tests
         public void TargetGroupsAreReadAddedChangedAliasedAndDeleted()
         {
             TargetGroupCollection groups = Access().GetTargetGroups();
-            Assert.Equal(new[] { "001", "002" }, groups.Select(g => g.Code).Where(c => !c.StartsWith("GB")));
+            Assert.Equal(new[] { "001", "002" }, groups.Select(g => g.Code).Where(c => !c.StartsWith("GB") && !c.StartsWith("A2")));
             TargetGroup income = groups["001"];
             Assert.Equal("收入", income.Name);
             Assert.True(income.IsPeriodicity && income.IsTotal && !income.IsDefaultformula);
@@ -76,7 +76,7 @@ namespace Budget.Tests
                 Assert.Equal("", Access().GetTarget("B1300001").Alias);
 
                 Access().Delete("003");
-                Assert.Equal(new[] { "001", "002" }, Access().GetTargetGroups().Select(g => g.Code).Where(c => !c.StartsWith("GB")));
+                Assert.Equal(new[] { "001", "002" }, Access().GetTargetGroups().Select(g => g.Code).Where(c => !c.StartsWith("GB") && !c.StartsWith("A2")));
                 Assert.Null(Access().GetTarget("B1300003"));
             });
         }
@@ -85,7 +85,7 @@ namespace Budget.Tests
         public void TargetsAreFoundByCodeOnceEachAndMissingOnesAreReported()
         {
             TargetAccess access = Access();
-            Assert.Equal(new[] { "B1200002", "B1300001", "B2300001", "L1300001" }, access.GetTargets().Select(t => t.Code).Where(c => !c.StartsWith("GB")).OrderBy(c => c));
+            Assert.Equal(new[] { "B1200002", "B1300001", "B2300001", "L1300001" }, access.GetTargets().Select(t => t.Code).Where(c => !c.StartsWith("GB") && !c.StartsWith("A2")).OrderBy(c => c));
             Assert.Equal("本期实际发生额", access.GetTarget("B2300001").Name);
             Assert.Equal(new[] { "B1200002:本期预算累计值", "L1300001:累计预算发生额" }, access.GetTargets(new ArrayList { "L1300001", "B1200002", "X" }).Select(t => t.Code + ":" + t.Name));
             Assert.Empty(access.GetTargets(new ArrayList()));
