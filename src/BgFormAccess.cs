@@ -1,8 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using SELSARO.U8.Budget.Common.ExceptionHandling;
-using SELSARO.U8.Budget.Common.Data;
+using SELSARO.U8.Budget.SystemFramework;
 
 namespace SELSARO.U8.Budget.Access
 {
@@ -807,7 +806,7 @@ namespace SELSARO.U8.Budget.Access
             if (strID != "")
             {
                 sqlComm.Parameters.AddWithValue("@strID", strID ?? "");
-                sqlComm.CommandText = "select distinct cFormCode,cItemCode from BG_Forms where cBtCode = @strID";
+                sqlComm.CommandText = "select distinct cFormCode,cItemCode from BG_Forms where cFormCode = @strID";
             }
             else if (strFormType != "")
             {
@@ -836,7 +835,7 @@ namespace SELSARO.U8.Budget.Access
             {
                 sqlCom.Parameters.Clear();
                 sqlCom.Parameters.AddWithValue("@strID", strID ?? "");
-                sqlCom.CommandText = "select distinct cFormCode,cItemCode from BG_Forms where cBtCode = @strID";
+                sqlCom.CommandText = "select distinct cFormCode,cItemCode from BG_Forms where cFormCode = @strID";
             }
             else if (strFormType != "")
             {
@@ -1167,14 +1166,15 @@ namespace SELSARO.U8.Budget.Access
                 {
                     if (iType == 1)
                     {
-                        MakingAccess mak = new MakingAccess(sqlCom);
-                        mak.BudgetDataAdjust(dt, sqlCom);
+                        // No budget-data adjustment for free forms in this program's MakingAccess.
+                        //MakingAccess mak = new MakingAccess(sqlCom);
+                        //mak.BudgetDataAdjust(dt, sqlCom);
                     }
                     strState = "2";
                 }
                 else
                 {
-                    MakingAccess mak = new MakingAccess(AccountSqlConnectionString);
+                    MakingAccess mak = new MakingAccess(null, new TransactionWrapper(AccountSqlConnectionString, null));
                     if (mak.FormIsNotSubmit(strID) == false)
                     {
                         throw new Exception ("已经提交的预算表不能弃审！");

@@ -3,9 +3,8 @@ using System.Collections;
 using System.Text ;
 using System.Data.SqlClient;
 using System.Data ;
-using SELSARO.U8.Budget.Common.Data ;
-using SELSARO.U8.Budget.Common ;
-using SELSARO.U8.Budget.SystemFrameworks;
+using SELSARO.U8.Budget.SystemFramework;
+using SELSARO.U8.Budget.BO.MakingData;
 
 namespace SELSARO.U8.Budget.Access
 {

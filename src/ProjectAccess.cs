@@ -1,8 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using SELSARO.U8.Budget.Common;
-using SELSARO.U8.Budget.Common.Data;
+using SELSARO.U8.Budget.SystemFramework;
 
 namespace SELSARO.U8.Budget.Access
 {
