@@ -107,6 +107,7 @@ namespace SELSARO.U8.Budget.Access
 			sqlSelectCommand1.Parameters["@cItemCode"].Value = "";								
 			sqlSelectCommand1.Parameters["@iItemType"].Value = iType;
 			sqlSelectCommand1.Parameters["@bEnd"].Value = 0;
+			this.sqlDataAdapt.SelectCommand = sqlSelectCommand1;
 			try
 			{				
 				this.sqlDataAdapt.Fill(dt);
@@ -329,6 +330,7 @@ namespace SELSARO.U8.Budget.Access
 			sqlSelectCommand1.Parameters["@cItemCode"].Value = strID;								
 			sqlSelectCommand1.Parameters["@iItemType"].Value = 0;
 			sqlSelectCommand1.Parameters["@bEnd"].Value = 0;
+			this.sqlDataAdapt.SelectCommand = sqlSelectCommand1;
 			this.sqlDataAdapt.Fill(dt);
 			dt.PrimaryKey=new DataColumn[]{dt.Columns[0]};
 			return dt;
@@ -357,6 +359,7 @@ namespace SELSARO.U8.Budget.Access
 			sqlSelectCommand1.Parameters["@cItemCode"].Value = "";								
 			sqlSelectCommand1.Parameters["@iItemType"].Value = 0;
 			sqlSelectCommand1.Parameters["@bEnd"].Value = 1;
+			this.sqlDataAdapt.SelectCommand = sqlSelectCommand1;
 			this.sqlDataAdapt.Fill(dt);	
 			dt.PrimaryKey=new DataColumn[]{dt.Columns[0]};
 			return dt;
