@@ -215,8 +215,8 @@ CREATE TABLE BG_ArchiveColumn (
 GO
 -- The budget items that control rules use.
 -- A budget form. Caliber keys left empty are stored as ''. tStamp is read as text to see whether
--- the row changed; a new form has no saved style yet, so its style is dirty. A free form (designer
--- in cDesigner) also has a period, auditor, unit, department flag, state (1 designed, 2 audited),
+-- the row changed; a new form has no saved style yet, so its style is dirty. A free form also has a
+-- period, designer and auditor of its own, unit, department flag, state (1 designed, 2 audited),
 -- zipped style, consult year and build time.
 CREATE TABLE BG_Form (
     cFormCode nvarchar(10) NOT NULL PRIMARY KEY,
@@ -241,6 +241,7 @@ CREATE TABLE BG_Form (
     bStyleDirty bit NOT NULL DEFAULT (1),
     iStyleSource smallint NOT NULL DEFAULT (0),
     cPeriod nvarchar(10) NULL,
+    cDesign nvarchar(20) NULL,
     cAudit nvarchar(20) NULL,
     cUnit nvarchar(10) NULL,
     bDepartment bit NOT NULL DEFAULT (0),

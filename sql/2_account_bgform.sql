@@ -92,7 +92,7 @@ CREATE PROCEDURE BG_FormSelectCommand
     @bDepartment bit,
     @iState smallint
 AS
-SELECT cFormCode, cFormName, cGenreCode, cPeriod, iFormType, cDesigner AS cDesign, cAudit, cUnit, bDepartment, iSource,
+SELECT cFormCode, cFormName, cGenreCode, cPeriod, iFormType, cDesign, cAudit, cUnit, bDepartment, iSource,
     iState, cStyle, iConsultYear, tBuildTime
 FROM BG_Form
 WHERE (ISNULL(@cFormCode, '') <> '' AND cFormCode = @cFormCode)
@@ -101,7 +101,7 @@ WHERE (ISNULL(@cFormCode, '') <> '' AND cFormCode = @cFormCode)
         AND (@iState = 0 OR iState = @iState))
 ORDER BY cFormCode
 GO
--- A new free form head (the designer is BG_Form's cDesigner).
+-- A new free form head.
 CREATE PROCEDURE BG_FormInsertCommand
     @cFormCode varchar(10),
     @cFormName varchar(120),
@@ -117,7 +117,7 @@ CREATE PROCEDURE BG_FormInsertCommand
     @cStyle ntext,
     @iConsultYear int
 AS
-INSERT INTO BG_Form (cFormCode, cFormName, cGenreCode, cPeriod, iFormType, cDesigner, cAudit, cUnit, bDepartment, iSource, iState, cStyle, iConsultYear)
+INSERT INTO BG_Form (cFormCode, cFormName, cGenreCode, cPeriod, iFormType, cDesign, cAudit, cUnit, bDepartment, iSource, iState, cStyle, iConsultYear)
 VALUES (@cFormCode, @cFormName, @cGenreCode, @cPeriod, ISNULL(@iFormType, 0), @cDesign, @cAudit, @cUnit,
     ISNULL(@bDepartment, 0), ISNULL(@iSource, 1), ISNULL(@iState, 1), @cStyle, ISNULL(@iConsultYear, 0))
 GO
@@ -138,7 +138,7 @@ CREATE PROCEDURE BG_FormUpdateCommand
     @iConsultYear int
 AS
 UPDATE BG_Form SET cFormName = @cFormName, cGenreCode = @cGenreCode, cPeriod = @cPeriod, iFormType = ISNULL(@iFormType, 0),
-    cDesigner = @cDesign, cAudit = @cAudit, cUnit = @cUnit, bDepartment = ISNULL(@bDepartment, 0), iSource = ISNULL(@iSource, 1),
+    cDesign = @cDesign, cAudit = @cAudit, cUnit = @cUnit, bDepartment = ISNULL(@bDepartment, 0), iSource = ISNULL(@iSource, 1),
     iState = ISNULL(@iState, 1), cStyle = @cStyle, iConsultYear = ISNULL(@iConsultYear, 0)
 WHERE cFormCode = @cFormCode
 GO
@@ -309,7 +309,7 @@ GO
 CREATE PROCEDURE BG_GroupFormSelectCommand
     @cFormCode varchar(10)
 AS
-SELECT cFormCode, cFormName, cGenreCode, cPeriod, iFormType, cDesigner AS cDesign, cAudit, cUnit, bDepartment, iSource,
+SELECT cFormCode, cFormName, cGenreCode, cPeriod, iFormType, cDesign, cAudit, cUnit, bDepartment, iSource,
     iState, cStyle, iConsultYear, tBuildTime
 FROM BG_GroupForm WHERE cFormCode = @cFormCode
 GO
@@ -330,7 +330,7 @@ CREATE PROCEDURE BG_GroupFormInsertCommand
     @iConsultYear int,
     @dFile image = NULL
 AS
-INSERT INTO BG_GroupForm (cFormCode, cFormName, cGenreCode, cPeriod, iFormType, cDesigner, cAudit, cUnit, bDepartment, iSource, iState, cStyle, iConsultYear, dFile)
+INSERT INTO BG_GroupForm (cFormCode, cFormName, cGenreCode, cPeriod, iFormType, cDesign, cAudit, cUnit, bDepartment, iSource, iState, cStyle, iConsultYear, dFile)
 VALUES (@cFormCode, @cFormName, @cGenreCode, @cPeriod, ISNULL(@iFormType, 0), @cDesign, @cAudit, @cUnit,
     ISNULL(@bDepartment, 0), ISNULL(@iSource, 1), ISNULL(@iState, 1), @cStyle, ISNULL(@iConsultYear, 0), @dFile)
 GO
@@ -350,7 +350,7 @@ CREATE PROCEDURE BG_GroupFormUpdateCommand
     @iConsultYear int
 AS
 UPDATE BG_GroupForm SET cFormName = @cFormName, cGenreCode = @cGenreCode, cPeriod = @cPeriod, iFormType = ISNULL(@iFormType, 0),
-    cDesigner = @cDesign, cAudit = @cAudit, cUnit = @cUnit, bDepartment = ISNULL(@bDepartment, 0), iSource = ISNULL(@iSource, 1),
+    cDesign = @cDesign, cAudit = @cAudit, cUnit = @cUnit, bDepartment = ISNULL(@bDepartment, 0), iSource = ISNULL(@iSource, 1),
     iState = ISNULL(@iState, 1), cStyle = @cStyle, iConsultYear = ISNULL(@iConsultYear, 0)
 WHERE cFormCode = @cFormCode
 GO

@@ -29,6 +29,7 @@ CREATE TABLE BG_GroupForm (
     bStyleDirty bit NOT NULL DEFAULT (1),
     iStyleSource smallint NOT NULL DEFAULT (0),
     cPeriod nvarchar(10) NULL,
+    cDesign nvarchar(20) NULL,
     cAudit nvarchar(20) NULL,
     cUnit nvarchar(10) NULL,
     bDepartment bit NOT NULL DEFAULT (0),

@@ -192,6 +192,29 @@ namespace Budget.Tests
         }
 
         [Fact]
+        public void TheFormsSentAreReceivedAsGroupFormsWithTheirLines()
+        {
+            DataSet sent = mAccess.GetBgFormData("BFD1", "Department");
+            foreach (DataTable table in sent.Tables)
+                foreach (DataRow row in table.Rows)
+                    row.SetAdded();
+            using (SqlConnection conn = new SqlConnection(mConn))
+            {
+                conn.Open();
+                SqlCommand cmd = conn.CreateCommand();
+                cmd.Transaction = conn.BeginTransaction();
+                mAccess.GroupBgFormSave(sent, cmd);
+                cmd.Parameters.Clear();
+                cmd.CommandType = CommandType.Text;
+                cmd.CommandText = "SELECT cFormName + '|' + cDesign + '|' + cUnit + '|' + cPeriod FROM BG_GroupForm WHERE cFormCode = 'BFF1'";
+                Assert.Equal("BF部门预算|demo|元|M", cmd.ExecuteScalar());
+                cmd.CommandText = "SELECT COUNT(*) FROM BG_GroupForms WHERE cFormCode = 'BFF1' AND cCaliberCode1 = 'BFD1'";
+                Assert.Equal(2, cmd.ExecuteScalar());
+                cmd.Transaction.Rollback();
+            }
+        }
+
+        [Fact]
         public void PeriodsUnitsAndConsultYearAreReadByFormAndByItem()
         {
             Assert.Equal("M", mAccess.GetBgFormPeriod("BFF1"));

@@ -9,10 +9,10 @@ INSERT INTO BG_Item (cItemCode, cItemName, bEnd, iSource, iItemType) VALUES (N'B
 INSERT INTO BG_Item (cItemCode, cItemName, bEnd, iSource, iItemType, bDepartment, cCaliberKey1, cCaliberKey2) VALUES (N'BF101', N'BF内销', 1, 1, 1, 1, N'Project', N'Customer')
 INSERT INTO BG_Item (cItemCode, cItemName, bEnd, iSource, iItemType) VALUES (N'BF102', N'BF外销', 1, 1, 1)
 INSERT INTO BG_Item (cItemCode, cItemName, bEnd, iSource, iItemType, bQuantity) VALUES (N'BF2', N'BF费用', 1, 0, 2, 1)
-INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, cDesigner, cPeriod, cAudit, cUnit, bDepartment, iState, cStyle, iConsultYear)
+INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, cDesign, cPeriod, cAudit, cUnit, bDepartment, iState, cStyle, iConsultYear)
 VALUES (N'BFF1', N'BF部门预算', 0, 1, N'demo', N'M', N'demo', N'元', 1, 2,
     N'H4sIAAAAAAACA7MJLqnMSbWzcU7NyVHITLFVcnIzNDBUUshLzE0FcZ62tb6c0qCkj6LCCCH/YsvO51NWgOT1ISYBAMPD2SdRAAAA', 2023)
-INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, cDesigner, cPeriod, cUnit, bDepartment, iState) VALUES (N'BFF2', N'BF查询表', 1, 1, N'demo', N'Q', N'万元', 0, 1)
+INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, cDesign, cPeriod, cUnit, bDepartment, iState) VALUES (N'BFF2', N'BF查询表', 1, 1, N'demo', N'Q', N'万元', 0, 1)
 INSERT INTO BG_Form (cFormCode, cFormName, iSource, cPeriod, bDepartment, iState) VALUES (N'BFF3', N'BF人员表', 0, N'M', 1, 2)
 INSERT INTO BG_Form (cFormCode, cFormName, iSource, cPeriod, bDepartment, iState) VALUES (N'BFF4', N'BF集团费用', 0, N'Y', 1, 2)
 INSERT INTO BG_Forms (cFormCode, iDirection, iPosition, cItemCode, iPeriod, cTargetCode, cCaliberKey1, cCaliberCode1) VALUES (N'BFF1', 0, 1, N'BF101', 1, N'1121', N'Department', N'BFD1')
