@@ -1012,6 +1012,7 @@ namespace SELSARO.U8.Budget.Access
             Transaction.Begin(IsolationLevel.Serializable);
 			try
 			{	
+				ValidityData(objs);
 				try
 				{
 					//插入必要的记录
