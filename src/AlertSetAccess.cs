@@ -64,7 +64,7 @@ namespace SELSARO.U8.Budget.Access
 		/// <returns></returns>
 		public AlertFormulas GetAlertFormulas(string cItemCode, string cTargetCode)
 		{
-			return GetAlertFormulas(cItemCode, cTargetCode, true);
+			return GetAlertFormulas(cItemCode, cTargetCode, false);
 		}
 
 

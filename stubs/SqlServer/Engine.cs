@@ -33,12 +33,21 @@ namespace SqlServerStandIn
                 names[name] = name;
                 MakeFile(file, null, false);
             }
+            bool newMaster = !names.ContainsKey("master");
             foreach (string db in new[] { "master", "model" })
             {
                 if (!names.ContainsKey(db))
                 {
                     MakeFile(PathOf(db), null);
                     names[db] = db;
+                }
+            }
+            // master's server options (sp_configure, RECONFIGURE): made by master.sql, built into the stand-in, with master.
+            if (newMaster)
+            {
+                using (var r = new StreamReader(typeof(Engine).Assembly.GetManifestResourceStream("master.sql")))
+                {
+                    RunScript(r.ReadToEnd());
                 }
             }
             // msdb (SQL Server Agent's jobs): made by msdb.sql, built into the stand-in, when the folder has none.

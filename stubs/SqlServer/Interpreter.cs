@@ -165,6 +165,7 @@ namespace SqlServerStandIn
                 case BeginTransactionStatement _: Transaction(() => s.BeginTransaction()); break;
                 case CommitTransactionStatement _: Transaction(() => s.Commit()); break;
                 case RollbackTransactionStatement _: Transaction(() => s.Rollback()); break;
+                case ReconfigureStatement _: Reconfigure(); break;
                 case SetRowCountStatement x:
                     if (Translator.Text(x.NumberRows).Trim() != "0")
                     {
@@ -1468,6 +1469,21 @@ namespace SqlServerStandIn
             {
                 s.Items.Add(new MessageItem { Number = 0, Class = 0, Message = x.Item1 == null ? "" : SqlConv.ToText(x.Item1, x.Item2, -1), Procedure = f.Procedure ?? "", Line = st.StartLine });
             }
+        }
+
+        /// <summary>RECONFIGURE: the server options that sp_configure set (master's configurations) come into use; never inside a user transaction.</summary>
+        void Reconfigure()
+        {
+            if (s.FmtOnly)
+            {
+                return;
+            }
+            if (s.TranCount > 0)
+            {
+                throw new SqlErrorException("RECONFIGURE statement cannot be used inside a user transaction.", 574);
+            }
+            s.Exec("UPDATE " + Translator.Q(s.Schema("master")) + ".configurations SET value_in_use = value", new object[0]);
+            Done(StatementKind.Other, null);
         }
 
         void SetOption(PredicateSetStatement st)
