@@ -55,6 +55,8 @@ namespace U8BGControl
 			builder.InitialCatalog = mDatabase;
 			builder.UserID = "sa";
 			builder.Password = "";
+			// A database that cannot be opened is reported at once, not after the client's wait to connect again.
+			builder.ConnectRetryCount = 0;
 			try
 			{
 				using (SqlConnection conn = new SqlConnection(builder.ConnectionString))

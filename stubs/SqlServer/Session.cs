@@ -33,6 +33,9 @@ namespace SqlServerStandIn
         internal int LastError;
         internal object LastIdentity;
         internal int TranCount;
+        // A transaction begun and not yet sent to SQLite: reads before its first change see the latest committed
+        // data (as READ COMMITTED does), so another session's commit in between cannot leave it on a stale snapshot.
+        bool beginPending;
         internal int Line;
         internal string ErrorProcedure;
         internal readonly int Spid = Interlocked.Increment(ref lastSpid);
@@ -128,7 +131,7 @@ namespace SqlServerStandIn
             {
                 if (TranCount == 0)
                 {
-                    Exec("BEGIN", new object[0]);
+                    beginPending = true;
                     TransactionId = Interlocked.Increment(ref lastTransaction);
                 }
                 TranCount++;
@@ -145,7 +148,7 @@ namespace SqlServerStandIn
                 }
                 if (TranCount == 1)
                 {
-                    Exec("COMMIT", new object[0]);
+                    End("COMMIT");
                     TransactionId = 0;
                 }
                 TranCount--;
@@ -162,8 +165,19 @@ namespace SqlServerStandIn
                 }
                 TranCount = 0;
                 TransactionId = 0;
-                Exec("ROLLBACK", new object[0]);
+                End("ROLLBACK");
             }
+        }
+
+        /// <summary>Ends the transaction in SQLite, where it was sent there.</summary>
+        void End(string sql)
+        {
+            if (beginPending)
+            {
+                beginPending = false;
+                return;
+            }
+            Exec(sql, new object[0]);
         }
 
         /// <summary>Connection-pool reset: rolls back, drops temp tables and table variables, back to the first database.</summary>
@@ -175,7 +189,7 @@ namespace SqlServerStandIn
                 {
                     TranCount = 0;
                     TransactionId = 0;
-                    Exec("ROLLBACK", new object[0]);
+                    End("ROLLBACK");
                 }
                 foreach (object[] r in Rows("SELECT name FROM temp.sqlite_master WHERE type = 'table' AND name <> '__identity' AND name NOT LIKE 'sqlite%'", new object[0]))
                 {
@@ -251,6 +265,11 @@ namespace SqlServerStandIn
         /// <summary>Runs a statement; a change (kind Insert/Update/Delete) is undone whole when it fails.</summary>
         internal int Exec(string sql, IList<object> ps, TableInfo target = null, StatementKind kind = StatementKind.Other)
         {
+            if (beginPending)
+            {
+                beginPending = false;
+                Raw("BEGIN");
+            }
             bool change = kind != StatementKind.Other;
             if (change)
             {
