@@ -29,6 +29,7 @@ namespace Budget.Tests
         public CtrlOptionAccessTests(StandIn standIn)
         {
             mStandIn = standIn;
+            AppDomain.CurrentDomain.SetData(U8BGControl.clsControlClass.LoginServerSlot, standIn.Server);
             mLogin = standIn.Login();
             mTrans = standIn.NewTransaction(mLogin);
             mAccess = new CtrlOptionAccess(mLogin, mTrans);

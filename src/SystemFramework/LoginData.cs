@@ -122,8 +122,6 @@ namespace SELSARO.U8.Budget.SystemFramework
 			}
 			mSysDatabaseConnectionString = sysConnection;
 			mAccountDatabaseConnectionString = ConnectionString(UfDbName);
-			// The process's login, as components outside the library (the budget-control component) find its server.
-			AppDomain.CurrentDomain.SetData("Budget.Login.Server", mServer);
 			return true;
 		}
 

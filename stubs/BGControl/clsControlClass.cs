@@ -1,21 +1,21 @@
 // Stand-in for the budget-control component (not the component itself), written from its caller
 // (src/CtrlOptionAccess.cs): InitBudget names the account database, CancelStartCtrlObject clears the
 // control data that a started control object (a subsystem) has left for one controlled account there,
-// and ShareString says why when it cannot. The server is the one of the login of this process, which
-// LoginData.Login records under LoginServerSlot (the component itself is given no address).
+// and ShareString says why when it cannot. The component is given no address: the server comes from
+// the setting LoginServerSlot of the process (an AppDomain data slot that the host program sets).
 using System;
 using System.Data.SqlClient;
 
 namespace U8BGControl
 {
 	/// <summary>
-	/// The budget-control component: on the server of the process's login, in the account database
+	/// The budget-control component: on the server the process's setting names, in the account database
 	/// named by InitBudget, keeps the control data of each controlled account and control object
 	/// (BG_CtrlObjectDatas).
 	/// </summary>
 	public class clsControlClass
 	{
-		/// <summary>The AppDomain data slot where the login of this process leaves its server ("host,port").</summary>
+		/// <summary>The AppDomain data slot that names the server ("host,port"), set by the host program.</summary>
 		public const string LoginServerSlot = "Budget.Login.Server";
 
 		private string mDatabase;
