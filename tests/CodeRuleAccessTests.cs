@@ -23,21 +23,6 @@ namespace Budget.Tests
             mAccess = new CodeRuleAccess(mLogin, mTrans);
         }
 
-        private object Scalar(string sql)
-        {
-            mTrans.Open();
-            try
-            {
-                SqlCommand cmd = mTrans.NewCommand();
-                cmd.CommandText = sql;
-                return cmd.ExecuteScalar();
-            }
-            finally
-            {
-                mTrans.Close();
-            }
-        }
-
         [Fact]
         public void GetCodeRuleGetCodeRulesContainsAndIsHasChildReadTheRules()
         {
@@ -105,20 +90,20 @@ namespace Budget.Tests
         {
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
-                Scalar("insert into BG_FormOrgan (cFormCode, cOrganCode) values ('TOF1', '9101')");
+                StandIn.Run(mTrans, "insert into BG_FormOrgan (cFormCode, cOrganCode) values ('TOF1', '9101')");
                 mAccess.UpdateDataBaseRelations("Organ", "add", mTrans);
                 mAccess.UpdateCodeRuleDatas("Organ", new Hashtable { { "9101", "9105" } }, new Hashtable { { "9106", "" } }, mTrans);
                 mAccess.UpdateDataBaseRelations("Organ", "drop", mTrans);
-                Assert.Equal("9106", Scalar("select cOrganName from BG_Organ where cOrganCode='9106'"));
-                Assert.Equal(0, Convert.ToInt32(Scalar("select count(*) from BG_Organ where cOrganCode='9101'")));
-                Assert.Equal(1, Convert.ToInt32(Scalar("select count(*) from BG_FormOrgan where cFormCode='TOF1' and cOrganCode='9105'")));
-                Assert.Equal("一部的A1", Scalar("select cItemName from BG_ArchiveData where cKey='TODept' and cOrganCode='9105'"));
-                Assert.Equal("Bob", Scalar("select cColumnValue from BG_ArchiveColumnData where cKey='TODept' and cOrganCode='9105'"));
+                Assert.Equal("9106", StandIn.Run(mTrans, "select cOrganName from BG_Organ where cOrganCode='9106'"));
+                Assert.Equal(0, Convert.ToInt32(StandIn.Run(mTrans, "select count(*) from BG_Organ where cOrganCode='9101'")));
+                Assert.Equal(1, Convert.ToInt32(StandIn.Run(mTrans, "select count(*) from BG_FormOrgan where cFormCode='TOF1' and cOrganCode='9105'")));
+                Assert.Equal("一部的A1", StandIn.Run(mTrans, "select cItemName from BG_ArchiveData where cKey='TODept' and cOrganCode='9105'"));
+                Assert.Equal("Bob", StandIn.Run(mTrans, "select cColumnValue from BG_ArchiveColumnData where cKey='TODept' and cOrganCode='9105'"));
                 SqlException refused = Assert.Throws<SqlException>(() =>
                     mAccess.UpdateCodeRuleDatas("Organ", new Hashtable { { "9105", "9107" } }, new Hashtable(), mTrans));
                 Assert.Contains("FK_BG_FormOrgan_BG_Organ", refused.Message);
             });
-            Assert.Equal(1, Convert.ToInt32(Scalar("select count(*) from BG_Organ where cOrganCode='9101'")));
+            Assert.Equal(1, Convert.ToInt32(StandIn.Run(mTrans, "select count(*) from BG_Organ where cOrganCode='9101'")));
         }
 
         [Fact]
@@ -129,9 +114,9 @@ namespace Budget.Tests
                 mAccess.UpdateDataBaseRelations("TOSort", "add", mTrans);
                 mAccess.UpdateCodeRuleDatas("TOSort", new Hashtable { { "1001", "1003" } }, new Hashtable { { "30", "" } }, mTrans);
                 mAccess.UpdateDataBaseRelations("TOSort", "drop", mTrans);
-                Assert.Equal("TO类一甲", Scalar("select cItemName from BG_ArchiveData where cKey='TOSort' and cItemCode='1003'"));
-                Assert.Equal("30", Scalar("select cItemName from BG_ArchiveData where cKey='TOSort' and cItemCode='30'"));
-                Assert.Equal(2, Convert.ToInt32(Scalar("select count(*) from BG_ArchiveData where cKey='TODept' and cSortCode='1003'")));
+                Assert.Equal("TO类一甲", StandIn.Run(mTrans, "select cItemName from BG_ArchiveData where cKey='TOSort' and cItemCode='1003'"));
+                Assert.Equal("30", StandIn.Run(mTrans, "select cItemName from BG_ArchiveData where cKey='TOSort' and cItemCode='30'"));
+                Assert.Equal(2, Convert.ToInt32(StandIn.Run(mTrans, "select count(*) from BG_ArchiveData where cKey='TODept' and cSortCode='1003'")));
             });
         }
     }

@@ -51,13 +51,6 @@ namespace Budget.Tests
             return f.TargetCode + "|" + Keys(f) + "|" + f.Period + "|" + f.Period1.ToString("0.##", CultureInfo.InvariantCulture) + "," + f.Period4.ToString("0.##", CultureInfo.InvariantCulture);
         }
 
-        private void Exec(string sql)
-        {
-            SqlCommand cmd = mTrans.NewCommand();
-            cmd.CommandText = sql;
-            cmd.ExecuteNonQuery();
-        }
-
         private static XmlDocument Xml(string text)
         {
             XmlDocument doc = new XmlDocument();
@@ -130,7 +123,7 @@ namespace Budget.Tests
             {
                 // Enough end-grade rights for a right string to reach the control query's digit (12).
                 for (int digit = 3; digit <= 13; digit++)
-                    Exec("insert into BG_Auth (cAuthID, cAuthName, iOrder, iDigit, bEndGrade) values (N'C2R" + digit + "', N'C2 right " + digit + "', " + digit + ", " + digit + ", 1)");
+                    StandIn.Run(mTrans, "insert into BG_Auth (cAuthID, cAuthName, iOrder, iDigit, bEndGrade) values (N'C2R" + digit + "', N'C2 right " + digit + "', " + digit + ", " + digit + ", 1)");
                 CtrlRulesMasterAccess masters = new CtrlRulesMasterAccess(mLogin, mTrans);
                 masters.StartCtrlUpdate("C2A", "K2G", "true", masters.GetCtrlRulesMaster("C2A", "K2G").Stamp);
 

@@ -50,21 +50,14 @@ namespace Budget.Tests
 			return objs;
 		}
 
-		private object Exec(string sql)
-		{
-			System.Data.SqlClient.SqlCommand cmd = mTrans.NewCommand();
-			cmd.CommandText = sql;
-			return cmd.ExecuteScalar();
-		}
-
 		/// <summary>Runs a job on the pairs A2P1 (A2F1, A2), A2P2 (A2F2, A201) and A2P3 (A2F1, A20101), rolled back after.</summary>
 		private void WithPairs(Action job)
 		{
 			StandIn.InRolledBackTransaction(mTrans, () =>
 			{
-				Exec("INSERT INTO BG_FormOrgan (cPKID, cFormCode, cOrganCode) VALUES (N'A2P1', N'A2F1', N'A2')");
-				Exec("INSERT INTO BG_FormOrgan (cPKID, cFormCode, cOrganCode) VALUES (N'A2P2', N'A2F2', N'A201')");
-				Exec("INSERT INTO BG_FormOrgan (cPKID, cFormCode, cOrganCode) VALUES (N'A2P3', N'A2F1', N'A20101')");
+				StandIn.Run(mTrans, "INSERT INTO BG_FormOrgan (cPKID, cFormCode, cOrganCode) VALUES (N'A2P1', N'A2F1', N'A2')");
+				StandIn.Run(mTrans, "INSERT INTO BG_FormOrgan (cPKID, cFormCode, cOrganCode) VALUES (N'A2P2', N'A2F2', N'A201')");
+				StandIn.Run(mTrans, "INSERT INTO BG_FormOrgan (cPKID, cFormCode, cOrganCode) VALUES (N'A2P3', N'A2F1', N'A20101')");
 				job();
 			});
 		}
@@ -146,11 +139,11 @@ namespace Budget.Tests
 				Assert.Equal(new[] { "A2P1|A2F1|A2", "A2P6|A2F1|A202" }, Pairs(mAccess.GetFormOrgansByFormCode("A2F1")));
 				Assert.Equal(new[] { "A2P2|A2F2|A201" }, Pairs(mAccess.GetFormOrgansByFormCode("A2F2")));
 
-				Exec("INSERT INTO BG_FormData (cFormCode, cVersionCode, cOrganCode, iState) VALUES (N'A2F2', N'V03', N'A201', 1)");
+				StandIn.Run(mTrans, "INSERT INTO BG_FormData (cFormCode, cVersionCode, cOrganCode, iState) VALUES (N'A2F2', N'V03', N'A201', 1)");
 				mAccess.Update(NewPairs("A2P7|A2F3|A201"), false, "A201");
 				Assert.Equal(new[] { "A2P7|A2F3|A201" }, Pairs(mAccess.GetFormOrgansByOrganCode("A201")));
 				Assert.Empty(Pairs(mAccess.GetFormOrgansByFormCode("A2F2")));
-				Assert.Equal(0, Exec("SELECT COUNT(*) FROM BG_FormData WHERE cFormCode = N'A2F2'"));
+				Assert.Equal(0, StandIn.Run(mTrans, "SELECT COUNT(*) FROM BG_FormData WHERE cFormCode = N'A2F2'"));
 			});
 		}
 
@@ -164,7 +157,7 @@ namespace Budget.Tests
 			});
 			WithPairs(() =>
 			{
-				Exec("INSERT INTO BG_FormData (cFormCode, cVersionCode, cOrganCode, iState) VALUES (N'A2F2', N'V03', N'A201', 2)");
+				StandIn.Run(mTrans, "INSERT INTO BG_FormData (cFormCode, cVersionCode, cOrganCode, iState) VALUES (N'A2F2', N'V03', N'A201', 2)");
 				Exception submitted = Assert.Throws<Exception>(() => mAccess.Update(new FormOrganCollection(), true, "A2F2"));
 				Assert.Equal("删除本级编制机构数据时出错(编制机构A201的A2F2预算表已经提交)！", submitted.Message);
 			});

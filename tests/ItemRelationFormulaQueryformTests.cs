@@ -27,13 +27,6 @@ namespace Budget.Tests
             mQueryforms = new QueryformAccess(login, mTrans);
         }
 
-        private void Exec(string sql)
-        {
-            System.Data.SqlClient.SqlCommand cmd = mTrans.NewCommand();
-            cmd.CommandText = sql;
-            cmd.ExecuteNonQuery();
-        }
-
         /// <summary>This area's relations as "order:left>right".</summary>
         private string[] MyRelations()
         {
@@ -170,7 +163,7 @@ namespace Budget.Tests
         {
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
-                Exec(Forms);
+                StandIn.Run(mTrans, Forms);
                 CustomQueryFormContent form = mQueryforms.GetQueryform("TYQ1");
                 Assert.Equal("TYTYQ1", form.BgForm.Name);
                 Assert.Equal("TYI1", form.Items[0].ItemCode);
@@ -194,7 +187,7 @@ namespace Budget.Tests
         {
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
-                Exec(Forms);
+                StandIn.Run(mTrans, Forms);
                 CustomQueryFormContent form = mQueryforms.GetQueryform("TYQ1");
                 form.PeriodEnd = 12;
                 form.ConditionExpression = "";

@@ -31,21 +31,6 @@ namespace Budget.Tests
 			mAccess = new MakingListAccess(login, mTrans);
 		}
 
-		private object Scalar(string sql)
-		{
-			mTrans.Open();
-			try
-			{
-				SqlCommand cmd = mTrans.NewCommand();
-				cmd.CommandText = sql;
-				return cmd.ExecuteScalar();
-			}
-			finally
-			{
-				mTrans.Close();
-			}
-		}
-
 		/// <summary>The list of ML1 in V01 as "N|T organ-period:state:order" of rows at the organ (all when "").</summary>
 		private string List(string organ)
 		{
@@ -98,8 +83,8 @@ namespace Budget.Tests
 			{
 				Assert.Equal("true", mAccess.SaveBudgetDataList(data, text, list, listText, Rows(N1 + "/2").Replace("/>", " iOrder='9'/>"), "V01", "ML1", "0101", "dave"));
 				Assert.Equal("N0101-1:0:1,N0102-1:0:1,T0101-1:2:1,N02-1:0:3,T02-1:0:3,N0101-3:0:5,N0101-2:1:9", List(""));
-				Assert.Equal(11m, Scalar("select fPeriod1 from BG_FormBGDatas where cFBDId = '" + N1 + "'"));
-				Assert.Equal("dave", Scalar("select cOrganizer from BG_FormListBGDatas l inner join BG_FormBGTextDatas d on d.cFBDId = l.cFBDId where d.cCaliberCode1 = '02'"));
+				Assert.Equal(11m, StandIn.Run(mTrans, "select fPeriod1 from BG_FormBGDatas where cFBDId = '" + N1 + "'"));
+				Assert.Equal("dave", StandIn.Run(mTrans, "select cOrganizer from BG_FormListBGDatas l inner join BG_FormBGTextDatas d on d.cFBDId = l.cFBDId where d.cCaliberCode1 = '02'"));
 				// The numeric rows get execution rows (N1 has one) and list rows; the text target has no execution target.
 				Assert.Equal("B2300001-0101:13,B2300001-02:1", Exec());
 			});
@@ -108,7 +93,7 @@ namespace Budget.Tests
 			AddRow(list, N1, "ML01", "B1300001", "0101", 11m, 2);
 			Assert.Equal("false", mAccess.SaveBudgetDataList(data, text, list, listText, "", "V01", "ML1", "0101", "dave"));
 			Assert.Equal("要保存的预算行数据不是编制状态，请重新刷新数据！", mAccess.ShareString);
-			Assert.Equal(10m, Scalar("select fPeriod1 from BG_FormBGDatas where cFBDId = '" + N1 + "'"));
+			Assert.Equal(10m, StandIn.Run(mTrans, "select fPeriod1 from BG_FormBGDatas where cFBDId = '" + N1 + "'"));
 			Assert.Equal("N0101-1:0:1,N0102-1:0:1,T0101-1:2:1,N0101-2:1:2", List(""));
 		}
 
@@ -186,7 +171,7 @@ namespace Budget.Tests
 			{
 				mAccess.SubmitBudgetDataList(Rows(N1 + "/1", N2 + "/1"), "carl");
 				Assert.Equal("N0101-1:1:1,N0102-1:1:1,T0101-1:2:1,N0101-2:1:2", List(""));
-				Assert.Equal("carl", Scalar("select cSubmitter from BG_FormListBGDatas where cFBDId = '" + N2 + "'"));
+				Assert.Equal("carl", StandIn.Run(mTrans, "select cSubmitter from BG_FormListBGDatas where cFBDId = '" + N2 + "'"));
 				Assert.True(mAccess.isAllSameState("ML1", "V01", "0102", 1));
 				Assert.False(mAccess.isAllSameState("ML1", "V01", "0101", 1));
 				Assert.True(mAccess.isHaveState("ML1", "V01", "0101", 2));
@@ -194,7 +179,7 @@ namespace Budget.Tests
 
 				mAccess.CancelSubmitBudgetDataList(Rows(N1 + "/2"));
 				Assert.Equal("N0101-1:1:1,N0102-1:1:1,T0101-1:2:1,N0101-2:0:2", List(""));
-				Assert.Equal("", Scalar("select cSubmitter from BG_FormListBGDatas where cFBDId = '" + N1 + "' and iPeriod = 2"));
+				Assert.Equal("", StandIn.Run(mTrans, "select cSubmitter from BG_FormListBGDatas where cFBDId = '" + N1 + "' and iPeriod = 2"));
 			});
 			// One row not made stops the batch: the rows before it stay as they were.
 			Exception e = Assert.Throws<Exception>(() => mAccess.SubmitBudgetDataList(Rows(N2 + "/1", N1 + "/2"), "carl"));
@@ -212,8 +197,8 @@ namespace Budget.Tests
 				mAccess.AuditingBudgetDataList(Rows(N1 + "/2"), "dave");
 				mAccess.CancelAuditingBudgetDataList(Rows(T1 + "/1"));
 				Assert.Equal("N0101-1:0:1,N0102-1:0:1,T0101-1:1:1,N0101-2:2:2", List(""));
-				Assert.Equal("dave", Scalar("select cAuditor from BG_FormListBGDatas where cFBDId = '" + N1 + "' and iPeriod = 2"));
-				Assert.Equal("", Scalar("select cAuditor from BG_FormListBGDatas where cFBDId = '" + T1 + "'"));
+				Assert.Equal("dave", StandIn.Run(mTrans, "select cAuditor from BG_FormListBGDatas where cFBDId = '" + N1 + "' and iPeriod = 2"));
+				Assert.Equal("", StandIn.Run(mTrans, "select cAuditor from BG_FormListBGDatas where cFBDId = '" + T1 + "'"));
 			});
 			Exception e = Assert.Throws<Exception>(() => mAccess.AuditingBudgetDataList(Rows(N1 + "/1"), "dave"));
 			Assert.Equal("要审核的行数据不是提交状态，请重新刷新数据！", e.Message);
@@ -234,12 +219,12 @@ namespace Budget.Tests
 			{
 				Assert.True(mAccess.DelBudgetDataList(list, listText, "V01", "ML1", "0101"));
 				Assert.Equal("N0101-2:1:1", List("0101"));
-				Assert.Equal(0m, Scalar("select fPeriod1 from BG_FormBGDatas where cFBDId = '" + N1 + "'"));
-				Assert.Equal(20m, Scalar("select fPeriod2 from BG_FormBGDatas where cFBDId = '" + N1 + "'"));
-				Assert.Equal(0, Scalar("select count(*) from BG_FormBGTextDatas where cFormCode = 'ML1'"));
+				Assert.Equal(0m, StandIn.Run(mTrans, "select fPeriod1 from BG_FormBGDatas where cFBDId = '" + N1 + "'"));
+				Assert.Equal(20m, StandIn.Run(mTrans, "select fPeriod2 from BG_FormBGDatas where cFBDId = '" + N1 + "'"));
+				Assert.Equal(0, StandIn.Run(mTrans, "select count(*) from BG_FormBGTextDatas where cFormCode = 'ML1'"));
 				// The execution row lost its only list row, so it went too.
 				Assert.Equal("", Exec());
-				Assert.Equal(0, Scalar("select count(*) from BG_FormFactDatas where cItemCode = 'ML01'"));
+				Assert.Equal(0, StandIn.Run(mTrans, "select count(*) from BG_FormFactDatas where cItemCode = 'ML01'"));
 			});
 		}
 
@@ -248,7 +233,7 @@ namespace Budget.Tests
 		{
 			StandIn.InRolledBackTransaction(mTrans, () =>
 			{
-				Scalar("insert into BG_FormData (cFormCode, cVersionCode, cOrganCode, iState) values ('ML1', 'V01', '0102', 2)");
+				StandIn.Run(mTrans, "insert into BG_FormData (cFormCode, cVersionCode, cOrganCode, iState) values ('ML1', 'V01', '0102', 2)");
 				Assert.False(mAccess.DelOrganDataForFact("ML1", "0102"));
 				Assert.Equal(BudgetResMgr.GetResString("Making.5029"), mAccess.ShareString);
 				Assert.True(mAccess.DelOrganDataForFact("ML1", "0101"));
@@ -268,12 +253,12 @@ namespace Budget.Tests
 				Assert.Equal("B2300001-0101:12,B2300001-0102:1", Exec());
 
 				// Once the form's items change, every row of the form goes.
-				Scalar("delete from BG_FormItemTarget where cFormCode = 'ML1' and cItemCode = 'ML02'");
+				StandIn.Run(mTrans, "delete from BG_FormItemTarget where cFormCode = 'ML1' and cItemCode = 'ML02'");
 				Assert.True(mAccess.AdjustBudgetData("ML1"));
 				Assert.Equal("", List(""));
 				Assert.Equal("", Exec());
-				Assert.Equal(0, Scalar("select count(*) from BG_FormFactDatas where cItemCode = 'ML01'"));
-				Assert.Equal(0, Scalar("select count(*) from BG_FormBGTextDatas where cFormCode = 'ML1'"));
+				Assert.Equal(0, StandIn.Run(mTrans, "select count(*) from BG_FormFactDatas where cItemCode = 'ML01'"));
+				Assert.Equal(0, StandIn.Run(mTrans, "select count(*) from BG_FormBGTextDatas where cFormCode = 'ML1'"));
 			});
 		}
 

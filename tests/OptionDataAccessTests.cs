@@ -25,20 +25,6 @@ namespace Budget.Tests
             mAccess = new OptionDataAccess(mLogin, mTrans);
         }
 
-        private void Exec(string sql)
-        {
-            System.Data.SqlClient.SqlCommand cmd = mTrans.NewCommand();
-            cmd.CommandText = sql;
-            cmd.ExecuteNonQuery();
-        }
-
-        private object Scalar(string sql)
-        {
-            System.Data.SqlClient.SqlCommand cmd = mTrans.NewCommand();
-            cmd.CommandText = sql;
-            return cmd.ExecuteScalar();
-        }
-
         private static string Refused(Action job)
         {
             return Assert.ThrowsAny<Exception>(job).Message;
@@ -96,12 +82,12 @@ namespace Budget.Tests
         {
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
-                Exec("insert into BG_FormFactDatas (cFormCode, cItemCode, cTargetCode) values ('TYW1', 'TYI1', 'B1300001')");
-                Exec("insert into BG_FormBGDatas (cFormCode, cItemCode, cTargetCode, cVersionCode) values ('TYW1', 'TYI1', 'B1300001', 'V01')");
+                StandIn.Run(mTrans, "insert into BG_FormFactDatas (cFormCode, cItemCode, cTargetCode) values ('TYW1', 'TYI1', 'B1300001')");
+                StandIn.Run(mTrans, "insert into BG_FormBGDatas (cFormCode, cItemCode, cTargetCode, cVersionCode) values ('TYW1', 'TYI1', 'B1300001', 'V01')");
                 Assert.True(mAccess.ClearDataAccess(2));
                 Assert.Equal("", mAccess.ShareString);
-                Assert.Equal(0, Scalar("select count(*) from BG_FormFactDatas"));
-                Assert.Equal(1, Scalar("select count(*) from BG_FormBGDatas where cFormCode = 'TYW1'"));
+                Assert.Equal(0, StandIn.Run(mTrans, "select count(*) from BG_FormFactDatas"));
+                Assert.Equal(1, StandIn.Run(mTrans, "select count(*) from BG_FormBGDatas where cFormCode = 'TYW1'"));
                 mAccess.ShareString = "earlier";
                 Assert.False(mAccess.ClearDataAccess(1));
             });
@@ -112,17 +98,17 @@ namespace Budget.Tests
         {
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
-                Exec("insert into BG_GroupFormData (cFormCode, cVersionCode) values ('TYW1', 'V01')");
-                Exec("insert into BG_GroupFormBGDatas (cItemCode, cTargetCode, cVersionCode) values ('TYI1', 'B1300001', 'V01')");
-                Exec("insert into BG_CtrlAccount (cAccountID, cConnString) values ('TYC1', 'server=a;database=UFDATA_002_2023;uid=sa')");
-                Exec("insert into BG_CtrlAccount (cAccountID, cConnString) values ('TYC2', 'server=a;Database=UFDATA_002_2023;')");
-                Exec("insert into BG_BudgetAccount (cAccountID, cConnString) values ('TYB1', 'database=UFDATA_003_2022;')");
+                StandIn.Run(mTrans, "insert into BG_GroupFormData (cFormCode, cVersionCode) values ('TYW1', 'V01')");
+                StandIn.Run(mTrans, "insert into BG_GroupFormBGDatas (cItemCode, cTargetCode, cVersionCode) values ('TYI1', 'B1300001', 'V01')");
+                StandIn.Run(mTrans, "insert into BG_CtrlAccount (cAccountID, cConnString) values ('TYC1', 'server=a;database=UFDATA_002_2023;uid=sa')");
+                StandIn.Run(mTrans, "insert into BG_CtrlAccount (cAccountID, cConnString) values ('TYC2', 'server=a;Database=UFDATA_002_2023;')");
+                StandIn.Run(mTrans, "insert into BG_BudgetAccount (cAccountID, cConnString) values ('TYB1', 'database=UFDATA_003_2022;')");
                 Assert.True(mAccess.ClearImport());
-                Assert.Equal(0, Scalar("select count(*) from BG_GroupFormData"));
-                Assert.Equal(0, Scalar("select count(*) from BG_GroupFormBGDatas"));
-                Assert.Equal("server=a;database=UFDATA_002_2024;uid=sa", Scalar("select cConnString from BG_CtrlAccount where cAccountID = 'TYC1'"));
-                Assert.Equal("server=a;Database=UFDATA_002_2023;", Scalar("select cConnString from BG_CtrlAccount where cAccountID = 'TYC2'"));
-                Assert.Equal("database=UFDATA_003_2024;", Scalar("select cConnString from BG_BudgetAccount where cAccountID = 'TYB1'"));
+                Assert.Equal(0, StandIn.Run(mTrans, "select count(*) from BG_GroupFormData"));
+                Assert.Equal(0, StandIn.Run(mTrans, "select count(*) from BG_GroupFormBGDatas"));
+                Assert.Equal("server=a;database=UFDATA_002_2024;uid=sa", StandIn.Run(mTrans, "select cConnString from BG_CtrlAccount where cAccountID = 'TYC1'"));
+                Assert.Equal("server=a;Database=UFDATA_002_2023;", StandIn.Run(mTrans, "select cConnString from BG_CtrlAccount where cAccountID = 'TYC2'"));
+                Assert.Equal("database=UFDATA_003_2024;", StandIn.Run(mTrans, "select cConnString from BG_BudgetAccount where cAccountID = 'TYB1'"));
             });
         }
 
@@ -131,23 +117,23 @@ namespace Budget.Tests
         {
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
-                Exec("insert into BG_Form (cFormCode, cFormName) values ('TYW1', 'TY废数据表')");
-                Exec("insert into BG_FormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, iPeriodType) values ('TYW1', 'TYI1', '001', 1, 0)");
-                Exec("insert into BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, bInput) values ('TYW1', 1, 1, 'TYI1', 'B1300001', 'Organ', '0101', '', '', '', '', 1)");
+                StandIn.Run(mTrans, "insert into BG_Form (cFormCode, cFormName) values ('TYW1', 'TY废数据表')");
+                StandIn.Run(mTrans, "insert into BG_FormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, iPeriodType) values ('TYW1', 'TYI1', '001', 1, 0)");
+                StandIn.Run(mTrans, "insert into BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, bInput) values ('TYW1', 1, 1, 'TYI1', 'B1300001', 'Organ', '0101', '', '', '', '', 1)");
                 string figure = "insert into {0} ({1}, cFormCode, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3{2}) values ('{3}', 'TYW1', '{4}', 'B1300001', 'Organ', '{5}', '', '', '', ''{6})";
-                Exec(string.Format(figure, "BG_FormBGDatas", "cFBDId", ", cVersionCode", "7C000000-0000-0000-0000-000000000001", "TYI1", "0101", ", 'V01'"));
-                Exec(string.Format(figure, "BG_FormBGDatas", "cFBDId", ", cVersionCode", "7C000000-0000-0000-0000-000000000002", "TYI1", "0102", ", 'V01'"));
-                Exec(string.Format(figure, "BG_FormBGDatas", "cFBDId", ", cVersionCode", "7C000000-0000-0000-0000-000000000003", "TYI9", "0101", ", 'V01'"));
-                Exec(string.Format(figure, "BG_FormFactDatas", "cFFDId", "", "7C000000-0000-0000-0000-000000000004", "TYI1", "0102", ""));
-                Exec("insert into BG_FormListBGDatas (cFBDId, iPeriodType, iPeriod) values ('7C000000-0000-0000-0000-000000000001', 0, 1)");
-                Exec("insert into BG_FormListBGDatas (cFBDId, iPeriodType, iPeriod) values ('7C000000-0000-0000-0000-000000000009', 0, 1)");
-                Exec("insert into BG_FormData (cFormCode, cVersionCode, cOrganCode) values ('TYW1', 'V01', '0101')");
+                StandIn.Run(mTrans, string.Format(figure, "BG_FormBGDatas", "cFBDId", ", cVersionCode", "7C000000-0000-0000-0000-000000000001", "TYI1", "0101", ", 'V01'"));
+                StandIn.Run(mTrans, string.Format(figure, "BG_FormBGDatas", "cFBDId", ", cVersionCode", "7C000000-0000-0000-0000-000000000002", "TYI1", "0102", ", 'V01'"));
+                StandIn.Run(mTrans, string.Format(figure, "BG_FormBGDatas", "cFBDId", ", cVersionCode", "7C000000-0000-0000-0000-000000000003", "TYI9", "0101", ", 'V01'"));
+                StandIn.Run(mTrans, string.Format(figure, "BG_FormFactDatas", "cFFDId", "", "7C000000-0000-0000-0000-000000000004", "TYI1", "0102", ""));
+                StandIn.Run(mTrans, "insert into BG_FormListBGDatas (cFBDId, iPeriodType, iPeriod) values ('7C000000-0000-0000-0000-000000000001', 0, 1)");
+                StandIn.Run(mTrans, "insert into BG_FormListBGDatas (cFBDId, iPeriodType, iPeriod) values ('7C000000-0000-0000-0000-000000000009', 0, 1)");
+                StandIn.Run(mTrans, "insert into BG_FormData (cFormCode, cVersionCode, cOrganCode) values ('TYW1', 'V01', '0101')");
                 mAccess.ClearWasteBudgetData();
-                Assert.Equal(1, Scalar("select count(*) from BG_FormBGDatas where cFormCode = 'TYW1'"));
-                Assert.Equal("7C000000-0000-0000-0000-000000000001", Scalar("select cFBDId from BG_FormBGDatas where cFormCode = 'TYW1'").ToString().ToUpper());
-                Assert.Equal(0, Scalar("select count(*) from BG_FormFactDatas where cFormCode = 'TYW1'"));
-                Assert.Equal(1, Scalar("select count(*) from BG_FormListBGDatas where cFBDId like '7C%'"));
-                Assert.Equal(0, Scalar("select count(*) from BG_FormData where cFormCode = 'TYW1'"));
+                Assert.Equal(1, StandIn.Run(mTrans, "select count(*) from BG_FormBGDatas where cFormCode = 'TYW1'"));
+                Assert.Equal("7C000000-0000-0000-0000-000000000001", StandIn.Run(mTrans, "select cFBDId from BG_FormBGDatas where cFormCode = 'TYW1'").ToString().ToUpper());
+                Assert.Equal(0, StandIn.Run(mTrans, "select count(*) from BG_FormFactDatas where cFormCode = 'TYW1'"));
+                Assert.Equal(1, StandIn.Run(mTrans, "select count(*) from BG_FormListBGDatas where cFBDId like '7C%'"));
+                Assert.Equal(0, StandIn.Run(mTrans, "select count(*) from BG_FormData where cFormCode = 'TYW1'"));
             });
         }
 
@@ -156,17 +142,17 @@ namespace Budget.Tests
         {
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
-                Exec("insert into BG_Form (cFormCode, cFormName, bMakingDutyOrganSame) values ('TYW2', 'TY统一表', 1)");
-                Exec("insert into BG_FormOrgan (cFormCode, cOrganCode) values ('TYW2', '0101')");
-                Exec("insert into BG_FormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, iPeriodType) values ('TYW2', 'TYI2', '001', 1, 0)");
-                Exec("insert into BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, bInput) values ('TYW2', 1, 1, 'TYI2', 'B1300001', 'Organ', '', '', '', '', '', 1)");
+                StandIn.Run(mTrans, "insert into BG_Form (cFormCode, cFormName, bMakingDutyOrganSame) values ('TYW2', 'TY统一表', 1)");
+                StandIn.Run(mTrans, "insert into BG_FormOrgan (cFormCode, cOrganCode) values ('TYW2', '0101')");
+                StandIn.Run(mTrans, "insert into BG_FormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, iPeriodType) values ('TYW2', 'TYI2', '001', 1, 0)");
+                StandIn.Run(mTrans, "insert into BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, bInput) values ('TYW2', 1, 1, 'TYI2', 'B1300001', 'Organ', '', '', '', '', '', 1)");
                 foreach (string organ in new[] { "0101", "0102" })
-                    Exec("insert into BG_FormBGDatas (cFormCode, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cVersionCode) values ('TYW2', 'TYI2', 'B1300001', 'Organ', '" + organ + "', '', '', '', '', 'V01')");
-                Exec("insert into BG_FormData (cFormCode, cVersionCode, cOrganCode) values ('TYW2', 'V01', '0101')");
+                    StandIn.Run(mTrans, "insert into BG_FormBGDatas (cFormCode, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cVersionCode) values ('TYW2', 'TYI2', 'B1300001', 'Organ', '" + organ + "', '', '', '', '', 'V01')");
+                StandIn.Run(mTrans, "insert into BG_FormData (cFormCode, cVersionCode, cOrganCode) values ('TYW2', 'V01', '0101')");
                 mAccess.ClearWasteBudgetData();
-                Assert.Equal("0101", Scalar("select cCaliberCode1 from BG_FormBGDatas where cFormCode = 'TYW2'"));
-                Assert.Equal(1, Scalar("select count(*) from BG_FormBGDatas where cFormCode = 'TYW2'"));
-                Assert.Equal(1, Scalar("select count(*) from BG_FormData where cFormCode = 'TYW2'"));
+                Assert.Equal("0101", StandIn.Run(mTrans, "select cCaliberCode1 from BG_FormBGDatas where cFormCode = 'TYW2'"));
+                Assert.Equal(1, StandIn.Run(mTrans, "select count(*) from BG_FormBGDatas where cFormCode = 'TYW2'"));
+                Assert.Equal(1, StandIn.Run(mTrans, "select count(*) from BG_FormData where cFormCode = 'TYW2'"));
             });
         }
     }

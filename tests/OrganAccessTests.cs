@@ -47,13 +47,6 @@ namespace Budget.Tests
         /// <summary>Form TOF1 drawn up by 9101 and 910201, inside the test's transaction (other areas list every form's units).</summary>
         private const string FormOrgans = "insert into BG_FormOrgan (cFormCode, cOrganCode) values ('TOF1', '9101') insert into BG_FormOrgan (cFormCode, cOrganCode) values ('TOF1', '910201')";
 
-        private void Exec(string sql)
-        {
-            System.Data.SqlClient.SqlCommand cmd = mTrans.NewCommand();
-            cmd.CommandText = sql;
-            cmd.ExecuteNonQuery();
-        }
-
         [Fact]
         public void GetOrganGetOrgansChildrenAndAncestorsReadTheTree()
         {
@@ -83,7 +76,7 @@ namespace Budget.Tests
         {
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
-                Exec(FormOrgans);
+                StandIn.Run(mTrans, FormOrgans);
                 Assert.Equal(new[] { "91", "9101", "9102", "910201" }, Mine(mAccess.GetOrgansByFormCode("TOF1")));
                 Assert.Empty(mAccess.GetOrgansByFormCode("TOF9"));
                 Assert.Equal(new[] { "91", "9101", "9102", "910201" }, Mine(mAccess.GetOrgansByFormOrgan()));
@@ -107,7 +100,7 @@ namespace Budget.Tests
         {
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
-                Exec("update BG_Organ set bOwner=0");
+                StandIn.Run(mTrans, "update BG_Organ set bOwner=0");
                 Assert.Equal("没有本级机构！", Assert.Throws<AppException>(() => mAccess.GetOwnerOrgan()).Message);
             });
         }
@@ -179,7 +172,7 @@ namespace Budget.Tests
             Assert.Equal("System.Err.HasChild", Assert.Throws<AppException>(() => mAccess.Delete("9102")).Message);
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
-                Exec(FormOrgans);
+                StandIn.Run(mTrans, FormOrgans);
                 Assert.Equal("编码为:910201的机构，已经定义为编制机构，不允许删除，请先在编制机构指定模块将其删除",
                     Assert.Throws<AppException>(() => mAccess.Delete("910201")).Message);
             });
@@ -192,7 +185,7 @@ namespace Budget.Tests
             Assert.Equal("已经存在预算机构数据，无法导入部门档案！", Assert.Throws<AppException>(() => mAccess.ImportDepartment()).Message);
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
-                Exec("delete from BG_FormOrgan delete from BG_Organ");
+                StandIn.Run(mTrans, "delete from BG_FormOrgan delete from BG_Organ");
                 mAccess.ImportDepartment();
                 Organ unit = mAccess.GetOrgan("0");
                 Assert.Equal("演示单位", unit.OrganName);
@@ -202,7 +195,7 @@ namespace Budget.Tests
                 Assert.Equal("财务科", mAccess.GetOrgan("00101").OrganName);
                 Assert.Equal("122", new CodeRuleAccess(mLogin, mTrans).GetCodeRule("Organ").Rule);
 
-                Exec("delete from BG_Organ update ufsystem..UA_Account set cIsCompanyVer='1' where cAcc_Id='001'");
+                StandIn.Run(mTrans, "delete from BG_Organ update ufsystem..UA_Account set cIsCompanyVer='1' where cAcc_Id='001'");
                 mAccess.ImportDepartment();
                 Assert.Equal("142222", new CodeRuleAccess(mLogin, mTrans).GetCodeRule("Organ").Rule);
             });

@@ -64,6 +64,22 @@ namespace Budget.Tests
             }
         }
 
+        /// <summary>Runs SQL on the wrapper (in its transaction when one is open) and gives the first value, or null.</summary>
+        public static object Run(TransactionWrapper trans, string sql)
+        {
+            trans.Open();
+            try
+            {
+                SqlCommand cmd = trans.NewCommand();
+                cmd.CommandText = sql;
+                return cmd.ExecuteScalar();
+            }
+            finally
+            {
+                trans.Close();
+            }
+        }
+
         public void Dispose()
         {
             SqlConnection.ClearAllPools();

@@ -35,13 +35,6 @@ namespace Budget.Tests
                 .Where(c => c.StartsWith("TY")).ToArray();
         }
 
-        private void Exec(string sql)
-        {
-            System.Data.SqlClient.SqlCommand cmd = mTrans.NewCommand();
-            cmd.CommandText = sql;
-            cmd.ExecuteNonQuery();
-        }
-
         private static string Refused(Action job)
         {
             return Assert.ThrowsAny<Exception>(job).Message;
@@ -98,7 +91,7 @@ namespace Budget.Tests
             Assert.Equal("System.Err.NotParentCode", Refused(() => mGenres.Update(new GenreCollection { new Genre { GenreCode = "TY0301", GenreName = "x" } })));
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
-                Exec("insert into BG_Form (cFormCode, cFormName, cGenreCode) values ('TYF', 'TY表', 'TY01')");
+                StandIn.Run(mTrans, "insert into BG_Form (cFormCode, cFormName, cGenreCode) values ('TYF', 'TY表', 'TY01')");
                 Assert.Equal("已经被预算表引用的预算类型，不能扩展下级预算类型！", Refused(() => mGenres.Update(new GenreCollection { new Genre { GenreCode = "TY0101", GenreName = "x" } })));
             });
         }
@@ -123,7 +116,7 @@ namespace Budget.Tests
             Assert.Equal("System.Err.Delete", Refused(() => mGenres.Delete("TY09")));
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
-                Exec("insert into BG_Form (cFormCode, cFormName, cGenreCode) values ('TYF', 'TY表', 'TY02')");
+                StandIn.Run(mTrans, "insert into BG_Form (cFormCode, cFormName, cGenreCode) values ('TYF', 'TY表', 'TY02')");
                 Assert.Equal("预算类型(TY02)已经被预算表引用！", Refused(() => mGenres.Delete("TY02")));
             });
         }
