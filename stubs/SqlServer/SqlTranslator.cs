@@ -1202,18 +1202,7 @@ namespace SqlServerStandIn
                 throw new SqlErrorException("Cannot find either column \"" + parts.Last() + "\" or the user-defined function or aggregate \"" + string.Join(".", parts) + "." + name + "\", or the name is ambiguous.", 4121);
             }
             FunctionStatementBody body = Interpreter.FunctionOf(text);
-            if (fc.Parameters.Count != body.Parameters.Count)
-            {
-                throw fc.Parameters.Count > body.Parameters.Count
-                    ? new SqlErrorException("Procedure or function " + name + " has too many arguments specified.", 8144)
-                    : new SqlErrorException("An insufficient number of arguments were supplied for the procedure or function " + name + ".", 313);
-            }
-            // The parameters are bound to the arguments (translated here, as their types convert them).
-            var args = new Dictionary<string, Ex>(StringComparer.OrdinalIgnoreCase);
-            for (int i = 0; i < fc.Parameters.Count; i++)
-            {
-                args[body.Parameters[i].VariableName.Value] = Cast(Scalar(fc.Parameters[i], sc), TypeOf(body.Parameters[i].DataType, 1), null);
-            }
+            Dictionary<string, Ex> args = BindArguments(body, name, fc.Parameters, sc);
             Dictionary<string, Ex> outer = fnArgs;
             fnArgs = args;
             try
@@ -1236,18 +1225,25 @@ namespace SqlServerStandIn
                 throw new SqlErrorException("Invalid object name '" + name + "'.", 208);
             }
             FunctionStatementBody body = Interpreter.FunctionOf(text);
+            args = BindArguments(body, name, ps, sc);
+            return body;
+        }
+
+        /// <summary>A user function's parameters bound to the arguments of its call (translated here, as their types convert them).</summary>
+        Dictionary<string, Ex> BindArguments(FunctionStatementBody body, string name, IList<ScalarExpression> ps, Scope sc)
+        {
             if (ps.Count != body.Parameters.Count)
             {
                 throw ps.Count > body.Parameters.Count
                     ? new SqlErrorException("Procedure or function " + name + " has too many arguments specified.", 8144)
                     : new SqlErrorException("An insufficient number of arguments were supplied for the procedure or function " + name + ".", 313);
             }
-            args = new Dictionary<string, Ex>(StringComparer.OrdinalIgnoreCase);
+            var args = new Dictionary<string, Ex>(StringComparer.OrdinalIgnoreCase);
             for (int i = 0; i < ps.Count; i++)
             {
                 args[body.Parameters[i].VariableName.Value] = Cast(Scalar(ps[i], sc), TypeOf(body.Parameters[i].DataType, 1), null);
             }
-            return body;
+            return args;
         }
 
         /// <summary>The arguments of the user function being inlined, by parameter name, or null.</summary>
