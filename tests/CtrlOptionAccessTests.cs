@@ -35,28 +35,6 @@ namespace Budget.Tests
             mAccess = new CtrlOptionAccess(mLogin, mTrans);
         }
 
-        /// <summary>The rows that a query reads on the test's wrapper, their values joined by ':', each followed by ','.</summary>
-        private string Rows(string sql)
-        {
-            mTrans.Open();
-            try
-            {
-                SqlCommand cmd = mTrans.NewCommand();
-                cmd.CommandText = sql;
-                string rows = "";
-                using (SqlDataReader dr = cmd.ExecuteReader())
-                {
-                    while (dr.Read())
-                        rows += string.Join(":", Enumerable.Range(0, dr.FieldCount).Select(i => Convert.ToString(dr[i]))) + ",";
-                }
-                return rows;
-            }
-            finally
-            {
-                mTrans.Close();
-            }
-        }
-
         private static string Objects(CtrlObjectCollection objects)
         {
             return string.Join(";", objects.Where(o => o.SysId.StartsWith("L")).Select(o => o.SysId + "|" + o.Style + "|" + o.Name + "|" + o.IsStart + "|" + o.CtrlAccountId));
@@ -64,7 +42,7 @@ namespace Budget.Tests
 
         private string Bills()
         {
-            return Rows("select cBillCode from BG_CtrlObjectDatas where cBillCode like 'ALB%' order by cBillCode");
+            return StandIn.Rows(mTrans, "select cBillCode from BG_CtrlObjectDatas where cBillCode like 'ALB%' order by cBillCode");
         }
 
         private static string Xml(string account, params string[] checkedObjects)
@@ -129,7 +107,7 @@ namespace Budget.Tests
                 objects.Add(l2);
                 objects.Add(new CtrlObject { SysId = "L4", Style = 4, IsStart = true, Stamp = "" });
                 mAccess.Update(objects);
-                Assert.Equal("L1:1:False,L2:2:True,L3:3:False,L4:4:True,", Rows("select cSysId, iStyle, bIsStart from BG_CtrlObject where cSysId like 'L%' order by cSysId"));
+                Assert.Equal("L1:1:False,L2:2:True,L3:3:False,L4:4:True,", StandIn.Rows(mTrans, "select cSysId, iStyle, bIsStart from BG_CtrlObject where cSysId like 'L%' order by cSysId"));
             });
         }
 
@@ -151,7 +129,7 @@ namespace Budget.Tests
             Assert.True(mAccess.CheckForCtrlRuleStart());
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
-                Rows("update BG_CtrlAccount_Detail set bIsStart = 0");
+                StandIn.Rows(mTrans, "update BG_CtrlAccount_Detail set bIsStart = 0");
                 Assert.False(mAccess.CheckForCtrlRuleStart());
             });
         }
@@ -168,7 +146,7 @@ namespace Budget.Tests
             foreach (CtrlAccount account in Accounts(mLogin.Server))
                 Assert.Equal(mLogin.Server + "|UFDATA_001_2024|" + mLogin.AccountDatabaseConnectionString + "|" + account.AccountID, TakeBudgetAccounts(account.ConnString));
             Assert.Equal("L1|1|AL总账|True|AL1;L2|2|AL应付|False|AL1", Objects(mAccess.GetCtrlObjects("AL1")));
-            Rows("insert into BG_CtrlObjectDatas (cAccountID, cSysId, cBillCode, cItemCode, cTargetCode, iPeriod, fMoney) values (N'AL1', N'L1', N'ALB1', N'AL01', N'AL200L01', 1, 10)"
+            StandIn.Rows(mTrans, "insert into BG_CtrlObjectDatas (cAccountID, cSysId, cBillCode, cItemCode, cTargetCode, iPeriod, fMoney) values (N'AL1', N'L1', N'ALB1', N'AL01', N'AL200L01', 1, 10)"
                 + " insert into BG_CtrlObjectDatas (cAccountID, cSysId, cBillCode, cItemCode, cTargetCode, iPeriod, fMoney) values (N'al1', N'L1', N'ALB2', N'AL01', N'AL200L01', 2, 20)");
         }
 
@@ -178,7 +156,7 @@ namespace Budget.Tests
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
                 CtrlAccount account = new CtrlAccountAccess(mLogin, mTrans).GetCtrlAccounts()[0];
-                Rows("insert into BG_CtrlAccount_Detail (cAccountID, cSysId, bIsStart) values (N'" + account.AccountID + "', N'L1', 1)");
+                StandIn.Rows(mTrans, "insert into BG_CtrlAccount_Detail (cAccountID, cSysId, bIsStart) values (N'" + account.AccountID + "', N'L1', 1)");
                 LoginData elsewhere = new LoginData { AccountID = "999", YearID = "2024", Server = mLogin.Server, AccountDatabaseConnectionString = mLogin.AccountDatabaseConnectionString };
                 Exception e = Assert.Throws<Exception>(() => new CtrlOptionAccess(elsewhere, mTrans).Update(Xml(account.AccountID, "L1-"), "V01", Accounts(mLogin.Server)));
                 Assert.StartsWith("(服务器：" + account.ServerCode + "，账套" + account.DataSource + ")", e.Message);

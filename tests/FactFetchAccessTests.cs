@@ -22,33 +22,12 @@ namespace Budget.Tests
             mAccess = new FactFetchAccess(mLogin, mTrans);
         }
 
-        private string Rows(string sql)
-        {
-            mTrans.Open();
-            try
-            {
-                SqlCommand cmd = mTrans.NewCommand();
-                cmd.CommandText = sql;
-                string rows = "";
-                using (SqlDataReader dr = cmd.ExecuteReader())
-                {
-                    while (dr.Read())
-                        rows += string.Join(":", Enumerable.Range(0, dr.FieldCount).Select(i => Convert.ToString(dr[i]))) + ",";
-                }
-                return rows;
-            }
-            finally
-            {
-                mTrans.Close();
-            }
-        }
-
         /// <summary>Runs a job with form ALF1 made by organizations AL1 and AL101, then rolls back.</summary>
         private void WithOrgans(Action job)
         {
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
-                Rows("insert into BG_FormOrgan (cFormCode, cOrganCode) values (N'ALF1', N'AL1') insert into BG_FormOrgan (cFormCode, cOrganCode) values (N'ALF1', N'AL101')");
+                StandIn.Rows(mTrans, "insert into BG_FormOrgan (cFormCode, cOrganCode) values (N'ALF1', N'AL1') insert into BG_FormOrgan (cFormCode, cOrganCode) values (N'ALF1', N'AL101')");
                 job();
             });
         }
@@ -83,10 +62,10 @@ namespace Budget.Tests
         {
             WithOrgans(() =>
             {
-                Rows("insert into BG_Organ (cOrganCode, cOrganName) values (N'AL2', N'AL二部') insert into BG_FormOrgan (cFormCode, cOrganCode) values (N'ALF1', N'AL2')");
+                StandIn.Rows(mTrans, "insert into BG_Organ (cOrganCode, cOrganName) values (N'AL2', N'AL二部') insert into BG_FormOrgan (cFormCode, cOrganCode) values (N'ALF1', N'AL2')");
                 Exception e = Assert.Throws<Exception>(() => mAccess.GetFactFetchStructures(Items("AL01"), "AL2"));
                 Assert.Equal("获得执行数公式构成出错！(错误发生在对执行数公式第一口径的过滤操作中)\n可能是预算项目AL01的执行数公式与预算表的结构不相符。", e.Message);
-                Rows("insert into BG_FactFormula (cPKID, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cExpr)"
+                StandIn.Rows(mTrans, "insert into BG_FactFormula (cPKID, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cExpr)"
                     + " values (N'AL-FD', N'AL01', N'AL200L01', N'Organ', N'AL101', N'ALPrj', N'P', N'', N'', N'FACT(4)')");
                 e = Assert.Throws<Exception>(() => mAccess.GetFactFetchStructures(Items("AL01"), "AL101"));
                 Assert.Equal("获得执行数公式构成出错！(执行数公式相同项目和指标的口径明细定义重复)", e.Message);
@@ -100,7 +79,7 @@ namespace Budget.Tests
             {
                 Assert.True(mAccess.FetchFromCtrlFact(2, 3) >= 2);
                 Assert.Equal("ALF1:AL101:P1:5.00000000:20.00000000:30.00000000:,ALF1:AL1:P2::2.00000000:3.00000000:,",
-                    Rows("select cFormCode, cCaliberCode1, cCaliberCode2, fPeriod1, fPeriod2, fPeriod3, fPeriod4 from BG_FormFactDatas where cItemCode = N'AL01' order by cCaliberCode2"));
+                    StandIn.Rows(mTrans, "select cFormCode, cCaliberCode1, cCaliberCode2, fPeriod1, fPeriod2, fPeriod3, fPeriod4 from BG_FormFactDatas where cItemCode = N'AL01' order by cCaliberCode2"));
             });
         }
 

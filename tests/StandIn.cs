@@ -80,6 +80,28 @@ namespace Budget.Tests
             }
         }
 
+        /// <summary>The rows that a query reads on the wrapper, their values joined by ':', each followed by ','.</summary>
+        public static string Rows(TransactionWrapper trans, string sql)
+        {
+            trans.Open();
+            try
+            {
+                SqlCommand cmd = trans.NewCommand();
+                cmd.CommandText = sql;
+                string rows = "";
+                using (SqlDataReader dr = cmd.ExecuteReader())
+                {
+                    while (dr.Read())
+                        rows += string.Join(":", Enumerable.Range(0, dr.FieldCount).Select(i => Convert.ToString(dr[i]))) + ",";
+                }
+                return rows;
+            }
+            finally
+            {
+                trans.Close();
+            }
+        }
+
         public void Dispose()
         {
             SqlConnection.ClearAllPools();

@@ -71,9 +71,7 @@ namespace Budget.Tests
 
         private string Read(string sql)
         {
-            SqlCommand cmd = mTrans.NewCommand();
-            cmd.CommandText = sql;
-            return Convert.ToString(cmd.ExecuteScalar());
+            return Convert.ToString(StandIn.Run(mTrans, sql));
         }
 
         private void Update(BGEnum.UpdateCodeEnum kind, string key, Hashtable ht)
