@@ -531,6 +531,10 @@ namespace SELSARO.U8.Budget.Access
             {
                 throw ex;
             }
+            finally
+            {
+                this.Transaction.Close();
+            }
             return length;
         
         }

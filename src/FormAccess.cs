@@ -478,7 +478,7 @@ namespace SELSARO.U8.Budget.Access
         private void SaveDynamicRefRow(string formCode, int dynamicRefRow)
         {
             SqlCommand cmd = Transaction.NewCommand();
-            cmd.CommandText = " Update BG_Form set iDynamicRefRow=" + dynamicRefRow.ToString() + " where cFormCode=@cFormCode";
+            cmd.CommandText = " Update " + BG_Form + " set iDynamicRefRow=" + dynamicRefRow.ToString() + " where cFormCode=@cFormCode";
             AddTextParameter(cmd, "@cFormCode", formCode);
             cmd.ExecuteNonQuery();
         }
@@ -504,7 +504,7 @@ namespace SELSARO.U8.Budget.Access
                     throw new AppException("SaveHypConstitute must be invoked in sql transaction!");
                 }
                 SqlCommand cmd = this.Transaction.NewCommand();
-                cmd.CommandText = "delete from BG_FormHypothesis where cFormCode=@cFormCode";
+                cmd.CommandText = "delete from " + BG_FormHypothesis + " where cFormCode=@cFormCode";
                 AddTextParameter(cmd, "@cFormCode", formCode);
                 cmd.ExecuteNonQuery();
                 if (formHyps.Count > 0)
@@ -517,7 +517,7 @@ namespace SELSARO.U8.Budget.Access
                         // The command from the delete is reused, so @cFormCode is already bound.
                         // Each hypothesis gets its own numbered code parameter, while numeric
                         // fields are written inline.
-                        sbSQL.Append(" insert into BG_FormHypothesis(cFormCode,iDirection,iCol,iRow,cHypCode)values(");
+                        sbSQL.Append(" insert into " + BG_FormHypothesis + "(cFormCode,iDirection,iCol,iRow,cHypCode)values(");
                         sbSQL.Append("@cFormCode,");
                         // The dimension enum is stored as its numeric value in iDirection.
                         short dimension = System.Convert.ToInt16(aFormHyp.Dimension);
@@ -955,7 +955,7 @@ namespace SELSARO.U8.Budget.Access
             {
                 Transaction.Open();
                 SqlCommand cmd = Transaction.NewCommand();
-                cmd.CommandText = "select count(distinct cItemGroup) as ItemGroupCount from BG_FormItemTarget where cFormCode=@cFormCode";
+                cmd.CommandText = "select count(distinct cItemGroup) as ItemGroupCount from " + BG_FormItemTarget + " where cFormCode=@cFormCode";
                 AddTextParameter(cmd, "@cFormCode", formCode);
                 SqlDataReader dr = cmd.ExecuteReader();
                 if (dr.Read())
@@ -1922,7 +1922,7 @@ namespace SELSARO.U8.Budget.Access
                 ItemCollection itemCol = new ItemCollection();
                 Transaction.Open();
                 SqlCommand cmd = Transaction.NewCommand();
-                cmd.CommandText = "select distinct cItemCode from BG_FormItemTargetGroup";
+                cmd.CommandText = "select distinct cItemCode from " + BG_FormItemTargetGroup;
                 SqlDataReader dr = cmd.ExecuteReader();
                 while (dr.Read())
                 {
@@ -1946,7 +1946,7 @@ namespace SELSARO.U8.Budget.Access
             {
                 Transaction.Open();
                 SqlCommand cmd = Transaction.NewCommand();
-                cmd.CommandText = "select distinct cItemCode from BG_FormItemTargetGroup where bInput=1 " +
+                cmd.CommandText = "select distinct cItemCode from " + BG_FormItemTargetGroup + " where bInput=1 " +
                     " and cItemCode in (";
                 int itemIndex = 0;
                 foreach (string itemCode in itemCodes)
@@ -1974,7 +1974,7 @@ namespace SELSARO.U8.Budget.Access
                 FormCollection Forms = new FormCollection();
                 Transaction.Open();
                 SqlCommand FormCodeCmd = Transaction.NewCommand();
-                FormCodeCmd.CommandText = "select distinct cFormCode from BG_FormItemTargetGroup where cItemCode = @cItemCode";
+                FormCodeCmd.CommandText = "select distinct cFormCode from " + BG_FormItemTargetGroup + " where cItemCode = @cItemCode";
                 AddTextParameter(FormCodeCmd, "@cItemCode", itemCode);
                 SqlDataReader dr = FormCodeCmd.ExecuteReader();
                 while (dr.Read())
@@ -2004,7 +2004,7 @@ namespace SELSARO.U8.Budget.Access
             {
                 Transaction.Open();
                 SqlCommand cmd = Transaction.NewCommand();
-                string strSql = "select cFormCode,cFormName,cGenreCode from BG_Form ";
+                string strSql = "select cFormCode,cFormName,cGenreCode from " + BG_Form + " ";
                 // A null match text lists every form the type filter allows. Otherwise the text is
                 // matched as a substring of code or name.
                 if (condition.MatchCodeOrName != null)
@@ -2039,7 +2039,7 @@ namespace SELSARO.U8.Budget.Access
             {
                 Transaction.Open();
                 SqlCommand cmd = Transaction.NewCommand();
-                cmd.CommandText = "select cFormCode,cFormName from BG_Form" +
+                cmd.CommandText = "select cFormCode,cFormName from " + BG_Form +
                     "  where cFormCode=@text or cFormName=@text";
 
                 SqlParameter param = cmd.Parameters.Add("@text", SqlDbType.NVarChar);
@@ -2707,7 +2707,7 @@ namespace SELSARO.U8.Budget.Access
             try
             {
                 SqlCommand cmd = Transaction.NewCommand();
-                cmd.CommandText = "select distinct T.cTargetGroup,TR.cGroupName from BG_FormItemTargetGroup as T";
+                cmd.CommandText = "select distinct T.cTargetGroup,TR.cGroupName from " + BG_FormItemTargetGroup + " as T";
                 cmd.CommandText = cmd.CommandText + @" inner join BG_TargetGroup_Res as TR on T.cTargetGroup = TR.cGroupCode";
                 // The item code is matched as a prefix, so descendant items count too. Group names
                 // come in the current locale.

@@ -811,6 +811,7 @@ namespace SELSARO.U8.Budget.Access
 				{
 					objCodeName = null;
 				}
+				dr.Close();
 				return objCodeName;
 
 			}

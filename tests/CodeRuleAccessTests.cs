@@ -71,6 +71,22 @@ namespace Budget.Tests
         }
 
         [Fact]
+        public void TheWrapperIsLeftClosedAndWithoutAnOpenReaderForTheNextJobs()
+        {
+            ItemAccess items = new ItemAccess(mLogin, mTrans);
+            mAccess.GetCodeLengthByKey("Organ");
+            mTrans.Open();
+            mTrans.Begin();
+            mTrans.Close();
+            Assert.False(mTrans.IsSqlTransactionExist);
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                Assert.Null(items.GetCodeName("Item", "TO9"));
+                Assert.Null(items.GetCodeName("Item", "TO9"));
+            });
+        }
+
+        [Fact]
         public void TheCodesWithoutSortAreFoundThroughTheSortArchiveAndKeyedBySortItemAndOrganization()
         {
             Assert.Equal("TODept", mAccess.GetNoSortKeyBySortKey("TOSort"));
