@@ -69,24 +69,13 @@ CREATE TABLE BG_ItemType (
 )
 GO
 -- The budget items, coded by level (a child's code starts with its parent's): bEnd marks a
--- last-level item, iSource where it comes from (0 the group, 1 the account's own). The free forms'
--- items (projects) also have a type number, grade, department, quantity and foreign-currency
--- flags, a currency and three caliber keys.
+-- last-level item, iSource where it comes from (0 the group, 1 the account's own).
 CREATE TABLE BG_Item (
     cItemCode nvarchar(20) NOT NULL PRIMARY KEY,
     cItemName nvarchar(100) NULL,
     cItemTypeCode nvarchar(18) NULL CONSTRAINT FK_BG_Item_BG_ItemType REFERENCES BG_ItemType (cItemTypeCode),
     bEnd bit NOT NULL DEFAULT (1),
     iSource smallint NOT NULL DEFAULT (1),
-    iItemType int NOT NULL DEFAULT (0),
-    iGrade int NULL,
-    bDepartment bit NOT NULL DEFAULT (0),
-    bQuantity bit NOT NULL DEFAULT (0),
-    bForeignCurrency bit NOT NULL DEFAULT (0),
-    cForeignCurrency nvarchar(10) NULL,
-    cCaliberKey1 nvarchar(20) NULL,
-    cCaliberKey2 nvarchar(20) NULL,
-    cCaliberKey3 nvarchar(20) NULL,
     tStamp timestamp NOT NULL
 )
 GO
@@ -227,9 +216,7 @@ CREATE TABLE BG_ArchiveColumn (
 GO
 -- The budget items that control rules use.
 -- A budget form. Caliber keys left empty are stored as ''. tStamp is read as text to see whether
--- the row changed; a new form has no saved style yet, so its style is dirty. A free form also has a
--- period, designer and auditor of its own, unit, department flag, state (1 designed, 2 audited),
--- zipped style, consult year and build time.
+-- the row changed; a new form has no saved style yet, so its style is dirty.
 CREATE TABLE BG_Form (
     cFormCode nvarchar(10) NOT NULL PRIMARY KEY,
     cFormName nvarchar(120) NOT NULL,
@@ -252,15 +239,6 @@ CREATE TABLE BG_Form (
     iDynamicRefRow int NOT NULL DEFAULT (0),
     bStyleDirty bit NOT NULL DEFAULT (1),
     iStyleSource smallint NOT NULL DEFAULT (0),
-    cPeriod nvarchar(10) NULL,
-    cDesign nvarchar(20) NULL,
-    cAudit nvarchar(20) NULL,
-    cUnit nvarchar(10) NULL,
-    bDepartment bit NOT NULL DEFAULT (0),
-    iState smallint NOT NULL DEFAULT (1),
-    cStyle ntext NULL,
-    iConsultYear int NOT NULL DEFAULT (0),
-    tBuildTime datetime NOT NULL DEFAULT (GETDATE()),
     tStamp timestamp NOT NULL
 )
 GO

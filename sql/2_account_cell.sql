@@ -28,15 +28,6 @@ CREATE TABLE BG_GroupForm (
     iDynamicRefRow int NOT NULL DEFAULT (0),
     bStyleDirty bit NOT NULL DEFAULT (1),
     iStyleSource smallint NOT NULL DEFAULT (0),
-    cPeriod nvarchar(10) NULL,
-    cDesign nvarchar(20) NULL,
-    cAudit nvarchar(20) NULL,
-    cUnit nvarchar(10) NULL,
-    bDepartment bit NOT NULL DEFAULT (0),
-    iState smallint NOT NULL DEFAULT (1),
-    cStyle ntext NULL,
-    iConsultYear int NOT NULL DEFAULT (0),
-    tBuildTime datetime NOT NULL DEFAULT (GETDATE()),
     tStamp timestamp NOT NULL
 )
 GO

@@ -97,20 +97,15 @@ CREATE TABLE BG_RefFormula (
     tStamp timestamp NOT NULL
 )
 GO
--- Relations between two items (each with a target group and a unit), in order; the relation
--- formulas of free forms name a source item and target and the related item and target instead.
+-- Relations between two items (each with a target group and a unit), in order.
 CREATE TABLE BG_ItemRelation (
     iOrder int NOT NULL,
-    cLeftItemCode nvarchar(20) NULL CONSTRAINT FK_BG_ItemRelation_BG_Item REFERENCES BG_Item (cItemCode),
+    cLeftItemCode nvarchar(20) NOT NULL CONSTRAINT FK_BG_ItemRelation_BG_Item REFERENCES BG_Item (cItemCode),
     cLeftGroupCode nchar(3) NULL,
     cLeftOrganCode nvarchar(18) NULL,
-    cRightItemCode nvarchar(20) NULL CONSTRAINT FK_BG_ItemRelation_BG_Item1 REFERENCES BG_Item (cItemCode),
+    cRightItemCode nvarchar(20) NOT NULL CONSTRAINT FK_BG_ItemRelation_BG_Item1 REFERENCES BG_Item (cItemCode),
     cRightGroupCode nchar(3) NULL,
     cRightOrganCode nvarchar(18) NULL,
-    cSourceItem nvarchar(20) NULL,
-    cRelationItem nvarchar(20) NULL,
-    cSourceTarget nvarchar(8) NULL,
-    cRelationTarget nvarchar(8) NULL,
     tStamp timestamp NOT NULL
 )
 GO

@@ -46,13 +46,10 @@ CREATE TABLE BG_TargetGroup_Res (
     CONSTRAINT FK_BG_TargetGroup_Res_BG_TargetGroup FOREIGN KEY (cGroupCode) REFERENCES BG_TargetGroup (cGroupCode)
 )
 GO
--- A target belongs to one group (the last three characters of its code are the group's). The
--- base formulas of free forms name a target by its last two latitude names.
+-- A target belongs to one group (the last three characters of its code are the group's).
 CREATE TABLE BG_Target (
     cTargetCode nvarchar(20) NOT NULL PRIMARY KEY,
     cGroupCode nvarchar(20) NOT NULL,
-    cLatitudeName3 nvarchar(50) NULL,
-    cLatitudeName4 nvarchar(50) NULL,
     CONSTRAINT FK_BG_Target_BG_TargetGroup FOREIGN KEY (cGroupCode) REFERENCES BG_TargetGroup (cGroupCode)
 )
 GO
