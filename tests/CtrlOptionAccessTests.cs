@@ -54,7 +54,7 @@ namespace Budget.Tests
 
         /// <summary>
         /// The stored control accounts, the first pointed at the controlled database UFDATA_AL1_2024 on the server
-        /// given, the second at UFDATA_AL2_2024.
+        /// given, the second at UFDATA_AL2_2024 (both as sql/ makes them, their item view reading their own rules).
         /// </summary>
         private CtrlAccountCollection Accounts(string server)
         {
@@ -144,7 +144,10 @@ namespace Budget.Tests
                 Assert.Equal("ALB3,ALB4,", Bills());
             });
             foreach (CtrlAccount account in Accounts(mLogin.Server))
+            {
                 Assert.Equal(mLogin.Server + "|UFDATA_001_2024|" + mLogin.AccountDatabaseConnectionString + "|" + account.AccountID, TakeBudgetAccounts(account.ConnString));
+                Assert.Equal("AL01:AL差旅费,", StandIn.Rows(new TransactionWrapper(account.ConnString, null), "select cItemCode, cItemName from BG_V_CtrlItem where cItemCode like 'AL%'"));
+            }
             Assert.Equal("L1|1|AL总账|True|AL1;L2|2|AL应付|False|AL1", Objects(mAccess.GetCtrlObjects("AL1")));
             StandIn.Rows(mTrans, "insert into BG_CtrlObjectDatas (cAccountID, cSysId, cBillCode, cItemCode, cTargetCode, iPeriod, fMoney) values (N'AL1', N'L1', N'ALB1', N'AL01', N'AL200L01', 1, 10)"
                 + " insert into BG_CtrlObjectDatas (cAccountID, cSysId, cBillCode, cItemCode, cTargetCode, iPeriod, fMoney) values (N'al1', N'L1', N'ALB2', N'AL01', N'AL200L01', 2, 20)");

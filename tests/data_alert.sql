@@ -4,8 +4,7 @@
 -- with item AL01 (target group L01, quarters) in two input cells by project and one shown cell, fact
 -- formulas on organizations AL1 and AL101, the control rule of AL01 and L01 with its control facts
 -- beside one actual row. The forms' organizations come in the tests' own transactions only, as other
--- areas list those of every form. UFDATA_AL1_2024 and UFDATA_AL2_2024 are controlled databases whose
--- item views already read this account's control rules.
+-- areas list those of every form. UFDATA_AL1_2024 and UFDATA_AL2_2024 are controlled databases, as sql/ makes them.
 USE UFDATA_001_2024
 GO
 INSERT INTO BG_Item (cItemCode, cItemName) VALUES (N'AL01', N'AL差旅费')
@@ -49,13 +48,5 @@ INSERT INTO BG_FormFactDatas (cFormCode, cItemCode, cTargetCode, cCaliberKey1, c
 GO
 CREATE DATABASE UFDATA_AL1_2024
 GO
-USE UFDATA_AL1_2024
-GO
-ALTER  view BG_V_CtrlItem as select distinct b.cItemCode,b.cItemName from UFDATA_001_2024.dbo.BG_CtrlRulesMaster a inner join UFDATA_001_2024.dbo.BG_Item b on b.cItemCode=a.cItemCode 
-GO
 CREATE DATABASE UFDATA_AL2_2024
-GO
-USE UFDATA_AL2_2024
-GO
-ALTER  view BG_V_CtrlItem as select distinct b.cItemCode,b.cItemName from UFDATA_001_2024.dbo.BG_CtrlRulesMaster a inner join UFDATA_001_2024.dbo.BG_Item b on b.cItemCode=a.cItemCode 
 GO

@@ -1,8 +1,9 @@
 // SQL Server stand-in (not SQL Server): what the engine knows of tables and procedures, read from SQLite
-// (PRAGMA table_info, the stand-in's own __identity, __procedures, __views, __functions and __foreignkeys tables), and the system views it
+// (PRAGMA table_info, the stand-in's own __identity, __procedures, __functions and __foreignkeys tables, the engine's views), and the system views it
 // shows (sysobjects, sysindexes, syscolumns). To add a system view: one case in Virtual.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace SqlServerStandIn
 {
@@ -120,7 +121,7 @@ namespace SqlServerStandIn
                     t.VirtualSql = "SELECT name COLLATE NOCASE AS name, tsql('objid', " + lit + ", name, 1) AS id, 'U' AS xtype, 'U' AS type, 1 AS uid, 0 AS parent_obj, '2000-01-01 00:00:00.000' AS crdate"
                         + " FROM " + q + ".sqlite_master WHERE type = 'table' AND name NOT LIKE '\\_\\_%' ESCAPE '\\' AND name NOT LIKE 'sqlite\\_%' ESCAPE '\\'"
                         + " UNION ALL SELECT name, tsql('objid', " + lit + ", name, 2), 'P', 'P', 1, 0, '2000-01-01 00:00:00.000' FROM " + q + ".__procedures"
-                        + " UNION ALL SELECT name, tsql('objid', " + lit + ", name, 3), 'V', 'V', 1, 0, '2000-01-01 00:00:00.000' FROM " + q + ".__views"
+                        + string.Concat(s.Engine.ViewNames(schema).Select(v => " UNION ALL SELECT " + Translator.Lit(v) + ", tsql('objid', " + lit + ", " + Translator.Lit(v) + ", 3), 'V', 'V', 1, 0, '2000-01-01 00:00:00.000'"))
                         + " UNION ALL SELECT name, tsql('objid', " + lit + ", name, 0), 'F', 'F', 1, tsql('objid', " + lit + ", tbl, 1), '2000-01-01 00:00:00.000' FROM " + q + ".__foreignkeys";
                     t.Columns.Add(new Column { Name = "name", Type = TypeInfo.Parse("sysname") });
                     t.Columns.Add(new Column { Name = "id", Type = TypeInfo.Int });
@@ -173,7 +174,7 @@ namespace SqlServerStandIn
         /// <summary>The text of a view (its CREATE statement), or null.</summary>
         public string View(string schema, string name)
         {
-            return schema == "temp" ? null : Definition(schema, "__views", name);
+            return schema == "temp" ? null : s.Engine.View(schema, name);
         }
 
         /// <summary>The text of a user scalar function (its CREATE statement), or null.</summary>

@@ -1,6 +1,6 @@
 // SQL Server stand-in (not SQL Server): the SQL engine. It keeps the list of databases (one SQLite file
-// each in the data folder; master and model made when missing; CREATE DATABASE copies model), opens
-// sessions on them and runs setup scripts. The T-SQL itself runs in Session / Interpreter / SqlTranslator.
+// each in the data folder; master and model made when missing; CREATE DATABASE copies model), keeps their
+// views, opens sessions on them and runs setup scripts. The T-SQL itself runs in Session / Interpreter / SqlTranslator.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,6 +17,9 @@ namespace SqlServerStandIn
         readonly object gate = new object();
         readonly Dictionary<string, string> names = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         readonly List<Session> sessions = new List<Session>();
+        // Views by database: held here for every session, outside their transactions (no session's write lock on a
+        // database holds up another's CREATE, ALTER or DROP VIEW), and kept in a small SQLite file beside it (<db>.views).
+        readonly Dictionary<string, Dictionary<string, string>> views = new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
 
         static Engine()
         {
@@ -67,6 +70,11 @@ namespace SqlServerStandIn
             return Path.Combine(dir, database + ".db");
         }
 
+        static string ViewsFile(string path)
+        {
+            return Path.ChangeExtension(path, ".views");
+        }
+
         /// <summary>A database's name as created, or null when there is none (names are case-insensitive).</summary>
         internal string Canonical(string name)
         {
@@ -109,9 +117,10 @@ namespace SqlServerStandIn
         /// <summary>Makes (or, for an existing file, completes) a database file: WAL mode and the stand-in's own tables.</summary>
         static void MakeFile(string path, string copyOf, bool fresh = true)
         {
-            if (fresh && File.Exists(path))
+            if (fresh)
             {
                 File.Delete(path);
+                File.Delete(ViewsFile(path));
             }
             if (copyOf != null)
             {
@@ -120,25 +129,103 @@ namespace SqlServerStandIn
                     c.Open();
                     Run(c, "VACUUM INTO " + Translator.Lit(path));
                 }
+                File.Copy(ViewsFile(copyOf), ViewsFile(path));
+            }
+            using (var c = new SqliteConnection("Data Source=" + ViewsFile(path)))
+            {
+                c.Open();
+                Run(c, "CREATE TABLE IF NOT EXISTS views (name TEXT COLLATE NOCASE PRIMARY KEY, definition TEXT)");
             }
             using (var c = new SqliteConnection("Data Source=" + path + ";Journal Mode=Wal"))
             {
                 c.Open();
                 Run(c, "PRAGMA journal_mode = WAL");
                 Run(c, "CREATE TABLE IF NOT EXISTS __procedures (name TEXT COLLATE NOCASE PRIMARY KEY, definition TEXT)");
-                Run(c, "CREATE TABLE IF NOT EXISTS __views (name TEXT COLLATE NOCASE PRIMARY KEY, definition TEXT)");
                 Run(c, "CREATE TABLE IF NOT EXISTS __functions (name TEXT COLLATE NOCASE PRIMARY KEY, definition TEXT)");
                 Run(c, "CREATE TABLE IF NOT EXISTS __identity (tbl TEXT COLLATE NOCASE, col TEXT COLLATE NOCASE, type TEXT, PRIMARY KEY (tbl, col))");
                 Run(c, "CREATE TABLE IF NOT EXISTS __foreignkeys (name TEXT COLLATE NOCASE, tbl TEXT COLLATE NOCASE, triggers TEXT)");
             }
         }
 
-        static void Run(SqliteConnection c, string sql)
+        static void Run(SqliteConnection c, string sql, params object[] ps)
         {
             using (SqliteCommand cmd = c.CreateCommand())
             {
                 cmd.CommandText = sql;
+                for (int i = 0; i < ps.Length; i++)
+                {
+                    cmd.Parameters.Add(new SqliteParameter("@p" + i, ps[i]));
+                }
                 cmd.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>A database's views (name to CREATE text), read from its file on first use; call under gate.</summary>
+        Dictionary<string, string> Views(string db)
+        {
+            Dictionary<string, string> v;
+            if (!views.TryGetValue(db, out v))
+            {
+                views[db] = v = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                using (var c = new SqliteConnection("Data Source=" + ViewsFile(PathOf(db))))
+                using (SqliteCommand cmd = c.CreateCommand())
+                {
+                    c.Open();
+                    cmd.CommandText = "SELECT name, definition FROM views";
+                    using (SqliteDataReader r = cmd.ExecuteReader())
+                    {
+                        while (r.Read())
+                        {
+                            v[r.GetString(0)] = r.GetString(1);
+                        }
+                    }
+                }
+            }
+            return v;
+        }
+
+        /// <summary>The text of a view (its CREATE statement), or null.</summary>
+        internal string View(string db, string name)
+        {
+            lock (gate)
+            {
+                string text;
+                return Views(db).TryGetValue(name, out text) ? text : null;
+            }
+        }
+
+        internal List<string> ViewNames(string db)
+        {
+            lock (gate)
+            {
+                return Views(db).Keys.ToList();
+            }
+        }
+
+        /// <summary>Keeps a view's new text, or drops it (text null); false when there was none to drop.</summary>
+        internal bool SetView(string db, string name, string text)
+        {
+            lock (gate)
+            {
+                Dictionary<string, string> v = Views(db);
+                if (text == null && !v.Remove(name))
+                {
+                    return false;
+                }
+                using (var c = new SqliteConnection("Data Source=" + ViewsFile(PathOf(db))))
+                {
+                    c.Open();
+                    if (text == null)
+                    {
+                        Run(c, "DELETE FROM views WHERE name = @p0", name);
+                    }
+                    else
+                    {
+                        Run(c, "INSERT OR REPLACE INTO views (name, definition) VALUES (@p0, @p1)", name, text);
+                        v[name] = text;
+                    }
+                }
+                return true;
             }
         }
 

@@ -753,12 +753,7 @@ namespace SqlServerStandIn
             {
                 throw new SqlErrorException("Invalid object name '" + name + "'.", 208);
             }
-            if (exists && st is AlterViewStatement && SameView(ViewOf(s.Catalog.View(schema, name)), st))
-            {
-                Done(StatementKind.Other, null);   // the definition it has already: nothing to write, so no other session's lock to wait for
-                return;
-            }
-            s.Exec("INSERT OR REPLACE INTO " + Translator.Q(schema) + ".__views (name, definition) VALUES (@p0, @p1)", new object[] { name, Translator.Text(st) });
+            s.Engine.SetView(schema, name, Translator.Text(st));
             s.Catalog.Clear();
             Done(StatementKind.Other, null);
         }
@@ -772,19 +767,13 @@ namespace SqlServerStandIn
             foreach (SchemaObjectName n in st.Objects)
             {
                 string schema = SchemaOrFail(n.DatabaseIdentifier?.Value ?? f.Database);
-                if (s.Exec("DELETE FROM " + Translator.Q(schema) + ".__views WHERE name = @p0", new object[] { n.BaseIdentifier.Value }) == 0 && !st.IsIfExists)
+                if (!s.Engine.SetView(schema, n.BaseIdentifier.Value, null) && !st.IsIfExists)
                 {
                     throw new SqlErrorException("Cannot drop the view '" + n.BaseIdentifier.Value + "', because it does not exist or you do not have permission.", 3701);
                 }
             }
             s.Catalog.Clear();
             Done(StatementKind.Other, null);
-        }
-
-        static bool SameView(ViewStatementBody a, ViewStatementBody b)
-        {
-            Func<ViewStatementBody, string> body = v => Regex.Replace(Translator.Text(v.SelectStatement), @"\s+", " ").Trim();
-            return a.Columns.Count == b.Columns.Count && string.Equals(body(a), body(b), StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
