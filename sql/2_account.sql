@@ -79,12 +79,49 @@ CREATE TABLE BG_Item (
     tStamp timestamp NOT NULL
 )
 GO
+-- The target groups and targets that forms, figures, formulas and bills name.
+CREATE TABLE BG_TargetGroup (
+    cGroupCode nvarchar(20) NOT NULL PRIMARY KEY,
+    bPeriodicity bit NOT NULL DEFAULT (0),
+    bDefFormula bit NOT NULL DEFAULT (0),
+    bTotal bit NOT NULL DEFAULT (0),
+    iType int NOT NULL DEFAULT (0),
+    iSource smallint NOT NULL DEFAULT (1),
+    tStamp timestamp NOT NULL
+)
+GO
+-- A target group's name in each language; a name is used once in a language.
+CREATE TABLE BG_TargetGroup_Res (
+    cGroupCode nvarchar(20) NOT NULL,
+    cLangID nvarchar(10) NOT NULL,
+    cGroupName nvarchar(100) NOT NULL,
+    PRIMARY KEY (cGroupCode, cLangID),
+    CONSTRAINT IX_BG_TargetGroup_Res UNIQUE (cLangID, cGroupName),
+    CONSTRAINT FK_BG_TargetGroup_Res_BG_TargetGroup FOREIGN KEY (cGroupCode) REFERENCES BG_TargetGroup (cGroupCode)
+)
+GO
+-- A target belongs to one group (the last three characters of its code are the group's).
+CREATE TABLE BG_Target (
+    cTargetCode nchar(8) NOT NULL PRIMARY KEY,
+    cGroupCode nvarchar(20) NOT NULL,
+    CONSTRAINT FK_BG_Target_BG_TargetGroup FOREIGN KEY (cGroupCode) REFERENCES BG_TargetGroup (cGroupCode)
+)
+GO
+CREATE TABLE BG_Target_Res (
+    cTargetCode nchar(8) NOT NULL,
+    cLangID nvarchar(10) NOT NULL,
+    cTargetName nvarchar(100) NOT NULL,
+    cTargetAlias nvarchar(100) NULL,
+    PRIMARY KEY (cTargetCode, cLangID),
+    CONSTRAINT FK_BG_Target_Res_BG_Target FOREIGN KEY (cTargetCode) REFERENCES BG_Target (cTargetCode)
+)
+GO
 -- A control rule: the budget item and target group it controls (one rule each), how a period's
 -- budget is spread (iAverageFunction, 1 an even split), up to three caliber keys it controls by
 -- ('' where not used) and whether control is started.
 CREATE TABLE BG_CtrlRulesMaster (
     cID uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
-    cItemCode nvarchar(20) NOT NULL,
+    cItemCode nvarchar(20) NOT NULL CONSTRAINT FK_BG_CtrlRulesMaster_BG_Item REFERENCES BG_Item (cItemCode),
     cTargetGroup nchar(3) NOT NULL DEFAULT (''),
     iAverageFunction smallint NOT NULL DEFAULT (1),
     cCaliberKey1 nvarchar(90) NOT NULL DEFAULT (''),
@@ -141,8 +178,8 @@ GO
 CREATE TABLE BG_FormBGDatas (
     cFBDId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
     cFormCode nvarchar(10) NULL,
-    cItemCode nvarchar(20) NOT NULL,
-    cTargetCode nchar(8) NOT NULL,
+    cItemCode nvarchar(20) NOT NULL CONSTRAINT BG_Item_BG_FormBgDatas_FK REFERENCES BG_Item (cItemCode),
+    cTargetCode nchar(8) NOT NULL CONSTRAINT BG_Target_BG_FormBgDatas_FK REFERENCES BG_Target (cTargetCode),
     iPeriodType smallint NOT NULL DEFAULT (0),
     cCaliberKey1 nvarchar(20) NULL,
     cCaliberCode1 nvarchar(90) NULL,
@@ -163,7 +200,7 @@ GO
 CREATE TABLE BG_FormFactDatas (
     cFFDId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
     cFormCode nvarchar(20) NULL,
-    cItemCode nvarchar(20) NOT NULL,
+    cItemCode nvarchar(20) NOT NULL CONSTRAINT BG_Item_BG_FormFactDatas_FK REFERENCES BG_Item (cItemCode),
     cTargetCode nchar(8) NOT NULL,
     cCaliberKey1 nvarchar(20) NULL,
     cCaliberCode1 nvarchar(90) NULL,
@@ -183,16 +220,6 @@ AS
 BEGIN
     RETURN N'zh-CN'
 END
-GO
--- The organizations that draw up each form; an organization named here cannot be deleted. cPKID
--- is the pair's own key, by which the pairs are read and deleted one by one.
-CREATE TABLE BG_FormOrgan (
-    cPKID nvarchar(36) NOT NULL DEFAULT (NEWID()) UNIQUE,
-    cFormCode nvarchar(20) NOT NULL,
-    cOrganCode nvarchar(20) NOT NULL,
-    PRIMARY KEY (cFormCode, cOrganCode),
-    CONSTRAINT FK_BG_FormOrgan_BG_Organ FOREIGN KEY (cOrganCode) REFERENCES BG_Organ (cOrganCode)
-)
 GO
 CREATE TABLE BG_Archive (
     cKey nvarchar(40) NOT NULL PRIMARY KEY,
@@ -242,13 +269,23 @@ CREATE TABLE BG_Form (
     tStamp timestamp NOT NULL
 )
 GO
+-- The organizations that draw up each form; an organization named here cannot be deleted. cPKID
+-- is the pair's own key, by which the pairs are read and deleted one by one.
+CREATE TABLE BG_FormOrgan (
+    cPKID nvarchar(36) NOT NULL DEFAULT (NEWID()) UNIQUE,
+    cFormCode nvarchar(10) NOT NULL CONSTRAINT FK_BG_FormOrgan_BG_Form REFERENCES BG_Form (cFormCode),
+    cOrganCode nvarchar(20) NOT NULL,
+    PRIMARY KEY (cFormCode, cOrganCode),
+    CONSTRAINT FK_BG_FormOrgan_BG_Organ FOREIGN KEY (cOrganCode) REFERENCES BG_Organ (cOrganCode)
+)
+GO
 CREATE VIEW BG_V_CtrlItem as select distinct b.cItemCode,b.cItemName from BG_CtrlRulesMaster a inner join BG_Item b on b.cItemCode = a.cItemCode
 GO
 -- The actual figures in text (targets whose fourth character is 7), shaped as BG_FormFactDatas.
 CREATE TABLE BG_FormFactTextDatas (
     cFFDId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
     cFormCode nvarchar(20) NULL,
-    cItemCode nvarchar(20) NOT NULL,
+    cItemCode nvarchar(20) NOT NULL CONSTRAINT BG_Item_BG_FormFactTextDatas_FK REFERENCES BG_Item (cItemCode),
     cTargetCode nchar(8) NOT NULL,
     cCaliberKey1 nvarchar(20) NULL,
     cCaliberCode1 nvarchar(90) NULL,

@@ -8,7 +8,7 @@ GO
 CREATE TABLE BG_FormItemTargetGroup (
     cFormCode nvarchar(10) NOT NULL,
     cItemCode nvarchar(20) NOT NULL CONSTRAINT FK_BG_FormItemTargetGroup_BG_Item REFERENCES BG_Item (cItemCode),
-    cTargetGroup nvarchar(10) NOT NULL,
+    cTargetGroup nvarchar(20) NOT NULL CONSTRAINT FK_BG_FormItemTargetGroup_BG_TargetGroup REFERENCES BG_TargetGroup (cGroupCode),
     bInput bit NOT NULL DEFAULT (0),
     iPeriodType smallint NOT NULL,
     PRIMARY KEY (cFormCode, cItemCode, cTargetGroup)

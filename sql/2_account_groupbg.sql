@@ -47,8 +47,8 @@ GO
 CREATE TABLE BG_RegulateBills (
     cRBId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
     cBillCode nvarchar(22) NOT NULL,
-    cItemCode nvarchar(20) NOT NULL,
-    cTargetCode nchar(8) NOT NULL,
+    cItemCode nvarchar(20) NOT NULL CONSTRAINT BG_Item_BG_RegulateBills_FK REFERENCES BG_Item (cItemCode),
+    cTargetCode nchar(8) NOT NULL CONSTRAINT BG_Target_BG_RegulateBills_FK REFERENCES BG_Target (cTargetCode),
     cCaliberKey1 nvarchar(20) NULL,
     cCaliberCode1 nvarchar(90) NULL,
     cCaliberKey2 nvarchar(20) NULL,

@@ -54,7 +54,7 @@ GO
 CREATE TABLE BG_BudgetFormula (
     cPKID nvarchar(36) NOT NULL PRIMARY KEY,
     cItemCode nvarchar(20) NOT NULL CONSTRAINT FK_BG_BudgetFormula_BG_Item REFERENCES BG_Item (cItemCode),
-    cTargetCode nchar(8) NOT NULL,
+    cTargetCode nchar(8) NOT NULL CONSTRAINT FK_BG_BudgetFormula_BG_Target REFERENCES BG_Target (cTargetCode),
     cCaliberKey1 nvarchar(20) NULL,
     cCaliberCode1 nvarchar(120) NULL,
     cCaliberKey2 nvarchar(20) NULL,
@@ -71,7 +71,7 @@ GO
 CREATE TABLE BG_FactFormula (
     cPKID nvarchar(36) NOT NULL PRIMARY KEY,
     cItemCode nvarchar(20) NOT NULL CONSTRAINT FK_BG_FactFormula_BG_Item REFERENCES BG_Item (cItemCode),
-    cTargetCode nchar(8) NOT NULL,
+    cTargetCode nchar(8) NOT NULL CONSTRAINT FK_BG_FactFormula_BG_Target REFERENCES BG_Target (cTargetCode),
     cCaliberKey1 nvarchar(20) NULL,
     cCaliberCode1 nvarchar(120) NULL,
     cCaliberKey2 nvarchar(20) NULL,
@@ -86,7 +86,7 @@ GO
 CREATE TABLE BG_RefFormula (
     cPKID nvarchar(36) NOT NULL PRIMARY KEY,
     cItemCode nvarchar(20) NOT NULL CONSTRAINT FK_BG_RefFormula_BG_Item REFERENCES BG_Item (cItemCode),
-    cTargetCode nchar(8) NOT NULL,
+    cTargetCode nchar(8) NOT NULL CONSTRAINT FK_BG_RefFormula_BG_Target REFERENCES BG_Target (cTargetCode),
     cCaliberKey1 nvarchar(20) NULL,
     cCaliberCode1 nvarchar(120) NULL,
     cCaliberKey2 nvarchar(20) NULL,

@@ -43,8 +43,8 @@ GO
 CREATE TABLE BG_FormBGTextDatas (
     cFBDId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
     cFormCode nvarchar(10) NULL,
-    cItemCode nvarchar(20) NOT NULL,
-    cTargetCode nchar(8) NOT NULL,
+    cItemCode nvarchar(20) NOT NULL CONSTRAINT BG_Item_BG_FormBgTextDatas_FK REFERENCES BG_Item (cItemCode),
+    cTargetCode nchar(8) NOT NULL CONSTRAINT BG_Target_BG_FormBgTextDatas_FK REFERENCES BG_Target (cTargetCode),
     iPeriodType smallint NOT NULL DEFAULT (0),
     cCaliberKey1 nvarchar(20) NULL,
     cCaliberCode1 nvarchar(90) NULL,

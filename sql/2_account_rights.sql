@@ -67,7 +67,7 @@ GO
 CREATE TABLE BG_MoneyAuth (
     cAuthID uniqueidentifier NOT NULL DEFAULT (newid()) PRIMARY KEY,
     cUserCode varchar(20) NOT NULL,
-    cItemCode varchar(20) NOT NULL,
+    cItemCode nvarchar(20) NOT NULL CONSTRAINT FK_BG_MoneyAuth_BG_Item REFERENCES BG_Item (cItemCode),
     fMoney money NOT NULL DEFAULT (0),
     bIsGroup bit NOT NULL DEFAULT (0)
 )

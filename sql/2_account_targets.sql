@@ -1,6 +1,6 @@
--- The account database's targets and target groups, the parsed parts of budget formulas, the
--- formulas of summary templates, the calculation flags of versions and units, and the codes of
--- archives with their column values. Made in model, as 2_account.sql.
+-- The account database's parsed parts of budget formulas, the formulas of summary templates, the
+-- calculation flags of versions and units, and the codes of archives with their column values.
+-- Made in model, as 2_account.sql.
 USE model
 GO
 -- The language the names of targets and target groups are read in.
@@ -24,42 +24,6 @@ CREATE TABLE BG_ArchiveColumnData (
     cOrganCode nvarchar(18) NOT NULL DEFAULT (''),
     cColumnValue nvarchar(200) NULL,
     PRIMARY KEY (cKey, cItemCode, cOrganCode, cColumnCode)
-)
-GO
-CREATE TABLE BG_TargetGroup (
-    cGroupCode nvarchar(20) NOT NULL PRIMARY KEY,
-    bPeriodicity bit NOT NULL DEFAULT (0),
-    bDefFormula bit NOT NULL DEFAULT (0),
-    bTotal bit NOT NULL DEFAULT (0),
-    iType int NOT NULL DEFAULT (0),
-    iSource smallint NOT NULL DEFAULT (1),
-    tStamp timestamp NOT NULL
-)
-GO
--- A target group's name in each language; a name is used once in a language.
-CREATE TABLE BG_TargetGroup_Res (
-    cGroupCode nvarchar(20) NOT NULL,
-    cLangID nvarchar(10) NOT NULL,
-    cGroupName nvarchar(100) NOT NULL,
-    PRIMARY KEY (cGroupCode, cLangID),
-    CONSTRAINT IX_BG_TargetGroup_Res UNIQUE (cLangID, cGroupName),
-    CONSTRAINT FK_BG_TargetGroup_Res_BG_TargetGroup FOREIGN KEY (cGroupCode) REFERENCES BG_TargetGroup (cGroupCode)
-)
-GO
--- A target belongs to one group (the last three characters of its code are the group's).
-CREATE TABLE BG_Target (
-    cTargetCode nvarchar(20) NOT NULL PRIMARY KEY,
-    cGroupCode nvarchar(20) NOT NULL,
-    CONSTRAINT FK_BG_Target_BG_TargetGroup FOREIGN KEY (cGroupCode) REFERENCES BG_TargetGroup (cGroupCode)
-)
-GO
-CREATE TABLE BG_Target_Res (
-    cTargetCode nvarchar(20) NOT NULL,
-    cLangID nvarchar(10) NOT NULL,
-    cTargetName nvarchar(100) NOT NULL,
-    cTargetAlias nvarchar(100) NULL,
-    PRIMARY KEY (cTargetCode, cLangID),
-    CONSTRAINT FK_BG_Target_Res_BG_Target FOREIGN KEY (cTargetCode) REFERENCES BG_Target (cTargetCode)
 )
 GO
 -- The parsed parts of a budget formula (cPKID), in formula order (iIndex).

@@ -39,7 +39,7 @@ GO
 CREATE TABLE BG_RegulateEffect (
     cRBId uniqueidentifier NOT NULL DEFAULT (NEWID()) PRIMARY KEY,
     cBillCode nvarchar(22) NOT NULL,
-    cItemCode nvarchar(20) NOT NULL,
+    cItemCode nvarchar(20) NOT NULL CONSTRAINT BG_Item_BG_RegulateEffect_FK REFERENCES BG_Item (cItemCode),
     cTargetCode nchar(8) NOT NULL,
     cCaliberKey1 nvarchar(20) NULL,
     cCaliberCode1 nvarchar(90) NULL,

@@ -106,7 +106,7 @@ namespace Budget.Tests
         {
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
-                StandIn.Run(mTrans, "insert into BG_FormOrgan (cFormCode, cOrganCode) values ('TOF1', '9101')");
+                StandIn.Run(mTrans, "insert into BG_Form (cFormCode, cFormName) values ('TOF1', 'TO表') insert into BG_FormOrgan (cFormCode, cOrganCode) values ('TOF1', '9101')");
                 mAccess.UpdateDataBaseRelations("Organ", "add", mTrans);
                 mAccess.UpdateCodeRuleDatas("Organ", new Hashtable { { "9101", "9105" } }, new Hashtable { { "9106", "" } }, mTrans);
                 mAccess.UpdateDataBaseRelations("Organ", "drop", mTrans);

@@ -189,6 +189,9 @@ namespace Budget.Tests
                 new FactFormulaAccess(mLogin, mTrans).DeleteByItemCode("Q6");
                 new ItemformulatargetAccess(mLogin, mTrans).Update(new ItemformulatargetCollection { new Itemformulatarget { UID = "QU6", Name = "QF6", ItemCode = "Q6", TargetCode = "B1300001" } });
                 Assert.Equal("预算项目(Q6)已经定义表间审核公式！", Assert.Throws<AppException>(() => mAccess.Delete("Q6")).Message);
+                mAccess.Update(Items(NewItem("Q7", "Q七", "QT2")));
+                StandIn.Run(mTrans, "insert into BG_FormBGDatas (cItemCode, cTargetCode, cVersionCode) values ('Q7', 'B1300001', 'V01')");
+                Assert.Equal("预算项目(Q7)已经存在预算数！", Assert.Throws<AppException>(() => mAccess.Delete("Q7")).Message);
             });
         }
     }

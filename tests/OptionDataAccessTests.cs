@@ -123,6 +123,7 @@ namespace Budget.Tests
                 string figure = "insert into {0} ({1}, cFormCode, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3{2}) values ('{3}', 'TYW1', '{4}', 'B1300001', 'Organ', '{5}', '', '', '', ''{6})";
                 StandIn.Run(mTrans, string.Format(figure, "BG_FormBGDatas", "cFBDId", ", cVersionCode", "7C000000-0000-0000-0000-000000000001", "TYI1", "0101", ", 'V01'"));
                 StandIn.Run(mTrans, string.Format(figure, "BG_FormBGDatas", "cFBDId", ", cVersionCode", "7C000000-0000-0000-0000-000000000002", "TYI1", "0102", ", 'V01'"));
+                StandIn.Run(mTrans, "ALTER TABLE BG_FormBGDatas DROP CONSTRAINT BG_Item_BG_FormBgDatas_FK");   // as a code change drops it, so that figures of a missing item can stay
                 StandIn.Run(mTrans, string.Format(figure, "BG_FormBGDatas", "cFBDId", ", cVersionCode", "7C000000-0000-0000-0000-000000000003", "TYI9", "0101", ", 'V01'"));
                 StandIn.Run(mTrans, string.Format(figure, "BG_FormFactDatas", "cFFDId", "", "7C000000-0000-0000-0000-000000000004", "TYI1", "0102", ""));
                 StandIn.Run(mTrans, "insert into BG_FormListBGDatas (cFBDId, iPeriodType, iPeriod) values ('7C000000-0000-0000-0000-000000000001', 0, 1)");

@@ -45,7 +45,7 @@ namespace Budget.Tests
         }
 
         /// <summary>Form TOF1 drawn up by 9101 and 910201, inside the test's transaction (other areas list every form's units).</summary>
-        private const string FormOrgans = "insert into BG_FormOrgan (cFormCode, cOrganCode) values ('TOF1', '9101') insert into BG_FormOrgan (cFormCode, cOrganCode) values ('TOF1', '910201')";
+        private const string FormOrgans = "insert into BG_Form (cFormCode, cFormName) values ('TOF1', 'TO表') insert into BG_FormOrgan (cFormCode, cOrganCode) values ('TOF1', '9101') insert into BG_FormOrgan (cFormCode, cOrganCode) values ('TOF1', '910201')";
 
         [Fact]
         public void GetOrganGetOrgansChildrenAndAncestorsReadTheTree()

@@ -82,6 +82,25 @@ namespace Budget.Tests
         }
 
         [Fact]
+        public void DeleteRefusesAGroupThatAFormOrAFigureUses()
+        {
+            TargetGroup group = new TargetGroup { Code = "052", Name = "K52" };
+            group.Targets.Add(Target("B1300052", "K52预算", null));
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                Access().Update(group);
+                StandIn.Run(mTrans, "insert into BG_FormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, iPeriodType) values ('F7', 'I01', '052', 1, 1)");
+                Assert.Equal("该指标组已经被预算表使用！", Assert.Throws<AppException>(() => Access().Delete("052")).Message);
+            });
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                Access().Update(group);
+                StandIn.Run(mTrans, "insert into BG_FormBGDatas (cItemCode, cTargetCode, cVersionCode) values ('I01', 'B1300052', 'V01')");
+                Assert.Equal("该指标组已经存在数据，不允许删除！", Assert.Throws<AppException>(() => Access().Delete("052")).Message);
+            });
+        }
+
+        [Fact]
         public void TargetsAreFoundByCodeOnceEachAndMissingOnesAreReported()
         {
             TargetAccess access = Access();

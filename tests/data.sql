@@ -38,4 +38,20 @@ INSERT INTO BG_Version (cVersionCode, cVersionName, iVersionState, iSource, cVer
 -- Budget items that several areas' rows use.
 INSERT INTO BG_Item (cItemCode, cItemName) VALUES (N'I01', N'差旅费')
 INSERT INTO BG_Item (cItemCode, cItemName) VALUES (N'I02', N'办公费')
+-- Target groups 001 (from the group) and 002 (custom), with names in two languages.
+INSERT INTO BG_TargetGroup (cGroupCode, bPeriodicity, bDefFormula, bTotal, iType, iSource) VALUES (N'001', 1, 0, 1, 2, 0)
+INSERT INTO BG_TargetGroup (cGroupCode, bPeriodicity, bDefFormula, bTotal, iType, iSource) VALUES (N'002', 0, 1, 0, 1, 1)
+INSERT INTO BG_TargetGroup_Res (cGroupCode, cLangID, cGroupName) VALUES (N'001', N'zh-CN', N'收入')
+INSERT INTO BG_TargetGroup_Res (cGroupCode, cLangID, cGroupName) VALUES (N'001', N'en-US', N'Income')
+INSERT INTO BG_TargetGroup_Res (cGroupCode, cLangID, cGroupName) VALUES (N'002', N'zh-CN', N'费用')
+INSERT INTO BG_TargetGroup_Res (cGroupCode, cLangID, cGroupName) VALUES (N'002', N'en-US', N'Expense')
+INSERT INTO BG_Target (cTargetCode, cGroupCode) VALUES (N'B1300001', N'001')
+INSERT INTO BG_Target (cTargetCode, cGroupCode) VALUES (N'B2300001', N'001')
+INSERT INTO BG_Target (cTargetCode, cGroupCode) VALUES (N'L1300001', N'001')
+INSERT INTO BG_Target (cTargetCode, cGroupCode) VALUES (N'B1200002', N'002')
+INSERT INTO BG_Target_Res (cTargetCode, cLangID, cTargetName, cTargetAlias) VALUES (N'B1300001', N'zh-CN', N'本期预算发生额', N'预算额')
+INSERT INTO BG_Target_Res (cTargetCode, cLangID, cTargetName, cTargetAlias) VALUES (N'B1300001', N'en-US', N'Budget amount', N'Budget')
+INSERT INTO BG_Target_Res (cTargetCode, cLangID, cTargetName, cTargetAlias) VALUES (N'B2300001', N'zh-CN', N'本期实际发生额', NULL)
+INSERT INTO BG_Target_Res (cTargetCode, cLangID, cTargetName, cTargetAlias) VALUES (N'L1300001', N'zh-CN', N'累计预算发生额', N'累计')
+INSERT INTO BG_Target_Res (cTargetCode, cLangID, cTargetName, cTargetAlias) VALUES (N'B1200002', N'zh-CN', N'本期预算累计值', N'')
 GO

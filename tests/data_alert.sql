@@ -9,6 +9,9 @@ USE UFDATA_001_2024
 GO
 INSERT INTO BG_Item (cItemCode, cItemName) VALUES (N'AL01', N'AL差旅费')
 INSERT INTO BG_Item (cItemCode, cItemName) VALUES (N'AL02', N'AL办公费')
+INSERT INTO BG_TargetGroup (cGroupCode) VALUES (N'L01')
+INSERT INTO BG_Target (cTargetCode, cGroupCode) VALUES (N'AL100L01', N'L01')
+INSERT INTO BG_Target (cTargetCode, cGroupCode) VALUES (N'AL200L01', N'L01')
 INSERT INTO BG_Alert (cAlertID, iOrder, cMessage, cExpr, bRealTime) VALUES (N'AL-1', 1, N'AL over budget', N'GETBG("AL01")>100', 1)
 INSERT INTO BG_Alert (cAlertID, iOrder, cMessage, cExpr, bRealTime) VALUES (N'AL-2', 2, N'AL low', N'GETBG("AL02")<5', 0)
 INSERT INTO BG_AlertItem (cAlertID, cItemCode, cTargetCode) VALUES (N'AL-1', N'AL01', N'AL100L01')

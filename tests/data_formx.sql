@@ -12,6 +12,7 @@ INSERT INTO BG_Item (cItemCode, cItemName, bEnd) VALUES (N'FX01', N'Fx travel', 
 INSERT INTO BG_Item (cItemCode, cItemName) VALUES (N'FX0101', N'Fx air')
 INSERT INTO BG_Item (cItemCode, cItemName) VALUES (N'FX0102', N'Fx rail')
 INSERT INTO BG_Item (cItemCode, cItemName) VALUES (N'FX02', N'Fx office')
+INSERT INTO BG_Target (cTargetCode, cGroupCode) VALUES (N'B1370001', N'001')
 INSERT INTO BG_Hypothesis (cHypCode, cHypName) VALUES (N'FXH1', N'Growth')
 INSERT INTO BG_Hypothesis (cHypCode, cHypName) VALUES (N'FXH2', N'Rate')
 INSERT INTO BG_Form (cFormCode, cFormName, cGenreCode, iFormType, iSource, iMoneyUnit, cDesigner, iRelativeYear, cCaliberKey1) VALUES (N'FX1', N'Fx form one', N'FXG', 0, 1, 1, N'demo', 1, N'Organ')

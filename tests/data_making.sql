@@ -4,6 +4,10 @@
 -- versions V01-V03 for the organs 01, 0101, 0102 and 02, the group's states, and hypothesis values.
 USE UFDATA_001_2024
 GO
+INSERT INTO BG_Item (cItemCode, cItemName) VALUES (N'I0101', N'差旅费一')
+INSERT INTO BG_Target (cTargetCode, cGroupCode) VALUES (N'11100001', N'001')
+INSERT INTO BG_Target (cTargetCode, cGroupCode) VALUES (N'11170001', N'001')
+INSERT INTO BG_Target (cTargetCode, cGroupCode) VALUES (N'11170002', N'002')
 INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, bMakingDutyOrganSame, cCaliberKey1) VALUES (N'MK01', N'收入预算表', 0, 1, 1, N'Organ')
 INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, bMakingDutyOrganSame, cCaliberKey1) VALUES (N'MK02', N'费用预算表', 0, 0, 1, N'Organ')
 INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, bMakingDutyOrganSame, cCaliberKey1) VALUES (N'MK03', N'资本预算表', 0, 1, 0, N'Organ')

@@ -2,6 +2,8 @@
 -- objects, amount rights, function options, system options and data to clear.
 USE UFDATA_001_2024
 GO
+INSERT INTO BG_Item (cItemCode, cItemName) VALUES (N'R01', N'R费用')
+INSERT INTO BG_Target (cTargetCode, cGroupCode) VALUES (N'T0900001', N'001')
 INSERT INTO BG_BudgetAccount (cAccountID, cServerCode, cDataSource, cUserName, cUserPassword, cConnString, cCtrlAccountID)
 VALUES (N'A1', N'srv1', N'UFDATA_002_2024', N'sa', N'', N'Data Source=srv1;Initial Catalog=UFDATA_002_2024', N'C1')
 INSERT INTO BG_BudgetAccount (cAccountID, cServerCode, cDataSource, cUserName, cUserPassword, cConnString, cCtrlAccountID)

@@ -1,4 +1,4 @@
--- The tests' data of targets, formulas' parsed parts, summary-template formulas, calculation flags
+-- The tests' data of formulas' parsed parts, summary-template formulas, calculation flags
 -- and archive codes, in account 001's year 2024 (versions V01..V03 come from data.sql).
 USE UFDATA_001_2024
 GO
@@ -14,22 +14,6 @@ INSERT INTO BG_FormOrgan (cFormCode, cOrganCode) VALUES (N'F02', N'02')
 INSERT INTO BG_CalcFlag (cVersionCode, cOrganCode, bCalced) VALUES (N'V01', NULL, 1)
 INSERT INTO BG_CalcFlag (cVersionCode, cOrganCode, bCalced) VALUES (N'V01', N'0101', 1)
 INSERT INTO BG_CalcFlag (cVersionCode, cOrganCode, bCalced) VALUES (N'V01', N'0102', 0)
--- Target groups 001 (from the group) and 002 (custom), with names in two languages.
-INSERT INTO BG_TargetGroup (cGroupCode, bPeriodicity, bDefFormula, bTotal, iType, iSource) VALUES (N'001', 1, 0, 1, 2, 0)
-INSERT INTO BG_TargetGroup (cGroupCode, bPeriodicity, bDefFormula, bTotal, iType, iSource) VALUES (N'002', 0, 1, 0, 1, 1)
-INSERT INTO BG_TargetGroup_Res (cGroupCode, cLangID, cGroupName) VALUES (N'001', N'zh-CN', N'收入')
-INSERT INTO BG_TargetGroup_Res (cGroupCode, cLangID, cGroupName) VALUES (N'001', N'en-US', N'Income')
-INSERT INTO BG_TargetGroup_Res (cGroupCode, cLangID, cGroupName) VALUES (N'002', N'zh-CN', N'费用')
-INSERT INTO BG_TargetGroup_Res (cGroupCode, cLangID, cGroupName) VALUES (N'002', N'en-US', N'Expense')
-INSERT INTO BG_Target (cTargetCode, cGroupCode) VALUES (N'B1300001', N'001')
-INSERT INTO BG_Target (cTargetCode, cGroupCode) VALUES (N'B2300001', N'001')
-INSERT INTO BG_Target (cTargetCode, cGroupCode) VALUES (N'L1300001', N'001')
-INSERT INTO BG_Target (cTargetCode, cGroupCode) VALUES (N'B1200002', N'002')
-INSERT INTO BG_Target_Res (cTargetCode, cLangID, cTargetName, cTargetAlias) VALUES (N'B1300001', N'zh-CN', N'本期预算发生额', N'预算额')
-INSERT INTO BG_Target_Res (cTargetCode, cLangID, cTargetName, cTargetAlias) VALUES (N'B1300001', N'en-US', N'Budget amount', N'Budget')
-INSERT INTO BG_Target_Res (cTargetCode, cLangID, cTargetName, cTargetAlias) VALUES (N'B2300001', N'zh-CN', N'本期实际发生额', NULL)
-INSERT INTO BG_Target_Res (cTargetCode, cLangID, cTargetName, cTargetAlias) VALUES (N'L1300001', N'zh-CN', N'累计预算发生额', N'累计')
-INSERT INTO BG_Target_Res (cTargetCode, cLangID, cTargetName, cTargetAlias) VALUES (N'B1200002', N'zh-CN', N'本期预算累计值', N'')
 -- Formula F-1 has two parsed parts.
 INSERT INTO BG_BudgetFormulaParse (cPKID, iIndex, cExpr, cVersion, cItem, cTarget, cPeriodType, cPeriod, cAccount, cYear) VALUES (N'F-1', 0, N'GETBG(V01,I01)', N'V01', N'I01', N'B1300001', N'1', N'3', N'001', N'2024')
 INSERT INTO BG_BudgetFormulaParse (cPKID, iIndex, cExpr, cVersion, cItem, cTarget, cPeriodType, cPeriod, cCaliberKey1, cCaliberCode1, cAccount, cYear) VALUES (N'F-1', 1, N'GETBG(V01,I02)', N'V01', N'I02', N'B1300001', N'1', N'3', N'Organ', N'0101', N'001', N'2024')
