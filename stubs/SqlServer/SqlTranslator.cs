@@ -810,13 +810,17 @@ namespace SqlServerStandIn
         }
 
         /// <summary>The type of CASE, COALESCE or a UNION column: by SQL Server's precedence when the branches
-        /// are numbers, else the first known one.</summary>
+        /// are numbers (bit when all are bit), else the first known one.</summary>
         static TypeInfo Common(IEnumerable<TypeInfo> types)
         {
             List<TypeInfo> known = types.Where(t => t != null).ToList();
             if (known.Count == 0 || !known.All(t => t.IsNumeric))
             {
                 return known.FirstOrDefault();
+            }
+            if (known.All(t => t.Type == SqlType.Bit))
+            {
+                return known[0];
             }
             return known.Aggregate((x, y) => NumericResult(BinaryExpressionType.Add, x, y));
         }
