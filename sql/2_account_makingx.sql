@@ -47,25 +47,56 @@ CREATE TABLE BG_GroupFormDatas (
     fPeriod12 decimal(21, 8) NULL
 )
 GO
--- The cells of every form's layout, with the version a cell is kept for (NULL: every version).
+-- The cells of every form's layout (kept for every version), and the rows of the dynamic forms
+-- in each version: each budget figure in numbers or text saved as a dynamic row (bDynamic) is an
+-- input cell of its form, item, target and calibers in the figure's version, with no place on the
+-- sheet.
 CREATE VIEW BG_MKV_BudgetQueryEx AS
 SELECT cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cColumnCode,
     cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, bInput, bDynamic, cVersionCode
 FROM BG_MKV_BudgetQuery
+UNION ALL
+SELECT cFormCode, NULL, NULL, cItemCode, NULL, iPeriodType, cTargetCode, N'',
+    cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, CAST(1 AS bit), CAST(1 AS bit), cVersionCode
+FROM BG_FormBGDatas WHERE bDynamic = 1
+UNION ALL
+SELECT cFormCode, NULL, NULL, cItemCode, NULL, iPeriodType, cTargetCode, N'',
+    cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, CAST(1 AS bit), CAST(1 AS bit), cVersionCode
+FROM BG_FormBGTextDatas WHERE bDynamic = 1
 GO
--- The cells of the forms the group sent down (iSource 0), as the group's queries read them.
+-- The cells of the group's forms (iSource 0), as the group's queries read them: the crossings of
+-- the group's layouts (BG_GroupFormCoordinateConstitute) made as BG_MKV_BudgetQuery makes a form's,
+-- with the group form's caliber keys and the group's input flags.
 CREATE VIEW BG_MKV_GroupBudgetQueryEx AS
 SELECT q.cFormCode, q.iRowPos, q.iColPos, q.cItemCode, q.iPeriod, q.iPeriodType, q.cTargetCode, q.cColumnCode,
-    q.cCaliberKey1, q.cCaliberCode1, q.cCaliberKey2, q.cCaliberCode2, q.cCaliberKey3, q.cCaliberCode3, q.bInput, q.bDynamic, q.cVersionCode
-FROM BG_MKV_BudgetQuery q INNER JOIN BG_Form f ON f.cFormCode = q.cFormCode
-WHERE f.iSource = 0
+    f.cCaliberKey1, q.cCaliberCode1, f.cCaliberKey2, q.cCaliberCode2, f.cCaliberKey3, q.cCaliberCode3,
+    ISNULL(g.bInput, CAST(0 AS bit)) AS bInput, CAST(0 AS bit) AS bDynamic, CAST(NULL AS nvarchar(6)) AS cVersionCode
+FROM (SELECT r.cFormCode, r.iPosition AS iRowPos, c.iPosition AS iColPos,
+        CASE WHEN r.cItemCode = N'' THEN c.cItemCode ELSE r.cItemCode END AS cItemCode,
+        CASE WHEN r.cTargetCode = N'' THEN c.cTargetCode ELSE r.cTargetCode END AS cTargetCode,
+        CASE WHEN r.cColumnCode = N'' THEN c.cColumnCode ELSE r.cColumnCode END AS cColumnCode,
+        CASE WHEN r.iPeriod IS NULL THEN ISNULL(c.iPeriod, 1) ELSE r.iPeriod END AS iPeriod,
+        CASE WHEN r.iPeriod IS NULL THEN ISNULL(c.iPeriodType, 0) ELSE r.iPeriodType END AS iPeriodType,
+        CASE WHEN r.cCaliberCode1 = N'' THEN c.cCaliberCode1 ELSE r.cCaliberCode1 END AS cCaliberCode1,
+        CASE WHEN r.cCaliberCode2 = N'' THEN c.cCaliberCode2 ELSE r.cCaliberCode2 END AS cCaliberCode2,
+        CASE WHEN r.cCaliberCode3 = N'' THEN c.cCaliberCode3 ELSE r.cCaliberCode3 END AS cCaliberCode3
+    FROM BG_GroupFormCoordinateConstitute r INNER JOIN BG_GroupFormCoordinateConstitute c
+        ON c.cFormCode = r.cFormCode AND c.cItemGroup = r.cItemGroup AND c.iDirection = 1
+    WHERE r.iDirection = 0
+        AND (r.cItemCode = N'' OR c.cItemCode = N'' OR r.cItemCode = c.cItemCode)
+        AND (r.cTargetCode = N'' OR c.cTargetCode = N'' OR r.cTargetCode = c.cTargetCode)
+        AND (r.cColumnCode = N'' OR c.cColumnCode = N'' OR r.cColumnCode = c.cColumnCode)
+        AND (r.iPeriod IS NULL OR c.iPeriod IS NULL OR r.iPeriod = c.iPeriod AND r.iPeriodType = c.iPeriodType)
+        AND (r.cCaliberCode1 = N'' OR c.cCaliberCode1 = N'' OR r.cCaliberCode1 = c.cCaliberCode1)
+        AND (r.cCaliberCode2 = N'' OR c.cCaliberCode2 = N'' OR r.cCaliberCode2 = c.cCaliberCode2)
+        AND (r.cCaliberCode3 = N'' OR c.cCaliberCode3 = N'' OR r.cCaliberCode3 = c.cCaliberCode3)
+    ) q INNER JOIN BG_GroupForm f ON f.cFormCode = q.cFormCode
+    LEFT JOIN BG_GroupFormItemTargetGroup g ON g.cFormCode = q.cFormCode AND g.cItemCode = q.cItemCode AND g.cTargetGroup = RIGHT(q.cTargetCode, 3)
+WHERE q.cItemCode <> N'' AND q.cTargetCode <> N'' AND f.iSource = 0
 GO
 -- The same cells, as the uploads to the group match the figures against them.
 CREATE VIEW BG_MKV_GroupDataQuery AS
-SELECT q.cFormCode, q.iRowPos, q.iColPos, q.cItemCode, q.iPeriod, q.iPeriodType, q.cTargetCode, q.cColumnCode,
-    q.cCaliberKey1, q.cCaliberCode1, q.cCaliberKey2, q.cCaliberCode2, q.cCaliberKey3, q.cCaliberCode3, q.bInput, q.bDynamic, q.cVersionCode
-FROM BG_MKV_BudgetQuery q INNER JOIN BG_Form f ON f.cFormCode = q.cFormCode
-WHERE f.iSource = 0
+SELECT * FROM BG_MKV_GroupBudgetQueryEx
 GO
 -- Each form of each organ it is made for (BG_FormOrgan; '' as the organ of a form made once for
 -- every organ) in every version, with its state there (0 not made yet) and who made, submitted and

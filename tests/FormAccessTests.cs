@@ -106,13 +106,14 @@ namespace Budget.Tests
 		public void CoordinateAndHypothesisConstitutesAreSavedAndRead()
 		{
 			CoordinateConstituteTable layout = mAccess.GetDownCoordinateConstitute("FX1");
-			Assert.Equal(new[] { "FX0101|0201|1", "FX0101|0202|2" }, layout.Rows.Cast<DataRow>().Select(r => r["cItemCode"] + "|" + r["cCaliberCode1"] + "|" + r["iPosition"]).OrderBy(s => s));
+			Assert.Equal(new[] { "||1", "||1", "|0202|2", "FX0101||1", "FX0101|02|4", "FX0101|0201|1", "FX0101|0201|2", "FX02|0201|3" }, layout.Rows.Cast<DataRow>().Select(r => r["cItemCode"] + "|" + r["cCaliberCode1"] + "|" + r["iPosition"]).OrderBy(s => s));
 			FormHypothesisCollection hyps = mAccess.GetFormHypothesis("FX1");
 			Assert.Equal(new[] { "FXH1|ByRow", "FXH2|ByRowAndColumn" }, hyps.Select(h => h.HypCode + "|" + h.Dimension).OrderBy(s => s));
 
 			StandIn.InRolledBackTransaction(mTrans, () =>
 			{
-				layout.Rows.RemoveAt(1);
+				while (layout.Rows.Count > 1)
+					layout.Rows.RemoveAt(1);
 				layout.Rows[0]["cCaliberCode2"] = "X";
 				mAccess.SaveCoordinateConstitute("FX1", layout);
 				mAccess.RegulateCaliberSequenceInCoordinateConstitute(mAccess.GetForm("FX1"));

@@ -117,9 +117,9 @@ namespace Budget.Tests
         {
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
-                StandIn.Run(mTrans, "insert into BG_Form (cFormCode, cFormName) values ('TYW1', 'TY废数据表')");
+                StandIn.Run(mTrans, "insert into BG_Form (cFormCode, cFormName, cCaliberKey1) values ('TYW1', 'TY废数据表', 'Organ')");
                 StandIn.Run(mTrans, "insert into BG_FormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, iPeriodType) values ('TYW1', 'TYI1', '001', 1, 0)");
-                StandIn.Run(mTrans, "insert into BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, bInput) values ('TYW1', 1, 1, 'TYI1', 'B1300001', 'Organ', '0101', '', '', '', '', 1)");
+                StandIn.Run(mTrans, "insert into BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode, cCaliberCode1) values ('TYW1', 0, 1, 'G', 'TYI1', 'B1300001', '0101') insert into BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup) values ('TYW1', 1, 1, 'G')");
                 string figure = "insert into {0} ({1}, cFormCode, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3{2}) values ('{3}', 'TYW1', '{4}', 'B1300001', 'Organ', '{5}', '', '', '', ''{6})";
                 StandIn.Run(mTrans, string.Format(figure, "BG_FormBGDatas", "cFBDId", ", cVersionCode", "7C000000-0000-0000-0000-000000000001", "TYI1", "0101", ", 'V01'"));
                 StandIn.Run(mTrans, string.Format(figure, "BG_FormBGDatas", "cFBDId", ", cVersionCode", "7C000000-0000-0000-0000-000000000002", "TYI1", "0102", ", 'V01'"));
@@ -142,10 +142,10 @@ namespace Budget.Tests
         {
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
-                StandIn.Run(mTrans, "insert into BG_Form (cFormCode, cFormName, bMakingDutyOrganSame) values ('TYW2', 'TY统一表', 1)");
+                StandIn.Run(mTrans, "insert into BG_Form (cFormCode, cFormName, bMakingDutyOrganSame, cCaliberKey1) values ('TYW2', 'TY统一表', 1, 'Organ')");
                 StandIn.Run(mTrans, "insert into BG_FormOrgan (cFormCode, cOrganCode) values ('TYW2', '0101')");
                 StandIn.Run(mTrans, "insert into BG_FormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, iPeriodType) values ('TYW2', 'TYI2', '001', 1, 0)");
-                StandIn.Run(mTrans, "insert into BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, bInput) values ('TYW2', 1, 1, 'TYI2', 'B1300001', 'Organ', '', '', '', '', '', 1)");
+                StandIn.Run(mTrans, "insert into BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode) values ('TYW2', 0, 1, 'G', 'TYI2', 'B1300001') insert into BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup) values ('TYW2', 1, 1, 'G')");
                 foreach (string organ in new[] { "0101", "0102" })
                     StandIn.Run(mTrans, "insert into BG_FormBGDatas (cFormCode, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cVersionCode) values ('TYW2', 'TYI2', 'B1300001', 'Organ', '" + organ + "', '', '', '', '', 'V01')");
                 StandIn.Run(mTrans, "insert into BG_FormData (cFormCode, cVersionCode, cOrganCode) values ('TYW2', 'V01', '0101')");

@@ -1,11 +1,11 @@
 -- Alerts, control objects and fetching actual figures in account 001's year 2024 (codes AL..): two
 -- alert rules with their items and users; control objects L1 and L2 named in two languages and L3
--- without a name, started or not for control account AL1, with the control data they left; form ALF1
--- with item AL01 (target group L01, quarters) in two input cells by project and one shown cell, fact
--- formulas on organizations AL1 and AL101, the control rule of AL01 and L01 with its control facts
--- beside one actual row. The forms' organizations come in the tests' own transactions only, as other
--- areas list those of every form. UFDATA_AL1_2024 and UFDATA_AL2_2024 are controlled databases whose
--- item views already read this account's control rules.
+-- without a name, started or not for control account AL1, with the control data they left; form
+-- ALF1 with item AL01 (target group L01, quarters) in two input cells by project and a shown cell
+-- of AL02 in its layout, fact formulas on organizations AL1 and AL101, the control rule of AL01 and
+-- L01 with its control facts beside one actual row. The forms' organizations come in the tests' own
+-- transactions only, as other areas list those of every form. UFDATA_AL1_2024 and UFDATA_AL2_2024
+-- are controlled databases whose item views already read this account's control rules.
 USE UFDATA_001_2024
 GO
 INSERT INTO BG_Item (cItemCode, cItemName) VALUES (N'AL01', N'AL差旅费')
@@ -35,10 +35,12 @@ INSERT INTO BG_Organ (cOrganCode, cOrganName) VALUES (N'AL1', N'AL总部')
 INSERT INTO BG_Organ (cOrganCode, cOrganName) VALUES (N'AL101', N'AL一部')
 INSERT INTO BG_Form (cFormCode, cFormName, bMakingDutyOrganSame, cCaliberKey1, cCaliberKey2) VALUES (N'ALF1', N'AL费用表', 1, N'Organ', N'ALPrj')
 INSERT INTO BG_FormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, iPeriodType) VALUES (N'ALF1', N'AL01', N'L01', 1, 1)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, bInput) VALUES (N'ALF1', 1, 1, N'AL01', 1, 1, N'AL100L01', N'Organ', N'', N'ALPrj', N'P1', 1)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, bInput) VALUES (N'ALF1', 1, 2, N'AL01', 2, 1, N'AL100L01', N'Organ', N'', N'ALPrj', N'P1', 1)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, bInput) VALUES (N'ALF1', 2, 1, N'AL01', 1, 1, N'AL100L01', N'Organ', N'', N'ALPrj', N'P2', 1)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, bInput) VALUES (N'ALF1', 3, 1, N'AL01', 1, 1, N'AL100L01', N'Organ', N'', N'ALPrj', N'P3', 0)
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode, cCaliberCode2) VALUES (N'ALF1', 0, 1, N'A', N'AL01', N'AL100L01', N'P1')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode, cCaliberCode2) VALUES (N'ALF1', 0, 2, N'A', N'AL01', N'AL100L01', N'P2')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode, cCaliberCode2) VALUES (N'ALF1', 0, 3, N'A', N'AL02', N'AL100L01', N'P3')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, iPeriodType, iPeriod) VALUES (N'ALF1', 1, 1, N'A', 1, 1)
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode, cCaliberCode2) VALUES (N'ALF1', 0, 1, N'B', N'AL01', N'AL100L01', N'P1')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, iPeriodType, iPeriod) VALUES (N'ALF1', 1, 2, N'B', 1, 2)
 INSERT INTO BG_FactFormula (cPKID, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cExpr) VALUES (N'AL-FA', N'AL01', N'AL200L01', N'Organ', N'AL1', N'ALPrj', N'P1', N'', N'', N'FACT(1)')
 INSERT INTO BG_FactFormula (cPKID, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cExpr) VALUES (N'AL-FB', N'AL01', N'AL200L01', N'Organ', N'AL1', N'ALPrj', N'P2', N'', N'', N'FACT(2)')
 INSERT INTO BG_FactFormula (cPKID, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cExpr) VALUES (N'AL-FC', N'AL01', N'AL200L01', N'Organ', N'AL101', N'ALPrj', N'P', N'', N'', N'FACT(3)')

@@ -1,11 +1,11 @@
 -- Forms in account 001's year 2024 for FormAccess, DynamicConstitueAccess and FormOrganItemAccess:
--- items FX01 (parent of FX0101 and FX0102) and FX02, hypotheses FXH1 and FXH2, archive FXArc.
--- FX1: an input form with caliber Organ (codes 0201 and 0202 of data_archive.sql, 02 and 01 only in
--- cells and figures), two item groups, input combinations, a taken combination, hypotheses, layout,
--- cells (the parent code 02 beside 0201) and the items organs 0201 and 0202 show on it.
--- FX2: an analysis form from the group, audited, with a saved style, target columns, condition and
--- FXArc codes. FX3: a dynamic form of FX0102 whose organ is its making organ, with budget figures
--- of V01 (number and text) and V02 only.
+-- items FX01 (parent of FX0101 and FX0102) and FX02, hypotheses FXH1 and FXH2, archive FXArc. FX1:
+-- an input form with caliber Organ (codes 0201 and 0202 of data_archive.sql, 02 and 01 only in
+-- layout and figures), two item groups, input combinations, a taken combination, hypotheses, a
+-- layout of three item groups (the parent code 02 beside 0201; 0202 given by its column) and the
+-- items organs 0201 and 0202 show on it. FX2: an analysis form from the group, audited, with a
+-- saved style, target columns, condition and FXArc codes. FX3: a dynamic form of FX0102 whose organ
+-- is its making organ, with budget figures of V01 (number and text) and V02 only.
 USE UFDATA_001_2024
 GO
 INSERT INTO BG_Item (cItemCode, cItemName, bEnd) VALUES (N'FX01', N'Fx travel', 0)
@@ -30,12 +30,13 @@ INSERT INTO BG_FormInputCaliber (cFormCode, cCaliberCode1) VALUES (N'FX1', N'020
 INSERT INTO BG_FormHypothesis (cFormCode, iDirection, iCol, iRow, cHypCode) VALUES (N'FX1', 0, 2, -1, N'FXH1')
 INSERT INTO BG_FormHypothesis (cFormCode, iDirection, iCol, iRow, cHypCode) VALUES (N'FX1', 2, 3, 4, N'FXH2')
 INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode, iPeriodType, iPeriod, cCaliberCode1) VALUES (N'FX1', 0, 1, N'Cost', N'FX0101', N'B1300001', 0, 1, N'0201')
-INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode, iPeriodType, iPeriod, cCaliberCode1) VALUES (N'FX1', 1, 2, N'Cost', N'FX0101', N'B1300001', 0, 2, N'0202')
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, bInput) VALUES (N'FX1', 1, 1, N'FX0101', 1, 0, N'B1300001', N'Organ', N'0201', 1)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, bInput) VALUES (N'FX1', 2, 1, N'FX0101', 2, 0, N'B1300001', N'Organ', N'0201', 1)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, bInput) VALUES (N'FX1', 1, 2, N'FX0101', 1, 0, N'B1300001', N'Organ', N'0202', 1)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, bInput) VALUES (N'FX1', 3, 1, N'FX02', 1, 0, N'B1200002', N'Organ', N'0201', 0)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, bInput) VALUES (N'FX1', 4, 1, N'FX0101', 1, 0, N'B1300001', N'Organ', N'02', 1)
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode, iPeriodType, iPeriod, cCaliberCode1) VALUES (N'FX1', 0, 2, N'Cost', N'FX0101', N'B1300001', 0, 2, N'0201')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode, iPeriodType, iPeriod, cCaliberCode1) VALUES (N'FX1', 0, 4, N'Cost', N'FX0101', N'B1300001', 0, 1, N'02')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup) VALUES (N'FX1', 1, 1, N'Cost')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode, iPeriodType, iPeriod, cCaliberCode1) VALUES (N'FX1', 0, 3, N'Other', N'FX02', N'B1200002', 0, 1, N'0201')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup) VALUES (N'FX1', 1, 1, N'Other')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode, iPeriodType, iPeriod) VALUES (N'FX1', 0, 1, N'Plan', N'FX0101', N'B1300001', 0, 1)
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cCaliberCode1) VALUES (N'FX1', 1, 2, N'Plan', N'0202')
 INSERT INTO BG_FormBGDatas (cFormCode, cItemCode, cTargetCode, iPeriodType, cCaliberKey1, cCaliberCode1, cVersionCode, iRowID, fPeriod1) VALUES (N'FX1', N'FX0101', N'B1300001', 0, N'Organ', N'0202', N'V01', 1, 5)
 INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, cAuditor, cStyleOption, dFile, iDynamicRefRow, bStyleDirty, iStyleSource) VALUES (N'FX2', N'Fx analysis', 2, 0, N'ann', N'<StyleOption><StartX>3</StartX></StyleOption>', 0x0A0B0C, 4, 0, 1)
 INSERT INTO BG_FormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, iPeriodType) VALUES (N'FX2', N'FX02', N'001', 0, 0)

@@ -1,34 +1,41 @@
 -- The tests' budget-making data in account 001, year 2024: five forms (MK01 and MK02 made per
--- organ, MK03 one for every organ, MK04 an input-change form, MK05 an analysis form), their
--- cells and item/target groups, budget, actual and text figures, the forms' states in the
--- versions V01-V03 for the organs 01, 0101, 0102 and 02, the group's states, and hypothesis values.
+-- organ, MK03 one for every organ, MK04 an input-change form, MK05 an analysis form), their layouts
+-- (MK01's cells of item I0101, an item of its own, beside I01's text cell, which takes no input)
+-- and item/target groups, budget, actual and text figures, the forms' states in the versions
+-- V01-V03 for the organs 01, 0101, 0102 and 02, the group's states, and hypothesis values.
 USE UFDATA_001_2024
 GO
+INSERT INTO BG_Item (cItemCode, cItemName) VALUES (N'I0101', N'国内差旅费')
 INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, bMakingDutyOrganSame, cCaliberKey1) VALUES (N'MK01', N'收入预算表', 0, 1, 1, N'Organ')
 INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, bMakingDutyOrganSame, cCaliberKey1) VALUES (N'MK02', N'费用预算表', 0, 0, 1, N'Organ')
 INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, bMakingDutyOrganSame, cCaliberKey1) VALUES (N'MK03', N'资本预算表', 0, 1, 0, N'Organ')
 INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, bMakingDutyOrganSame) VALUES (N'MK04', N'调整表', 1, 1, 1)
-INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, bMakingDutyOrganSame) VALUES (N'MK05', N'收入分析表', 2, 1, 0)
+INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, bMakingDutyOrganSame, cCaliberKey1) VALUES (N'MK05', N'收入分析表', 2, 1, 0, N'Organ')
 INSERT INTO BG_FormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, iPeriodType) VALUES (N'MK01', N'I01', N'001', 1, 0)
-INSERT INTO BG_FormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, iPeriodType) VALUES (N'MK01', N'I01', N'002', 1, 0)
+INSERT INTO BG_FormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, iPeriodType) VALUES (N'MK01', N'I01', N'002', 0, 0)
+INSERT INTO BG_FormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, iPeriodType) VALUES (N'MK01', N'I0101', N'001', 1, 0)
 INSERT INTO BG_FormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, iPeriodType) VALUES (N'MK02', N'I01', N'001', 0, 0)
 INSERT INTO BG_FormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, iPeriodType) VALUES (N'MK03', N'I02', N'001', 1, 0)
 INSERT INTO BG_FormItemTarget (cFormCode, cItemCode, cItemGroup, cTargetCode, iOrder) VALUES (N'MK01', N'I01', N'I01', N'11100001', 1)
 INSERT INTO BG_FormItemTarget (cFormCode, cItemCode, cItemGroup, cTargetCode, iOrder) VALUES (N'MK01', N'I01', N'I01', N'11170002', 2)
 INSERT INTO BG_FormItemTarget (cFormCode, cItemCode, cItemGroup, cTargetCode, iOrder) VALUES (N'MK02', N'I01', N'I01', N'11100001', 1)
 INSERT INTO BG_FormItemTarget (cFormCode, cItemCode, cItemGroup, cTargetCode, iOrder) VALUES (N'MK03', N'I02', N'I02', N'10100001', 1)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, bInput) VALUES (N'MK01', 1, 1, N'I0101', 1, 0, N'11100001', N'Organ', N'01', 1)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, bInput) VALUES (N'MK01', 1, 2, N'I0101', 2, 0, N'11100001', N'Organ', N'01', 1)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, bInput) VALUES (N'MK01', 2, 1, N'I01', 1, 0, N'11170002', N'Organ', N'01', 0)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, bInput) VALUES (N'MK03', 1, 1, N'I02', 1, 0, N'10100001', N'Organ', N'01', 1)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, bInput) VALUES (N'MK05', 3, 2, N'I01', 1, 0, N'11100001', N'Organ', N'', 0)
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode, cCaliberCode1) VALUES (N'MK01', 0, 1, N'A', N'I0101', N'11100001', N'01')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode, cCaliberCode1) VALUES (N'MK01', 0, 2, N'A', N'I01', N'11170002', N'01')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, iPeriodType, iPeriod) VALUES (N'MK01', 1, 1, N'A', 0, 1)
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode, cCaliberCode1) VALUES (N'MK01', 0, 1, N'B', N'I0101', N'11100001', N'01')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, iPeriodType, iPeriod) VALUES (N'MK01', 1, 2, N'B', 0, 2)
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode, cCaliberCode1) VALUES (N'MK03', 0, 1, N'A', N'I02', N'10100001', N'01')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, iPeriodType, iPeriod) VALUES (N'MK03', 1, 1, N'A', 0, 1)
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode) VALUES (N'MK05', 0, 3, N'A', N'I01', N'11100001')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, iPeriodType, iPeriod) VALUES (N'MK05', 1, 2, N'A', 0, 1)
 INSERT INTO BG_FormBGDatas (cFBDId, cFormCode, cItemCode, cTargetCode, iPeriodType, cCaliberKey1, cCaliberCode1, cVersionCode, fPeriod1, fPeriod2) VALUES ('B0000000-0000-0000-0000-000000000001', N'MK01', N'I0101', N'11100001', 0, N'Organ', N'0101', N'V01', 100, 200)
 INSERT INTO BG_FormBGDatas (cFBDId, cFormCode, cItemCode, cTargetCode, iPeriodType, cCaliberKey1, cCaliberCode1, cVersionCode, fPeriod1) VALUES ('B0000000-0000-0000-0000-000000000002', N'MK01', N'I01', N'11100001', 0, N'Organ', N'02', N'V01', 50)
 INSERT INTO BG_FormBGDatas (cFBDId, cFormCode, cItemCode, cTargetCode, iPeriodType, cCaliberKey1, cCaliberCode1, cVersionCode, fPeriod1) VALUES ('B0000000-0000-0000-0000-000000000003', N'MK01', N'I0101', N'11100001', 0, N'Organ', N'0101', N'V02', 70)
 INSERT INTO BG_FormBGDatas (cFBDId, cFormCode, cItemCode, cTargetCode, iPeriodType, cCaliberKey1, cCaliberCode1, cVersionCode, fPeriod1) VALUES ('B0000000-0000-0000-0000-000000000004', N'MK03', N'I02', N'11100001', 0, N'Organ', N'01', N'V01', 30)
 INSERT INTO BG_FormBGTextDatas (cFBDId, cFormCode, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cVersionCode, fPeriod1) VALUES ('C0000000-0000-0000-0000-000000000001', N'MK01', N'I0101', N'11170002', N'Organ', N'0101', N'V01', N'新产品')
 INSERT INTO BG_FormBGTextDatas (cFBDId, cFormCode, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cVersionCode, fPeriod1) VALUES ('C0000000-0000-0000-0000-000000000002', N'MK03', N'I02', N'11170001', N'Organ', N'01', N'V01', N'厂房')
-INSERT INTO BG_FormFactDatas (cFFDId, cFormCode, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, fPeriod1, fPeriod3) VALUES ('F0000000-0000-0000-0000-000000000001', N'MK01', N'I0101', N'12100001', N'Organ', N'0101', 90, 10)
+INSERT INTO BG_FormFactDatas (cFFDId, cFormCode, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, fPeriod1, fPeriod3) VALUES ('F0000000-0000-0000-0000-000000000001', N'MK01', N'I01', N'12100001', N'Organ', N'0101', 90, 10)
 INSERT INTO BG_FormFactDatas (cFFDId, cFormCode, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, fPeriod1) VALUES ('F0000000-0000-0000-0000-000000000002', N'MK03', N'I02', N'12100001', N'Organ', N'01', 25)
 INSERT INTO BG_FormData (cFormCode, cVersionCode, cOrganCode, cOrganizer, iState, iSource, iFormType) VALUES (N'MK01', N'V01', N'0101', N'bob', 1, 1, 0)
 INSERT INTO BG_FormData (cFormCode, cVersionCode, cOrganCode, cOrganizer, iState, iSource, iFormType) VALUES (N'MK02', N'V01', N'0101', N'bob', 1, 0, 0)

@@ -1,10 +1,11 @@
 -- The making service's data in account 001, year 2024 (codes MS...): items MSI1-MSI3; the budget
 -- form MS1 (made per organ, audited by ann) and MS2 (one for every organ), the group's form MSG,
 -- the goal form MSA, the execution form MSX, the analysis form MSN and the dynamic form MSD (made
--- once for every organ); their cells, items and targets, the group's input groups and organs of
--- MSG, budget, text and actual figures of the organs 0201 and 0202 in V02 and V03 (MSD's also at
--- 02 and 0_, above its cells' organ), the forms' states there, a list row and the group's state of
--- MSG in V01. No state is kept in V01 and no form organ is added: other areas count all of them.
+-- once for every organ); their layouts (MSN's sum cells in three item groups; MSG's the group's
+-- too), items and targets, the group's form MSG with its layout, input groups and organs, budget,
+-- text and actual figures of the organs 0201 and 0202 in V02 and V03 (MSD's also at 02 and 0_,
+-- above its cells' organ), the forms' states there, a list row and the group's state of MSG in V01.
+-- No state is kept in V01 and no form organ is added: other areas count all of them.
 USE UFDATA_001_2024
 GO
 INSERT INTO BG_Item (cItemCode, cItemName) VALUES (N'MSI1', N'材料费')
@@ -14,9 +15,9 @@ INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, bMakingDutyOrganS
 INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, bMakingDutyOrganSame, cCaliberKey1) VALUES (N'MS2', N'公共预算表', 0, 1, 0, N'Organ')
 INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, bMakingDutyOrganSame, cAuditor, cCaliberKey1) VALUES (N'MSG', N'集团材料表', 0, 0, 1, N'ann', N'Organ')
 INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, bMakingDutyOrganSame, cAuditor, cCaliberKey1) VALUES (N'MSA', N'目标表', 4, 0, 1, N'ann', N'Organ')
-INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, bMakingDutyOrganSame) VALUES (N'MSX', N'执行表', 1, 0, 1)
-INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, bMakingDutyOrganSame) VALUES (N'MSN', N'材料分析表', 2, 1, 0)
-INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, bMakingDutyOrganSame, bDynamic, bListForm) VALUES (N'MSD', N'运费动态表', 0, 1, 0, 1, 0)
+INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, bMakingDutyOrganSame, cCaliberKey1) VALUES (N'MSX', N'执行表', 1, 0, 1, N'Organ')
+INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, bMakingDutyOrganSame, cCaliberKey1) VALUES (N'MSN', N'材料分析表', 2, 1, 0, N'Organ')
+INSERT INTO BG_Form (cFormCode, cFormName, iFormType, iSource, bMakingDutyOrganSame, bDynamic, bListForm, cCaliberKey1) VALUES (N'MSD', N'运费动态表', 0, 1, 0, 1, 0, N'Organ')
 INSERT INTO BG_FormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, iPeriodType) VALUES (N'MS1', N'MSI1', N'001', 1, 0)
 INSERT INTO BG_FormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, iPeriodType) VALUES (N'MSN', N'MSI1', N'001', 0, 0)
 INSERT INTO BG_FormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, iPeriodType) VALUES (N'MSG', N'MSI1', N'001', 1, 0)
@@ -29,18 +30,29 @@ INSERT INTO BG_GroupFormOrgan (cPKID, cFormCode, cOrganCode) VALUES (N'MSGO1', N
 INSERT INTO BG_GroupFormOrgan (cPKID, cFormCode, cOrganCode) VALUES (N'MSGO2', N'MSG', N'02')
 INSERT INTO BG_GroupFormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, iPeriodType) VALUES (N'MSG', N'MSI1', N'001', 1, 0)
 INSERT INTO BG_GroupFormItemTargetGroup (cFormCode, cItemCode, cTargetGroup, bInput, iPeriodType) VALUES (N'MSA', N'MSI2', N'001', 1, 0)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, bInput) VALUES (N'MS1', 1, 1, N'MSI1', 1, 0, N'11100001', N'Organ', N'02', N'', N'', N'', N'', 1)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, bInput) VALUES (N'MS1', 1, 2, N'MSI1', 1, 0, N'11170002', N'Organ', N'02', N'', N'', N'', N'', 0)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, bInput) VALUES (N'MSA', 1, 1, N'MSI2', 1, 0, N'11100001', N'Organ', N'02', N'', N'', N'', N'', 1)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, bInput) VALUES (N'MSX', 1, 1, N'MSI1', 1, 0, N'11100001', N'Organ', N'0201', N'', N'', N'', N'', 1)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, bInput) VALUES (N'MSN', 1, 1, N'MSI1', 0, 0, N'11100001', N'Organ', N'02', N'', N'', 0)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, bInput) VALUES (N'MSN', 1, 2, N'『SUM』', 1, 0, N'11100001', N'Organ', N'02', N'', N'', 0)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, bInput) VALUES (N'MSN', 2, 1, N'MSI1', 1, 0, N'11100001', N'Organ', N'02', N'Dept', N'『SUM』', 0)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, bInput) VALUES (N'MSN', 2, 2, N'MSI1', 2, 0, N'11100001', N'Organ', N'02', N'', N'', 0)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, bInput) VALUES (N'MSN', 3, 1, N'MSI1', 1, 0, N'11100001', N'Organ', N'0201', N'', N'', N'', N'', 0)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, bInput) VALUES (N'MSN', 3, 2, N'MSI1', 2, 0, N'11100001', N'Organ', N'0201', N'', N'', N'', N'', 0)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, bInput) VALUES (N'MSG', 1, 1, N'MSI1', 1, 0, N'11100001', N'Organ', N'', N'', N'', N'', N'', 1)
-INSERT INTO BG_MKV_BudgetQuery (cFormCode, iRowPos, iColPos, cItemCode, iPeriod, iPeriodType, cTargetCode, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, bInput, bDynamic) VALUES (N'MSD', 1, 1, N'MSI3', 1, 0, N'11100001', N'Organ', N'0201', N'', N'', N'', N'', 1, 1)
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, iPeriodType, iPeriod, cCaliberCode1) VALUES (N'MS1', 0, 1, N'A', N'MSI1', 0, 1, N'02')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cTargetCode) VALUES (N'MS1', 1, 1, N'A', N'11100001')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cTargetCode) VALUES (N'MS1', 1, 2, N'A', N'11170002')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode, cCaliberCode1) VALUES (N'MSA', 0, 1, N'A', N'MSI2', N'11100001', N'02')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, iPeriodType, iPeriod) VALUES (N'MSA', 1, 1, N'A', 0, 1)
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode, cCaliberCode1) VALUES (N'MSX', 0, 1, N'A', N'MSI1', N'11100001', N'0201')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, iPeriodType, iPeriod) VALUES (N'MSX', 1, 1, N'A', 0, 1)
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cTargetCode, cCaliberCode1) VALUES (N'MSN', 0, 1, N'C', N'11100001', N'02')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, iPeriodType, iPeriod) VALUES (N'MSN', 1, 1, N'C', N'MSI1', 0, 0)
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, iPeriodType, iPeriod) VALUES (N'MSN', 1, 2, N'C', N'『SUM』', 0, 1)
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode) VALUES (N'MSN', 0, 2, N'B', N'MSI1', N'11100001')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, iPeriodType, iPeriod, cCaliberCode1) VALUES (N'MSN', 1, 1, N'B', 0, 1, N'『SUM』')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, iPeriodType, iPeriod, cCaliberCode1) VALUES (N'MSN', 1, 2, N'B', 0, 2, N'02')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode, cCaliberCode1) VALUES (N'MSN', 0, 3, N'A', N'MSI1', N'11100001', N'0201')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, iPeriodType, iPeriod) VALUES (N'MSN', 1, 1, N'A', 0, 1)
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, iPeriodType, iPeriod) VALUES (N'MSN', 1, 2, N'A', 0, 2)
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode) VALUES (N'MSG', 0, 1, N'A', N'MSI1', N'11100001')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, iPeriodType, iPeriod) VALUES (N'MSG', 1, 1, N'A', 0, 1)
+INSERT INTO BG_GroupFormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode) VALUES (N'MSG', 0, 1, N'A', N'MSI1', N'11100001')
+INSERT INTO BG_GroupFormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, iPeriodType, iPeriod) VALUES (N'MSG', 1, 1, N'A', 0, 1)
+INSERT INTO BG_GroupForm (cFormCode, cFormName, bMakingDutyOrganSame, cAuditor, cCaliberKey1) VALUES (N'MSG', N'集团材料表', 1, N'ann', N'Organ')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, cItemCode, cTargetCode, cCaliberCode1) VALUES (N'MSD', 0, 1, N'A', N'MSI3', N'11100001', N'0201')
+INSERT INTO BG_FormCoordinateConstitute (cFormCode, iDirection, iPosition, cItemGroup, iPeriodType, iPeriod) VALUES (N'MSD', 1, 1, N'A', 0, 1)
 INSERT INTO BG_FormBGDatas (cFBDId, cFormCode, cItemCode, cTargetCode, iPeriodType, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cVersionCode, fPeriod1, fPeriod2, fPeriod4) VALUES ('D5000000-0000-0000-0000-000000000001', N'MS1', N'MSI1', N'11100001', 0, N'Organ', N'0201', N'', N'', N'', N'', N'V03', 10, 20, 40)
 INSERT INTO BG_FormBGDatas (cFBDId, cFormCode, cItemCode, cTargetCode, iPeriodType, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cVersionCode, fPeriod1) VALUES ('D5000000-0000-0000-0000-000000000002', N'MS1', N'MSI1', N'11100001', 0, N'Organ', N'0202', N'', N'', N'', N'', N'V03', 5)
 INSERT INTO BG_FormBGDatas (cFBDId, cFormCode, cItemCode, cTargetCode, iPeriodType, cCaliberKey1, cCaliberCode1, cCaliberKey2, cCaliberCode2, cCaliberKey3, cCaliberCode3, cVersionCode, fPeriod1) VALUES ('D5000000-0000-0000-0000-000000000003', N'MSA', N'MSI2', N'11100001', 0, N'Organ', N'0201', N'', N'', N'', N'', N'V03', 7)
