@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
@@ -16,7 +17,8 @@ namespace Budget.Tests
     /// Forms of data_makingx.sql: MX01 made by each organ (cells 11 and 12 budget figures of periods 1
     /// and 2, 21 a budget text, 31 an actual figure of period 3, 41 an actual text), MX02 made once
     /// for organ 01 (21 a preset cell), MX03 a goal form audited in V02 and half audited in V03 with
-    /// the group's figures, MX04 a dynamic form. Writes are rolled back.
+    /// the group's figures, MX04 a dynamic form; MX05 is designed in a test, its layout from sheet notes.
+    /// Writes are rolled back.
     /// </summary>
     public class MakingAccessTests : IClassFixture<StandIn>
     {
@@ -325,6 +327,46 @@ namespace Budget.Tests
                 Assert.Equal(new object[] { "11100001", 10m, 20m }, new[] { figures["cTargetCode"], figures["fPeriod1"], figures["fPeriod2"] });
                 Assert.Equal(new object[] { "甲" }, query.GetBudgetTextData("MX01", "0201", "V03").BG_FormBGDatas.Rows.Cast<DataRow>().Select(r => r["fPeriod1"]));
                 Assert.Equal("H01=2.5", string.Join(",", hypotheses.ReadHypothesisWhenSubmitAfter("V03", "MX01", "0201").Select(v => v.HypCode + "=" + v.HypValue)));
+            });
+        }
+
+        /// <summary>A header's note on the sheet: one item group at the position given, with the parts given.</summary>
+        private static XmlDocument Note(CELL50LibU.CellClass sheet, int col, int row, int position, string parts)
+        {
+            sheet.SetCellNote(col, row, 0, "<ItemGroup Name=\"G\"><Pos>" + position + "</Pos>" + parts + "</ItemGroup>");
+            XmlDocument note = new XmlDocument();
+            note.LoadXml("<root>" + sheet.GetCellNote(col, row, 0) + "</root>");
+            return note;
+        }
+
+        [Fact]
+        public void AFormLaidOutFromItsSheetsNotesIsMadeSubmittedAuditedAndReleased()
+        {
+            Form form = new Form { Code = "MX05", Name = "编制丙表", Type = BGEnum.FormType.InputForm, Designer = "demo", IsMakingDutyOrganSame = true };
+            form.CaliberKeys.Add("Organ");
+            FormContent content = new FormContent { BgForm = form, CaliberContents = new ArchiveContentCollection(), DelCaliberCombinations = new DataTable(), ItemTargets = new ItemTargetCollection {
+                new ItemTarget { ItemCode = "I01", ItemGroup = "I01", TargetCode = "11100001", IsInputPoint = true },
+                new ItemTarget { ItemCode = "I01", ItemGroup = "I01", TargetCode = "11170002", IsInputPoint = true } } };
+            // Rows 1 and 2 of the sheet give the item and target, columns 1 and 2 the period.
+            CELL50LibU.CellClass sheet = new CELL50LibU.CellClass();
+            sheet.SetCols(3, 0);
+            sheet.SetRows(3, 0);
+            ArrayList rows = new ArrayList { Note(sheet, 0, 1, 1, "<Item Code=\"I01\" /><Target Code=\"11100001\" />"), Note(sheet, 0, 2, 2, "<Item Code=\"I01\" /><Target Code=\"11170002\" />") };
+            ArrayList cols = new ArrayList { Note(sheet, 1, 0, 1, "<Period Type=\"0\" Value=\"1\" />"), Note(sheet, 2, 0, 2, "<Period Type=\"0\" Value=\"2\" />") };
+            FormAccess forms = new FormAccess(mLogin, mTrans);
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                forms.SaveFormContent(content);
+                forms.SaveCoordinateConstitute("MX05", new ConstituteConvertAccess(mLogin, mTrans).GetCoordinateConstitute(form, rows, cols));
+                Assert.True(mAccess.SaveBudgetData(Rows(new BudgetData(), "MX05", "11100001", "0201", "V03", 10m, 20m),
+                    Rows(new BudgetDataText(), "MX05", "11170002", "0201", "V03", "丙"), "V03", "MX05", "0201", 0, "bob"));
+                Assert.Equal(new[] { "11:10.00000000", "12:20.00000000", "21:丙", "22:" }, Cells(mAccess.BudgetQuery("V03", "MX05", "0201")));
+
+                MakingAuditingAccess audit = new MakingAuditingAccess(mLogin, mTrans);
+                Assert.True(new MakingSubmitAccess(mLogin, mTrans).SubmitBudget("V03", "MX05", "0201", "", "bob"));
+                Assert.True(audit.DoAuditing("V03", "MX05", "0201", "", "ann"));
+                Assert.True(new MakingReleaseAccess(mLogin, mTrans).ReleaseBudget("V03", true));
+                Assert.Equal(new[] { "4", "ann" }, ((string[])audit.GetAuditingInfo("V03", "MX05", "0201", false)).Take(2));
             });
         }
 
