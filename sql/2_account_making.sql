@@ -11,40 +11,51 @@ SELECT t.cFormCode, t.cItemCode, t.cTargetCode, g.cTargetGroup, g.bInput, g.iPer
 FROM BG_FormItemTarget t INNER JOIN BG_FormItemTargetGroup g
     ON g.cFormCode = t.cFormCode AND g.cItemCode = t.cItemCode AND g.cTargetGroup = RIGHT(t.cTargetCode, 3)
 GO
--- The cells of each form's layout (BG_FormCoordinateConstitute, as the designer saves it): a row
--- header (iDirection 0) at iRowPos crossed with a column header (iDirection 1) at iColPos of the
--- same form and item group, each part (item, target, target column, period with its type, caliber
--- codes) from the header that gives it ('' or NULL where a header leaves it out). A header with no
--- header of its group across gives no cell; where both give a part, only a crossing that gives it
--- alike is a cell; a cell names an item and a target; one that names no period is period 1 of type
--- 0. The caliber keys are the form's; bInput is the input flag of the cell's item and target group
--- (the target's last three characters); these cells are kept for every version and not dynamic.
+-- The headers of the forms' layouts as the designer saves them: the account's own (bGroup 0,
+-- BG_FormCoordinateConstitute) beside the group's (bGroup 1, BG_GroupFormCoordinateConstitute).
+CREATE VIEW BG_MKV_LayoutHeader AS
+SELECT CAST(0 AS bit) AS bGroup, * FROM BG_FormCoordinateConstitute
+UNION ALL
+SELECT CAST(1 AS bit), * FROM BG_GroupFormCoordinateConstitute
+GO
+-- The cells of each layout: a row header (iDirection 0) at iRowPos crossed with a column header
+-- (iDirection 1) at iColPos of the same form and item group, each part (item, target, target
+-- column, period with its type, caliber codes) from the header that gives it ('' or NULL where a
+-- header leaves it out). A header with no header of its group across gives no cell; where both
+-- give a part, only a crossing that gives it alike is a cell; one that names no period is period 1
+-- of type 0.
+CREATE VIEW BG_MKV_LayoutCell AS
+SELECT r.bGroup, r.cFormCode, r.iPosition AS iRowPos, c.iPosition AS iColPos,
+    CASE WHEN r.cItemCode = N'' THEN c.cItemCode ELSE r.cItemCode END AS cItemCode,
+    CASE WHEN r.cTargetCode = N'' THEN c.cTargetCode ELSE r.cTargetCode END AS cTargetCode,
+    CASE WHEN r.cColumnCode = N'' THEN c.cColumnCode ELSE r.cColumnCode END AS cColumnCode,
+    CASE WHEN r.iPeriod IS NULL THEN ISNULL(c.iPeriod, 1) ELSE r.iPeriod END AS iPeriod,
+    CASE WHEN r.iPeriod IS NULL THEN ISNULL(c.iPeriodType, 0) ELSE r.iPeriodType END AS iPeriodType,
+    CASE WHEN r.cCaliberCode1 = N'' THEN c.cCaliberCode1 ELSE r.cCaliberCode1 END AS cCaliberCode1,
+    CASE WHEN r.cCaliberCode2 = N'' THEN c.cCaliberCode2 ELSE r.cCaliberCode2 END AS cCaliberCode2,
+    CASE WHEN r.cCaliberCode3 = N'' THEN c.cCaliberCode3 ELSE r.cCaliberCode3 END AS cCaliberCode3
+FROM BG_MKV_LayoutHeader r INNER JOIN BG_MKV_LayoutHeader c
+    ON c.bGroup = r.bGroup AND c.cFormCode = r.cFormCode AND c.cItemGroup = r.cItemGroup AND c.iDirection = 1
+WHERE r.iDirection = 0
+    AND (r.cItemCode = N'' OR c.cItemCode = N'' OR r.cItemCode = c.cItemCode)
+    AND (r.cTargetCode = N'' OR c.cTargetCode = N'' OR r.cTargetCode = c.cTargetCode)
+    AND (r.cColumnCode = N'' OR c.cColumnCode = N'' OR r.cColumnCode = c.cColumnCode)
+    AND (r.iPeriod IS NULL OR c.iPeriod IS NULL OR r.iPeriod = c.iPeriod AND r.iPeriodType = c.iPeriodType)
+    AND (r.cCaliberCode1 = N'' OR c.cCaliberCode1 = N'' OR r.cCaliberCode1 = c.cCaliberCode1)
+    AND (r.cCaliberCode2 = N'' OR c.cCaliberCode2 = N'' OR r.cCaliberCode2 = c.cCaliberCode2)
+    AND (r.cCaliberCode3 = N'' OR c.cCaliberCode3 = N'' OR r.cCaliberCode3 = c.cCaliberCode3)
+GO
+-- The cells of each form's layout (BG_MKV_LayoutCell of BG_FormCoordinateConstitute, as the
+-- designer saves it) that name an item and a target. The caliber keys are the form's; bInput is
+-- the input flag of the cell's item and target group (the target's last three characters); these
+-- cells are kept for every version and not dynamic.
 CREATE VIEW BG_MKV_BudgetQuery AS
 SELECT q.cFormCode, q.iRowPos, q.iColPos, q.cItemCode, q.iPeriod, q.iPeriodType, q.cTargetCode, q.cColumnCode,
     f.cCaliberKey1, q.cCaliberCode1, f.cCaliberKey2, q.cCaliberCode2, f.cCaliberKey3, q.cCaliberCode3,
     ISNULL(g.bInput, CAST(0 AS bit)) AS bInput, CAST(0 AS bit) AS bDynamic, CAST(NULL AS nvarchar(6)) AS cVersionCode
-FROM (SELECT r.cFormCode, r.iPosition AS iRowPos, c.iPosition AS iColPos,
-        CASE WHEN r.cItemCode = N'' THEN c.cItemCode ELSE r.cItemCode END AS cItemCode,
-        CASE WHEN r.cTargetCode = N'' THEN c.cTargetCode ELSE r.cTargetCode END AS cTargetCode,
-        CASE WHEN r.cColumnCode = N'' THEN c.cColumnCode ELSE r.cColumnCode END AS cColumnCode,
-        CASE WHEN r.iPeriod IS NULL THEN ISNULL(c.iPeriod, 1) ELSE r.iPeriod END AS iPeriod,
-        CASE WHEN r.iPeriod IS NULL THEN ISNULL(c.iPeriodType, 0) ELSE r.iPeriodType END AS iPeriodType,
-        CASE WHEN r.cCaliberCode1 = N'' THEN c.cCaliberCode1 ELSE r.cCaliberCode1 END AS cCaliberCode1,
-        CASE WHEN r.cCaliberCode2 = N'' THEN c.cCaliberCode2 ELSE r.cCaliberCode2 END AS cCaliberCode2,
-        CASE WHEN r.cCaliberCode3 = N'' THEN c.cCaliberCode3 ELSE r.cCaliberCode3 END AS cCaliberCode3
-    FROM BG_FormCoordinateConstitute r INNER JOIN BG_FormCoordinateConstitute c
-        ON c.cFormCode = r.cFormCode AND c.cItemGroup = r.cItemGroup AND c.iDirection = 1
-    WHERE r.iDirection = 0
-        AND (r.cItemCode = N'' OR c.cItemCode = N'' OR r.cItemCode = c.cItemCode)
-        AND (r.cTargetCode = N'' OR c.cTargetCode = N'' OR r.cTargetCode = c.cTargetCode)
-        AND (r.cColumnCode = N'' OR c.cColumnCode = N'' OR r.cColumnCode = c.cColumnCode)
-        AND (r.iPeriod IS NULL OR c.iPeriod IS NULL OR r.iPeriod = c.iPeriod AND r.iPeriodType = c.iPeriodType)
-        AND (r.cCaliberCode1 = N'' OR c.cCaliberCode1 = N'' OR r.cCaliberCode1 = c.cCaliberCode1)
-        AND (r.cCaliberCode2 = N'' OR c.cCaliberCode2 = N'' OR r.cCaliberCode2 = c.cCaliberCode2)
-        AND (r.cCaliberCode3 = N'' OR c.cCaliberCode3 = N'' OR r.cCaliberCode3 = c.cCaliberCode3)
-    ) q INNER JOIN BG_Form f ON f.cFormCode = q.cFormCode
+FROM BG_MKV_LayoutCell q INNER JOIN BG_Form f ON f.cFormCode = q.cFormCode
     LEFT JOIN BG_FormItemTargetGroup g ON g.cFormCode = q.cFormCode AND g.cItemCode = q.cItemCode AND g.cTargetGroup = RIGHT(q.cTargetCode, 3)
-WHERE q.cItemCode <> N'' AND q.cTargetCode <> N''
+WHERE q.bGroup = 0 AND q.cItemCode <> N'' AND q.cTargetCode <> N''
 GO
 -- The cells of the analysis forms and audit tables (iFormType 2 and 3).
 CREATE VIEW BG_MKV_AnalyQuery AS

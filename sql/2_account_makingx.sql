@@ -65,34 +65,15 @@ SELECT cFormCode, NULL, NULL, cItemCode, NULL, iPeriodType, cTargetCode, N'',
 FROM BG_FormBGTextDatas WHERE bDynamic = 1
 GO
 -- The cells of the group's forms (iSource 0), as the group's queries read them: the crossings of
--- the group's layouts (BG_GroupFormCoordinateConstitute) made as BG_MKV_BudgetQuery makes a form's,
+-- the group's layouts (BG_MKV_LayoutCell of BG_GroupFormCoordinateConstitute) as BG_MKV_BudgetQuery's,
 -- with the group form's caliber keys and the group's input flags.
 CREATE VIEW BG_MKV_GroupBudgetQueryEx AS
 SELECT q.cFormCode, q.iRowPos, q.iColPos, q.cItemCode, q.iPeriod, q.iPeriodType, q.cTargetCode, q.cColumnCode,
     f.cCaliberKey1, q.cCaliberCode1, f.cCaliberKey2, q.cCaliberCode2, f.cCaliberKey3, q.cCaliberCode3,
     ISNULL(g.bInput, CAST(0 AS bit)) AS bInput, CAST(0 AS bit) AS bDynamic, CAST(NULL AS nvarchar(6)) AS cVersionCode
-FROM (SELECT r.cFormCode, r.iPosition AS iRowPos, c.iPosition AS iColPos,
-        CASE WHEN r.cItemCode = N'' THEN c.cItemCode ELSE r.cItemCode END AS cItemCode,
-        CASE WHEN r.cTargetCode = N'' THEN c.cTargetCode ELSE r.cTargetCode END AS cTargetCode,
-        CASE WHEN r.cColumnCode = N'' THEN c.cColumnCode ELSE r.cColumnCode END AS cColumnCode,
-        CASE WHEN r.iPeriod IS NULL THEN ISNULL(c.iPeriod, 1) ELSE r.iPeriod END AS iPeriod,
-        CASE WHEN r.iPeriod IS NULL THEN ISNULL(c.iPeriodType, 0) ELSE r.iPeriodType END AS iPeriodType,
-        CASE WHEN r.cCaliberCode1 = N'' THEN c.cCaliberCode1 ELSE r.cCaliberCode1 END AS cCaliberCode1,
-        CASE WHEN r.cCaliberCode2 = N'' THEN c.cCaliberCode2 ELSE r.cCaliberCode2 END AS cCaliberCode2,
-        CASE WHEN r.cCaliberCode3 = N'' THEN c.cCaliberCode3 ELSE r.cCaliberCode3 END AS cCaliberCode3
-    FROM BG_GroupFormCoordinateConstitute r INNER JOIN BG_GroupFormCoordinateConstitute c
-        ON c.cFormCode = r.cFormCode AND c.cItemGroup = r.cItemGroup AND c.iDirection = 1
-    WHERE r.iDirection = 0
-        AND (r.cItemCode = N'' OR c.cItemCode = N'' OR r.cItemCode = c.cItemCode)
-        AND (r.cTargetCode = N'' OR c.cTargetCode = N'' OR r.cTargetCode = c.cTargetCode)
-        AND (r.cColumnCode = N'' OR c.cColumnCode = N'' OR r.cColumnCode = c.cColumnCode)
-        AND (r.iPeriod IS NULL OR c.iPeriod IS NULL OR r.iPeriod = c.iPeriod AND r.iPeriodType = c.iPeriodType)
-        AND (r.cCaliberCode1 = N'' OR c.cCaliberCode1 = N'' OR r.cCaliberCode1 = c.cCaliberCode1)
-        AND (r.cCaliberCode2 = N'' OR c.cCaliberCode2 = N'' OR r.cCaliberCode2 = c.cCaliberCode2)
-        AND (r.cCaliberCode3 = N'' OR c.cCaliberCode3 = N'' OR r.cCaliberCode3 = c.cCaliberCode3)
-    ) q INNER JOIN BG_GroupForm f ON f.cFormCode = q.cFormCode
+FROM BG_MKV_LayoutCell q INNER JOIN BG_GroupForm f ON f.cFormCode = q.cFormCode
     LEFT JOIN BG_GroupFormItemTargetGroup g ON g.cFormCode = q.cFormCode AND g.cItemCode = q.cItemCode AND g.cTargetGroup = RIGHT(q.cTargetCode, 3)
-WHERE q.cItemCode <> N'' AND q.cTargetCode <> N'' AND f.iSource = 0
+WHERE q.bGroup = 1 AND q.cItemCode <> N'' AND q.cTargetCode <> N'' AND f.iSource = 0
 GO
 -- The same cells, as the uploads to the group match the figures against them.
 CREATE VIEW BG_MKV_GroupDataQuery AS
