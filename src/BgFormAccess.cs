@@ -103,7 +103,7 @@ namespace SELSARO.U8.Budget.Access
             try
             {
                 sqlDataAdapGroupForm.Update(ds.Tables["BG_Form"]);
-                sqlDataAdapForms.Update(ds.Tables["BG_Forms"]);
+                sqlDataAdapGroupForms.Update(ds.Tables["BG_Forms"]);
                 MyTrans.Commit();
                 return true;
             }
@@ -1586,7 +1586,6 @@ namespace SELSARO.U8.Budget.Access
             // 
             // sqlDataAdapter2
             // 
-            this.sqlConn = GetSqlConnection();
             this.sqlDataAdapFile.DeleteCommand = this.sqlDeleteCommandFile;
             this.sqlDataAdapFile.InsertCommand = this.sqlInsertCommandFile;
             this.sqlDataAdapFile.SelectCommand = this.sqlSelectCommandFile;
