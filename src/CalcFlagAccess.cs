@@ -122,10 +122,10 @@ namespace SELSARO.U8.Budget.Access
             try
             {
                 SqlCommand selectCmd = Transaction.NewCommand();
-                // Returns true when no matching row has bCalced=0, including when no rows match at
-                // all. The organ code is matched as a prefix, so the answer covers that unit and
-                // every unit whose code starts with it.
-                selectCmd.CommandText = "select count(*) as icount from bg_calcflag where cVersionCode=@versionCode and isnull(cOrganCode,'') like @organCode + '%' and bCalced=0";
+                // Returns true when matching rows exist and none has bCalced=0; no matching rows at
+                // all returns false. The organ code is matched as a prefix, so the answer covers that
+                // unit and every unit whose code starts with it.
+                selectCmd.CommandText = "select case when count(*)=0 then 1 else sum(case when bCalced=0 then 1 else 0 end) end as icount from bg_calcflag where cVersionCode=@versionCode and isnull(cOrganCode,'') like @organCode + '%'";
                 selectCmd.Parameters.AddWithValue("@versionCode", (object)versionCode ?? DBNull.Value);
                 selectCmd.Parameters.AddWithValue("@organCode", organCode);
                 // The count is narrowed to Int16, so more than 32767 matching rows will overflow.

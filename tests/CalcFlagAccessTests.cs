@@ -31,6 +31,7 @@ namespace Budget.Tests
             Assert.True(mAccess.IsCalced("V01"));
             Assert.False(mAccess.IsCalced("V01", "01"));
             Assert.True(mAccess.IsCalced("V01", "0101"));
+            Assert.False(mAccess.IsCalced("V01", "09"));
             Assert.Equal("0101:一分厂:True,0102:二分厂:False,02:销售部:False", Flags("V01"));
             Assert.Equal("V01", mAccess.GetCalcFlagList("V01")[0].VersionCode);
             Assert.Empty(mAccess.GetCalcFlagList("V99"));
