@@ -100,6 +100,11 @@ namespace SELSARO.U8.Budget.Access
                     data = fcd.Constitutes;
                     dr["ItemCode"] = strLItemCode;
                     dr["TargetCode"] = strTargetCode;
+                    if (data == null || data.Count == 0)
+                    {
+                        dr["bValid"] = false;
+                        continue;
+                    }
                     if (data != null)
                     {
                         // Both branches take the group period type. Only the non-converting branch
@@ -294,10 +299,10 @@ namespace SELSARO.U8.Budget.Access
 
             SqlCommand cmd = base.Transaction.NewCommand();
             // This matches any group organ whose code is a prefix of the local code. For example,
-            // local "0102" matches rows "01" and "0102". The query sets no order, so the read
-            // order of several matches is not fixed.
+            // local "0102" matches rows "01" and "0102". The query reads the longest, most
+            // specific match first.
             cmd.CommandText = "select cOrganCode from BG_GroupFormOrgan where cFormCode=@formCode" +
-                " and @localOrganCode like cOrganCode+'%'";
+                " and @localOrganCode like cOrganCode+'%' order by len(cOrganCode) desc";
             cmd.Parameters.AddWithValue("@formCode", formCode ?? "");
             cmd.Parameters.AddWithValue("@localOrganCode", localOrganCode ?? "");
             SqlDataReader sdr = cmd.ExecuteReader();
