@@ -1380,19 +1380,19 @@ namespace SELSARO.U8.Budget.Access
         /// <returns></returns>
         private string CheckCaliberKeyChange(SELSARO.U8.Budget.BO.CtrlRulesMaster objCtrlRulesMaster,SELSARO.U8.Budget.BO.CtrlFactDatas objOldCtrlFactDatas)
         {
-            // The three keys are compared as sets, and empty strings count as values. For example,
-            // old (A, "", "") and new (A, B, "") give B as added, so the result is "add".
+            // The three keys are compared as sets; an empty new key never counts as added. For
+            // example, old (A, "", "") and new (A, B, "") give B as added, so the result is "add".
             bool bInsert = false;
             bool bDelete = false;
-            if (objCtrlRulesMaster.CaliberKey1 != objOldCtrlFactDatas.CaliberKey1 && objCtrlRulesMaster.CaliberKey1 != objOldCtrlFactDatas.CaliberKey2 && objCtrlRulesMaster.CaliberKey1 != objOldCtrlFactDatas.CaliberKey3)
+            if (objCtrlRulesMaster.CaliberKey1 != "" && objCtrlRulesMaster.CaliberKey1 != objOldCtrlFactDatas.CaliberKey1 && objCtrlRulesMaster.CaliberKey1 != objOldCtrlFactDatas.CaliberKey2 && objCtrlRulesMaster.CaliberKey1 != objOldCtrlFactDatas.CaliberKey3)
             {
                 bInsert = true;
             }
-            if (objCtrlRulesMaster.CaliberKey2 != objOldCtrlFactDatas.CaliberKey1 && objCtrlRulesMaster.CaliberKey2 != objOldCtrlFactDatas.CaliberKey2 && objCtrlRulesMaster.CaliberKey2 != objOldCtrlFactDatas.CaliberKey3)
+            if (objCtrlRulesMaster.CaliberKey2 != "" && objCtrlRulesMaster.CaliberKey2 != objOldCtrlFactDatas.CaliberKey1 && objCtrlRulesMaster.CaliberKey2 != objOldCtrlFactDatas.CaliberKey2 && objCtrlRulesMaster.CaliberKey2 != objOldCtrlFactDatas.CaliberKey3)
             {
                 bInsert = true;
             }
-            if (objCtrlRulesMaster.CaliberKey3 != objOldCtrlFactDatas.CaliberKey1 && objCtrlRulesMaster.CaliberKey3 != objOldCtrlFactDatas.CaliberKey2 && objCtrlRulesMaster.CaliberKey3 != objOldCtrlFactDatas.CaliberKey3)
+            if (objCtrlRulesMaster.CaliberKey3 != "" && objCtrlRulesMaster.CaliberKey3 != objOldCtrlFactDatas.CaliberKey1 && objCtrlRulesMaster.CaliberKey3 != objOldCtrlFactDatas.CaliberKey2 && objCtrlRulesMaster.CaliberKey3 != objOldCtrlFactDatas.CaliberKey3)
             {
                 bInsert = true;
             }
