@@ -335,10 +335,17 @@ public class CtrlContradistinguish_MasterAccess: AccessBase, ICaliberArchiveUsed
 			private bool ValidityDataBudget(CtrlContradistinguish_MasterCollection objs)
 			{
 				CtrlContradistinguish_MasterCollection ColCtrl= new CtrlContradistinguish_MasterCollection();
+				Hashtable batchBudget=new Hashtable();
 				if(objs.Count>0)
 				{
 					foreach(CtrlContradistinguish_Master CtrCont in objs)
 					{
+						string batchKey=CtrCont.AccountID+"#"+CtrCont.BudgetArchiveKey;
+						if(batchBudget.ContainsKey(batchKey) && (string)batchBudget[batchKey]!=CtrCont.CtrlArchiveKey)
+						{
+							throw new Exception("已经有控制档案与此预算档案形成对照");
+						}
+						batchBudget[batchKey]=CtrCont.CtrlArchiveKey;
 						CtrlContradistinguish_Master tempCont=GetCtrlContradistinguish_MasterBudget(CtrCont.AccountID,CtrCont.CtrlArchiveKey,CtrCont.BudgetArchiveKey);
 						if(tempCont!=null) 
 						{
