@@ -320,9 +320,9 @@ namespace SELSARO.U8.Budget.Access
 				strSql += cCaliberKey2_Field + "=@" + cCaliberKey2_Field + ",";
 				strSql += cCaliberKey3_Field + "=@" + cCaliberKey3_Field + ",";
 				strSql += bStartCtrl_Field + "=@" + bStartCtrl_Field + ",";
-				// Rows are matched by item code alone, and cID and target group are overwritten,
-				// so every row with that item code receives these values.
-				strSql = strSql.Remove(strSql.Length-1,1) + " where " + cItemCode_Field + "=@" + cItemCode_Field;
+				// Rows are matched by item code and target group, so only that one rule receives
+				// these values.
+				strSql = strSql.Remove(strSql.Length-1,1) + " where " + cItemCode_Field + "=@" + cItemCode_Field + " and " + cTargetGroup_Field + "=@" + cTargetGroup_Field;
 				
 				this.mUpdateCmd.CommandText = strSql;
 				this.mUpdateCmd.Parameters.Add(cID_Parm, SqlDbType.UniqueIdentifier, 16 );

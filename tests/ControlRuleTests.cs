@@ -153,12 +153,14 @@ namespace Budget.Tests
                 cmd.ExecuteNonQuery();
                 Assert.Equal(new[] { "C2B" }, Masters().GetCtrlRulesMasterByCtrlCaliberGroupCode("C2CG").Select(m => m.ItemCode));
 
+                Masters().Update(Of(new CtrlRulesMaster { ItemCode = "C2A", TargetGroup = "K3G", AverageFunction = 3, CaliberKey1 = "C2Dept" }));
                 c2a.AverageFunction = 2;
                 c2a.CaliberKey2 = "C2Prj";
                 CtrlRulesMaster c2c = new CtrlRulesMaster { ItemCode = "C2C", TargetGroup = "K2G", AverageFunction = 1, CaliberKey1 = "C2Prj", StartCtrl = true };
                 Masters().Update(Of(c2a, c2c));
                 Assert.Equal("2|C2Prj", Masters().GetCtrlRulesMaster("C2A", "K2G").AverageFunction + "|" + Masters().GetCtrlRulesMaster("C2A", "K2G").CaliberKey2);
                 Assert.Equal("C2Prj|True", Masters().GetCtrlRulesMaster("C2C", "K2G").CaliberKey1 + "|" + Masters().GetCtrlRulesMaster("C2C", "K2G").StartCtrl);
+                Assert.Equal("3|", Masters().GetCtrlRulesMaster("C2A", "K3G").AverageFunction + "|" + Masters().GetCtrlRulesMaster("C2A", "K3G").CaliberKey2);
 
                 Assert.Equal("true", Masters().StartCtrlUpdate("C2C", "K2G", "True", Masters().GetCtrlRulesMaster("C2C", "K2G").Stamp));
                 Assert.False(Masters().GetCtrlRulesMaster("C2C", "K2G").StartCtrl);
