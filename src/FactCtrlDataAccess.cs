@@ -84,7 +84,7 @@ namespace SELSARO.U8.Budget.Access {
                 string strCmdText = "select ";
 
                 // Each column is followed by a comma and the final comma is removed below. The
-                // period amount columns are not selected.
+                // period amount columns are selected after the period.
                 strCmdText += "cRowId,";
                 strCmdText += cItemCode_Field + ",";
                 strCmdText += cCaliberKey1_Field + ",";
@@ -95,6 +95,18 @@ namespace SELSARO.U8.Budget.Access {
                 strCmdText += cCaliberCode3_Field + ",";
                 strCmdText += cTargetCode_Field + ",";
                 strCmdText += cPeriod_Field + ",";
+                strCmdText += fPeriod1_Field + ",";
+                strCmdText += fPeriod2_Field + ",";
+                strCmdText += fPeriod3_Field + ",";
+                strCmdText += fPeriod4_Field + ",";
+                strCmdText += fPeriod5_Field + ",";
+                strCmdText += fPeriod6_Field + ",";
+                strCmdText += fPeriod7_Field + ",";
+                strCmdText += fPeriod8_Field + ",";
+                strCmdText += fPeriod9_Field + ",";
+                strCmdText += fPeriod10_Field + ",";
+                strCmdText += fPeriod11_Field + ",";
+                strCmdText += fPeriod12_Field + ",";
                 strCmdText = strCmdText.Remove(strCmdText.Length - 1, 1) + " from BG_CtrlFactDatas";
                 //加上查询条件
                 strCmdText += " where " + cItemCode_Field + " like " + cItemCode_Parm +

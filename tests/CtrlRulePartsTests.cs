@@ -249,7 +249,8 @@ namespace Budget.Tests
             Assert.Equal(DBNull.Value, sub["cCaliberKey3"]);
             Assert.Equal("3", sub["cPeriod"]);
             Assert.Equal(36, ((string)sub["cRowID"]).Length);
-            Assert.Equal(10, rows.Columns.Count);
+            Assert.Equal(22, rows.Columns.Count);
+            Assert.Equal(100m, rows.Select("cItemCode = 'I01'").Single()["fPeriod1"]);
             Assert.Empty(access.GetFactDataStructure("I03", "T0100001").Tables[0].Rows.Cast<DataRow>());
         }
     }

@@ -5,7 +5,8 @@ namespace SELSARO.U8.Budget.BO.Alert
 {
 	/// <summary>
 	/// The actual-spending rows (BG_CtrlFactDatas) of a budget item and target as a DataSet with one
-	/// table, "FactData": the row's id, item, three caliber keys and codes, target and period.
+	/// table, "FactData": the row's id, item, three caliber keys and codes, target, period and the
+	/// twelve period amounts (fPeriod1 to fPeriod12).
 	/// </summary>
 	public class FactDataStructure : DataSet
 	{
@@ -22,6 +23,8 @@ namespace SELSARO.U8.Budget.BO.Alert
 			table.Columns.Add("cCaliberCode3", typeof(string));
 			table.Columns.Add("cTargetCode", typeof(string));
 			table.Columns.Add("cPeriod", typeof(string));
+			for (int i = 1; i <= 12; i++)
+				table.Columns.Add("fPeriod" + i, typeof(decimal));
 		}
 	}
 }
