@@ -201,9 +201,12 @@ namespace SELSARO.U8.Budget.Access
 			Transaction.Open();
 			try
 			{
-				// The value passed here goes to the query that filters by cItemCode, so the result
-				// is true when any formula row has that item code.
-				SqlDataReader dr=this.GetLoadCmd(pkid).ExecuteReader();
+				// The value passed here is compared with cPKID, so the result is true when a
+				// formula row has that primary key.
+				SqlCommand cmd=Transaction.NewCommand();
+				cmd.CommandText="select cPKID from BG_FactFormula where cPKID="+cPKID_Parm;
+				cmd.Parameters.Add(cPKID_Parm,SqlDbType.NVarChar,36).Value=pkid;
+				SqlDataReader dr=cmd.ExecuteReader();
 				if(dr.Read())
 				{
 					dr.Close();

@@ -43,8 +43,8 @@ namespace Budget.Tests
             Assert.NotEqual("", qa2.Stamp);
             Assert.Equal(new[] { "QA1" }, Keys(mAccess.GetFactFormulasByItemCode("Q101")));
             Assert.Empty(mAccess.GetFactFormulasByItemCode("Q3"));
-            Assert.True(mAccess.Contains("Q101"));
-            Assert.False(mAccess.Contains("QA1"));
+            Assert.True(mAccess.Contains("QA1"));
+            Assert.False(mAccess.Contains("Q101"));
         }
 
         [Fact]
