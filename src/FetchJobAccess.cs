@@ -319,14 +319,14 @@ namespace SELSARO.U8.Budget.Access
                     if (data.Stamp != "")
                     {
                         cmd.Parameters.Clear();
-                        cmd.CommandText = "delete from BG_FetchJobsItem where cPlanID = @PlanID ";
+                        cmd.CommandText = "delete from BG_FetchJobsItem where cPlanID = @PlanID and exists (select 1 from bg_fetchjobs where cPlanID = @PlanID and RTRIM(CONVERT(nchar,CONVERT(money,tStamp),2)) = @Stamp) ";
                         cmd.CommandText = cmd.CommandText + "delete from bg_fetchjobs where cPlanID = @PlanID ";
                         // The stamp is compared in the same money-style text form that selectCmd
                         // produces for tStamp, so the value read back matches exactly.
                         cmd.CommandText = cmd.CommandText + " and RTRIM(CONVERT(nchar,CONVERT(money,tStamp),2)) = @Stamp";
                         cmd.Parameters.AddWithValue("@PlanID", data.PlanID ?? string.Empty);
                         cmd.Parameters.AddWithValue("@Stamp", data.Stamp ?? string.Empty);
-                        cmd.ExecuteNonQuery();
+                        if (cmd.ExecuteNonQuery() <= 0) throw new AppException("System.Err.Update", new string[0]);
                     }
                     cmd.Parameters.Clear();
                     // Period, frequency, space and location are integers from the plan object and
@@ -403,7 +403,7 @@ namespace SELSARO.U8.Budget.Access
                     if (data.Stamp != "")
                     {
                         cmd.Parameters.Clear();
-                        cmd.CommandText = "delete from BG_FetchJobsItem where cPlanID = @PlanID ";
+                        cmd.CommandText = "delete from BG_FetchJobsItem where cPlanID = @PlanID and exists (select 1 from bg_fetchjobs where cPlanID = @PlanID and RTRIM(CONVERT(nchar,CONVERT(money,tStamp),2)) = @Stamp) ";
                         cmd.CommandText = cmd.CommandText + "delete from bg_fetchjobs where cPlanID = @PlanID ";
                         cmd.CommandText = cmd.CommandText + " and RTRIM(CONVERT(nchar,CONVERT(money,tStamp),2)) = @Stamp";
                         cmd.Parameters.AddWithValue("@PlanID", data.PlanID ?? string.Empty);

@@ -135,7 +135,9 @@ namespace Budget.Tests
             plan = mAccess.GetFetchPlanDataByPlanID("FP01");
             plan.Stamp = "1.0000";
             plan.Script = "fetch FP01";
-            Assert.Throws<SqlException>(() => mAccess.UpdateFetchJobData(plan));
+            Assert.Equal("System.Err.Update", Assert.Throws<AppException>(() => mAccess.UpdateFetchJobData(plan)).Message);
+            Assert.Equal(2, mAccess.GetFetchPlanDataByPlanID("FP01").ItemCodes.Count);
+            Assert.Equal("System.Err.Update", Assert.Throws<AppException>(() => mAccess.DeleteFetchPlan(plan)).Message);
             Assert.Equal(2, mAccess.GetFetchPlanDataByPlanID("FP01").ItemCodes.Count);
 
             AppException missing = Assert.Throws<AppException>(() => mAccess.DeleteFetchPlan(mAccess.GetFetchPlanDataByPlanID("FP02")));
