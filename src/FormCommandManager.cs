@@ -257,7 +257,7 @@ namespace SELSARO.U8.Budget.Access
         public SqlCommand GetUpdateFormCommand(Form form)
         {
             SqlCommand cmd = Transaction.NewCommand();
-            cmd.CommandText = "update " + formAccess.BG_Form + " set cFormName=@cFormName,cGenreCode=@cGenreCode,iFormType=@iFormType,iSource=@iSource,iMoneyUnit=@iMoneyUnit,cDesigner=@cDesigner,iRelativeYear=@iRelativeYear,bMakingDutyOrganSame=@bMakingDutyOrganSame,bDynamic=@bDynamic,cCaliberKey1=@cCaliberKey1,cCaliberKey2=@cCaliberKey2,cCaliberKey3=@cCaliberKey3 where cFormCode=@cFormCode";
+            cmd.CommandText = "update " + formAccess.BG_Form + " set cFormName=@cFormName,cGenreCode=@cGenreCode,iFormType=@iFormType,iSource=@iSource,iMoneyUnit=@iMoneyUnit,cDesigner=@cDesigner,iRelativeYear=@iRelativeYear,bMakingDutyOrganSame=@bMakingDutyOrganSame,bDynamic=@bDynamic,bListForm=@bListForm,bRowMaking=@bRowMaking,cCaliberKey1=@cCaliberKey1,cCaliberKey2=@cCaliberKey2,cCaliberKey3=@cCaliberKey3 where cFormCode=@cFormCode";
 
             SqlParameter parameter = cmd.Parameters.Add(cFormCodeVar, SqlDbType.NVarChar, 10);
             parameter.Value = form.Code;
@@ -288,6 +288,12 @@ namespace SELSARO.U8.Budget.Access
 
             parameter = cmd.Parameters.Add(bDynamicVar, SqlDbType.Bit, 1);
             parameter.Value = form.IsDynamic;
+
+            parameter = cmd.Parameters.Add(bListFormVar, SqlDbType.Bit, 1);
+            parameter.Value = form.IsListForm;
+
+            parameter = cmd.Parameters.Add(bRowMakingVar, SqlDbType.Bit, 1);
+            parameter.Value = form.IsRowMaking;
 
             parameter = cmd.Parameters.Add(cCaliberKey1Var, SqlDbType.NVarChar, 20);
             if (form.CaliberKeys.Count > 0)
@@ -1106,9 +1112,11 @@ namespace SELSARO.U8.Budget.Access
                 {
                     sqlStr.Append(" inner join " + formAccess.BG_FormInputCaliber + " on " + formAccess.BG_FormItemTarget + ".cFormCode=" + formAccess.BG_FormInputCaliber + ".cFormCode");
                 }
-                // This branch has no cFormCode filter, so rows of every form with input enabled
-                // are returned. Only the organisation filter below narrows the result.
-                sqlStr.Append(" where " + formAccess.BG_FormItemTargetGroup + ".bInput=1");
+                // Only rows of this form with input enabled are returned. The organisation filter
+                // below narrows the result further.
+                sqlStr.Append(" where " + formAccess.BG_FormItemTarget + ".cFormCode=" + cFormCodeVar + " and " + formAccess.BG_FormItemTargetGroup + ".bInput=1");
+                parameter = cmd.Parameters.Add(cFormCodeVar, SqlDbType.NVarChar, 10);
+                parameter.Value = (object)form.Code ?? "";
 
                 if (form.CaliberKeys.Count > 0)
                 {

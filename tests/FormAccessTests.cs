@@ -50,9 +50,11 @@ namespace Budget.Tests
 				Assert.True(mAccess.Contain("FX4"));
 				content.BgForm = mAccess.GetForm("FX4");
 				content.BgForm.Name = "Fx renamed";
+				content.BgForm.IsRowMaking = true;
 				content.ItemTargets[0].TargetCode = "B1200002";
 				mAccess.SaveFormContent(content);
 				Assert.Equal("Fx renamed", mAccess.GetForm("FX4").Name);
+				Assert.True(mAccess.GetForm("FX4").IsRowMaking);
 				Assert.Equal("B1200002", mAccess.GetFormContent("FX4").ItemTargets.Single().TargetCode);
 
 				mAccess.Delete("FX1");
