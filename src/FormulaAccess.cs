@@ -304,6 +304,7 @@ namespace SELSARO.U8.Budget.Access
 			try
 			{
 				FormulaData data=new FormulaData();
+				adapter.SelectCommand=GetLoadCommand();
 				adapter.SelectCommand.Parameters[cItemCode_Parm].Value= ProjectId;
 				adapter.Fill(data,"Bg_formula");
 				return data ;
@@ -360,7 +361,7 @@ namespace SELSARO.U8.Budget.Access
 				// An empty ProjectData leaves sCaliberCodes empty, so Substring(0,-1) throws and
 				// is rethrown as AppException.
 				sCaliberCodes=sCaliberCodes.Substring(0,sCaliberCodes.Length-1);
-				adapter.SelectCommand.CommandText="SELECT * FROM BG_Formula where citemcode in("+sCaliberCodes+")";
+				adapter.SelectCommand=new SqlCommand("SELECT * FROM BG_Formula where citemcode in("+sCaliberCodes+")",GetSqlConnection());
 				adapter.Fill(rtdata,"Bg_formula");
 			}
 			catch(Exception exp)
@@ -494,6 +495,8 @@ namespace SELSARO.U8.Budget.Access
 				// All formulas of the item are deleted, whatever their bTypeFlag, and are then
 				// replaced by the rows of data.
 				cmd.ExecuteNonQuery();
+				GetInsertCommand().Connection=GetSqlConnection();
+				GetClearWasteDataCommand().Connection=GetSqlConnection();
 
 				this.adapter.InsertCommand=GetInsertCommand();
 				this.adapter.InsertCommand.Transaction =trans;
@@ -617,6 +620,8 @@ namespace SELSARO.U8.Budget.Access
 				cmd.CommandType=System.Data.CommandType.Text;
 				cmd.CommandText=deleteCmd	;
 				cmd.ExecuteNonQuery();
+				GetInsertCommand().Connection=GetSqlConnection();
+				GetClearWasteDataCommand().Connection=GetSqlConnection();
 
 				this.adapter.InsertCommand=GetInsertCommand();
 				this.adapter.InsertCommand.Transaction =trans;
@@ -793,7 +798,7 @@ namespace SELSARO.U8.Budget.Access
 					ItemCodeList+="'"+SqlQuote(row["cRelationItem"].ToString())+"',";
 				}
 			}
-			// When ItemCode has no relations nothing is deleted, not even its own formulas.
+			// When ItemCode has no relations only its own formulas are deleted.
 			if(ItemCodeList.Length>0)
 			{
 				cmd.CommandText="delete from bg_ItemRelation where cSourceItem='"+SqlQuote(ItemCode)+"' or cRelationItem='"+SqlQuote(ItemCode)+"'";
@@ -801,6 +806,13 @@ namespace SELSARO.U8.Budget.Access
 
 				ItemCodeList=ItemCodeList.Remove(ItemCodeList.Length-1,1);
 				cmd.CommandText="delete from bg_formula where (cItemCode in("+ItemCodeList+") or cItemCode='"+SqlQuote(ItemCode)+"'  ) and bTypeFlag=1";
+				cmd.ExecuteNonQuery();
+			}
+			else
+			{
+				cmd.CommandText="delete from bg_formula where cItemCode=@cItemCode and bTypeFlag=1";
+				cmd.Parameters.Clear();
+				cmd.Parameters.AddWithValue("@cItemCode",ItemCode);
 				cmd.ExecuteNonQuery();
 			}
 		}
@@ -830,6 +842,7 @@ namespace SELSARO.U8.Budget.Access
 					
 					DeleteProjectRelationDataBySourceProjectID(ProjectID,trans) ;
 				}
+				GetClearWasteDataCommand().Connection=GetSqlConnection();
 
 
 				GetClearWasteDataCommand().Transaction =trans ;
@@ -890,6 +903,7 @@ namespace SELSARO.U8.Budget.Access
 				// them as the related item are kept.
 				cmd.CommandText="delete from Bg_ItemRelation where cSourceItem in ("+sCaliberCodes+")";
 				cmd.ExecuteNonQuery();
+				GetClearWasteDataCommand().Connection=GetSqlConnection();
 
 				GetClearWasteDataCommand().Transaction =trans ;
 				GetClearWasteDataCommand().ExecuteNonQuery();
