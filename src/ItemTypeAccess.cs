@@ -212,10 +212,10 @@ namespace SELSARO.U8.Budget.Access
                 foreach (ItemType objItemType in itemTypes)
                 {
                     string parmName = cItemTypeCode_Parm + parmIndex++;
-                    // The input code must start with the row code, so this selects each input code
-                    // together with every ancestor stored in the table. For example, with input
-                    // 0102, rows 01 and 0102 both match.
-                    cmdText = cmdText + "(" + parmName + " like " + cItemTypeCode_Field + "+'%') or";
+                    // The row code must start with the input code, so this selects each input code
+                    // together with every descendant stored in the table. For example, with input
+                    // 01, rows 01 and 0102 both match.
+                    cmdText = cmdText + "(" + cItemTypeCode_Field + " like " + parmName + "+'%') or";
                     mLoadByParentIDCmd.Parameters.AddWithValue(parmName, objItemType.ItemTypeCode ?? "");
                 }
                 // Removes the final "or" so the conditions end cleanly.

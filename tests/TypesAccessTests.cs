@@ -225,7 +225,7 @@ namespace Budget.Tests
             Assert.NotEqual("", one.Stamp);
             Assert.Null(mTypes.GetItemType("TY99"));
             Assert.Equal(new[] { "TY", "TY01", "TY02" }, Mine(mTypes.GetItemTypes()));
-            Assert.Equal(new[] { "TY", "TY02" }, Mine(mTypes.GetDownItemTypes(new ItemTypeCollection { new ItemType { ItemTypeCode = "TY02" } })));
+            Assert.Equal(new[] { "TY", "TY01", "TY02" }, Mine(mTypes.GetDownItemTypes(new ItemTypeCollection { new ItemType { ItemTypeCode = "TY" } })));
             Assert.Empty(mTypes.GetLastItemTypes());
             Assert.True(mTypes.Contains("TY01"));
             Assert.False(mTypes.Contains("TY99"));
