@@ -441,9 +441,12 @@ namespace SELSARO.U8.Budget.Access
             }
             catch (Exception ex)
             {
-                // This method never closes the transaction wrapper, and a failure leaves a partly
-                // filled ds with the message in ShareString.
+                // A failure leaves a partly filled ds with the message in ShareString.
                 base.ShareString = ex.Message;
+            }
+            finally
+            {
+                base.Transaction.Close();
             }
             return ds;
         }
@@ -1157,9 +1160,12 @@ END";
             {
                 base.ShareString = ex.Message;
             }
+            finally
+            {
+                base.Transaction.Close();
+            }
 
-            // This method never closes the wrapper, and on error it returns whatever was filled
-            // before the failure.
+            // On error it returns whatever was filled before the failure.
             return ds;
 
         }
@@ -1456,8 +1462,8 @@ WHERE BG_MKV_BudgetQuery.cFormCode = @formCode";    //预算表基表
         public void ResetDynamicRowMaking(string versionCode, string formCode, string organCode)
         {
             // Like ResetFormRowMaking but limited to rows with bDynamic = 1, and it also matches
-            // all three caliber key and code pairs. Because plain equality is used, a pair that is
-            // null on both sides never matches, so such rows are not deleted.
+            // all three caliber key and code pairs. Null keys and codes are compared as empty
+            // strings, so a null on one side matches a null on the other.
             string sqlQuery = @"declare @same SMALLINT
 set @same = (SELECT bMakingDutyOrganSame FROM BG_Form WHERE cFormCode = @formCode)
 if (@same = 1)
@@ -1467,16 +1473,16 @@ BEGIN
 	FROM BG_FormBGDatas
 	where cVersionCode = @versionCode AND cFormCode = @formCode AND cCaliberKey1 = 'Organ' AND cCaliberCode1 = @organCode AND bDynamic = 1) a ON
 	BG_FormBGDatas.cItemCode = a.cItemCode and RIGHT(cTargetCode,3) = a.cTargetGroup AND BG_FormBGDatas.cCaliberKey1 = 'Organ' AND BG_FormBGDatas.cCaliberCode1 = @organCode AND
-   BG_FormBGDatas.cCaliberKey1 = a.cCaliberKey1 AND BG_FormBGDatas.cCaliberKey2 = a.cCaliberKey2 AND BG_FormBGDatas.cCaliberKey3 = a.cCaliberKey3 AND
-   BG_FormBGDatas.cCaliberCode1 = a.cCaliberCode1 AND BG_FormBGDatas.cCaliberCode2 = a.cCaliberCode2 AND BG_FormBGDatas.cCaliberCode3 = a.cCaliberCode3
+   isnull(BG_FormBGDatas.cCaliberKey1,'') = isnull(a.cCaliberKey1,'') AND isnull(BG_FormBGDatas.cCaliberKey2,'') = isnull(a.cCaliberKey2,'') AND isnull(BG_FormBGDatas.cCaliberKey3,'') = isnull(a.cCaliberKey3,'') AND
+   isnull(BG_FormBGDatas.cCaliberCode1,'') = isnull(a.cCaliberCode1,'') AND isnull(BG_FormBGDatas.cCaliberCode2,'') = isnull(a.cCaliberCode2,'') AND isnull(BG_FormBGDatas.cCaliberCode3,'') = isnull(a.cCaliberCode3,'')
 	WHERE cVersionCode = @versionCode
 	delete BG_FormBGTextDatas from BG_FormBGTextDatas AS BG_FormBGDatas INNER JOIN
 	(SELECT cItemCode, RIGHT(cTargetCode,3) cTargetGroup, cCaliberKey1, cCaliberKey2, cCaliberKey3, cCaliberCode1, cCaliberCode2, cCaliberCode3
 	FROM BG_FormBGTextDatas
 	where cVersionCode = @versionCode AND cFormCode = @formCode AND cCaliberKey1 = 'Organ' AND cCaliberCode1 = @organCode AND bDynamic = 1) a ON
 	BG_FormBGDatas.cItemCode = a.cItemCode and RIGHT(cTargetCode,3) = a.cTargetGroup AND BG_FormBGDatas.cCaliberKey1 = 'Organ' AND BG_FormBGDatas.cCaliberCode1 = @organCode AND
-   BG_FormBGDatas.cCaliberKey1 = a.cCaliberKey1 AND BG_FormBGDatas.cCaliberKey2 = a.cCaliberKey2 AND BG_FormBGDatas.cCaliberKey3 = a.cCaliberKey3 AND
-   BG_FormBGDatas.cCaliberCode1 = a.cCaliberCode1 AND BG_FormBGDatas.cCaliberCode2 = a.cCaliberCode2 AND BG_FormBGDatas.cCaliberCode3 = a.cCaliberCode3
+   isnull(BG_FormBGDatas.cCaliberKey1,'') = isnull(a.cCaliberKey1,'') AND isnull(BG_FormBGDatas.cCaliberKey2,'') = isnull(a.cCaliberKey2,'') AND isnull(BG_FormBGDatas.cCaliberKey3,'') = isnull(a.cCaliberKey3,'') AND
+   isnull(BG_FormBGDatas.cCaliberCode1,'') = isnull(a.cCaliberCode1,'') AND isnull(BG_FormBGDatas.cCaliberCode2,'') = isnull(a.cCaliberCode2,'') AND isnull(BG_FormBGDatas.cCaliberCode3,'') = isnull(a.cCaliberCode3,'')
 	WHERE cVersionCode = @versionCode
 END
 else
@@ -1486,16 +1492,16 @@ BEGIN
 	FROM BG_FormBGDatas
 	where cVersionCode = @versionCode AND cFormCode = @formCode AND bDynamic = 1) a ON
 	BG_FormBGDatas.cItemCode = a.cItemCode and RIGHT(cTargetCode,3) = a.cTargetGroup AND
-   BG_FormBGDatas.cCaliberKey1 = a.cCaliberKey1 AND BG_FormBGDatas.cCaliberKey2 = a.cCaliberKey2 AND BG_FormBGDatas.cCaliberKey3 = a.cCaliberKey3 AND
-   BG_FormBGDatas.cCaliberCode1 = a.cCaliberCode1 AND BG_FormBGDatas.cCaliberCode2 = a.cCaliberCode2 AND BG_FormBGDatas.cCaliberCode3 = a.cCaliberCode3
+   isnull(BG_FormBGDatas.cCaliberKey1,'') = isnull(a.cCaliberKey1,'') AND isnull(BG_FormBGDatas.cCaliberKey2,'') = isnull(a.cCaliberKey2,'') AND isnull(BG_FormBGDatas.cCaliberKey3,'') = isnull(a.cCaliberKey3,'') AND
+   isnull(BG_FormBGDatas.cCaliberCode1,'') = isnull(a.cCaliberCode1,'') AND isnull(BG_FormBGDatas.cCaliberCode2,'') = isnull(a.cCaliberCode2,'') AND isnull(BG_FormBGDatas.cCaliberCode3,'') = isnull(a.cCaliberCode3,'')
 	WHERE cVersionCode = @versionCode
 	delete BG_FormBGTextDatas from BG_FormBGTextDatas AS BG_FormBGDatas INNER JOIN
 	(SELECT cItemCode, RIGHT(cTargetCode,3) cTargetGroup, cCaliberKey1, cCaliberKey2, cCaliberKey3, cCaliberCode1, cCaliberCode2, cCaliberCode3
 	FROM BG_FormBGTextDatas
 	where cVersionCode = @versionCode AND cFormCode = @formCode AND bDynamic = 1) a ON
 	BG_FormBGDatas.cItemCode = a.cItemCode and RIGHT(cTargetCode,3) = a.cTargetGroup AND
-   BG_FormBGDatas.cCaliberKey1 = a.cCaliberKey1 AND BG_FormBGDatas.cCaliberKey2 = a.cCaliberKey2 AND BG_FormBGDatas.cCaliberKey3 = a.cCaliberKey3 AND
-   BG_FormBGDatas.cCaliberCode1 = a.cCaliberCode1 AND BG_FormBGDatas.cCaliberCode2 = a.cCaliberCode2 AND BG_FormBGDatas.cCaliberCode3 = a.cCaliberCode3
+   isnull(BG_FormBGDatas.cCaliberKey1,'') = isnull(a.cCaliberKey1,'') AND isnull(BG_FormBGDatas.cCaliberKey2,'') = isnull(a.cCaliberKey2,'') AND isnull(BG_FormBGDatas.cCaliberKey3,'') = isnull(a.cCaliberKey3,'') AND
+   isnull(BG_FormBGDatas.cCaliberCode1,'') = isnull(a.cCaliberCode1,'') AND isnull(BG_FormBGDatas.cCaliberCode2,'') = isnull(a.cCaliberCode2,'') AND isnull(BG_FormBGDatas.cCaliberCode3,'') = isnull(a.cCaliberCode3,'')
 	WHERE cVersionCode = @versionCode
 END";
             try

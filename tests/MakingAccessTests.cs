@@ -395,6 +395,7 @@ namespace Budget.Tests
                     r["cCaliberCode2"] = project;
                 }
                 data.BG_FormBGDatas.Rows[1]["bDynamic"] = true;
+                data.BG_FormBGDatas.Rows[1]["cCaliberKey3"] = data.BG_FormBGDatas.Rows[1]["cCaliberCode3"] = DBNull.Value;
                 Assert.True(mAccess.SaveBudgetData(data, new BudgetDataText(), "V02", "MX04", "0201", 0, "bob"));
                 Func<string[]> projects = () => mAccess.GetSingleRowData("MX04", "0201", "I01", "11100001").Tables[0].Rows.Cast<DataRow>().Select(r => (string)r["cCaliberCode2"]).OrderBy(c => c).ToArray();
                 Assert.Equal(new[] { "P0101", "P02" }, projects());
