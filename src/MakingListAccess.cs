@@ -178,7 +178,10 @@ namespace SELSARO.U8.Budget.Access
             }
             Hashtable htExistKeyBudgetData = new Hashtable();
             Hashtable htExistContentBudgetData = new Hashtable();
+            ShareString = "";
             int intMustBudgetDataPeriodType = GetPeriodType(formCode);
+            // A failed query also yields -1, with its error text left in ShareString.
+            if (intMustBudgetDataPeriodType == -1 && !string.IsNullOrEmpty(ShareString)) return false;
             // A changed period type makes every stored period column meaningless, so the data is
             // wiped instead of converted.
             if (intMustBudgetDataPeriodType != intBudgetDataPeriodType)
@@ -201,8 +204,11 @@ namespace SELSARO.U8.Budget.Access
                 // Key names are stored under their column position (1, 2, 3). This is what the
                 // position-by-position comparison below expects. An empty key means that position
                 // is unused and is not counted.
+                if (strArray[4] != "" && htExistKeyBudgetData.ContainsKey(1) && htExistKeyBudgetData[1].ToString() != strArray[4]) return DelAllBudgetDatas(formCode);
                 if (!htExistKeyBudgetData.ContainsValue(strArray[4]) && strArray[4] != "") htExistKeyBudgetData.Add(1, strArray[4]);
+                if (strArray[8] != "" && htExistKeyBudgetData.ContainsKey(2) && htExistKeyBudgetData[2].ToString() != strArray[8]) return DelAllBudgetDatas(formCode);
                 if (!htExistKeyBudgetData.ContainsValue(strArray[8]) && strArray[8] != "") htExistKeyBudgetData.Add(2, strArray[8]);
+                if (strArray[12] != "" && htExistKeyBudgetData.ContainsKey(3) && htExistKeyBudgetData[3].ToString() != strArray[12]) return DelAllBudgetDatas(formCode);
                 if (!htExistKeyBudgetData.ContainsValue(strArray[12]) && strArray[12] != "") htExistKeyBudgetData.Add(3, strArray[12]);
 
             }
@@ -1968,7 +1974,10 @@ if (@same = 0 AND (SELECT COUNT(*) FROM BG_FormOrgan WHERE cFormCode = @formCode
 if @same = 0
 	set @organCode = ''
 IF (SELECT COUNT(*) FROM BG_FormData WHERE iState > 1 AND cFormCode = @formCode AND cOrganCode = @organCode) > 0
+BEGIN
 	RAISERROR ('alreadysubmit', 16, 1)
+	RETURN
+END
 IF (@organCode <> '')
 BEGIN
 	DELETE FROM BG_FormFactDatas WHERE cFFDId IN (
