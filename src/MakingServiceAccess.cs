@@ -1504,7 +1504,7 @@ WHERE BG_MKV_BudgetQuery.cFormCode in (" + strFormList + ") and BG_FormBgDatas.c
 				"set @same = (SELECT bMakingDutyOrganSame FROM BG_Form WHERE cFormCode = @formCode) \r\n" +
 				"if @same = 0 \r\n" +
 				"	set @organCode = ''\r\n" +
-				"update BG_FormData set cAuditOpinion = @cAuditOpinion," +
+				"update BG_FormData set cAuditOpinion = @cAuditOpinion" + (state == "" ? "" : ",") +
 				state + " WHERE (cVersionCode = @versionCode) AND (cFormCode = @formCode) AND (cOrganCode = @organCode)";
 			try
 			{
