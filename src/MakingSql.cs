@@ -64,7 +64,7 @@ SELECT BG_FormBgDatas." + dataFormName3 + @" cFBDId, MAX(BG_FormBgDatas.cItemCod
 	MAX(BG_FormBgDatas.fPeriod10) fPeriod10, MAX(BG_FormBgDatas.fPeriod11) fPeriod11,  
 	MAX(BG_FormBgDatas.fPeriod12) fPeriod12, MAX(BG_FormBgDatas.iPeriodType) iPeriodType 
 FROM (SELECT cItemCode, RIGHT(cTargetCode,3) cTargetCode, iPeriodType 
-      FROM BG_MKV_Target --一张表中用到的前期末级项目
+      FROM " + board + @" --一张表中用到的前期末级项目
       WHERE (cFormCode = @formCode) AND LEFT(cTargetCode,1) = N'2' 
       GROUP BY cItemCode, RIGHT(cTargetCode,3), iPeriodType) t1 INNER JOIN 
     " + dataFormName + @" BG_FormBgDatas ON BG_FormBgDatas.cItemCode LIKE t1.cItemCode + N'%' AND t1.cTargetCode = RIGHT(BG_FormBgDatas.cTargetCode,3) 
@@ -500,7 +500,10 @@ if (@same = 0 AND (SELECT COUNT(*) FROM BG_FormOrgan WHERE cFormCode = @formCode
 if @same = 0
 	set @organCode = ''
 IF (SELECT COUNT(*) FROM BG_FormData WHERE iState > 1 AND cFormCode = @formCode AND cOrganCode = @organCode) > 0
+BEGIN
 	RAISERROR ('alreadysubmit', 16, 1)
+	RETURN
+END
 DELETE FROM BG_FormData
 WHERE (cFormCode = @formCode) AND (cOrganCode = @organCode)
 IF (@organCode <> '')
