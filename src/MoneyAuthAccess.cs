@@ -40,9 +40,10 @@ namespace SELSARO.U8.Budget.Access
         private SqlCommand mUpdateCmd = null;
         private SqlCommand GetUpdateCmd()
         {
-            // Unlike the load command, this one is cached without a transaction check. It keeps
-            // whatever transaction was current when it was first built.
-            if (this.mUpdateCmd != null)
+            // Like the load command, this one is rebuilt once a SQL transaction has opened after
+            // it was made.
+            if (this.mUpdateCmd != null && (mUpdateCmd.Transaction != null
+                || !this.Transaction.IsSqlTransactionExist))
                 return this.mUpdateCmd;
             this.mUpdateCmd = Transaction.NewCommand();
 
@@ -72,7 +73,8 @@ namespace SELSARO.U8.Budget.Access
         /// </summary>
         private SqlCommand GetInsertCmd()
         {
-            if (this.mInsertCmd != null) 
+            if (this.mInsertCmd != null && (mInsertCmd.Transaction != null
+                || !this.Transaction.IsSqlTransactionExist))
                 return mInsertCmd;
 
             this.mInsertCmd = Transaction.NewCommand();
@@ -89,7 +91,8 @@ namespace SELSARO.U8.Budget.Access
         private SqlCommand mDeleteCmd=null;
         private SqlCommand GetDeleteCmd()
         {
-            if (this.mDeleteCmd != null)
+            if (this.mDeleteCmd != null && (mDeleteCmd.Transaction != null
+                || !this.Transaction.IsSqlTransactionExist))
                 return mDeleteCmd;
 
             this.mDeleteCmd = Transaction.NewCommand();
@@ -109,10 +112,12 @@ namespace SELSARO.U8.Budget.Access
         /// </summary>
         private SqlDataAdapter GetAdapter()
         {
-            if (this.mAdapter != null)
-                return mAdapter;
-            this.mAdapter = new SqlDataAdapter(GetLoadCmd());
-            mAdapter.TableMappings.Add("Table", "BG_MoneyAuth");
+            if (this.mAdapter == null)
+            {
+                this.mAdapter = new SqlDataAdapter(GetLoadCmd());
+                mAdapter.TableMappings.Add("Table", "BG_MoneyAuth");
+            }
+            mAdapter.SelectCommand = GetLoadCmd();
             mAdapter.UpdateCommand = GetUpdateCmd();
             mAdapter.DeleteCommand = GetDeleteCmd();
             mAdapter.InsertCommand = GetInsertCmd();
@@ -187,6 +192,8 @@ namespace SELSARO.U8.Budget.Access
 
             foreach (DataRow row in data.Tables[0].Rows)
             {//新增的记录，不需要验证
+                if (row.RowState == DataRowState.Deleted)
+                    continue;
                 // Rows with an empty cAuthID are treated as new and are not checked against the
                 // database.
                 if (row["cAuthID"].ToString() != "")
@@ -227,6 +234,14 @@ namespace SELSARO.U8.Budget.Access
                 // Every row is removed before the adapter runs, so the dataset is expected to hold
                 // the complete set. Rows not present in it are lost after commit.
                 StrCommd.ExecuteNonQuery();
+                data.AcceptChanges();
+                foreach (DataRow row in data.Tables[0].Rows)
+                {
+                    if (row["cAuthID"] == DBNull.Value)
+                        row.SetAdded();
+                    else
+                        row.SetModified();
+                }
                 //----------------更新----------------------//
                 GetAdapter().Update(data);
                 Transaction.Commit();

@@ -60,6 +60,19 @@ namespace Budget.Tests
         }
 
         [Fact]
+        public void UpdateMoneyAuthDataKeepsTheUnchangedRightsAndLeavesOutTheDeletedOnes()
+        {
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                MoneyAuthData data = Access().GetMoneyAuthData();
+                data.Tables[0].Rows[1].Delete();
+                data.Tables[0].Rows.Add(DBNull.Value, "carl", "I02", 100m, false);
+                Assert.True(Access().UpdateMoneyAuthData(data));
+                Assert.Equal(new[] { "bob|I01|5000.50|False", "carl|I02|100.00|False" }, Describe());
+            });
+        }
+
+        [Fact]
         public void UpdateMoneyAuthDataRefusesASetWithARightDeletedMeanwhile()
         {
             MoneyAuthData data = Access().GetMoneyAuthData();
