@@ -235,6 +235,11 @@ namespace SELSARO.U8.Budget.Access
                 AppException ae = new AppException(e.Message, e.InnerException);
                 throw ae;
             }
+            finally
+            {
+                adapter.UpdateCommand.Transaction = null;
+                adapter.UpdateCommand.Connection = GetSqlConnection();
+            }
         }
 
 		public bool Update(OptionData data)
