@@ -315,8 +315,7 @@ namespace SELSARO.U8.Budget.Access
 					else 
 					{
 						// The row has been deleted on the server since it was loaded, so it is
-						// marked as new. Update below runs UPDATE only, though, so this row is not
-						// recreated.
+						// marked as new. Update below then inserts this row again.
 						obj.Stamp = "";
 					}
 				}
@@ -335,16 +334,17 @@ namespace SELSARO.U8.Budget.Access
 				ValidityData(objs);
 				foreach (OptionData obj in objs)
 				{
-					GetUpdateCmd().Parameters[cUID_Parm].Value = obj.UID;
-					GetUpdateCmd().Parameters[cName_Parm].Value = obj.Name;
-					GetUpdateCmd().Parameters[cCaption_Parm].Value = obj.Caption;
-					GetUpdateCmd().Parameters[cType_Parm].Value = obj.Type;
-					GetUpdateCmd().Parameters[cValue_Parm].Value = obj.Value;
-					GetUpdateCmd().Parameters[cDefault_Parm].Value = obj.Default;
-					GetUpdateCmd().Parameters[bVisible_Parm].Value = obj.Visible;
-					GetUpdateCmd().Parameters[bEnable_Parm].Value = obj.Enable;
+					SqlCommand cmd = obj.Stamp.ToString() == "" ? GetInsertCmd() : GetUpdateCmd();
+					cmd.Parameters[cUID_Parm].Value = obj.UID;
+					cmd.Parameters[cName_Parm].Value = obj.Name;
+					cmd.Parameters[cCaption_Parm].Value = obj.Caption;
+					cmd.Parameters[cType_Parm].Value = obj.Type;
+					cmd.Parameters[cValue_Parm].Value = obj.Value;
+					cmd.Parameters[cDefault_Parm].Value = obj.Default;
+					cmd.Parameters[bVisible_Parm].Value = obj.Visible;
+					cmd.Parameters[bEnable_Parm].Value = obj.Enable;
 
-					GetUpdateCmd().ExecuteNonQuery();
+					cmd.ExecuteNonQuery();
 				}
 				Transaction.Commit();
 			}

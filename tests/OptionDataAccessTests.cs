@@ -55,8 +55,10 @@ namespace Budget.Tests
                 OptionData two = mAccess.GetOptionData("TY2");
                 one.Value = "0";
                 two.Visible = true;
-                mAccess.Update(new OptionDataCollection { one, two });
+                OptionData three = new OptionData { UID = "TY3", Name = "TYOption3", Caption = "", Type = "", Value = "x", Default = "" };
+                mAccess.Update(new OptionDataCollection { one, two, three });
                 Assert.Equal("0", mAccess.GetOptionData("TY1").Value);
+                Assert.Equal("x", mAccess.GetOptionData("TY3").Value);
                 Assert.True(mAccess.GetOptionData("TY2").Visible);
             });
             OptionData stale = mAccess.GetOptionData("TY1");
