@@ -274,9 +274,12 @@ namespace SELSARO.U8.Budget.Access
 
             try
             {
-                // Matches the argument against the item code column, not the primary key. The
-                // result is true when any formula exists for that item.
-                SqlDataReader dr = GetLoadCmd(pkid).ExecuteReader();
+                // Matches the argument against the primary key column. The result is true when
+                // that formula exists.
+                SqlCommand cmd = this.Transaction.NewCommand();
+                cmd.CommandText = "select " + cPKID_Field + " from " + "BG_RefFormula" + " where " + cPKID_Field + "=" + cPKID_Parm;
+                cmd.Parameters.Add(cPKID_Parm, SqlDbType.NVarChar, 36).Value = pkid;
+                SqlDataReader dr = cmd.ExecuteReader();
 
                 // Only the first row matters, so the reader is closed as soon as one is found.
                 if (dr.Read())

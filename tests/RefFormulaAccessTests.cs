@@ -44,8 +44,8 @@ namespace Budget.Tests
             Assert.Equal(new[] { "QR2" }, Keys(mAccess.GetRefFormulasByItemCode("Q101")));
             Assert.Empty(mAccess.GetRefFormulasByItemCode("Q3"));
             Assert.Empty(mAccess.GetRefFormulasByFormCode("QF1"));
-            Assert.True(mAccess.Contains("Q101"));
-            Assert.False(mAccess.Contains("QR1"));
+            Assert.True(mAccess.Contains("QR1"));
+            Assert.False(mAccess.Contains("Q101"));
         }
 
         [Fact]
