@@ -172,7 +172,7 @@ namespace SELSARO.U8.Budget.Access
                 this.mInsertCmd.Parameters.Add(iUnitCol_Parm, SqlDbType.Int);
                 this.mInsertCmd.Parameters.Add(iUnitRow_Parm, SqlDbType.Int);
                 // The file goes to the database as image data. When File is unset, the stored
-                // value depends on how the provider treats a null parameter value.
+                // value is NULL.
                 this.mInsertCmd.Parameters.Add(iFile_Parm, SqlDbType.Image);
             }
             return this.mInsertCmd;
@@ -205,7 +205,7 @@ namespace SELSARO.U8.Budget.Access
                 strCmd += bAudit_Field + "=" + bAudit_Parm + ",";
                 strCmd += iUnitCol_Field + "=" + iUnitCol_Parm + ",";
                 strCmd += iUnitRow_Field + "=" + iUnitRow_Parm + ",";
-                strCmd += iFile_Field + "=" + iFile_Parm + ",";
+                strCmd += iFile_Field + "=case when " + iFile_Parm + " is null then " + iFile_Field + " else " + iFile_Parm + " end,";
                 strCmd = strCmd.Remove(strCmd.Length - 1, 1) + " where " + "cSynCode=" + cSynCode_Parm;
                 this.mUpdateCmd.CommandText = strCmd;
                 this.mUpdateCmd.Parameters.Add(cSynCode_Parm, SqlDbType.NVarChar, 20);
@@ -480,7 +480,7 @@ namespace SELSARO.U8.Budget.Access
                         GetUpdateCmd().Parameters[bAudit_Parm].Value = obj.Audit;
                         GetUpdateCmd().Parameters[iUnitCol_Parm].Value = obj.UnitCol;
                         GetUpdateCmd().Parameters[iUnitRow_Parm].Value = obj.UnitRow;
-                        GetUpdateCmd().Parameters[iFile_Parm].Value = obj.File;
+                        GetUpdateCmd().Parameters[iFile_Parm].Value = (object)obj.File ?? DBNull.Value;
                         GetUpdateCmd().ExecuteNonQuery();
                     }
                     else
@@ -492,7 +492,7 @@ namespace SELSARO.U8.Budget.Access
                         GetInsertCmd().Parameters[bAudit_Parm].Value = obj.Audit;
                         GetInsertCmd().Parameters[iUnitCol_Parm].Value = obj.UnitCol;
                         GetInsertCmd().Parameters[iUnitRow_Parm].Value = obj.UnitRow;
-                        GetInsertCmd().Parameters[iFile_Parm].Value = obj.File;
+                        GetInsertCmd().Parameters[iFile_Parm].Value = (object)obj.File ?? DBNull.Value;
                         GetInsertCmd().ExecuteNonQuery();
                     }
                 }
@@ -538,7 +538,7 @@ namespace SELSARO.U8.Budget.Access
                         GetInsertCmd().Parameters[bAudit_Parm].Value = obj.Audit;
                         GetInsertCmd().Parameters[iUnitCol_Parm].Value = obj.UnitCol;
                         GetInsertCmd().Parameters[iUnitRow_Parm].Value = obj.UnitRow;
-                        GetInsertCmd().Parameters[iFile_Parm].Value = obj.File;
+                        GetInsertCmd().Parameters[iFile_Parm].Value = (object)obj.File ?? DBNull.Value;
                         GetInsertCmd().ExecuteNonQuery();
                     }
                 }

@@ -62,6 +62,15 @@ namespace Budget.Tests
                 stored = mAccess.GetSynStyle("SY3");
                 Assert.Equal("SY3|新样式|False|True|False|4|5|07-08", Describe(stored));
                 Assert.Equal("1:1:C1,2:1:B1+B2", Formulas(stored.ExprCollection));
+
+                // A style read from the list has no file: saving it keeps the stored one; a new style may have none.
+                SynStyle listed = mAccess.SelectAll().First();
+                listed.SynName = "月度";
+                mStyles.Update(new SynStyleCollection { listed, new SynStyle { SynCode = "SY4", SynName = "无文件" } });
+                mStyles.UpdateMast(new SynStyleCollection { new SynStyle { SynCode = "SY5", SynName = "无文件" } });
+                Assert.Equal("SY1|月度|False|True|True|2|3|01-02", Describe(mAccess.GetSynStyle("SY1")));
+                Assert.Equal("SY4|无文件|False|False|False|0|0|-", Describe(mAccess.GetSynStyle("SY4")));
+                Assert.NotNull(mAccess.GetSynStyle("SY5"));
             });
             Assert.Null(mAccess.GetSynStyle("SY3"));
         }
