@@ -527,13 +527,14 @@ inner join BG_Target on BG_Target.cTargetCode=BG_Target_Res.cTargetCode and BG_T
 					// many characters are cut from the front, and what is left also becomes the
 					// alias.
 					string dimenName=target.GetDimensionalityName(1)+target.GetDimensionalityName(2);
-					target.Name = target.Name.Remove(0,dimenName.Length);
-					target.Alias = target.Name;
+					BudgetTarget analysisTarget = new BudgetTarget();
+					analysisTarget.Name = target.Name.Remove(0,dimenName.Length);
+					analysisTarget.Alias = analysisTarget.Name;
 					// This builds the analysis code from the first character, then "0", then
 					// everything from the third character on. For example, "B1X01" becomes
 					// "B0X01". The code must be at least two characters long.
-					target.Code = target.Code[0]+"0"+target.Code.Substring(2);
-					targets.Add(target);
+					analysisTarget.Code = target.Code[0]+"0"+target.Code.Substring(2);
+					targets.Add(analysisTarget);
 				}
 			}
 			return targets;

@@ -119,7 +119,9 @@ namespace Budget.Tests
         [Fact]
         public void AnalysisTargetsAreThisPeriodsBudgetTargetsWithoutTheDimensionNames()
         {
-            TargetCollection analysis = Access().GetAnalysisTargets();
+            TargetAccess access = Access();
+            access.GetAnalysisTargets();
+            TargetCollection analysis = access.GetAnalysisTargets();
             Assert.Equal(new[] { "B0300001:发生额:发生额", "B0200002:累计值:累计值" }, analysis.Select(t => t.Code + ":" + t.Name + ":" + t.Alias));
             Assert.Equal(new[] { "B0200002:累计值" }, Access().GetAnalysisTargets(new ArrayList { "B0200002" }).Select(t => t.Code + ":" + t.Name));
         }
