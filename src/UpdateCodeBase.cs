@@ -125,32 +125,44 @@ namespace SELSARO.U8.Budget.Access
 		}
 
 		/// <summary>
-		/// Every mapping is applied to every configured table, one pair at a time. Swapped codes
-		/// such as A to B with B to A can collide, because the pairs are applied in hashtable
-		/// order.
+		/// Every mapping is applied to every configured table in two passes: each old code is
+		/// first moved to a unique temporary code, then each temporary code to its new code, so
+		/// swapped codes such as A to B with B to A do not collide.
 		/// </summary>
 		public override void Update(string key, System.Collections.Hashtable ht)
 		{
 			foreach(DataRow dr in this.ConfigTable.Rows)
 			{
+				System.Collections.Hashtable tempCodes = new System.Collections.Hashtable();
 				foreach(string sKey in ht.Keys)
 				{
 					string oldCode = sKey;
 					// A null new code throws here.
 					string newCode = ht[sKey].ToString();
-					if(key == Key_Item)
-					{
-						ReplaceItemCode(dr, key, oldCode, newCode);
-					}
-					else if(key == Key_Hypothesis)
-					{
-						ReplaceHypothesisCode(dr, key, oldCode, newCode);
-					}
-					else
-					{
-						ReplaceArchiveCode(dr, key, oldCode, newCode);
-					}
+					string tempCode = Guid.NewGuid().ToString("N");
+					tempCodes[tempCode] = newCode;
+					ReplaceCode(dr, key, oldCode, tempCode);
 				}
+				foreach(string tempCode in tempCodes.Keys)
+				{
+					ReplaceCode(dr, key, tempCode, (string)tempCodes[tempCode]);
+				}
+			}
+		}
+
+		private void ReplaceCode(DataRow dr, string key, string oldCode, string newCode)
+		{
+			if(key == Key_Item)
+			{
+				ReplaceItemCode(dr, key, oldCode, newCode);
+			}
+			else if(key == Key_Hypothesis)
+			{
+				ReplaceHypothesisCode(dr, key, oldCode, newCode);
+			}
+			else
+			{
+				ReplaceArchiveCode(dr, key, oldCode, newCode);
 			}
 		}
 

@@ -91,6 +91,12 @@ namespace Budget.Tests
                 Assert.Equal("IF(GETBG(\"V01\",\"UCI2\",\"B1300001\",\"1\",\"3\",\"UCArch\",\"UCA9\")>YSJSV(\"UCH1\"),1,0)", Read("select cExpr from BG_Alert where cAlertID = 'UCAL1'"));
                 Assert.EndsWith("\"Organ\",\"UCA1\")", Read("select cFormula from BG_ItemFormula where cUID = 'UCIF1'"));
             });
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                Update(BGEnum.UpdateCodeEnum.Expression, "UCArch", Map("UCA1", "UCA2", "UCA2", "UCA1"));
+                Assert.StartsWith("GETBG(\"V01\",\"UCI1\",\"B1300001\",\"1\",\"3\",\"UCArch\",\"UCA2\")", Read("select cExpr from BG_BudgetFormula where cPKID = 'UCBF1'"));
+                Assert.Equal("YSKZSJS(\"UCI2\",\"B1300001\",\"UCArch\",\"UCA1\")", Read("select cExpr from BG_FactFormula where cPKID = 'UCFF1'"));
+            });
         }
 
         [Fact]
