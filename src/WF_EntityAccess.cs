@@ -653,6 +653,8 @@ WHERE (BG_WF_Task.cObjID = @objectType) AND
                     // keeps the name unique, and the brackets are needed because the GUID contains
                     // hyphens.
                     TableName = "[#" + System.Guid.NewGuid().ToString() + "]";
+                    mInsertCmd = null;
+                    mUpdateCmd = null;
                     // "where 1 = 0" copies the table's columns and returns no rows, giving an
                     // empty table of the same shape.
                     strCommand = "select *\ninto " + TableName + " from BG_WF_Entity where 1 = 0";
@@ -660,8 +662,8 @@ WHERE (BG_WF_Task.cObjID = @objectType) AND
                     cmd.CommandText = strCommand;
                     cmd.ExecuteNonQuery();
                 }
-                // Cached insert and update commands built before TableName changed still point at
-                // the table they were built with.
+                // Cached insert and update commands are cleared whenever TableName changes, so they
+                // are rebuilt against the current table.
                 foreach (WF_Entity obj in objs)
                 {
                     // A non-empty stamp means the row exists and is updated by key. An empty stamp
@@ -753,6 +755,12 @@ WHERE (BG_WF_Task.cObjID = @objectType) AND
             }
             finally
             {
+                if (bOverlay)
+                {
+                    TableName = "BG_WF_Entity";
+                    mInsertCmd = null;
+                    mUpdateCmd = null;
+                }
                 Transaction.Close();
             }
         }

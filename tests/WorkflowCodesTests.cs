@@ -226,6 +226,10 @@ namespace Budget.Tests
                 WF_Entity moved = access.GetWF_Entitys().Single(e => e.DataKey == "V02|01|F1");
                 Assert.Equal(36, moved.PKID.Length);
                 Assert.Equal("A01|0", moved.CurActPKID + "|" + access.GetWF_Entitys().Count(e => e.DataKey == "V01|01|F1" && e.PKID != "E01"));
+                // The same access object moves entries in whole after its own saves, and again after that.
+                access.Update(new WF_EntityCollection { NewEntity("X3", "T1", "V03|01|F1", "A01", "ann") }, true);
+                access.Update(new WF_EntityCollection { NewEntity("X4", "T1", "V04|01|F1", "A01", "ann") }, true);
+                Assert.Equal(new[] { 36, 36 }, access.GetWF_Entitys().Where(e => e.DataKey == "V03|01|F1" || e.DataKey == "V04|01|F1").Select(e => e.PKID.Length));
 
                 access.Delete("E03");
                 Assert.False(access.Contains("E03"));
