@@ -311,9 +311,11 @@ namespace SELSARO.U8.Budget.Access
             Transaction.Open();
             try
             {
-                // Reuses the load-by-item command, so the value passed in is matched against
-                // cItemCode.
-                SqlDataReader dr = GetLoadCmd(pkid).ExecuteReader();
+                // The value passed in is matched against the primary key cPKID.
+                SqlCommand cmd = Transaction.NewCommand();
+                cmd.CommandText = "select cPKID from BG_BudgetFormula where cPKID=" + cPKID_Parm;
+                cmd.Parameters.Add(cPKID_Parm, SqlDbType.NVarChar, 36).Value = pkid;
+                SqlDataReader dr = cmd.ExecuteReader();
                 if (dr.Read())
                 {
                     dr.Close();

@@ -47,8 +47,8 @@ namespace Budget.Tests
             Assert.Equal("QB1", only.Single(f => f.PKID == "QB1").BudgetFormulaParses.PKID);
             Assert.Equal(new[] { "QB2", "QB1" }, Keys(mAccess.GetBudgetFormulasByItemCode("Q101")));
             Assert.Empty(mAccess.GetBudgetFormulasByItemCode("Q3"));
-            Assert.True(mAccess.Contains("Q102"));
-            Assert.False(mAccess.Contains("Q3"));
+            Assert.True(mAccess.Contains("QB3"));
+            Assert.False(mAccess.Contains("Q102"));
         }
 
         [Fact]
