@@ -94,7 +94,7 @@ and  BG_Target.cGroupCode=@cGroupCode";
             {
                 // The command timeout here is 3600 seconds because this query loads every group
                 // and target at once.
-                SqlCommand cmd = Transaction.NewCommand((SqlCommandTimeOut)3600);
+                SqlCommand cmd = Transaction.NewCommand(SqlCommandTimeOut.NeedOneHour);
                 cmd.CommandText = "SELECT dbo.BG_TargetGroup.cGroupCode, dbo.BG_TargetGroup_Res.cGroupName, "
                                 + "      dbo.BG_TargetGroup.bPeriodicity, dbo.BG_TargetGroup.bDefFormula,  "
                                 + "      dbo.BG_TargetGroup.bTotal, dbo.BG_TargetGroup.iType,  "
