@@ -1182,7 +1182,7 @@ namespace SELSARO.U8.Budget.Access
                 SqlCommand cmd = this.Transaction.NewCommand();
                 cmd.CommandText = "[BG_GetCoordinateConstitute]";
                 // The timeout is 3600 seconds, which is one hour.
-                cmd.CommandTimeout = 3600;
+                cmd.CommandTimeout = (int)SqlCommandTimeOut.NeedOneHour;
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.Parameters.Add("@versionCode", versionCode);
                 cmd.Parameters.Add("@formCode", formCode);
@@ -1258,7 +1258,7 @@ namespace SELSARO.U8.Budget.Access
                 {
                         SqlCommand cmd = Transaction.NewCommand();
                         cmd.CommandType = CommandType.StoredProcedure;
-                        cmd.CommandTimeout = 3600;
+                        cmd.CommandTimeout = (int)SqlCommandTimeOut.NeedOneHour;
                         SqlParameter param = cmd.Parameters.Add("@formCode", SqlDbType.NVarChar, 10);
                         param.Value = formCode;
                         param = cmd.Parameters.Add("@organCode", SqlDbType.NVarChar, 20);

@@ -60,7 +60,7 @@ namespace SELSARO.U8.Budget.Access
 
                     cmd = base.Transaction.NewCommand();
                     cmd.CommandText = "[BG_MK_SaveBudgetData]";
-                    cmd.CommandTimeout = 3600;
+                    cmd.CommandTimeout = (int)SqlCommandTimeOut.NeedOneHour;
                     // Old rows are deleted inside the transaction begun above and before the
                     // adapter writes, so a failure in either step rolls both back. DelOldData
                     // calls Open and Close on the shared wrapper while that transaction is still
@@ -154,7 +154,7 @@ namespace SELSARO.U8.Budget.Access
                 cmd = base.Transaction.NewCommand();
                 cmd.CommandText = "[BG_MK_SaveBudgetData]";
                 cmd.CommandType = CommandType.StoredProcedure;
-                cmd.CommandTimeout = 3600;
+                cmd.CommandTimeout = (int)SqlCommandTimeOut.NeedOneHour;
                 AddCmdParam(cmd, BudgetDataType.Outturn, FormType.Basic);
                 da.InsertCommand = cmd;
                 da.UpdateCommand = cmd;
@@ -369,7 +369,7 @@ namespace SELSARO.U8.Budget.Access
                 cmd = base.Transaction.NewCommand();
                 cmd.CommandText = "[BG_MK_BudgetQuery1]";
                 cmd.CommandType = CommandType.StoredProcedure;
-                cmd.CommandTimeout = 3600;
+                cmd.CommandTimeout = (int)SqlCommandTimeOut.NeedOneHour;
                 cmd.Parameters.AddWithValue("@versionCode", versionCode);
                 cmd.Parameters.AddWithValue("@formCode", formCode);
                 cmd.Parameters.AddWithValue("@organCode", organCode);
@@ -921,7 +921,7 @@ namespace SELSARO.U8.Budget.Access
                     cmd.CommandText = "[BG_MK_GetSingleRowData]";
                 da = new SqlDataAdapter(cmd);
                 cmd.CommandType = System.Data.CommandType.StoredProcedure;
-                cmd.CommandTimeout = 3600;
+                cmd.CommandTimeout = (int)SqlCommandTimeOut.NeedOneHour;
                 cmd.Parameters.AddWithValue("@formCode", formCode);
                 cmd.Parameters.AddWithValue("@targetCode", cTargetCode);
                 cmd.Parameters.AddWithValue("@itemCode", cItemCode);

@@ -441,7 +441,7 @@ namespace SELSARO.U8.Budget.Access
                 sqlCmd.Parameters.Add("@state", state);
 
                 // The timeout is in seconds, so the procedure may run for up to one hour.
-                sqlCmd.CommandTimeout = 3600;
+                sqlCmd.CommandTimeout = (int)SqlCommandTimeOut.NeedOneHour;
                 sqlDataAdapter.SelectCommand = sqlCmd;
                 sqlDataAdapter.Fill(result.Tables[0]);
             }
@@ -519,7 +519,7 @@ namespace SELSARO.U8.Budget.Access
                 sqlCmd.Parameters.Add("@isEndGrade", isEndGrade);
                 sqlCmd.Parameters.Add("@period1", period1);
                 sqlCmd.Parameters.Add("@period2", period2);
-                sqlCmd.CommandTimeout = 3600;
+                sqlCmd.CommandTimeout = (int)SqlCommandTimeOut.NeedOneHour;
                 sqlDataAdapter.SelectCommand = sqlCmd;
                 sqlDataAdapter.Fill(result.Tables[0]);
             }
@@ -964,7 +964,7 @@ namespace SELSARO.U8.Budget.Access
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.Parameters.Add("@formCode", formCode);
                 cmd.Parameters.Add("@organCode", organCode);
-                cmd.CommandTimeout = 3600;
+                cmd.CommandTimeout = (int)SqlCommandTimeOut.NeedOneHour;
                 cmd.ExecuteNonQuery();
                 Transaction.Commit();
                 return true;
@@ -1910,7 +1910,7 @@ namespace SELSARO.U8.Budget.Access
                 cmd.Parameters.Add("@formCode", formCode);
                 cmd.Parameters.Add("@organCode", organCode);
                 cmd.Parameters.Add("@versionCode", versionCode);
-                cmd.CommandTimeout = 3600;
+                cmd.CommandTimeout = (int)SqlCommandTimeOut.NeedOneHour;
                 cmd.ExecuteNonQuery();
                 Transaction.Commit();
                 return true;
@@ -2431,7 +2431,7 @@ END
                 cmdSql.CommandType = CommandType.StoredProcedure;
                 cmdSql.CommandText = "[BG_AdjustExecDatasForListForms]";
                 cmdSql.Parameters.Add("@VersionCode", newCtrlVersionCode);
-                cmdSql.CommandTimeout = 3600;
+                cmdSql.CommandTimeout = (int)SqlCommandTimeOut.NeedOneHour;
                 cmdSql.ExecuteNonQuery();
                 Transaction.Commit();
             }

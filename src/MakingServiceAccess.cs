@@ -94,7 +94,7 @@ namespace SELSARO.U8.Budget.Access
 				SqlCommand objCommand = Transaction.NewCommand();
 				objCommand.CommandText = sql;
 				objCommand.CommandType = CommandType.Text;
-				objCommand.CommandTimeout = 3600;
+				objCommand.CommandTimeout = (int)SqlCommandTimeOut.NeedOneHour;
 				objCommand.Parameters.Clear();
 				objCommand.Parameters.AddWithValue("@sVer", sVer);
 				objCommand.Parameters.AddWithValue("@dVer",dVer);

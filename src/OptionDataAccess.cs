@@ -394,7 +394,7 @@ namespace SELSARO.U8.Budget.Access
 				sqlCommand.CommandType=CommandType.StoredProcedure;
 				// Cleanup can run long, so one hour is allowed. The timeout stays set on the
 				// shared command for the steps that follow.
-				sqlCommand.CommandTimeout=3600;
+				sqlCommand.CommandTimeout=(int)SqlCommandTimeOut.NeedOneHour;
 				sqlCommand.ExecuteNonQuery();
 
 				//清理多余的表样数据
@@ -406,7 +406,7 @@ namespace SELSARO.U8.Budget.Access
 				//清理多余的列表数据
 				sqlCommand.CommandText="[BG_ClearWasteListBudgetData]";
 				sqlCommand.CommandType=CommandType.StoredProcedure;
-				sqlCommand.CommandTimeout=3600;
+				sqlCommand.CommandTimeout=(int)SqlCommandTimeOut.NeedOneHour;
 				sqlCommand.ExecuteNonQuery();
 
 				#region 清理表样中多余的机构
