@@ -36,7 +36,7 @@ namespace SELSARO.U8.Budget.Access
         /// </summary>
         private BO.FetchLog BindFetchLog(SqlDataReader dr)
         {
-            return new BO.FetchLog { FLId = Convert.ToString(dr["cFLId"]), FetchDate = Convert.ToString(dr["dFetchDate"]), BeginPeriod = Convert.ToInt16(dr["iBeginPeriod"]), EndPeriod = Convert.ToInt16(dr["iEndPeriod"]), CheckOutPeriod = Convert.ToInt16(dr["iCheckOutPeriod"]), Result = Convert.ToString(dr["cResult"]), Stamp = Convert.ToString(dr["tStamp"]) };
+            return new BO.FetchLog { FLId = Convert.ToString(dr[cFLId_Field]), FetchDate = Convert.ToString(dr[dFetchDate_Field]), BeginPeriod = Convert.ToInt16(dr[iBeginPeriod_Field]), EndPeriod = Convert.ToInt16(dr[iEndPeriod_Field]), CheckOutPeriod = Convert.ToInt16(dr[iCheckOutPeriod_Field]), Result = Convert.ToString(dr[cResult_Field]), Stamp = Convert.ToString(dr[tStamp_Field]) };
         }
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace SELSARO.U8.Budget.Access
                 {
                     throw new AppException("System.Err.HasChild", new string[0]);
                 }
-                this.GetDeleteCmd().Parameters["@cFLId"].Value = flid;
+                this.GetDeleteCmd().Parameters[cFLId_Parm].Value = flid;
                 // Zero rows affected means the id was not found; this is raised as an error and
                 // rolls back.
                 if (this.GetDeleteCmd().ExecuteNonQuery() <= 0)
@@ -112,9 +112,9 @@ namespace SELSARO.U8.Budget.Access
                 SqlDataReader reader = this.GetLoadCmd(flid).ExecuteReader();
                 if (reader.Read())
                 {
-                    BO.FetchLog log2 = this.BindFetchLog(reader);
+                    BO.FetchLog log = this.BindFetchLog(reader);
                     reader.Close();
-                    return log2;
+                    return log;
                 }
                 reader.Close();
                 return null;
@@ -165,7 +165,7 @@ namespace SELSARO.U8.Budget.Access
                 this.mDeleteCmd = base.Transaction.NewCommand();
                 this.mDeleteCmd.CommandType = CommandType.Text;
                 this.mDeleteCmd.CommandText = "Delete from BG_FetchLog where cFLId=@cFLId";
-                this.mDeleteCmd.Parameters.Add("@cFLId", SqlDbType.NVarChar, 36);
+                this.mDeleteCmd.Parameters.Add(cFLId_Parm, SqlDbType.NVarChar, 36);
             }
             return this.mDeleteCmd;
         }
@@ -188,11 +188,11 @@ namespace SELSARO.U8.Budget.Access
                 str = (str + "@iEndPeriod,") + "@iCheckOutPeriod,";
                 str = (str + "@cResult,");
                 this.mInsertCmd.CommandText = str.Remove(str.Length - 1, 1) + ")";
-                this.mInsertCmd.Parameters.Add("@dFetchDate", SqlDbType.DateTime, 0x10);
-                this.mInsertCmd.Parameters.Add("@iBeginPeriod", SqlDbType.SmallInt);
-                this.mInsertCmd.Parameters.Add("@iEndPeriod", SqlDbType.SmallInt);
-                this.mInsertCmd.Parameters.Add("@iCheckOutPeriod", SqlDbType.SmallInt);
-                this.mInsertCmd.Parameters.Add("@cResult", SqlDbType.NVarChar, 600);
+                this.mInsertCmd.Parameters.Add(dFetchDate_Parm, SqlDbType.DateTime, 16);
+                this.mInsertCmd.Parameters.Add(iBeginPeriod_Parm, SqlDbType.SmallInt);
+                this.mInsertCmd.Parameters.Add(iEndPeriod_Parm, SqlDbType.SmallInt);
+                this.mInsertCmd.Parameters.Add(iCheckOutPeriod_Parm, SqlDbType.SmallInt);
+                this.mInsertCmd.Parameters.Add(cResult_Parm, SqlDbType.NVarChar, 600);
             }
             return this.mInsertCmd;
         }
@@ -232,10 +232,10 @@ namespace SELSARO.U8.Budget.Access
                 this.mLoadByFLIdCmd.CommandType = CommandType.Text;
                 this.mLoadByFLIdCmd.CommandText = textCommand;
                 // A string that is not a valid GUID fails when the command executes, not here.
-                this.mLoadByFLIdCmd.Parameters.Add("@cFLId", SqlDbType.NVarChar, 36);
+                this.mLoadByFLIdCmd.Parameters.Add(cFLId_Parm, SqlDbType.NVarChar, 36);
             }
             // The id is set on every call, even when the cached command is reused.
-            this.mLoadByFLIdCmd.Parameters["@cFLId"].Value = flid;
+            this.mLoadByFLIdCmd.Parameters[cFLId_Parm].Value = flid;
             return this.mLoadByFLIdCmd;
         }
 
@@ -248,8 +248,8 @@ namespace SELSARO.U8.Budget.Access
                 // Counts rows whose id starts with this id but is not equal to it; the LIKE prefix
                 // test works on the id's text form.
                 command.CommandText = "select count(*) iCount from BG_FetchLog where cFLId like @cFLId+'%' and cFLId <> @cFLId";
-                command.Parameters.Add("@cFLId", SqlDbType.NVarChar, 36);
-                command.Parameters["@cFLId"].Value = flid;
+                command.Parameters.Add(cFLId_Parm, SqlDbType.NVarChar, 36);
+                command.Parameters[cFLId_Parm].Value = flid;
                 // The count is read as Int16, so the result must stay within its range.
                 if (Convert.ToInt16(command.ExecuteScalar()) > 0)
                 {
@@ -281,11 +281,11 @@ namespace SELSARO.U8.Budget.Access
                 {
                     // FetchDate is a string and is converted to DateTime when the command runs, so
                     // it must parse as a date.
-                    this.GetInsertCmd().Parameters["@dFetchDate"].Value = log.FetchDate;
-                    this.GetInsertCmd().Parameters["@iBeginPeriod"].Value = log.BeginPeriod;
-                    this.GetInsertCmd().Parameters["@iEndPeriod"].Value = log.EndPeriod;
-                    this.GetInsertCmd().Parameters["@iCheckOutPeriod"].Value = log.CheckOutPeriod;
-                    this.GetInsertCmd().Parameters["@cResult"].Value = log.Result;
+                    this.GetInsertCmd().Parameters[dFetchDate_Parm].Value = log.FetchDate;
+                    this.GetInsertCmd().Parameters[iBeginPeriod_Parm].Value = log.BeginPeriod;
+                    this.GetInsertCmd().Parameters[iEndPeriod_Parm].Value = log.EndPeriod;
+                    this.GetInsertCmd().Parameters[iCheckOutPeriod_Parm].Value = log.CheckOutPeriod;
+                    this.GetInsertCmd().Parameters[cResult_Parm].Value = log.Result;
                     this.GetInsertCmd().ExecuteNonQuery();
                 }
                 base.Transaction.Commit();
