@@ -361,7 +361,7 @@ namespace SELSARO.U8.Budget.Access
                     // Each id gets its own numbered parameter, for example @cAlertID0 and
                     // @cAlertID1, so all three deletes for one id share a single value within the
                     // batch.
-                    string parm = "@cAlertID" + index++;
+                    string parm = AlertID_Parm + index++;
                     cmd.Parameters.AddWithValue(parm, id ?? "");
                     // Child rows in BG_AlertItem and BG_AlertUser are deleted before the BG_Alert
                     // row. An empty id array sends an empty command text.
