@@ -1784,10 +1784,10 @@ namespace SELSARO.U8.Budget.Access
                     OrganAccess organAccess = new OrganAccess(this.GetLoginData(), this.Transaction);
                     Organ ownerOrgan = organAccess.GetOwnerOrgan();
 
-                    ArchiveItemCollection sortItems = new ArchiveItemCollection();
                     ArchiveItemCollection nonSortItems = new ArchiveItemCollection();
-                    // Here sortItems collects the composite codes and nonSortItems the plain codes
-                    // of the sort archive, the reverse of the names used in ParseCaliberItems.
+                    ArchiveItemCollection sortItems = new ArchiveItemCollection();
+                    // As in ParseCaliberItems, nonSortItems collects the composite codes and
+                    // sortItems the plain codes of the sort archive.
                     foreach (CaliberItem item in items)
                     {
                         if (item.CaliberCode.IndexOf("'") != -1)
@@ -1804,28 +1804,28 @@ namespace SELSARO.U8.Budget.Access
                             {
                                 a.IsOwnerOrgan = false;
                             }
-                            sortItems.Add(a);
+                            nonSortItems.Add(a);
                         }
                         else
                         {
                             ArchiveItem a = new ArchiveItem();
                             a.ItemCode = item.CaliberCode;
                             a.ItemName = item.CaliberName;
-                            nonSortItems.Add(a);
+                            sortItems.Add(a);
                         }
                             
                     }
-                    ArchiveColumnData columnData = this.GetArchiveColumnData(cKey, sortItems, columnNames);
+                    ArchiveColumnData columnData = this.GetArchiveColumnData(cKey, nonSortItems, columnNames);
                     foreach (ColumnDataRow row in columnData.Rows)
                     {
                         string itemCode = row[0].ToString();
-                        row[0] = sortItems[itemCode].SortCode + "'" + itemCode + "'" + row.OrganCode;
+                        row[0] = nonSortItems[itemCode].SortCode + "'" + itemCode + "'" + row.OrganCode;
                     }
 
                     // With plain codes present, a new table is built in the order of items.
                     // Composite codes copy their row, while plain codes carry only their code plus
                     // any Code/Name column values from the sort archive.
-                    if (nonSortItems.Count > 0)
+                    if (sortItems.Count > 0)
                     {
                         columnData.BuildRowIndex();
 
@@ -1864,7 +1864,7 @@ namespace SELSARO.U8.Budget.Access
                         }
                         if (codeColumn != null || nameColumn != null)
                         {
-                            ArchiveItemCollection temp = this.GetArchiveItems(archive.SortKey, nonSortItems);
+                            ArchiveItemCollection temp = this.GetArchiveItems(archive.SortKey, sortItems);
                             targetData.BuildRowIndex();
                             if (codeColumn != null)
                             {
