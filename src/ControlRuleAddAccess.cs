@@ -1204,7 +1204,7 @@ namespace SELSARO.U8.Budget.Access
 
             // Second pass: any row, old or just added, whose caliber structure matches no row of
             // the new structure is dropped.
-            System.Collections.ArrayList arr_ro1wID = new System.Collections.ArrayList();
+            System.Collections.ArrayList arr_rowID = new System.Collections.ArrayList();
             foreach (SELSARO.U8.Budget.BO.CtrlFactDatas objOld in objCollection2)
             {
                 bool bContain = false;
@@ -1219,15 +1219,15 @@ namespace SELSARO.U8.Budget.Access
                 }
                 if (bContain == false)
                 {
-                    arr_ro1wID.Add(objOld.RowID);
+                    arr_rowID.Add(objOld.RowID);
                 }
             }
             
             // Rows are removed after the scan, by RowID, so the collection is not changed while it
             // is being enumerated.
-            for (int i = 0; i < arr_ro1wID.Count; i++)
+            for (int i = 0; i < arr_rowID.Count; i++)
             {
-                objCollection2.Remove((string)arr_ro1wID[i]);
+                objCollection2.Remove((string)arr_rowID[i]);
             }
         }
 

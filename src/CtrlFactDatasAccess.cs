@@ -895,8 +895,8 @@ namespace SELSARO.U8.Budget.Access
 					obj.ItemCode=objCtrlRulesMaster.ItemCode;
 					obj.Period=SystemFunction.GetPeriodCount(Convert.ToInt32(p));
 					obj.RowID=i.ToString();				
-					bool viwshow=false;
-					bool showshow=false;
+					bool bKeyChosen=false;
+					bool bCalibersFilled=false;
 					int iBegin=1;
 					StringBuilder rKey=new StringBuilder();
 					// Each outer pass takes the first combination not yet in hshTmp1. It then
@@ -904,7 +904,7 @@ namespace SELSARO.U8.Budget.Access
 					foreach(CtrlFactDatas obj1 in objCtrlFactDatasCollection)
 					{
 						StringBuilder rTmp=new StringBuilder();
-						if(!viwshow)
+						if(!bKeyChosen)
 						{
 							rKey.Append(obj1.CaliberKey1+"#").Append(obj1.CaliberCode1+"#");
 							rKey.Append(obj1.CaliberKey2+"#").Append(obj1.CaliberCode2+"#");
@@ -917,7 +917,7 @@ namespace SELSARO.U8.Budget.Access
 							else
 							{
 								hshTmp1.Add(rKey.ToString(),"");
-								viwshow=true;
+								bKeyChosen=true;
 							}
 						}
 						rTmp.Append(obj1.CaliberKey1+"#").Append(obj1.CaliberCode1+"#");
@@ -925,7 +925,7 @@ namespace SELSARO.U8.Budget.Access
 						rTmp.Append(obj1.CaliberKey3+"#").Append(obj1.CaliberCode3);
 						if(rKey.ToString()==rTmp.ToString())
 						{
-							if(!showshow)
+							if(!bCalibersFilled)
 							{
 								obj.CaliberCode1=obj1.CaliberCode1;
 								obj.CaliberKey1=obj1.CaliberKey1;
@@ -948,12 +948,12 @@ namespace SELSARO.U8.Budget.Access
 									}
 									else
 									{
-										ICaliberArchiveAccess iComputer = new CaliberArchiveAccessFactory(GetLoginData(),Transaction).GetCaliberAccessInstance(obj1.CaliberKey1);
-										if(iComputer==null)
+										ICaliberArchiveAccess caliberAccess = new CaliberArchiveAccessFactory(GetLoginData(),Transaction).GetCaliberAccessInstance(obj1.CaliberKey1);
+										if(caliberAccess==null)
 										{
 											throw new Exception("获得口径类型参照出错！");
 										}
-										CaliberItemCollection tColl= iComputer.GetCaliberItems(obj1.CaliberKey1);
+										CaliberItemCollection tColl= caliberAccess.GetCaliberItems(obj1.CaliberKey1);
 										if(tColl.Contain(obj1.CaliberCode1))
 										{
 											obj.CaliberCode1Name=tColl[obj1.CaliberCode1].CaliberName;
@@ -986,12 +986,12 @@ namespace SELSARO.U8.Budget.Access
 									}
 									else
 									{
-										ICaliberArchiveAccess iComputer = new CaliberArchiveAccessFactory(GetLoginData(),Transaction).GetCaliberAccessInstance(obj1.CaliberKey2);
-										if(iComputer==null)
+										ICaliberArchiveAccess caliberAccess = new CaliberArchiveAccessFactory(GetLoginData(),Transaction).GetCaliberAccessInstance(obj1.CaliberKey2);
+										if(caliberAccess==null)
 										{
 											throw new Exception("获得口径类型参照出错！");
 										}
-										CaliberItemCollection tColl= iComputer.GetCaliberItems(obj1.CaliberKey2);
+										CaliberItemCollection tColl= caliberAccess.GetCaliberItems(obj1.CaliberKey2);
 										if(tColl.Contain(obj1.CaliberCode2))
 										{
 											obj.CaliberCode2Name=tColl[obj1.CaliberCode2].CaliberName;
@@ -1023,12 +1023,12 @@ namespace SELSARO.U8.Budget.Access
 									}
 									else
 									{
-										ICaliberArchiveAccess iComputer = new CaliberArchiveAccessFactory(GetLoginData(),Transaction).GetCaliberAccessInstance(obj1.CaliberKey3);
-										if(iComputer==null)
+										ICaliberArchiveAccess caliberAccess = new CaliberArchiveAccessFactory(GetLoginData(),Transaction).GetCaliberAccessInstance(obj1.CaliberKey3);
+										if(caliberAccess==null)
 										{
 											throw new Exception("获得口径类型参照出错！");
 										}
-										CaliberItemCollection tColl= iComputer.GetCaliberItems(obj1.CaliberKey3);
+										CaliberItemCollection tColl= caliberAccess.GetCaliberItems(obj1.CaliberKey3);
 										if(tColl.Contain(obj1.CaliberCode3))
 										{
 											obj.CaliberCode3Name=tColl[obj1.CaliberCode3].CaliberName;
@@ -1041,7 +1041,7 @@ namespace SELSARO.U8.Budget.Access
 									}
 									
 								}
-								showshow=true;
+								bCalibersFilled=true;
 							}
 							ArrayList tList = GetCtrlFactDatasPeriodList(obj1);
 							// Records with the same key fill target slots 1 to 4 in order. A fifth
@@ -1158,8 +1158,8 @@ namespace SELSARO.U8.Budget.Access
                 bool fAdmin = true;
                 // Admins skip the row rights filter below. The current user must be in the user
                 // list, or the lookup fails.
-                User users = new UserAccess(GetLoginData(), Transaction).GetUsers()[GetLoginData().UserID];
-                fAdmin = users.IsAdmin;
+                User currentUser = new UserAccess(GetLoginData(), Transaction).GetUsers()[GetLoginData().UserID];
+                fAdmin = currentUser.IsAdmin;
 				for(int i=0;i<xlTmp.Count;i++)
 				{
 					XmlElement xeRow1 =rtnXmlDoc.CreateElement("items");
@@ -2338,12 +2338,12 @@ namespace SELSARO.U8.Budget.Access
 			}
 			else
 			{
-				ICaliberArchiveAccess iComputer = new CaliberArchiveAccessFactory(GetLoginData(),Transaction).GetCaliberAccessInstance(CaliberType);
-				if(iComputer==null)
+				ICaliberArchiveAccess caliberAccess = new CaliberArchiveAccessFactory(GetLoginData(),Transaction).GetCaliberAccessInstance(CaliberType);
+				if(caliberAccess==null)
 				{
 					throw new Exception("获得口径类型参照出错！");
 				}
-				CaliberItemCollection rtnList= iComputer.GetCaliberItems(CaliberType);
+				CaliberItemCollection rtnList= caliberAccess.GetCaliberItems(CaliberType);
 				if(rtnList.Contain(CaliberCode))
 				{
 					hashCaliberCode.Add(CaliberType+"#"+CaliberCode,rtnList[CaliberCode].CaliberName);
@@ -2378,12 +2378,12 @@ namespace SELSARO.U8.Budget.Access
 					return "";
 				}
 
-				string bb="";
+				string sErrorKeys="";
 				foreach(string s in objHashErrorItemCode.Keys)
 				{
-					bb+=s+";";
+					sErrorKeys+=s+";";
 				}
-				return "Err:在把该预算表新增的记录加入到控制实际数结构中时发生口径类型或者口径明细不匹配的情况，请重新保存下列组合 "+bb+" 的控制规则来刷新控制实际数结构！";
+				return "Err:在把该预算表新增的记录加入到控制实际数结构中时发生口径类型或者口径明细不匹配的情况，请重新保存下列组合 "+sErrorKeys+" 的控制规则来刷新控制实际数结构！";
 			}
 			catch(Exception ex)
 			{
