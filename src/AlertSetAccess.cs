@@ -414,14 +414,14 @@ namespace SELSARO.U8.Budget.Access
 				{
 					// The value read is the user code. Rows that share a code are merged into one
 					// AlertUser that collects all of that user's modes.
-					string sUserName=reader[UserCode_Field].ToString();
+					string sUserCode=reader[UserCode_Field].ToString();
 					AlertUser user;
-					if(users.Contains(sUserName))
-						user=users[sUserName];
+					if(users.Contains(sUserCode))
+						user=users[sUserCode];
 					else
 					{
 						user=new AlertUser();
-						user.UserCode=sUserName;
+						user.UserCode=sUserCode;
 						users.Add(user);
 					}
 					user.AlertModes.Add(reader[AlertMode_Field].ToString());

@@ -209,15 +209,15 @@ mLoadByVersionCodeCmd.CommandType = System.Data.CommandType.Text;
             Transaction.Open();
             try
             {
-                SqlCommand cmdText = Transaction.NewCommand();
-                cmdText.CommandText = "select count(*) iCount from BG_CtrlVersion where cVersionCode like @cVersionCode+'%' and cVersionCode <> @cVersionCode";
+                SqlCommand cmd = Transaction.NewCommand();
+                cmd.CommandText = "select count(*) iCount from BG_CtrlVersion where cVersionCode like @cVersionCode+'%' and cVersionCode <> @cVersionCode";
 
-                cmdText.Parameters.Add(cVersionCode_Parm, System.Data.SqlDbType.NVarChar, 6);
+                cmd.Parameters.Add(cVersionCode_Parm, System.Data.SqlDbType.NVarChar, 6);
 
-                cmdText.Parameters[cVersionCode_Parm].Value = versioncode;
+                cmd.Parameters[cVersionCode_Parm].Value = versioncode;
 
                 // Convert.ToInt16 overflows when the count exceeds 32767.
-                if (Convert.ToInt16(cmdText.ExecuteScalar()) > 0)
+                if (Convert.ToInt16(cmd.ExecuteScalar()) > 0)
                 {
                     return true;
                 }

@@ -899,10 +899,10 @@ namespace SELSARO.U8.Budget.Access
             {
                 throw new AppException("UpdateStyleSource must be invoked in sql transaction!");}
             // The enum is written as its numeric value.
-            int strSource = System.Convert.ToInt32(source);
+            int iSource = System.Convert.ToInt32(source);
             SqlCommand cmd = Transaction.NewCommand();
             cmd.CommandText = " update " + BG_Form
-                + " set iStyleSource=" + strSource + " where cFormCode=@cFormCode";
+                + " set iStyleSource=" + iSource + " where cFormCode=@cFormCode";
             AddTextParameter(cmd, "@cFormCode", formCode);
             cmd.ExecuteNonQuery();
         }

@@ -60,14 +60,14 @@ namespace SELSARO.U8.Budget.Access
             return mLoadCmd;
         }
 
-        private SqlCommand mLoadByNameCmd;
+        private SqlCommand mLoadByUIDCmd;
         /// <summary>
         /// Looks a formula up by cUID, whatever the parameter is called. The command is cached, and
         /// only the parameter value is reset on each call.
         /// </summary>
         private SqlCommand GetLoadCmd(string id)
         {
-            if (mLoadByNameCmd == null || (mLoadByNameCmd!= null && mLoadByNameCmd.Transaction == null && Transaction.IsSqlTransactionExist))
+            if (mLoadByUIDCmd == null || (mLoadByUIDCmd!= null && mLoadByUIDCmd.Transaction == null && Transaction.IsSqlTransactionExist))
             {
                 string cmdText = "select ";
 
@@ -80,15 +80,15 @@ namespace SELSARO.U8.Budget.Access
 
                 cmdText = cmdText.Remove(cmdText.Length - 1, 1) + " from BG_ItemFormula where cUID=@cUID order by cName";
 
-                mLoadByNameCmd = Transaction.NewCommand();
-mLoadByNameCmd.CommandType = System.Data.CommandType.Text;
-                mLoadByNameCmd.CommandText = cmdText;
+                mLoadByUIDCmd = Transaction.NewCommand();
+mLoadByUIDCmd.CommandType = System.Data.CommandType.Text;
+                mLoadByUIDCmd.CommandText = cmdText;
                 
 
-                mLoadByNameCmd.Parameters.Add(cUID_Parm, System.Data.SqlDbType.NVarChar, 36);
+                mLoadByUIDCmd.Parameters.Add(cUID_Parm, System.Data.SqlDbType.NVarChar, 36);
             }
-            mLoadByNameCmd.Parameters[cUID_Parm].Value = id;
-            return mLoadByNameCmd;
+            mLoadByUIDCmd.Parameters[cUID_Parm].Value = id;
+            return mLoadByUIDCmd;
         }
 
         private SqlCommand mLoadByItemTargetCmd;
@@ -301,15 +301,15 @@ mLoadByNameCmd.CommandType = System.Data.CommandType.Text;
             Transaction.Open();
             try
             {
-                SqlCommand cmdText = Transaction.NewCommand();
-                cmdText.CommandText = "select count(*) iCount from BG_ItemFormula where cName like @cName+'%' and cName <> @cName";
+                SqlCommand cmd = Transaction.NewCommand();
+                cmd.CommandText = "select count(*) iCount from BG_ItemFormula where cName like @cName+'%' and cName <> @cName";
 
-                cmdText.Parameters.Add(cName_Parm, System.Data.SqlDbType.NVarChar, 50);
+                cmd.Parameters.Add(cName_Parm, System.Data.SqlDbType.NVarChar, 50);
 
-                cmdText.Parameters[cName_Parm].Value = name;
+                cmd.Parameters[cName_Parm].Value = name;
 
                 // Convert.ToInt16 throws OverflowException when the count exceeds 32767.
-                if (Convert.ToInt16(cmdText.ExecuteScalar()) > 0)
+                if (Convert.ToInt16(cmd.ExecuteScalar()) > 0)
                 {
                     return true;
                 }

@@ -154,15 +154,15 @@ namespace SELSARO.U8.Budget.Access
 
             // This command is built fresh on every call, in a local of its own, so the cached
             // single-uid command stays as GetLoadCmd(uid) made it.
-            SqlCommand mLoadByUIDCmd = Transaction.NewCommand();
+            SqlCommand cmd = Transaction.NewCommand();
 
-            mLoadByUIDCmd.CommandType = CommandType.Text;
-            mLoadByUIDCmd.CommandText = sql;
-            mLoadByUIDCmd.Parameters.Add(cUserID_Parm, SqlDbType.NVarChar, 36);
-            mLoadByUIDCmd.Parameters.Add(bIsGroup_Parm, SqlDbType.Bit, 1);
-            mLoadByUIDCmd.Parameters[cUserID_Parm].Value = userId;
-            mLoadByUIDCmd.Parameters[bIsGroup_Parm].Value = bGroup;
-            return mLoadByUIDCmd;
+            cmd.CommandType = CommandType.Text;
+            cmd.CommandText = sql;
+            cmd.Parameters.Add(cUserID_Parm, SqlDbType.NVarChar, 36);
+            cmd.Parameters.Add(bIsGroup_Parm, SqlDbType.Bit, 1);
+            cmd.Parameters[cUserID_Parm].Value = userId;
+            cmd.Parameters[bIsGroup_Parm].Value = bGroup;
+            return cmd;
         }
 
         /// <summary>
@@ -764,7 +764,7 @@ namespace SELSARO.U8.Budget.Access
         public ArrayList GetAuthCodes(string cUserId, bool bGroup) {
             // Returns every distinct raw rights string without merging. Use GetMAXUserAuths to
             // combine them.
-            ArrayList arrName = new ArrayList();
+            ArrayList arrAuths = new ArrayList();
             try {
                 Transaction.Open();
                 SqlCommand cmd = Transaction.NewCommand();
@@ -778,8 +778,8 @@ namespace SELSARO.U8.Budget.Access
                 SqlDataReader dr = cmd.ExecuteReader();
 
                 while (dr.Read()) {
-                    string sName = Convert.ToString(dr[cAuth_Field]);
-                    arrName.Add(sName);
+                    string sAuth = Convert.ToString(dr[cAuth_Field]);
+                    arrAuths.Add(sAuth);
                 }
                 dr.Close();
             }
@@ -789,7 +789,7 @@ namespace SELSARO.U8.Budget.Access
             finally {
                 Transaction.Close();
             }
-            return arrName;
+            return arrAuths;
         }
 
         #endregion

@@ -45,7 +45,7 @@ namespace SELSARO.U8.Budget.Access
 
         #region 缓存 SqlCommand
         private SqlCommand mLoadCmd;
-        private SqlCommand mLoadByPKIDCmd;
+        private SqlCommand mLoadByActPKIDCmd;
         private SqlCommand mInsertCmd;
         private SqlCommand mDeleteCmd;
         private SqlCommand mUpdateCmd;
@@ -99,7 +99,7 @@ namespace SELSARO.U8.Budget.Access
         {
             // Same rebuild rule as the unfiltered load command. The parameter is declared only
             // when the command is built, and its value is set on every call.
-            if (mLoadByPKIDCmd == null || (mLoadByPKIDCmd.Transaction == null && Transaction.IsSqlTransactionExist))
+            if (mLoadByActPKIDCmd == null || (mLoadByActPKIDCmd.Transaction == null && Transaction.IsSqlTransactionExist))
             {
                 string cmdText = "SELECT ";
                 cmdText += "cPKID,";
@@ -115,15 +115,15 @@ namespace SELSARO.U8.Budget.Access
                 cmdText += "cCode4,cAuthString,";
                 cmdText += "CONVERT(nvarchar, CONVERT(money, tStamp), 2) AS tStamp,";
                 cmdText = cmdText.Remove(cmdText.Length - 1, 1) + " FROM BG_WF_ActivityDefine WHERE cActPKID = @cActPKID ORDER BY cPKID";
-                mLoadByPKIDCmd = Transaction.NewCommand();
-                mLoadByPKIDCmd.CommandType = CommandType.Text;
-                mLoadByPKIDCmd.CommandText = cmdText;
-                mLoadByPKIDCmd.Parameters.Add(cActPKID_Parm, SqlDbType.NVarChar, 36);
+                mLoadByActPKIDCmd = Transaction.NewCommand();
+                mLoadByActPKIDCmd.CommandType = CommandType.Text;
+                mLoadByActPKIDCmd.CommandText = cmdText;
+                mLoadByActPKIDCmd.Parameters.Add(cActPKID_Parm, SqlDbType.NVarChar, 36);
             }
             // Set on every call because the cached command keeps the value from the previous
             // caller.
-            mLoadByPKIDCmd.Parameters[cActPKID_Parm].Value = cActPKID;
-            return mLoadByPKIDCmd;
+            mLoadByActPKIDCmd.Parameters[cActPKID_Parm].Value = cActPKID;
+            return mLoadByActPKIDCmd;
         }
 
         /// <summary>
