@@ -120,10 +120,9 @@ namespace SELSARO.U8.Budget.Access
 			if (relAuth != null)
 			{
 				//判断该受控对象是否受控，如果不受控返回一个空的哈希表
-				isAdmin = this.GetIsControlled(relAuth);
-				// The variable is reused here and means "is controlled", not "is admin". An
-				// uncontrolled relation grants everything.
-				if (!isAdmin)
+				bool isControlled = this.GetIsControlled(relAuth);
+				// An uncontrolled relation grants everything.
+				if (!isControlled)
 				{
 					isAll = true;
 					return ht;
@@ -1825,9 +1824,9 @@ namespace SELSARO.U8.Budget.Access
 		//预算编码or预算控制模块中项目的查询
 		public ItemCollection GetItemsForOrgan(string cUserId, bool bGroup, bool isControl)
 		{
-			ItemCollection retOrganCollection = new ItemCollection();
+			ItemCollection retItemCollection = new ItemCollection();
 			if (!bGroup && new UserAccess(GetLoginData(), this.Transaction).GetUsers()[cUserId].IsAdmin)
-				retOrganCollection = new ItemAccess(GetLoginData(), this.Transaction).GetItems();
+				retItemCollection = new ItemAccess(GetLoginData(), this.Transaction).GetItems();
 			else
 			{
 				AuthRelationAccess access = new AuthRelationAccess(GetLoginData(), this.Transaction);
@@ -1889,11 +1888,11 @@ namespace SELSARO.U8.Budget.Access
 
 						while (dr.Read())
 						{
-							Item objOrgan = new Item();
-							objOrgan.ItemCode = Convert.ToString(dr[0]);
-							if (!retOrganCollection.Contains(objOrgan.ItemCode))
+							Item objItem = new Item();
+							objItem.ItemCode = Convert.ToString(dr[0]);
+							if (!retItemCollection.Contains(objItem.ItemCode))
 							{
-								retOrganCollection.Add(objOrgan);
+								retItemCollection.Add(objItem);
 							}
 						}
 						dr.Close();
@@ -1903,9 +1902,9 @@ namespace SELSARO.U8.Budget.Access
 						using (ItemAccess itemAccess = new ItemAccess(GetLoginData(), this.Transaction))
 						{
 							//以下代码用来获取完整的项目信息，防止界面只显示编码
-							for (int i = retOrganCollection.Count - 1; i >= 0; i--)
+							for (int i = retItemCollection.Count - 1; i >= 0; i--)
 							{
-								retOrganCollection[i] = itemAccess.GetItem(retOrganCollection[i].ItemCode);
+								retItemCollection[i] = itemAccess.GetItem(retItemCollection[i].ItemCode);
 							}
 						}
 					}
@@ -1920,10 +1919,10 @@ namespace SELSARO.U8.Budget.Access
 				}
 				else
 				{
-					retOrganCollection = new ItemAccess(GetLoginData(), this.Transaction).GetItems();
+					retItemCollection = new ItemAccess(GetLoginData(), this.Transaction).GetItems();
 				}
 			}
-			return retOrganCollection;
+			return retItemCollection;
 		}
 		#endregion
 

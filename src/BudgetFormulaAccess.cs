@@ -518,14 +518,14 @@ namespace SELSARO.U8.Budget.Access
             Transaction.Open();
             try
             {
-                BudgetFormula objBudgetFormulaCol=null;
+                BudgetFormula objBudgetFormula=null;
                 SqlDataReader dr = GetLoadCmdByItemTarget(itemCode,targetCode).ExecuteReader();
                 if(dr.Read())
                 {
-                    objBudgetFormulaCol=BindBudgetFormula(dr);
+                    objBudgetFormula=BindBudgetFormula(dr);
                 }
                 dr.Close();
-                return objBudgetFormulaCol;
+                return objBudgetFormula;
 
             }
             catch (Exception ex)

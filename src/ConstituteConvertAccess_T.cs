@@ -82,16 +82,16 @@ namespace SELSARO.U8.Budget.Access
                         string groupTargetCode = BudgetTarget.GetTargetGroupCode(strTargetCode);
                         string strLocalFormCode = lFormAccess.GetInputFormCode(strLItemCode, groupTargetCode);
                         //每个机构转成一行 //单表时机构不转
-                        Organ strOrgan = GetGroupMakingOrgan(strLocalFormCode, strCaliberCode1Local);
-                        if (strOrgan == null)
+                        Organ groupOrgan = GetGroupMakingOrgan(strLocalFormCode, strCaliberCode1Local);
+                        if (groupOrgan == null)
                         {
                             dr["bValid"] = false;
                             continue;
                         }
-                        data = gFormAccess.GetFormConstituteByItem(strLItemCode, strTargetCode, strOrgan.OrganCode, this.mVersion);
+                        data = gFormAccess.GetFormConstituteByItem(strLItemCode, strTargetCode, groupOrgan.OrganCode, this.mVersion);
 
                         // 集团编报机构替换本级机构
-                        this.GroupReplaceOrgan(data, strOrgan.OrganCode);
+                        this.GroupReplaceOrgan(data, groupOrgan.OrganCode);
                         // 初始化下属表数据输入信息
                         fcd = new FormConstituteData(gForms[strLocalFormCode], data, this.GetCaliberDataInFormConstitutes(data));
                         htFomrDataEntry.Add(strFormDataKey, fcd);
@@ -445,8 +445,8 @@ namespace SELSARO.U8.Budget.Access
 
             ArchiveItem aiCur = aics[sortCode];
 
-            CodeRule strRule = new CodeRule();
-            strRule.Rule = this.archives[strArcSortKey].CodingRule;
+            CodeRule codeRule = new CodeRule();
+            codeRule.Rule = this.archives[strArcSortKey].CodingRule;
 
             // This walks up the coding-rule parents until it reaches an item whose source is Self,
             // meaning defined at this level. A parent code of "" or a parent missing from the
@@ -457,7 +457,7 @@ namespace SELSARO.U8.Budget.Access
                 {
                     return aiCur.ItemCode;
                 }
-                string strParentCode = strRule.GetParentCode(aiCur.ItemCode);
+                string strParentCode = codeRule.GetParentCode(aiCur.ItemCode);
                 if (strParentCode == "")
                 {
                     aiCur = null;

@@ -370,8 +370,8 @@ namespace SELSARO.U8.Budget.Access
 	        {
                 if (obj.ItemCode != objCtrlRulesMaster.ItemCode)
                 {
-			        string CheckCtrlAccountOnly = new CtrlAccountAccess(base.GetLoginData() , base.Transaction).GetCtrlAccount(cAccountID).ServerCode;
-                    throw new System.Exception("在控制帐套：" + CheckCtrlAccountOnly + "中的第" + objSubjectContradistinguish.ID + "行科目对照所选的科目或者其上级、下级科目已经和“" + obj.ItemCode + "”预算项目进行了对照！");
+			        string serverCode = new CtrlAccountAccess(base.GetLoginData() , base.Transaction).GetCtrlAccount(cAccountID).ServerCode;
+                    throw new System.Exception("在控制帐套：" + serverCode + "中的第" + objSubjectContradistinguish.ID + "行科目对照所选的科目或者其上级、下级科目已经和“" + obj.ItemCode + "”预算项目进行了对照！");
 		        }
 	        }	
         }

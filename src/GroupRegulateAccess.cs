@@ -897,8 +897,8 @@ namespace SELSARO.U8.Budget.Access
             try
             {
                 //新增合并调剂单
-                string strInsertBill = "";
-                // With no detail lines, no group bill is inserted and strInsertBill stays empty.
+                string newBillCode = "";
+                // With no detail lines, no group bill is inserted and newBillCode stays empty.
                 // The update below then sets cGroupBillCode to '' on the listed bills.
                 if (bill.Bills.Count > 0)
                 {
@@ -906,13 +906,13 @@ namespace SELSARO.U8.Budget.Access
                     // The stored procedure returns the new bill code through the output parameter.
                     // Merged bills must be tagged with this code, so the header is inserted before
                     // its detail lines and before the update below.
-                    strInsertBill = mInsertBillCmd.Parameters[cBillCode_Parm].Value.ToString();
+                    newBillCode = mInsertBillCmd.Parameters[cBillCode_Parm].Value.ToString();
                     //新增合并的调剂单明细
                     foreach (Regulatebills bills in bill.Bills)
                     {
                         // Detail lines take the generated code, overwriting any BillCode they
                         // carried. Each insert must affect a row, or the whole merge rolls back.
-                        bills.BillCode = strInsertBill;
+                        bills.BillCode = newBillCode;
                         if (GetInsertBillsCmd(bills).ExecuteNonQuery() <= 0)
                         {
                             throw new AppException("System.Err.Insert");
@@ -933,7 +933,7 @@ namespace SELSARO.U8.Budget.Access
                     strBillCodeParms += cBillCode_Parm + i;
                     AddStringParm(mUpdateBillCmd, cBillCode_Parm + i, billCodes[i]);
                 }
-                AddStringParm(mUpdateBillCmd, cGroupBillCode_Parm, strInsertBill);
+                AddStringParm(mUpdateBillCmd, cGroupBillCode_Parm, newBillCode);
                 string strSQL = " Update BG_RegulateBill set cGroupBillCode = @cGroupBillCode ";
                 strSQL += " Where cBillCode in (" + strBillCodeParms + ")";
                 mUpdateBillCmd.CommandText = strSQL;

@@ -476,18 +476,18 @@ namespace SELSARO.U8.Budget.Access
 		/// </summary>
 		private bool ValidityData(ItemCollection objs)
 		{
-			ItemCollection newObjs = new ItemCollection();
+			ItemCollection storedItems = new ItemCollection();
 			if (objs.Count==1)
 			{
 				foreach(Item obj in objs)
 				{
 					Item temp = GetItem(obj.ItemCode);
-					if (temp!=null) newObjs.Add(temp);
+					if (temp!=null) storedItems.Add(temp);
 				}
 			}
 			else
 			{
-				newObjs = GetItems();
+				storedItems = GetItems();
 			}
 			
 			Hashtable ht= new Hashtable();
@@ -496,7 +496,7 @@ namespace SELSARO.U8.Budget.Access
 				// An empty stamp means insert, so the code must not already exist.
 				if (item.Stamp.ToString()=="") 
 				{
-					if(newObjs.Contains(item.ItemCode))
+					if(storedItems.Contains(item.ItemCode))
 					{
 						throw new AppException("System.Err.Insert");
 					}
@@ -560,10 +560,10 @@ namespace SELSARO.U8.Budget.Access
 			FormAccess formAccess = new FormAccess(GetLoginData(),Transaction);
             // Any parent that already has input points blocks adding items under it; all offending
             // codes are listed in one message.
-            ArrayList task = formAccess.GetInputItems(parentCodes);
-            if ( task.Count > 0 )
+            ArrayList inputParentCodes = formAccess.GetInputItems(parentCodes);
+            if ( inputParentCodes.Count > 0 )
             {
-                string strText = "预算项目(" + SELSARO.U8.Budget.SystemFramework.Utility.SerializationFunction.ArrayListToString(task) + ")已经定义了录入点,不能增加下级项目！";
+                string strText = "预算项目(" + SELSARO.U8.Budget.SystemFramework.Utility.SerializationFunction.ArrayListToString(inputParentCodes) + ")已经定义了录入点,不能增加下级项目！";
                 throw new AppException(strText,0);
             }
             return true;

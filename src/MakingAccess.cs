@@ -774,8 +774,8 @@ namespace SELSARO.U8.Budget.Access
                 return "";
             //部门集合
             AuthSetAccess authSetAccess = new AuthSetAccess(this.GetLoginData(), this.Transaction);
-            OrganCollection organSql = authSetAccess.GetOrgansForMaking(userId, false);
-            foreach (Organ singleOrgan in organSql)
+            OrganCollection organs = authSetAccess.GetOrgansForMaking(userId, false);
+            foreach (Organ singleOrgan in organs)
             {
                 // Each code is escaped with ReplaceSqlWildcard and quoted, giving ",'01','02'";
                 // Substring(1) below drops the leading comma.
@@ -967,22 +967,22 @@ namespace SELSARO.U8.Budget.Access
                 myCommand.Parameters.Clear();
                 myCommand.Parameters.AddWithValue("@type", Convert.ToInt16(formType));
                 SqlDataReader dr = myCommand.ExecuteReader();
-                string FormName = "";
+                string formCodes = "";
                 while (dr.Read())
                 {
                     // Form codes read from the database are quoted directly into the filter text,
                     // and a code containing a quote would break the expression.
-                    FormName += ",'" + dr.GetString(0) + "'";
+                    formCodes += ",'" + dr.GetString(0) + "'";
                 }
                 dr.Close();
-                if (FormName.Length == 0)
+                if (formCodes.Length == 0)
                 {
                     AppException e = new AppException("Making.5610");
                     //无可应用的预算表 限制误操作
                     throw e;
                 }
                 //检查是否有所有的情形报表都已经提交了 如果是，应该是可以允许汇总的
-                DataRow[] rows = ds.BG_State.Select("cFormCode in (" + FormName.Substring(1) + ") and iState < 3");
+                DataRow[] rows = ds.BG_State.Select("cFormCode in (" + formCodes.Substring(1) + ") and iState < 3");
                 if (rows.Length > 0)
                 {
                     AppException e = new AppException("Making.5601");

@@ -541,7 +541,7 @@ namespace SELSARO.U8.Budget.Access
         public int GetBudgetListRow(string formCode, string versionCode, string organCode, Hashtable caliberKeys,
             string organizer, string submitter, string auditing, int period1, int period2, int state)
         {
-            int iCount = 0;
+            int iMaxOrder = 0;
             string strCondiction = "";
             string strCondictionOrderby = "";
             if (caliberKeys.Count != 0)
@@ -590,7 +590,7 @@ namespace SELSARO.U8.Budget.Access
                 if (sdr.Read())
                 {
                     if (sdr[0] != System.DBNull.Value)
-                        iCount = Convert.ToInt32(sdr[0]);
+                        iMaxOrder = Convert.ToInt32(sdr[0]);
                 }
                 sdr.Close();
             }
@@ -603,7 +603,7 @@ namespace SELSARO.U8.Budget.Access
 
                 Transaction.Close();
             }
-            return iCount;
+            return iMaxOrder;
         }
 
         /// <summary>
@@ -613,7 +613,7 @@ namespace SELSARO.U8.Budget.Access
         /// </summary>
         public int GetBudgetListRow(string formCode, string versionCode, string organCode)
         {
-            int iCount = 0;
+            int iMaxOrder = 0;
             try
             {
                 FormAccess formAccess = new FormAccess(GetLoginData(), Transaction);
@@ -636,7 +636,7 @@ namespace SELSARO.U8.Budget.Access
                 if (sdr.Read())
                 {
                     if (sdr[0] != System.DBNull.Value)
-                        iCount = Convert.ToInt32(sdr[0]);
+                        iMaxOrder = Convert.ToInt32(sdr[0]);
                 }
                 sdr.Close();
             }
@@ -648,7 +648,7 @@ namespace SELSARO.U8.Budget.Access
             {
                 Transaction.Close();
             }
-            return iCount;
+            return iMaxOrder;
         }
 
         /// <summary>
@@ -657,7 +657,7 @@ namespace SELSARO.U8.Budget.Access
         /// </summary>
         public int GetExecBudgetListRow(string formCode, string organCode)
         {
-            int iCount = 0;
+            int iMaxOrder = 0;
             try
             {
                 FormAccess formAccess = new FormAccess(GetLoginData(), Transaction);
@@ -678,7 +678,7 @@ namespace SELSARO.U8.Budget.Access
                 if (sdr.Read())
                 {
                     if (sdr[0] != System.DBNull.Value)
-                        iCount = Convert.ToInt32(sdr[0]);
+                        iMaxOrder = Convert.ToInt32(sdr[0]);
                 }
                 sdr.Close();
             }
@@ -690,7 +690,7 @@ namespace SELSARO.U8.Budget.Access
             {
                 Transaction.Close();
             }
-            return iCount;
+            return iMaxOrder;
         }
 
         /// <summary>
@@ -1316,9 +1316,9 @@ namespace SELSARO.U8.Budget.Access
             // The current orders must be read before anything is deleted, because the renumbering
             // below works on this snapshot.
             ArrayList arrList = GetAllBudgetListByForm(formCode, versionCode, organCode, false);
-            // count is the number of digits in the row count. For 12 rows it is 2, so order "3" is
+            // orderWidth is the number of digits in the row count. For 12 rows it is 2, so order "3" is
             // padded to "03" and the string keys of the SortedList sort in numeric order.
-            int count = arrList.Count.ToString().Length;
+            int orderWidth = arrList.Count.ToString().Length;
 
             try
             {
@@ -1403,9 +1403,9 @@ namespace SELSARO.U8.Budget.Access
                             }
                         }
                         string strIndex = "";
-                        if (listRow["iOrder"].ToString().Length < count)
+                        if (listRow["iOrder"].ToString().Length < orderWidth)
                         {
-                            for (int i = 0; i < count - listRow["iOrder"].ToString().Length; i++)
+                            for (int i = 0; i < orderWidth - listRow["iOrder"].ToString().Length; i++)
                             {
                                 strIndex += "0";
                             }
@@ -1720,7 +1720,7 @@ namespace SELSARO.U8.Budget.Access
             SortedList arrayIndexs = new SortedList();
 
             ArrayList arrList = GetAllBudgetListByForm(formCode, versionCode, organCode, true);
-            int count = arrList.Count.ToString().Length;
+            int orderWidth = arrList.Count.ToString().Length;
 
             try
             {
@@ -1749,9 +1749,9 @@ namespace SELSARO.U8.Budget.Access
                         }
 
                         string strIndex = "";
-                        if (listRow["iOrder"].ToString().Length < count)
+                        if (listRow["iOrder"].ToString().Length < orderWidth)
                         {
-                            for (int i = 0; i < count - listRow["iOrder"].ToString().Length; i++)
+                            for (int i = 0; i < orderWidth - listRow["iOrder"].ToString().Length; i++)
                             {
                                 strIndex += "0";
                             }

@@ -1392,9 +1392,9 @@ namespace SELSARO.U8.Budget.Access
 		public CaliberItemCollection GetCaliberItems(string cKey)
 		{
 			CaliberItemCollection items=new CaliberItemCollection();
-			foreach(Organ col in  this.GetOrgans())
+			foreach(Organ organ in  this.GetOrgans())
 			{
-				CaliberItem item=new CaliberItem(col.OrganCode,col.OrganName);
+				CaliberItem item=new CaliberItem(organ.OrganCode,organ.OrganName);
 				items.Add(item);
 			}
 			return items;
@@ -1405,11 +1405,11 @@ namespace SELSARO.U8.Budget.Access
 			CaliberItemCollection citems=new CaliberItemCollection();
 			// The result follows the organization order by code, not the order of the items passed
 			// in.
-			foreach(Organ col in this.GetOrgans())
+			foreach(Organ organ in this.GetOrgans())
 			{
-				if(items.Contain(col.OrganCode))
+				if(items.Contain(organ.OrganCode))
 				{
-					CaliberItem item=new CaliberItem(col.OrganCode,col.OrganName);
+					CaliberItem item=new CaliberItem(organ.OrganCode,organ.OrganName);
 					citems.Add(item);
 				}
 			}
@@ -1418,10 +1418,10 @@ namespace SELSARO.U8.Budget.Access
 
 		public CaliberItem GetCaliberItem(string cKey, string caliberCode)
 		{
-			Organ col=this.GetOrgan(caliberCode);
-			if(col!=null)
+			Organ organ=this.GetOrgan(caliberCode);
+			if(organ!=null)
 			{
-				CaliberItem item=new CaliberItem(col.OrganCode,col.OrganName);
+				CaliberItem item=new CaliberItem(organ.OrganCode,organ.OrganName);
 				return item;
 			}
 			return null;
@@ -1437,15 +1437,15 @@ namespace SELSARO.U8.Budget.Access
 			{
 				data.Columns.Add(str);
 			}
-			foreach(Organ col in this.GetOrgans())
+			foreach(Organ organ in this.GetOrgans())
 			{
-				if(items.Contain(col.OrganCode))
+				if(items.Contain(organ.OrganCode))
 				{
 					DataRow dr=data.NewRow();
-					dr[0]=col.OrganCode;
-					if(columnNames.Contains("机构编码")) dr["机构编码"]=col.OrganCode;
-					if(columnNames.Contains("机构名称")) dr["机构名称"]=col.OrganName;
-					if(columnNames.Contains("机构分类")) dr["机构分类"]=col.OrganClass;
+					dr[0]=organ.OrganCode;
+					if(columnNames.Contains("机构编码")) dr["机构编码"]=organ.OrganCode;
+					if(columnNames.Contains("机构名称")) dr["机构名称"]=organ.OrganName;
+					if(columnNames.Contains("机构分类")) dr["机构分类"]=organ.OrganClass;
 					data.Rows.Add(dr);
 				}
 			}
