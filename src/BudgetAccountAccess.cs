@@ -544,8 +544,6 @@ namespace SELSARO.U8.Budget.Access
                     SqlCommand command = new SqlCommand();
                     command.Connection = conn;
 
-                    String serverCode = obj.ServerCode;
-
                     // 更新自定义视图BG_V_CtrlItem
                     command.CommandText = "ALTER view BG_V_CtrlItem as select distinct b.cItemCode,b.cItemName from BG_CtrlRulesMaster a inner join BG_Item b on b.cItemCode = a.cItemCode ";
                     command.ExecuteNonQuery();

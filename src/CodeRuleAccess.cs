@@ -550,7 +550,6 @@ namespace SELSARO.U8.Budget.Access
                 SqlCommand cmd = transaction.NewCommand();
                 string addCode;
                 string updNewCode;
-                string updOldCode;
                 string itemtype = "";
                 string noSortKey;
                 switch (codeKey)

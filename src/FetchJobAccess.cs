@@ -456,7 +456,7 @@ namespace SELSARO.U8.Budget.Access
                 str = str + " EXECUTE msdb..sp_update_job @job_id = @JobID, @enabled = " + Value + "\n";
                 cmd.CommandText = str;
                 cmd.Parameters.AddWithValue("@JobName", jobName ?? string.Empty);
-                int count = cmd.ExecuteNonQuery();
+                cmd.ExecuteNonQuery();
                 Transaction.Commit();
                 return true;
             }

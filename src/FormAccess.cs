@@ -1523,14 +1523,6 @@ namespace SELSARO.U8.Budget.Access
 
             cmd.Parameters.Clear();
 
-            int aShareLevel = 0;
-            #region 考虑组织机构是否共享
-            if (formContent.BgForm.IsMakingDutyOrganSame)
-            {
-                aShareLevel = 1;
-            }
-            #endregion 考虑组织机构是否共享
-
             // The bInput pass is needed only when some slot is hierarchical. With flat archives
             // only, no row can be the ancestor of another.
             bool isExsitSort = false;
@@ -2064,7 +2056,6 @@ namespace SELSARO.U8.Budget.Access
             {
                 ArrayList TargetGroupNames = new ArrayList();
                 ArrayList TargetGroupCodes = new ArrayList();
-                FormCollection Forms = new FormCollection();
                 Transaction.Open();
                 SqlCommand TargetGroupCmd = Transaction.NewCommand();
                 TargetGroupCmd.CommandText = "select distinct BG_FormItemTargetGroup.cTargetGroup,BG_TargetGroup_Res.cGroupName\nfrom dbo.BG_FormItemTargetGroup,dbo.BG_TargetGroup_Res\nwhere cItemCode = @cItemCode and cFormCode=@cFormCode" +
@@ -2122,7 +2113,6 @@ namespace SELSARO.U8.Budget.Access
             {
                 ArrayList TargetGroupNames = new ArrayList();
                 ArrayList TargetGroupCodes = new ArrayList();
-                FormCollection Forms = new FormCollection();
                 Transaction.Open();
                 SqlCommand TargetGroupCmd = Transaction.NewCommand();
                 TargetGroupCmd.CommandText = "select distinct BG_FormItemTargetGroup.cTargetGroup,BG_TargetGroup_Res.cGroupName\nfrom dbo.BG_FormItemTargetGroup,dbo.BG_TargetGroup_Res\nwhere cItemCode = @cItemCode and cFormCode=@cFormCode" +

@@ -479,7 +479,6 @@ namespace SELSARO.U8.Budget.Access
                 cmd.CommandTimeout = 1200;
                 da.Fill(ds.Tables[0]);
 
-                MakingSql makingSql = new MakingSql();
 
                 // This assignment only changes the command after the fill; it has no effect on the
                 // data returned.

@@ -166,10 +166,6 @@ GROUP BY BG_MKV_BudgetQuery.cItemCode, BG_MKV_BudgetQuery.cTargetCode, BG_MKV_Bu
             string sql = "";
             string dataFormName = "BG_MKV_GroupDataQuery";
             string dataFormName1 = "BG_FormFactDatas";
-            int p = 1;
-            int n = 12;
-            int i = p;
-            int j = n;
 
             int iFormType = 0;
             if(functionType == "4")
