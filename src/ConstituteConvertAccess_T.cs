@@ -111,7 +111,7 @@ namespace SELSARO.U8.Budget.Access
                         // also copies the local Period.
                         if (bConvertPeriodType)
                         {
-                            //区分当期期间期间类型，默认就转换 68583
+                            //区分当期期间期间类型，默认就转换
                             dr["PeriodType"] = data[0].PeriodType;
                         }
                         else
