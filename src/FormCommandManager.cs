@@ -938,13 +938,13 @@ namespace SELSARO.U8.Budget.Access
             StringBuilder sqlStr = new System.Text.StringBuilder();
 
             SqlParameter parameter = cmd.Parameters.Add(cItemCodeVar, SqlDbType.NVarChar, 50);
-            parameter.Value = (object)itemCode ?? "";
+            parameter.Value = itemCode ?? "";
 
             parameter = cmd.Parameters.Add(cTargetCodeVar, SqlDbType.NVarChar, 10);
-            parameter.Value = (object)targetCode ?? "";
+            parameter.Value = targetCode ?? "";
 
             parameter = cmd.Parameters.Add(cTargetGroupVar, SqlDbType.NVarChar, 10);
-            parameter.Value = (object)targetGroup ?? "";
+            parameter.Value = targetGroup ?? "";
 
             sqlStr.Append("select " + cItemCodeVar + " " + cItemCode + "," + cTargetCodeVar + " " + cTargetCode + "," + iPeriodType);
 
@@ -984,7 +984,7 @@ namespace SELSARO.U8.Budget.Access
                 {
                     sqlStr.Append(" and cOrganCode=@cOrganCode");
                     parameter = cmd.Parameters.Add("@cOrganCode", SqlDbType.NVarChar, 90);
-                    parameter.Value = (object)organCode ?? "";
+                    parameter.Value = organCode ?? "";
                 }
             }
             else
@@ -1035,7 +1035,7 @@ namespace SELSARO.U8.Budget.Access
 
                     sqlStr.Append(" and cCaliberCode" + iOrganIndex.ToString() + "=@cOrganCode");
                     parameter = cmd.Parameters.Add("@cOrganCode", SqlDbType.NVarChar, 90);
-                    parameter.Value = (object)organCode ?? "";
+                    parameter.Value = organCode ?? "";
                 }
             }
 
@@ -1082,7 +1082,7 @@ namespace SELSARO.U8.Budget.Access
 
                 sqlStr.Append(" where " + formAccess.BG_FormItemTarget + ".cFormCode=" + cFormCodeVar + " and " + formAccess.BG_FormItemTargetGroup + ".bInput=1");
                 parameter = cmd.Parameters.Add(cFormCodeVar, SqlDbType.NVarChar, 10);
-                parameter.Value = (object)form.Code ?? "";
+                parameter.Value = form.Code ?? "";
 
                 if (form.CaliberKeys.Count > 1)
                     sqlStr.Append(" and  " + formAccess.BG_FormInputCaliber + ".bInput=1");
@@ -1090,7 +1090,7 @@ namespace SELSARO.U8.Budget.Access
                 {
                     sqlStr.Append(" and cOrganCode=@cOrganCode");
                     parameter = cmd.Parameters.Add("@cOrganCode", SqlDbType.NVarChar, 90);
-                    parameter.Value = (object)organCode ?? "";
+                    parameter.Value = organCode ?? "";
                 }
             }
             else
@@ -1116,7 +1116,7 @@ namespace SELSARO.U8.Budget.Access
                 // below narrows the result further.
                 sqlStr.Append(" where " + formAccess.BG_FormItemTarget + ".cFormCode=" + cFormCodeVar + " and " + formAccess.BG_FormItemTargetGroup + ".bInput=1");
                 parameter = cmd.Parameters.Add(cFormCodeVar, SqlDbType.NVarChar, 10);
-                parameter.Value = (object)form.Code ?? "";
+                parameter.Value = form.Code ?? "";
 
                 if (form.CaliberKeys.Count > 0)
                 {
@@ -1142,7 +1142,7 @@ namespace SELSARO.U8.Budget.Access
                     }
                     sqlStr.Append(" and cCaliberCode" + iOrganIndex.ToString() + "=@cOrganCode");
                     parameter = cmd.Parameters.Add("@cOrganCode", SqlDbType.NVarChar, 90);
-                    parameter.Value = (object)organCode ?? "";
+                    parameter.Value = organCode ?? "";
                 }
             }
             cmd.CommandText = sqlStr.ToString();

@@ -31,7 +31,7 @@ namespace SELSARO.U8.Budget.Access
 			cmd.CommandType = CommandType.Text;
 			cmd.CommandText = "select * from Bg_FunctionConsult where cFuncName=@cFuncName order by iorder";
 			// A null function name is sent as an empty string, which matches no named function.
-			cmd.Parameters.Add("@cFuncName", SqlDbType.NVarChar).Value = (object)sFuncName ?? string.Empty;
+			cmd.Parameters.Add("@cFuncName", SqlDbType.NVarChar).Value = sFuncName ?? string.Empty;
 			FunctionConsultData vFunctionConsultData = new FunctionConsultData();
 
 			using(SqlDataAdapter da = new SqlDataAdapter(cmd))

@@ -109,7 +109,7 @@ namespace SELSARO.U8.Budget.Access
 				SqlDataAdapter adapter =new SqlDataAdapter(sql, new SqlConnection(mLogin.SysDatabaseConnectionString));
 				// A null AccountID is sent as an empty string, which normally matches no rows
 				// rather than failing.
-				adapter.SelectCommand.Parameters.AddWithValue("@cAcc_Id", (object)mLogin.AccountID ?? "");
+				adapter.SelectCommand.Parameters.AddWithValue("@cAcc_Id", mLogin.AccountID ?? "");
 				DataSet ds = new DataSet();
 				adapter.Fill(ds);
 				return ds;

@@ -126,8 +126,8 @@ namespace SELSARO.U8.Budget.Access
 			}
 			// A null account or year is sent as an empty string, which matches no rows instead of
 			// failing on a null parameter.
-			this.mLoadCmd.Parameters[cAccID_Parm].Value = (object)GetLoginData().AccountID ?? string.Empty;
-			this.mLoadCmd.Parameters[iYear_Parm].Value = (object)GetLoginData().YearID ?? string.Empty;
+			this.mLoadCmd.Parameters[cAccID_Parm].Value = GetLoginData().AccountID ?? string.Empty;
+			this.mLoadCmd.Parameters[iYear_Parm].Value = GetLoginData().YearID ?? string.Empty;
 			return this.mLoadCmd;
 		}
 		/// <summary>
@@ -146,9 +146,9 @@ namespace SELSARO.U8.Budget.Access
 				this.mLoadCmd.Parameters.Add(cAccID_Parm,SqlDbType.NVarChar,50);
 				this.mLoadCmd.Parameters.Add(iYear_Parm,SqlDbType.NVarChar,10);
 			}
-			this.mLoadCmd.Parameters[cAccID_Parm].Value = (object)AccID ?? string.Empty;
+			this.mLoadCmd.Parameters[cAccID_Parm].Value = AccID ?? string.Empty;
 			// The account comes from the caller, but the year is always the logged-in year.
-			this.mLoadCmd.Parameters[iYear_Parm].Value = (object)GetLoginData().YearID ?? string.Empty;
+			this.mLoadCmd.Parameters[iYear_Parm].Value = GetLoginData().YearID ?? string.Empty;
 			return this.mLoadCmd;
 		}
 		private SqlCommand mAllLoadCmd;
@@ -162,7 +162,7 @@ namespace SELSARO.U8.Budget.Access
 				this.mAllLoadCmd.CommandText = queryString;
 				this.mAllLoadCmd.Parameters.Add(iYear_Parm,SqlDbType.NVarChar,10);
 			}
-			this.mAllLoadCmd.Parameters[iYear_Parm].Value = (object)GetLoginData().YearID ?? string.Empty;
+			this.mAllLoadCmd.Parameters[iYear_Parm].Value = GetLoginData().YearID ?? string.Empty;
 			return this.mAllLoadCmd;
 		}
 		#endregion

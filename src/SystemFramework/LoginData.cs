@@ -98,7 +98,7 @@ namespace SELSARO.U8.Budget.SystemFramework
 				conn.Open();
 				SqlCommand cmd = conn.CreateCommand();
 				cmd.CommandText = "select cUser_Name, cPassword from UA_User where cUser_Id = @cUser_Id";
-				cmd.Parameters.Add("@cUser_Id", SqlDbType.NVarChar, 20).Value = (object)mUserID ?? "";
+				cmd.Parameters.Add("@cUser_Id", SqlDbType.NVarChar, 20).Value = mUserID ?? "";
 				string userName;
 				using (SqlDataReader dr = cmd.ExecuteReader())
 				{
@@ -112,7 +112,7 @@ namespace SELSARO.U8.Budget.SystemFramework
 
 				cmd = conn.CreateCommand();
 				cmd.CommandText = "select count(*) from UA_Period where cAcc_Id = @cAcc_Id and iYear = @iYear";
-				cmd.Parameters.Add("@cAcc_Id", SqlDbType.NVarChar, 3).Value = (object)mAccountID ?? "";
+				cmd.Parameters.Add("@cAcc_Id", SqlDbType.NVarChar, 3).Value = mAccountID ?? "";
 				int year;
 				int.TryParse(mYearID, out year);
 				cmd.Parameters.Add("@iYear", SqlDbType.Int).Value = year;
