@@ -132,7 +132,7 @@ namespace SELSARO.U8.Budget.Access
 		{
 			try
 			{
-				return Convert.ToString(new CtrlRulesMasterAccess(GetLoginData(),Transaction).StartCtrlUpdate(cItemCode,cTargetGroup,bStart,tStamp));
+				return new CtrlRulesMasterAccess(GetLoginData(),Transaction).StartCtrlUpdate(cItemCode,cTargetGroup,bStart,tStamp);
 			}
 			catch(Exception ex)
 			{

@@ -98,8 +98,8 @@ namespace SELSARO.U8.Budget.Access {
                 if (dr.IsDBNull(1))
                     returnInfo[1] = "";
                 else
-                    returnInfo[1] = dr.GetString(1).ToString();
-                returnInfo[2] = dr.GetString(2).ToString();
+                    returnInfo[1] = dr.GetString(1);
+                returnInfo[2] = dr.GetString(2);
                 return returnInfo;
             }
             catch (Exception err) {

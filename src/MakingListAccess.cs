@@ -293,7 +293,7 @@ namespace SELSARO.U8.Budget.Access
                     // The fourth character of the target code selects the text table when it is
                     // '7'. The code must be at least four characters long, or Substring throws and
                     // the whole delete rolls back.
-                    if (cTargetCode.Substring(3, 1) == Convert.ToString("7"))
+                    if (cTargetCode.Substring(3, 1) == "7")
                         bg_FormFactDatas = "BG_FormFactTextDatas";
                     else
                         bg_FormFactDatas = "BG_FormFactDatas";
@@ -333,7 +333,7 @@ namespace SELSARO.U8.Budget.Access
                     string cCaliberCode3 = strArray[14];
 
                     string strTableName = "";
-                    if (cTargetCode.Substring(3, 1) == Convert.ToString("7"))
+                    if (cTargetCode.Substring(3, 1) == "7")
                         strTableName = "BG_FormBGTextDatas";
                     else
                         strTableName = "BG_FormBGDatas";
