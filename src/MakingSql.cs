@@ -29,7 +29,7 @@ namespace SELSARO.U8.Budget.Access
             string dataFormName = databaseName + "..BG_FormBGDatas";
             string dataFormName1 = databaseName + "..BG_FormFactDatas";
             string dataFormName2 = "@BG_MKV_FormBgDatas";
-            string dataFormName3 = "cFBDId";
+            string dataIdColumn = "cFBDId";
             string board = databaseName + "..BG_MKV_Target";
             string boardName = tableName;
 
@@ -52,7 +52,7 @@ namespace SELSARO.U8.Budget.Access
             sql +=
 @"
 INSERT INTO @BG_MKV_FormBgDatas
-SELECT BG_FormBgDatas." + dataFormName3 + @" cFBDId, MAX(BG_FormBgDatas.cItemCode) cItemCode, MAX(BG_FormBgDatas.cTargetCode) cTargetCode,  
+SELECT BG_FormBgDatas." + dataIdColumn + @" cFBDId, MAX(BG_FormBgDatas.cItemCode) cItemCode, MAX(BG_FormBgDatas.cTargetCode) cTargetCode,  
 	MAX(BG_FormBgDatas.cCaliberKey1) cCaliberKey1, MAX(BG_FormBgDatas.cCaliberCode1) cCaliberCode1,  
 	MAX(BG_FormBgDatas.cCaliberKey2) cCaliberKey2, MAX(BG_FormBgDatas.cCaliberCode2) cCaliberCode2,  
 	MAX(BG_FormBgDatas.cCaliberKey3) cCaliberKey3, MAX(BG_FormBgDatas.cCaliberCode3) cCaliberCode3,  
@@ -69,7 +69,7 @@ FROM (SELECT cItemCode, RIGHT(cTargetCode,3) cTargetCode, iPeriodType
       GROUP BY cItemCode, RIGHT(cTargetCode,3), iPeriodType) t1 INNER JOIN 
     " + dataFormName + @" BG_FormBgDatas ON BG_FormBgDatas.cItemCode LIKE t1.cItemCode + N'%' AND t1.cTargetCode = RIGHT(BG_FormBgDatas.cTargetCode,3) 
 WHERE BG_FormBgDatas.cVersionCode = @versionCode 
-GROUP BY BG_FormBgDatas." + dataFormName3 + @"
+GROUP BY BG_FormBgDatas." + dataIdColumn + @"
 
 ";
 
@@ -810,7 +810,7 @@ WHERE cVersionCode = @versionCode AND isnull(cOrganCode, '')
 
             string dataFormName1 = "BG_FormFactDatas";
             string dataFormName2 = "@BG_MKV_FormBgDatas";
-            string dataFormName3 = "cFBDId";
+            string dataIdColumn = "cFBDId";
             string board = "#BG_MKV_Target";
             string quickView = "";
             if (TempFormName.Length == 0)
@@ -846,7 +846,7 @@ WHERE cVersionCode = @versionCode AND isnull(cOrganCode, '')
 
             if (_IsGroupQuery)
             {
-                dataFormName3 = "cGFDId";
+                dataIdColumn = "cGFDId";
             }
 
             // A dynamic form takes its target list from the cell table itself instead of the
@@ -878,7 +878,7 @@ select * into #BG_MKV_Target from BG_MKV_Target where cFormCode = @formCode
 ";
             sql += @"
 INSERT INTO " + dataFormName2 + @"
-SELECT BG_FormBgDatas." + dataFormName3 + @" cFBDId, MAX(BG_FormBgDatas.cItemCode) cItemCode, MAX(BG_FormBgDatas.cTargetCode) cTargetCode,  
+SELECT BG_FormBgDatas." + dataIdColumn + @" cFBDId, MAX(BG_FormBgDatas.cItemCode) cItemCode, MAX(BG_FormBgDatas.cTargetCode) cTargetCode,  
 	MAX(BG_FormBgDatas.cCaliberKey1) cCaliberKey1, MAX(BG_FormBgDatas.cCaliberCode1) cCaliberCode1,  
 	MAX(BG_FormBgDatas.cCaliberKey2) cCaliberKey2, MAX(BG_FormBgDatas.cCaliberCode2) cCaliberCode2,  
 	MAX(BG_FormBgDatas.cCaliberKey3) cCaliberKey3, MAX(BG_FormBgDatas.cCaliberCode3) cCaliberCode3,  
@@ -901,7 +901,7 @@ FROM #t1 t1 INNER JOIN
                 sql += " and SUBSTRING(BG_FormBgDatas.cTargetCode,4,1) = N'7' \n";
             }
             sql += @"WHERE BG_FormBgDatas.cVersionCode = @versionCode 
-GROUP BY BG_FormBgDatas." + dataFormName3 + "\n";
+GROUP BY BG_FormBgDatas." + dataIdColumn + "\n";
 
             sql += @"select * into #BG_FormBgDatas from (  
 select cItemCode,cTargetCode,cCaliberKey1,cCaliberKey2,cCaliberKey3,cCaliberCode1,  
