@@ -600,7 +600,7 @@ namespace SELSARO.U8.Budget.Access
                         finally
                         {
                             if (MakingAccess != null)
-                                ((IDisposable)MakingAccess).Dispose();
+                                MakingAccess.Dispose();
                         }
                         //清除循环次数在版本控制条件关闭之后已经被更改的表格
                         MakingListAccess objMakingListAccess = new MakingListAccess(GetLoginData(), this.Transaction);
@@ -611,7 +611,7 @@ namespace SELSARO.U8.Budget.Access
                         finally
                         {
                             if (objMakingListAccess != null)
-                                ((IDisposable)objMakingListAccess).Dispose();
+                                objMakingListAccess.Dispose();
                         }
 
                     }
@@ -638,7 +638,7 @@ namespace SELSARO.U8.Budget.Access
                     finally
                     {
                         if (MakingAccess != null)
-                            ((IDisposable)MakingAccess).Dispose();
+                            MakingAccess.Dispose();
                     }
                     //清除循环次数在版本控制条件关闭之后已经被更改的表格
                     MakingListAccess objMakingListAccess = new MakingListAccess(GetLoginData(), this.Transaction);
@@ -649,7 +649,7 @@ namespace SELSARO.U8.Budget.Access
                     finally
                     {
                         if (objMakingListAccess != null)
-                            ((IDisposable)objMakingListAccess).Dispose();
+                            objMakingListAccess.Dispose();
                     }
 
                 }
