@@ -690,7 +690,7 @@ namespace SELSARO.U8.Budget.Access
                 // The FormAccess shares this transaction, so its reads and the later writes use
                 // the same connection context.
                 FormAccess objAcc = new FormAccess(GetLoginData(),Transaction);		
-                FormCollection objCols = objAcc.GetForms(new FormType[] { default(FormType), FormType.cBudgetContent });
+                FormCollection objCols = objAcc.GetForms(new FormType[] { FormType.InputForm, FormType.cBudgetContent });
                 FormOrganItemCollection objHadAcls = new FormOrganItemCollection();
                 Hashtable htAcls = new Hashtable();
                 Hashtable htHad = new Hashtable();
