@@ -548,8 +548,8 @@ namespace SELSARO.U8.Budget.Access
             try
             {
                 SqlCommand cmd = transaction.NewCommand();
-                string addCode;
-                string updNewCode;
+                string addSql;
+                string updSql;
                 string itemtype = "";
                 string noSortKey;
                 switch (codeKey)
@@ -559,9 +559,9 @@ namespace SELSARO.U8.Budget.Access
                         // and fixed default flags.
                         foreach (string oldCode in AddHt.Keys)
                         {
-                            addCode = "insert into BG_Organ(cOrganCode,cOrganName,bOwner,bParent,bUpOrgan,bAuditAuth,iSource,cOrganClass)"
+                            addSql = "insert into BG_Organ(cOrganCode,cOrganName,bOwner,bParent,bUpOrgan,bAuditAuth,iSource,cOrganClass)"
                                       + "values(@cCode,@cCode,0,0,0,0,1,'')";
-                            cmd.CommandText = addCode;
+                            cmd.CommandText = addSql;
                             cmd.Parameters.Clear();
                             cmd.Parameters.AddWithValue("@cCode", oldCode);
                             cmd.ExecuteNonQuery();
@@ -574,35 +574,35 @@ namespace SELSARO.U8.Budget.Access
                             cmd.Parameters.AddWithValue("@cNewCode", UpdHt[oldCode].ToString());
                             cmd.Parameters.AddWithValue("@cOldCode", oldCode);
 
-                            updNewCode = "update BG_Organ set cOrganCode=@cNewCode where cOrganCode=@cOldCode";
+                            updSql = "update BG_Organ set cOrganCode=@cNewCode where cOrganCode=@cOldCode";
 
-                            cmd.CommandText = updNewCode;
+                            cmd.CommandText = updSql;
                             cmd.ExecuteNonQuery();
 
-                            updNewCode = "update BG_ArchiveData set cOrganCode=@cNewCode where cOrganCode=@cOldCode";
+                            updSql = "update BG_ArchiveData set cOrganCode=@cNewCode where cOrganCode=@cOldCode";
 
-                            cmd.CommandText = updNewCode;
+                            cmd.CommandText = updSql;
                             cmd.ExecuteNonQuery();
 
-                            updNewCode = "update BG_ArchiveColumnData set cOrganCode=@cNewCode where cOrganCode=@cOldCode";
-                            cmd.CommandText = updNewCode;
+                            updSql = "update BG_ArchiveColumnData set cOrganCode=@cNewCode where cOrganCode=@cOldCode";
+                            cmd.CommandText = updSql;
                             cmd.ExecuteNonQuery();
                         }
                         break;
                     case "Genre":
                         foreach (string oldCode in AddHt.Keys)
                         {
-                            addCode = "insert into BG_Genre(cGenreCode,cGenreName,bEnd,iSource)"
+                            addSql = "insert into BG_Genre(cGenreCode,cGenreName,bEnd,iSource)"
                                       + "values(@cCode,@cCode,0,1)";
-                            cmd.CommandText = addCode;
+                            cmd.CommandText = addSql;
                             cmd.Parameters.Clear();
                             cmd.Parameters.AddWithValue("@cCode", oldCode);
                             cmd.ExecuteNonQuery();
                         }
                         foreach (string oldCode in UpdHt.Keys)
                         {
-                            updNewCode = "update BG_Genre set cGenreCode=@cNewCode where cGenreCode=@cOldCode";
-                            cmd.CommandText = updNewCode;
+                            updSql = "update BG_Genre set cGenreCode=@cNewCode where cGenreCode=@cOldCode";
+                            cmd.CommandText = updSql;
                             cmd.Parameters.Clear();
                             cmd.Parameters.AddWithValue("@cNewCode", UpdHt[oldCode].ToString());
                             cmd.Parameters.AddWithValue("@cOldCode", oldCode);
@@ -612,17 +612,17 @@ namespace SELSARO.U8.Budget.Access
                     case "Hypothesis":
                         foreach (string oldCode in AddHt.Keys)
                         {
-                            addCode = "insert into BG_Hypothesis(cHypCode,cHypName,bEnd,fHypValue,iSource,iHypType,cHypRemark)"
+                            addSql = "insert into BG_Hypothesis(cHypCode,cHypName,bEnd,fHypValue,iSource,iHypType,cHypRemark)"
                                       + "values(@cCode,@cCode,0,0,1,0,'')";
-                            cmd.CommandText = addCode;
+                            cmd.CommandText = addSql;
                             cmd.Parameters.Clear();
                             cmd.Parameters.AddWithValue("@cCode", oldCode);
                             cmd.ExecuteNonQuery();
                         }
                         foreach (string oldCode in UpdHt.Keys)
                         {
-                            updNewCode = "update BG_Hypothesis set cHypCode=@cNewCode where cHypCode=@cOldCode";
-                            cmd.CommandText = updNewCode;
+                            updSql = "update BG_Hypothesis set cHypCode=@cNewCode where cHypCode=@cOldCode";
+                            cmd.CommandText = updSql;
                             cmd.Parameters.Clear();
                             cmd.Parameters.AddWithValue("@cNewCode", UpdHt[oldCode].ToString());
                             cmd.Parameters.AddWithValue("@cOldCode", oldCode);
@@ -649,9 +649,9 @@ namespace SELSARO.U8.Budget.Access
                                     break;
                                 }
                             }
-                            addCode = "insert into BG_Item(cItemCode,cItemName,bEnd,cItemTypeCode,iSource)"
+                            addSql = "insert into BG_Item(cItemCode,cItemName,bEnd,cItemTypeCode,iSource)"
                                       + "values(@cCode,@cCode,1,@cItemTypeCode,1)";
-                            cmd.CommandText = addCode;
+                            cmd.CommandText = addSql;
                             cmd.Parameters.Clear();
                             cmd.Parameters.AddWithValue("@cCode", oldCode);
                             cmd.Parameters.AddWithValue("@cItemTypeCode", itemtype);
@@ -659,8 +659,8 @@ namespace SELSARO.U8.Budget.Access
                         }
                         foreach (string oldCode in UpdHt.Keys)
                         {
-                            updNewCode = "update BG_Item set cItemCode=@cNewCode where cItemCode=@cOldCode";
-                            cmd.CommandText = updNewCode;
+                            updSql = "update BG_Item set cItemCode=@cNewCode where cItemCode=@cOldCode";
+                            cmd.CommandText = updSql;
                             cmd.Parameters.Clear();
                             cmd.Parameters.AddWithValue("@cNewCode", UpdHt[oldCode].ToString());
                             cmd.Parameters.AddWithValue("@cOldCode", oldCode);
@@ -671,17 +671,17 @@ namespace SELSARO.U8.Budget.Access
                     case "ItemType":
                         foreach (string oldCode in AddHt.Keys)
                         {
-                            addCode = "insert into BG_ItemType(cItemTypeCode,cItemTypeName,bEnd,iSource)"
+                            addSql = "insert into BG_ItemType(cItemTypeCode,cItemTypeName,bEnd,iSource)"
                                       + "values(@cCode,@cCode,1,1)";
-                            cmd.CommandText = addCode;
+                            cmd.CommandText = addSql;
                             cmd.Parameters.Clear();
                             cmd.Parameters.AddWithValue("@cCode", oldCode);
                             cmd.ExecuteNonQuery();
                         }
                         foreach (string oldCode in UpdHt.Keys)
                         {
-                            updNewCode = "update BG_ItemType set cItemTypeCode=@cNewCode where cItemTypeCode=@cOldCode";
-                            cmd.CommandText = updNewCode;
+                            updSql = "update BG_ItemType set cItemTypeCode=@cNewCode where cItemTypeCode=@cOldCode";
+                            cmd.CommandText = updSql;
                             cmd.Parameters.Clear();
                             cmd.Parameters.AddWithValue("@cNewCode", UpdHt[oldCode].ToString());
                             cmd.Parameters.AddWithValue("@cOldCode", oldCode);
@@ -693,9 +693,9 @@ namespace SELSARO.U8.Budget.Access
 
                         foreach (string oldCode in AddHt.Keys)
                         {
-                            addCode = "insert into BG_ArchiveData(cKey,cItemCode,cOrganCode,cItemName)"
+                            addSql = "insert into BG_ArchiveData(cKey,cItemCode,cOrganCode,cItemName)"
                                       + "values(@cKey,@cCode,'',@cCode)";
-                            cmd.CommandText = addCode;
+                            cmd.CommandText = addSql;
                             cmd.Parameters.Clear();
                             cmd.Parameters.AddWithValue("@cKey", codeKey ?? "");
                             cmd.Parameters.AddWithValue("@cCode", oldCode);
@@ -718,16 +718,16 @@ namespace SELSARO.U8.Budget.Access
                                 // ones a statement does not reference are ignored.
                                 cmd.Parameters.AddWithValue("@cNoSortKey", noSortKey);
 
-                                updNewCode = "update BG_ArchiveData set cItemCode=@cNewCode where cItemCode=@cOldCode and cKey=@cKey";
-                                cmd.CommandText = updNewCode;
+                                updSql = "update BG_ArchiveData set cItemCode=@cNewCode where cItemCode=@cOldCode and cKey=@cKey";
+                                cmd.CommandText = updSql;
                                 cmd.ExecuteNonQuery();
 
-                                updNewCode = "update BG_ArchiveData set cSortCode=@cNewCode where cKey=@cNoSortKey and cSortCode=@cOldCode";
-                                cmd.CommandText = updNewCode;
+                                updSql = "update BG_ArchiveData set cSortCode=@cNewCode where cKey=@cNoSortKey and cSortCode=@cOldCode";
+                                cmd.CommandText = updSql;
                                 cmd.ExecuteNonQuery();
 
-                                updNewCode = "update BG_ArchiveColumnData set cItemCode=@cNewCode where cItemCode=@cOldCode and cKey=@cKey";
-                                cmd.CommandText = updNewCode;
+                                updSql = "update BG_ArchiveColumnData set cItemCode=@cNewCode where cItemCode=@cOldCode and cKey=@cKey";
+                                cmd.CommandText = updSql;
                                 cmd.ExecuteNonQuery();
                             }
                         }
@@ -740,12 +740,12 @@ namespace SELSARO.U8.Budget.Access
                                 cmd.Parameters.AddWithValue("@cOldCode", oldCode);
                                 cmd.Parameters.AddWithValue("@cKey", codeKey ?? "");
 
-                                updNewCode = "update BG_ArchiveData set cItemCode=@cNewCode where cItemCode=@cOldCode and cKey=@cKey";
-                                cmd.CommandText = updNewCode;
+                                updSql = "update BG_ArchiveData set cItemCode=@cNewCode where cItemCode=@cOldCode and cKey=@cKey";
+                                cmd.CommandText = updSql;
                                 cmd.ExecuteNonQuery();
 
-                                updNewCode = "update BG_ArchiveColumnData set cItemCode=@cNewCode where cItemCode=@cOldCode and cKey=@cKey";
-                                cmd.CommandText = updNewCode;
+                                updSql = "update BG_ArchiveColumnData set cItemCode=@cNewCode where cItemCode=@cOldCode and cKey=@cKey";
+                                cmd.CommandText = updSql;
                                 cmd.ExecuteNonQuery();
                             }
                         }

@@ -1086,7 +1086,7 @@ WHERE (cFFDId NOT IN
             // Concatenates "+ BG_MKV_BudgetQuery.fPeriodN " for every N that lies inside both the
             // requested range iSMonth..iEMonth and the slice s..e.
             string res = "";
-            string valueType = "";
+            string expr = "";
             // The loop runs over the requested range and skips or stops at the slice bounds, so
             // the result covers only the overlap. For example, iSMonth=1, iEMonth=12, s=4, e=6
             // gives "+ ...fPeriod4 + ...fPeriod5 + ...fPeriod6 ".
@@ -1101,9 +1101,9 @@ WHERE (cFFDId NOT IN
             // overlap is empty, a literal is returned instead so the surrounding CASE still has a
             // value: 0 for numbers, '' for text. For example, iSMonth=7, iEMonth=12, s=1, e=3
             // gives "0 ".
-            if (_BudgetDataType == BudgetDataType.Number) valueType = (res.Length == 0) ? "0 " : res.Substring(1) + " ";
-            else valueType = (res.Length == 0) ? "'' " : res.Substring(1) + " ";
-            return valueType;
+            if (_BudgetDataType == BudgetDataType.Number) expr = (res.Length == 0) ? "0 " : res.Substring(1) + " ";
+            else expr = (res.Length == 0) ? "'' " : res.Substring(1) + " ";
+            return expr;
         }
 
         /// <summary>

@@ -398,20 +398,20 @@ namespace SELSARO.U8.Budget.Access
         /// </summary>
         private bool ValidityData(BO.SynStyleCollection objs)
         {
-            BO.SynStyleCollection inserts = new BO.SynStyleCollection();
+            BO.SynStyleCollection stored = new BO.SynStyleCollection();
             // With exactly one item only that code is loaded, to avoid reading the whole table.
             // With any other count, including zero, every template is loaded.
             if (objs.Count == 1)
             {
                 foreach (BO.SynStyle obj in objs)
                 {
-                    BO.SynStyle insert = GetSynStyle(obj.SynCode);
-                    if (insert != null) inserts.Add(insert);
+                    BO.SynStyle storedStyle = GetSynStyle(obj.SynCode);
+                    if (storedStyle != null) stored.Add(storedStyle);
                 }
             }
             else
             {
-                inserts = GetSynStyles();
+                stored = GetSynStyles();
             }
             FormAccess fa = new FormAccess(this.GetLoginData(), null);
             BO.FormCollection forms = fa.GetForms();
@@ -421,22 +421,22 @@ namespace SELSARO.U8.Budget.Access
             {
                 BO.SynStyle synstyle = new SELSARO.U8.Budget.BO.SynStyle();
                 synstyle.SynCode = form.Code;
-                inserts.Add(synstyle);
+                stored.Add(synstyle);
             }
             foreach (BO.SynStyle obj in objs)
             {
                 if (obj.Stamp.ToString() == "")
                 {
-                    if (inserts.Contains(obj.SynCode))
+                    if (stored.Contains(obj.SynCode))
                     {
                         throw new AppException("System.Err.Insert");
                     }
                 }
                 else
                 {
-                    if (inserts.Contains(obj.SynCode))
+                    if (stored.Contains(obj.SynCode))
                     {
-                        if (obj.Stamp != inserts[obj.SynCode].Stamp)
+                        if (obj.Stamp != stored[obj.SynCode].Stamp)
                         {
                             throw new AppException("System.Err.Update");
                         }
