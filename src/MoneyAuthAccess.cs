@@ -114,7 +114,7 @@ namespace SELSARO.U8.Budget.Access
         {
             if (this.mAdapter == null)
             {
-                this.mAdapter = new SqlDataAdapter(GetLoadCmd());
+                this.mAdapter = new SqlDataAdapter();
                 mAdapter.TableMappings.Add("Table", "BG_MoneyAuth");
             }
             mAdapter.SelectCommand = GetLoadCmd();
