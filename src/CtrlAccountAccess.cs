@@ -35,6 +35,7 @@ namespace SELSARO.U8.Budget.Access
         private SqlCommand mLoadByAccountIDCmd;
 		private SqlCommand mInsertCmd;
 		private SqlCommand mDeleteCmd;
+		private SqlCommand mDeleteAllCmd;
 		private SqlCommand mUpdateCmd;
         /// <summary>
         /// Loads every linked accounting database, ordered by account ID.
@@ -154,13 +155,13 @@ namespace SELSARO.U8.Budget.Access
         private SqlCommand GetDeleteAllCmd()
         {
             // Clears the whole table, with no filter.
-            if (mDeleteCmd == null || mDeleteCmd.Transaction == null && Transaction.IsSqlTransactionExist)
+            if (mDeleteAllCmd == null || mDeleteAllCmd.Transaction == null && Transaction.IsSqlTransactionExist)
             {
-                mDeleteCmd = Transaction.NewCommand();
-                mDeleteCmd.CommandType = CommandType.Text;
-                mDeleteCmd.CommandText = "Delete from BG_CtrlAccount";
+                mDeleteAllCmd = Transaction.NewCommand();
+                mDeleteAllCmd.CommandType = CommandType.Text;
+                mDeleteAllCmd.CommandText = "Delete from BG_CtrlAccount";
             }
-            return mDeleteCmd;
+            return mDeleteAllCmd;
         }
 		private SqlCommand GetUpdateCmd()
 		{
@@ -524,12 +525,14 @@ public bool IsHasChild(string accountid)
 			{
 				//回滚
 				Transaction.RollBack();
+                // Any other failure than the blocking settings (the empty exception above) is
+                // rethrown as it is.
+                if (e.Message != "")
+                    throw e;
                 // Rereads the row with a new access object and a null transaction, since the
                 // rolled-back transaction is still open here.
                 CtrlAccount objBudget = new CtrlAccountAccess(GetLoginData(), null).GetCtrlAccount(accountid);
 
-                // Every failure in this method, not only a blocking setting, is reported with this
-                // message.
                 throw new Exception("您无法删除控制账套（服务器：" + objBudget.ServerCode + "，数据源：" + objBudget.DataSource + "），因为已经存在对该控制账套的相关设置！");
 			}
 			finally

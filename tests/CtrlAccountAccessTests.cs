@@ -11,10 +11,11 @@ namespace Budget.Tests
     {
         private readonly TransactionWrapper mTrans;
         private readonly CtrlAccountAccess mAccess;
+        private readonly LoginData mLogin;
 
         public CtrlAccountAccessTests(StandIn standIn)
         {
-            LoginData login = standIn.Login();
+            LoginData login = mLogin = standIn.Login();
             mTrans = standIn.NewTransaction(login);
             mAccess = new CtrlAccountAccess(login, mTrans);
         }
@@ -65,6 +66,22 @@ namespace Budget.Tests
             CtrlAccountCollection twice = All();
             twice["A1"].Stamp = "";
             Assert.Equal("System.Err.Insert", Assert.Throws<AppException>(() => mAccess.Update(twice)).Message);
+        }
+
+        [Fact]
+        public void DeleteRemovesOneAccountThenAllAndReportsItsOwnErrors()
+        {
+            string connString = new System.Data.SqlClient.SqlConnectionStringBuilder(mLogin.AccountDatabaseConnectionString) { InitialCatalog = "UFDATA_902_2024" }.ConnectionString;
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                StandIn.Rows(mTrans, "insert into BG_CtrlAccount (cAccountID, cServerCode, cDataSource, cConnString, IsGroupVer) values (N'D1', N'srv', N'UFDATA_902_2024', N'" + connString + "', 0)");
+                mAccess.Delete("D1");
+                Assert.Null(mAccess.GetCtrlAccount("D1"));
+                mAccess.Delete();
+                Assert.Empty(mAccess.GetCtrlAccounts());
+            });
+            Assert.Equal("System.Err.Delete", Assert.Throws<AppException>(() => mAccess.Delete("A9")).Message);
+            Assert.StartsWith("您无法删除控制账套（服务器：srv1", Assert.Throws<Exception>(() => mAccess.Delete("A1")).Message);
         }
     }
 }
