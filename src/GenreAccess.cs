@@ -446,12 +446,14 @@ public class GenreAccess : AccessBase, IReference{
 	/// <returns>编码-名称对象</returns>
 	public CodeName GetCodeName(string cKey,string text)
 	{
-		// GetGenre returns null for an unknown code, so the following member access throws in that
-		// case.
+		// GetGenre returns null for an unknown code, which gives an empty CodeName.
 		Genre obj=GetGenre(text);
 		CodeName cn=new CodeName();
-		cn.Code=obj.GenreCode;
-		cn.Name=obj.GenreName;
+		if(obj!=null)
+		{
+			cn.Code=obj.GenreCode;
+			cn.Name=obj.GenreName;
+		}
 		return cn;
 	}
 	}
