@@ -1519,7 +1519,8 @@ namespace SELSARO.U8.Budget.Access
                 }
             }
             cmd.CommandText = sbSQL.ToString();
-            cmd.ExecuteNonQuery();
+            if (sbSQL.Length > 0)
+                cmd.ExecuteNonQuery();
 
             cmd.Parameters.Clear();
 

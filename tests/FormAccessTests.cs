@@ -208,6 +208,12 @@ namespace Budget.Tests
 				Assert.Equal(2, mAccess.GetInputCaliberCombinationTable("FX1").Select("bInput = 0").Length);
 				mAccess.SaveInputCaliberCombinationTable("FX1", new InputCaliberCombinationTable());
 				Assert.Equal(2, mAccess.GetInputCaliberCombinationTable("FX1").Rows.Count);
+				// 31 rows: the last one fills the batch, which is flushed with nothing left after it.
+				combinations.Clear();
+				for (int i = 10; i < 41; i++)
+					combinations.Rows.Add(i.ToString());
+				mAccess.InsertInputFormCaliberCombinations(content, combinations);
+				Assert.Equal(31, mAccess.GetInputCaliberCombinationTable("FX1").Rows.Count);
 				mAccess.InsertInputFormCaliberCombinations(content, new DataTable());
 				Assert.Empty(mAccess.GetInputCaliberCombinationTable("FX1").Rows.Cast<DataRow>());
 			});
