@@ -780,7 +780,8 @@ namespace SELSARO.U8.Budget.Access
                 AddTextParameter(cmd, "@cTargetColumn" + columnIndex.ToString(), aTargetColumn.Code);
             }
             cmd.CommandText = sbSQL.ToString();
-            cmd.ExecuteNonQuery();
+            if (sbSQL.Length > 0)
+                cmd.ExecuteNonQuery();
         }
         /// <summary>
         /// The fixed column codes "1" to "5" are the codes stored in BG_FormTargetColumn.

@@ -240,6 +240,8 @@ namespace Budget.Tests
 				Assert.Equal(new[] { "2", "3", "4", "5" }, mAccess.GetTargetColumns("FX1").Select(c => c.Code).OrderBy(c => c));
 				mAccess.SaveAnalysisCondition("FX1", new AnalysisCondition { VersionCode = "V02", PeriodType = (BGEnum.PeriodType)0, StartMonth = 1, EndMonth = 12 });
 				Assert.Equal(12, mAccess.GetAnalysisCondition("FX1").EndMonth);
+				mAccess.SaveAnalysisTargetColumn("FX1", new TargetColumnCollection());
+				Assert.Empty(mAccess.GetTargetColumns("FX1"));
 				mAccess.DeleteAnalysisCondition("FX2");
 				mAccess.DeleteAnalysisTargetColumn("FX2");
 				Assert.Null(mAccess.GetAnalysisCondition("FX2"));
