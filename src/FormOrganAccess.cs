@@ -967,11 +967,10 @@ namespace SELSARO.U8.Budget.Access
 
                     CtrlFactDatasAccess ctrlFactDatasAccess = new CtrlFactDatasAccess(this.GetLoginData(), this.Transaction);
 				   // By organ key, the control figures are re-saved for the form of the first link
-				   // in objs only. An empty objs therefore throws here, after the delete, and the
-				   // whole replace is rolled back.
+				   // in objs only, and for none when objs is empty.
 				   if (isFormCodeKey) 
 					  ctrlFactDatasAccess.ReSaveAllCtrlFactDataByFormCode(keyCode);
-				   else
+				   else if (objs.Count > 0)
 					  ctrlFactDatasAccess.ReSaveAllCtrlFactDataByFormCode(((FormOrgan)objs.Values[0]).FormCode);
 
 					Transaction.Commit();//提交事务

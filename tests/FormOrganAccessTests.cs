@@ -144,6 +144,8 @@ namespace Budget.Tests
 				Assert.Equal(new[] { "A2P7|A2F3|A201" }, Pairs(mAccess.GetFormOrgansByOrganCode("A201")));
 				Assert.Empty(Pairs(mAccess.GetFormOrgansByFormCode("A2F2")));
 				Assert.Equal(0, StandIn.Run(mTrans, "SELECT COUNT(*) FROM BG_FormData WHERE cFormCode = N'A2F2'"));
+				mAccess.Update(new FormOrganCollection(), false, "A201");
+				Assert.Empty(Pairs(mAccess.GetFormOrgansByOrganCode("A201")));
 			});
 		}
 
