@@ -261,9 +261,9 @@ namespace SELSARO.U8.Budget.Access
         }
 
         /// <summary>
-        /// Copies the stored stamp onto every incoming rule whose key already exists, so the later
-        /// stamp comparison sees equal values for all existing keys. As written, a rule that exists
-        /// is always treated as an update and never raises the insert error.
+        /// Copies the stored stamp onto every incoming rule without a stamp whose key already exists,
+        /// so such a rule is treated as an update and never raises the insert error; a rule sent with
+        /// a stamp that no longer matches the stored one raises the update error.
         /// </summary>
         private bool ValidityData(CodeRuleCollection objs)
         {
@@ -272,7 +272,7 @@ namespace SELSARO.U8.Budget.Access
             foreach (CodeRule objCodeRule in objs)
             {
                 //从数据库中取出时间戳
-                if (codeRules.Contains(objCodeRule.ObjectKey))
+                if (codeRules.Contains(objCodeRule.ObjectKey) && objCodeRule.Stamp == "")
                 {
                     objCodeRule.Stamp = codeRules[objCodeRule.ObjectKey].Stamp;
                 }

@@ -53,10 +53,12 @@ namespace Budget.Tests
                 Assert.Equal(BGEnum.SourceEnum.集团, added.Source);
                 Assert.Equal("222", mAccess.GetCodeRule("TOSort").Rule);
                 Assert.Equal("TO分类二", mAccess.GetCodeRule("TOSort").ObjectName);
+                CodeRule stale = mAccess.GetCodeRule("TOSort");
                 mAccess.UpdateCodeRule("TOSort", "2222");
                 Assert.Equal("2222", mAccess.GetCodeRule("TOSort").Rule);
                 Assert.True(mAccess.Delete("TONew"));
                 Assert.False(mAccess.Contains("TONew"));
+                Assert.Equal("System.Err.Update", Assert.Throws<AppException>(() => mAccess.Update(new CodeRuleCollection { stale })).Message);
             });
             Assert.Equal("22", mAccess.GetCodeRule("TOSort").Rule);
             Assert.Equal("System.Err.Delete", Assert.Throws<AppException>(() => mAccess.Delete("TOMissing")).Message);
