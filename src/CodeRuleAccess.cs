@@ -1141,6 +1141,9 @@ namespace SELSARO.U8.Budget.Access
             strSqls = strSqls + " ALTER TABLE dbo.BG_CtrlRulesMaster WITH NOCHECK ADD CONSTRAINT FK_BG_CtrlRulesMaster_BG_Item FOREIGN KEY";
             strSqls = strSqls + " (cItemCode) REFERENCES dbo.BG_Item(cItemCode) ";
             strSqls = strSqls + strStyle;
+            strSqls = strSqls + " ALTER TABLE dbo.BG_BudgetFormula WITH NOCHECK ADD CONSTRAINT FK_BG_BudgetFormula_BG_Item FOREIGN KEY";
+            strSqls = strSqls + " (cItemCode) REFERENCES dbo.BG_Item(cItemCode) ";
+            strSqls = strSqls + strStyle;
             strSqls = strSqls + " ALTER TABLE dbo.BG_FormFactDatas WITH NOCHECK ADD CONSTRAINT BG_Item_BG_FormFactDatas_FK FOREIGN KEY";
             strSqls = strSqls + " (cItemCode) REFERENCES dbo.BG_Item(cItemCode) ";
             strSqls = strSqls + strStyle;

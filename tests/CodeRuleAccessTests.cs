@@ -125,6 +125,19 @@ namespace Budget.Tests
         }
 
         [Fact]
+        public void RenumberingItemsCarriesTheNewCodesIntoTheirBudgetFormulas()
+        {
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                StandIn.Run(mTrans, "create table BG_QueryFormItem (cItemCode nvarchar(20) not null)");
+                mAccess.UpdateDataBaseRelations("Item", "add", mTrans);
+                mAccess.UpdateCodeRuleDatas("Item", new Hashtable { { "Q102", "Q109" } }, new Hashtable(), mTrans);
+                mAccess.UpdateDataBaseRelations("Item", "drop", mTrans);
+                Assert.Equal("Q109", StandIn.Run(mTrans, "select cItemCode from BG_BudgetFormula where cPKID='QB3'"));
+            });
+        }
+
+        [Fact]
         public void RenumberingASortArchiveRenamesItsCodesAndTheSortCodesOfTheArchiveOnIt()
         {
             StandIn.InRolledBackTransaction(mTrans, () =>
