@@ -462,6 +462,7 @@ namespace SELSARO.U8.Budget.Access
 		/// <returns></returns>
 		public bool ProjectUpdate(DataTable dt)
 		{
+			sqlDataAdapt.InsertCommand = sqlInsertCommand1;
 			sqlConn.Open();
 			SqlTransaction st = sqlConn.BeginTransaction();
 			// Each adapter command must carry the open transaction, or SqlClient refuses to run it
