@@ -23,6 +23,7 @@ namespace SELSARO.U8.Budget.Access
         private const string cCaliberCode1_Parm					= "@cCaliberCode1";
         private const string cCaliberCode2_Parm					= "@cCaliberCode2";
         private const string cCaliberCode3_Parm					= "@cCaliberCode3";
+        private const string tStamp_Parm					= "@tStamp";
 
         /// <summary>
         /// Column names read back by BindCtrlRulesCaliberGroup_Detail. tStamp is the alias produced
@@ -157,10 +158,10 @@ namespace SELSARO.U8.Budget.Access
                 sqlText += "cCaliberCode1=@cCaliberCode1,";
                 sqlText += "cCaliberCode2=@cCaliberCode2,";
                 sqlText += "cCaliberCode3=@cCaliberCode3,";
-                // Strips the trailing comma before the WHERE clause. cCode is the key and is never
-                // updated.
+                // Strips the trailing comma before the WHERE clause. A code has several rows, so
+                // the row is found by cCode and its stamp as loaded; cCode is never updated.
                 sqlText = sqlText.Remove(sqlText.Length - 1, 1);
-                sqlText += " where cCode=@cCode";
+                sqlText += " where cCode=@cCode and CONVERT(nvarchar, CONVERT(money,tstamp),2)=@tStamp";
                 this.mUpdateCmd.CommandText = sqlText;
 
 
@@ -168,6 +169,7 @@ namespace SELSARO.U8.Budget.Access
                 this.mUpdateCmd.Parameters.Add(cCaliberCode1_Parm, System.Data.SqlDbType.NVarChar, 50);
                 this.mUpdateCmd.Parameters.Add(cCaliberCode2_Parm, System.Data.SqlDbType.NVarChar, 50);
                 this.mUpdateCmd.Parameters.Add(cCaliberCode3_Parm, System.Data.SqlDbType.NVarChar, 50);
+                this.mUpdateCmd.Parameters.Add(tStamp_Parm, System.Data.SqlDbType.NVarChar, 30);
 
             }
 
@@ -287,7 +289,7 @@ namespace SELSARO.U8.Budget.Access
         }
 
         /// <summary>
-        /// Rows with a Stamp were loaded from the table and are updated by cCode. Rows with an
+        /// Rows with a Stamp were loaded from the table and are updated by cCode and Stamp. Rows with an
         /// empty Stamp are new and are inserted. Everything runs in one serializable transaction,
         /// so a single failing row rolls back the whole collection.
         /// </summary>
@@ -300,7 +302,8 @@ namespace SELSARO.U8.Budget.Access
             {
                 foreach (CtrlRulesCaliberGroup_Detail obj in objs)
                 {
-                    //此处不用判断时间戳,因为采用的是对一条记录反复修改确认
+                    // The stamp raises no conflict here; it only finds the row, so a collection
+                    // once saved is read again before it is saved again.
 
                     if (obj.Stamp != "") // 修改
                     {
@@ -311,6 +314,7 @@ namespace SELSARO.U8.Budget.Access
                         this.GetUpdateCmd().Parameters[cCaliberCode1_Parm].Value = obj.CaliberCode1;
                         this.GetUpdateCmd().Parameters[cCaliberCode2_Parm].Value = obj.CaliberCode2;
                         this.GetUpdateCmd().Parameters[cCaliberCode3_Parm].Value = obj.CaliberCode3;
+                        this.GetUpdateCmd().Parameters[tStamp_Parm].Value = obj.Stamp;
                         this.GetUpdateCmd().ExecuteNonQuery();
                     }
                     else

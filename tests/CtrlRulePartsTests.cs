@@ -118,6 +118,11 @@ namespace Budget.Tests
                 access.Update(changes);
                 Assert.Equal("P03", access.GetCtrlRulesCaliberGroup_Detail("CG02").Single().CaliberCode1);
                 Assert.Equal("D09", access.GetCtrlRulesCaliberGroup_Detail("CG03").Single().CaliberCode1);
+                // A group's rows are saved one by one: the other row of CG01 keeps its codes.
+                CtrlRulesCaliberGroup_DetailCollection cg01Changes = access.GetCtrlRulesCaliberGroup_Detail("CG01");
+                cg01Changes.First(d => d.CaliberCode1 == "D01").CaliberCode3 = "X01";
+                access.Update(cg01Changes);
+                Assert.Equal(new[] { "D01/X01", "D02/" }, access.GetCtrlRulesCaliberGroup_Detail("CG01").Select(d => d.CaliberCode1 + "/" + d.CaliberCode3).OrderBy(c => c));
 
                 access.Delete("CG01");
                 access.Delete("CG99");
