@@ -295,10 +295,11 @@ namespace SELSARO.U8.Budget.Access
                 strCmd += cCaliberGroupCode_Field + "=" + cCaliberGroupCode_Parm + ",";
 
                 // Drops the trailing comma before the where clause. The where clause matches on
-                // cID only.
+                // the key, cID and cSequenceNum.
                 strCmd = strCmd.Remove(strCmd.Length - 1, 1)
                     + " where "
-                    + cID_Field + "=" + cID_Parm;
+                    + cID_Field + "=" + cID_Parm
+                    + " and " + cSequenceNum_Field + "=" + cSequenceNum_Parm;
 
                 mUpdateCmd.CommandText = strCmd;
 

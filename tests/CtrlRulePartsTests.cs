@@ -163,6 +163,13 @@ namespace Budget.Tests
                 Assert.Equal(0.9, stored.CtrlPoint);
                 Assert.Equal(2, stored.CtrlType);
                 Assert.Equal(12, access.GetCtrlRulesDetails("RULE-C").Single().Period);
+                // One line of RULE-B is saved without touching its other line.
+                CtrlRulesDetail b2changed = access.GetCtrlRulesDetail("RULE-B", "2");
+                b2changed.CtrlPoint = 1.5;
+                CtrlRulesDetailCollection lineChanges = new CtrlRulesDetailCollection();
+                lineChanges.Add(b2changed);
+                access.Update(lineChanges);
+                Assert.Equal(new[] { "1:1", "2:1.5" }, access.GetCtrlRulesDetails("RULE-B").Select(d => d.SequenceNum + ":" + d.CtrlPoint));
 
                 access.Delete("RULE-B", "1");
                 Assert.Equal(new[] { "RULE-A#1", "RULE-B#2", "RULE-C#1" }, access.GetCtrlRulesDetails().Where(d => d.ID.StartsWith("RULE-")).Select(d => d.ID + "#" + d.SequenceNum));
