@@ -320,6 +320,8 @@ namespace SELSARO.U8.Budget.Access
                 strSql += " from BG_FormBGTextDatas where cFormCode=\'" + SqlEscape(formCode) + "\')";
                 sqlCmd.CommandText = strSql;
                 sqlCmd.ExecuteNonQuery();
+                // Unlike execution rows, budget rows are removed from this form only.
+                sqlCmd.Parameters.AddWithValue("@formCode", formCode);
                 foreach (string strAll in htBudgetDataConstitute.Keys)
                 {
                     string[] strArray = strAll.Split("<>".ToCharArray());
@@ -338,7 +340,7 @@ namespace SELSARO.U8.Budget.Access
                     else
                         strTableName = "BG_FormBGDatas";
 
-                    strSql = "DELETE FROM " + strTableName + " WHERE cItemCode = \'" + SqlEscape(cItemCode) + "\' AND RIGHT(cTargetCode,3) = RIGHT(\'" + SqlEscape(cTargetCode) + "\',3)";
+                    strSql = "DELETE FROM " + strTableName + " WHERE cFormCode = @formCode AND cItemCode = \'" + SqlEscape(cItemCode) + "\' AND RIGHT(cTargetCode,3) = RIGHT(\'" + SqlEscape(cTargetCode) + "\',3)";
                     if (cCaliberKey1 != "")
                         strSql += " AND cCaliberKey1 = \'" + SqlEscape(cCaliberKey1) + "\' AND cCaliberCode1 = \'" + cCaliberCode1.Replace("\'", "\'\'") + "\'";
                     if (cCaliberKey2 != "")

@@ -254,7 +254,10 @@ namespace Budget.Tests
 
 				// Once the form's items change, every row of the form goes.
 				StandIn.Run(mTrans, "delete from BG_FormItemTarget where cFormCode = 'ML1' and cItemCode = 'ML02'");
+				StandIn.Run(mTrans, "insert into BG_FormBGDatas (cFormCode, cItemCode, cTargetCode, cCaliberKey1, cCaliberCode1, cVersionCode) values ('ML9', 'ML01', 'B1300001', 'Organ', '0101', 'V02')");
 				Assert.True(mAccess.AdjustBudgetData("ML1"));
+				// Another form's row of the same item, target and calibers stays.
+				Assert.Equal(1, StandIn.Run(mTrans, "select count(*) from BG_FormBGDatas where cFormCode = 'ML9'"));
 				Assert.Equal("", List(""));
 				Assert.Equal("", Exec());
 				Assert.Equal(0, StandIn.Run(mTrans, "select count(*) from BG_FormFactDatas where cItemCode = 'ML01'"));
