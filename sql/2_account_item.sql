@@ -97,6 +97,11 @@ CREATE TABLE BG_RefFormula (
     tStamp timestamp NOT NULL
 )
 GO
+-- The items of custom query forms, by item code; an item code change rebuilds its key on BG_Item.
+CREATE TABLE BG_QueryFormItem (
+    cItemCode nvarchar(20) NOT NULL CONSTRAINT FK_BG_QueryFormItem_BG_Item REFERENCES BG_Item (cItemCode)
+)
+GO
 -- Relations between two items (each with a target group and a unit), in order.
 CREATE TABLE BG_ItemRelation (
     iOrder int NOT NULL,

@@ -129,7 +129,6 @@ namespace Budget.Tests
         {
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
-                StandIn.Run(mTrans, "create table BG_QueryFormItem (cItemCode nvarchar(20) not null)");
                 mAccess.UpdateDataBaseRelations("Item", "add", mTrans);
                 mAccess.UpdateCodeRuleDatas("Item", new Hashtable { { "Q102", "Q109" } }, new Hashtable(), mTrans);
                 mAccess.UpdateDataBaseRelations("Item", "drop", mTrans);
