@@ -1189,6 +1189,10 @@ namespace SELSARO.U8.Budget.Access
             strSqls = strSqls + " ALTER TABLE dbo.BG_ItemRelation WITH NOCHECK ADD CONSTRAINT FK_BG_ItemRelation_BG_Item1 FOREIGN KEY";
             strSqls = strSqls + " (cRightItemCode) REFERENCES dbo.BG_Item(cItemCode) ";
             strSqls = strSqls + strStyle;
+            // The left item's key cannot cascade beside the right one's (the left codes are renamed
+            // by hand), so it comes back only when the keys are rebuilt without cascade.
+            if (style != "add")
+                strSqls = strSqls + " ALTER TABLE dbo.BG_ItemRelation WITH NOCHECK ADD CONSTRAINT FK_BG_ItemRelation_BG_Item FOREIGN KEY (cLeftItemCode) REFERENCES dbo.BG_Item(cItemCode) ";
 
 
             return strSqls;

@@ -125,7 +125,7 @@ namespace Budget.Tests
         }
 
         [Fact]
-        public void RenumberingItemsCarriesTheNewCodesIntoTheirBudgetFormulas()
+        public void RenumberingItemsCarriesTheNewCodesIntoTheirBudgetFormulasAndKeepsTheRelationsKeys()
         {
             StandIn.InRolledBackTransaction(mTrans, () =>
             {
@@ -133,6 +133,9 @@ namespace Budget.Tests
                 mAccess.UpdateCodeRuleDatas("Item", new Hashtable { { "Q102", "Q109" } }, new Hashtable(), mTrans);
                 mAccess.UpdateDataBaseRelations("Item", "drop", mTrans);
                 Assert.Equal("Q109", StandIn.Run(mTrans, "select cItemCode from BG_BudgetFormula where cPKID='QB3'"));
+                // The left item's key is back: a relation from an unknown item is refused.
+                Assert.Contains("FK_BG_ItemRelation_BG_Item", Assert.Throws<SqlException>(() =>
+                    StandIn.Run(mTrans, "insert into BG_ItemRelation (iOrder, cLeftItemCode, cRightItemCode) values (99, N'Q999', N'Q109')")).Message);
             });
         }
 
