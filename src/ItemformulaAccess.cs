@@ -494,9 +494,10 @@ mLoadByUIDCmd.CommandType = System.Data.CommandType.Text;
             try
             {
                 GetItemFormulaTargetAccess().DeleteByFormula(id);
-                // IsHasChild matches the value against cName while the delete below matches cUID.
-                // Its own Open and Close run inside the transaction already begun here.
-                if (IsHasChild(id))
+                // IsHasChild matches against cName, so the formula's name is read by its cUID first.
+                // Their own Open and Close run inside the transaction already begun here.
+                Itemformula objitemformula = GetItemformula(id);
+                if (objitemformula != null && IsHasChild(objitemformula.Name))
                     throw new AppException("System.Err.HasChild");
 
                 GetDeleteCmd().Parameters[cUID_Parm].Value = id;

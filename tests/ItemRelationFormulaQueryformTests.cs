@@ -148,7 +148,12 @@ namespace Budget.Tests
                 Assert.Equal(new[] { "TYF2" }, mFormulas.GetItemformulas().Where(f => f.Code.StartsWith("TY")).Select(f => f.Code));
             });
             Assert.Equal("System.Err.Delete", Refused(() => mFormulas.Delete("TYF9")));
-            Assert.Equal("System.Err.HasChild", Refused(() => mFormulas.Delete("TY公式")));
+            Assert.Equal("System.Err.Delete", Refused(() => mFormulas.Delete("TY公式")));
+            StandIn.InRolledBackTransaction(mTrans, () =>
+            {
+                StandIn.Run(mTrans, "insert into BG_ItemFormula (cUID, cName) values (N'TYF0', N'TY公式')");
+                Assert.Equal("System.Err.HasChild", Refused(() => mFormulas.Delete("TYF0")));
+            });
             Assert.Equal(2, mFormulas.GetItemformula("TYF1").TargetAndItem.Count);
         }
 
