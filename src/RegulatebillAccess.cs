@@ -780,7 +780,7 @@ namespace SELSARO.U8.Budget.Access
 		}
 		private SqlCommand GetLoadBillByQueryConditionCmd(StringDictionary conDic, string regulateDateCondition)
 		{
-			string strsql = "select * from BG_Regulatebill where cBillCode in (select cBillCode from BG_Regulatebills where";
+			string strsql = "select cBillCode,dRegulateDate,cFormCode,cVersionCode,cOrganCode,cOrganizer,cSubmit,cAuditor,cAuditOpinion,iType,iState,cGroupBillCode,cUpOrganCode,CONVERT(nvarchar, CONVERT(money, tStamp), 2) AS tStamp from BG_Regulatebill where cBillCode in (select cBillCode from BG_Regulatebills where";
 			for(int i = 0; i < conDic.Count; i ++)
 			{
 				strsql += "(" + conDic[i.ToString()] + ") or ";
@@ -803,7 +803,7 @@ namespace SELSARO.U8.Budget.Access
 			string strsql = "";
 			for(int i = 0; i < conDic.Count; i ++)
 			{
-				strsql += "select * from BG_Regulatebills where " + conDic[i.ToString()];
+				strsql += "select cRBId,cBillCode,cItemCode,cTargetCode,cCaliberKey1,cCaliberCode1,cCaliberKey2,cCaliberCode2,cCaliberKey3,cCaliberCode3,iPeriodType,iPeriod,fOldValue,fNewValue,cOldValue,cNewValue,cReason,iCol,iRow,cFormCode,CONVERT(nvarchar, CONVERT(money, tStamp), 2) AS tStamp from BG_Regulatebills where " + conDic[i.ToString()];
 				strsql += " and cBillCode in (select cBillCode from BG_RegulateBill where ";
 				if(regulateDateCondition != "") strsql += regulateDateCondition + " and ";
 				strsql += "cVersionCode = @version and iType=1) ";

@@ -185,6 +185,8 @@ namespace Budget.Tests
 			RegulatebillCollection bills = mAccess.GetRegulateBillCollectionByItemTargetPeriod(conditions, "", "", "V03");
 			Assert.Equal(new[] { "A2B1", "A2B2" }, Mine(bills));
 			Assert.Equal(new[] { "A2I1|A2T00001|A201|1|100>130|>", "A2I2|A2T00002|A201|2|0>0|low>high" }, bills["A2B1"].Bills.Select(Line));
+			Assert.Equal(mAccess.GetRegulatebill("A2B1").Stamp, bills["A2B1"].Stamp);
+			Assert.Equal(mAccess.GetRegulatebillsCollection("A2B1").Select(l => l.Stamp).OrderBy(t => t), bills["A2B1"].Bills.Select(l => l.Stamp).OrderBy(t => t));
 			Assert.Equal("cItemCode=@itemCode1 and cTargetCode=@targetCode1 and iPeriodType=@periodType1", conditions["1"]);
 
 			bills = mAccess.GetRegulateBillCollectionByItemTargetPeriod(new StringDictionary { { "0", "A2I2,A2T00002,1" } }, "2024-04-15", "", "V03");
