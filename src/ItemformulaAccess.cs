@@ -452,9 +452,11 @@ mLoadByUIDCmd.CommandType = System.Data.CommandType.Text;
                         GetUpdateCmd().ExecuteNonQuery();
 
                         // Existing links are removed before the new set is written, which replaces
-                        // them rather than merging. A new formula has no links yet, so the insert
-                        // branch skips the delete.
+                        // them rather than merging, so their stamps are cleared to insert each one
+                        // again. A new formula has no links yet, so the insert branch skips the delete.
                         GetItemFormulaTargetAccess().DeleteByFormula(objItemformula.Code);
+                        foreach (Itemformulatarget objTarget in objItemformula.TargetAndItem)
+                            objTarget.Stamp = "";
                         GetItemFormulaTargetAccess().Update(objItemformula.TargetAndItem);
                     }
                     else

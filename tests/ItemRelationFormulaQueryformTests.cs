@@ -124,6 +124,10 @@ namespace Budget.Tests
                 Assert.Equal("1>0", mFormulas.GetItemformula("TYF2").Formula);
                 Assert.Equal(new[] { "TYT4" }, mFormulas.GetItemformula("TYF2").TargetAndItem.Select(t => t.UID));
                 Assert.Equal(new[] { "TYT5" }, mFormulas.GetItemformula("TYF3").TargetAndItem.Select(t => t.UID));
+                Itemformula one = mFormulas.GetItemformula("TYF1");
+                one.Formula = "1>0";
+                mFormulas.Update(new ItemformulaCollection { one });
+                Assert.Equal(new[] { "TYT1", "TYT2" }, mFormulas.GetItemformula("TYF1").TargetAndItem.Select(t => t.UID));
             });
             Assert.False(mFormulas.Contains("TYF3"));
         }
