@@ -15,9 +15,9 @@ namespace Budget.Tests
 
         public CtrlAccountAccessTests(StandIn standIn)
         {
-            LoginData login = mLogin = standIn.Login();
-            mTrans = standIn.NewTransaction(login);
-            mAccess = new CtrlAccountAccess(login, mTrans);
+            mLogin = standIn.Login();
+            mTrans = standIn.NewTransaction(mLogin);
+            mAccess = new CtrlAccountAccess(mLogin, mTrans);
         }
 
         private CtrlAccountCollection All(params CtrlAccount[] added)

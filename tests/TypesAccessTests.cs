@@ -49,7 +49,8 @@ namespace Budget.Tests
             Assert.Equal((short)0, one.Source);
             Assert.NotEqual("", one.Stamp);
             Assert.Null(mGenres.GetGenre("TY99"));
-            Assert.Equal("TY01|TY类型一", mGenres.GetCodeName("", "TY01").Code + "|" + mGenres.GetCodeName("", "TY01").Name);
+            CodeName found = mGenres.GetCodeName("", "TY01");
+            Assert.Equal("TY01|TY类型一", found.Code + "|" + found.Name);
             Assert.Equal("", mGenres.GetCodeName("", "TY99").Code);
             Assert.Equal(new[] { "TY", "TY01", "TY02" }, Mine(mGenres.GetGenres()));
             Assert.True(mGenres.Contains("TY02"));
