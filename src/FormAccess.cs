@@ -2463,12 +2463,14 @@ namespace SELSARO.U8.Budget.Access
                 AddTextParameter(cmd, "@cItemCode", itemCode);
                 AddTextParameter(cmd, "@cTargetGroup", targetGroupCode);
                 SqlDataReader dr = cmd.ExecuteReader();
-                if (dr.Read())
+                // max() gives NULL when the item has no input rows in the group; the default is kept then.
+                if (dr.Read() && dr["PeriodType"] != DBNull.Value)
                 {
                     int periodType = Convert.ToInt32(dr["PeriodType"]);
                     dr.Close();
                     return periodType;
                 }
+                dr.Close();
                 return 2;
             }
             finally

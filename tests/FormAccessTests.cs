@@ -342,6 +342,8 @@ namespace Budget.Tests
 			FormConstituteCollection parent = mAccess.GetFormConstituteByItem("FX01", "B1300001", "", "V01");
 			Assert.Equal(new[] { "FX01#B1300001#01", "FX01#B1300001#02" }, parent.Select(c => c.HashKey).OrderBy(k => k));
 			Assert.All(parent, c => Assert.Equal((BGEnum.PeriodType)1, c.PeriodType));
+			// No item under FX01 is input for B12's group, so it has no constitutes there.
+			Assert.Empty(mAccess.GetFormConstituteByItem("FX01", "B1200002", "", "V01"));
 		}
 
 		[Fact]
